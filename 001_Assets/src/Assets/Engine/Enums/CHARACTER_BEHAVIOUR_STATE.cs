@@ -1,0 +1,19 @@
+using UnityEngine;
+using Assets.Scripts.Model;
+
+namespace Assets.Engine.Enums
+{
+	/// <summary>
+	/// NONE is 0, so a default state is no behaviour.
+	/// </summary>
+	public enum CHARACTER_BEHAVIOUR_STATE
+	{
+		CHARACTER_BEHAVIOUR_STATE_NONE = 0,
+		CHARACTER_BEHAVIOUR_STATE_NORMAL,
+		CHARACTER_BEHAVIOUR_STATE_TALKING,
+		CHARACTER_BEHAVIOUR_STATE_COMBAT,
+		CHARACTER_BEHAVIOUR_STATE_ATTACKING,
+		CHARACTER_BEHAVIOUR_STATE_DEAD,
+		CHARACTER_BEHAVIOUR_STATE_STANDING
+	}
+}

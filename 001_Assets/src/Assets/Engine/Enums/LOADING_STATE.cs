@@ -1,0 +1,16 @@
+namespace Assets.Engine.Enums
+{
+	/// <summary>
+	/// LOADING_FINISHED stands apart at 999, past every step value.
+	/// </summary>
+	public enum LOADING_STATE
+	{
+		LOADING_STATE_STARTED = 0,
+		LOADING_STATE_CREATE_GAME,
+		LOADING_STATE_NETWORK,
+		LOADING_STATE_LOADING_LVL,
+		LOADING_STATE_LOADING_LVL_PARTIAL,
+		LOADING_STATE_COMPLETE,
+		LOADING_FINISHED = 999
+	}
+}

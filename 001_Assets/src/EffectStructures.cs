@@ -1,0 +1,226 @@
+using Lidgren.Network;
+using P31RestKit.Utilities;
+
+/// <summary>
+/// MOB is implicitly 1.
+/// </summary>
+public enum ACTOR_TYPE {
+	ACTOR_TYPE_HUMAN=0,
+	ACTOR_TYPE_MOB,
+};
+
+
+/// <summary>
+/// Members with explicit numbers keep them when others are added. NONE is -1 so it sits outside the
+/// valid range.
+/// </summary>
+public enum ATTACK_TYPE {	// The type of attack.
+	ATTACK_TYPE_NONE		= -1,
+	ATTACK_TYPE_ATTACK		= 0,	// The attack was just a normal attack.
+	ATTACK_TYPE_SKILL		= 1,	// The attack was just a skill based effect.
+	ATTACK_TYPE_STATUS_EFFECT	= 2,	// The attack was just a status effect.
+	ATTACK_TYPE_ATTACK_TRIGGERED_SKILL	= 3,	// The attack was part of a status effect (like Lasting KO).
+	ATTACK_TYPE_AOE_SKILL		= 4,	// The attack was a skill based air based effect.
+};
+
+/// <summary>
+/// Values 0 to 6 line up with the resist entries of BONUS_TYPE. DIVINE and CHAOS have no matching
+/// resist.
+/// </summary>
+public enum DAMAGE_TYPE {
+	PIERCING_DAMAGE	= 0,	// The attack is a piercing attack.
+	SLASHING_DAMAGE	= 1,	// The attack is a slashing attack.
+	CRUSHING_DAMAGE	= 2,	// The attack is a crushing attack.
+	HEAT_DAMAGE	= 3,	// The attack is a heat damaging attack.
+	COLD_DAMAGE	= 4,	// The attack is a cold damaging attack.
+	MAGIC_DAMAGE	= 5,	// The attack is a magic damaging attack.
+	POISON_DAMAGE	= 6,	// The attack is a poison damaging attack.
+	DIVINE_DAMAGE   = 7,    // The attack is a divine damaging attack.
+	CHAOS_DAMAGE    = 8,    // the attack is a chaos damaging attack.
+};
+
+/// <summary>
+/// Resists reuse the DAMAGE_TYPE numbers. Values 7 to 9 are unused, and the bonuses start at 10.
+/// </summary>
+public enum BONUS_TYPE {
+	PIERCING_RESIST	= 0,
+	SLASHING_RESIST	= 1,
+	CRUSHING_RESIST	= 2,
+	HEAT_RESIST		= 3,
+	COLD_RESIST		= 4,
+	MAGIC_RESIST	= 5,
+	POISON_RESIST	= 6,
+	ATTACK_BONUS	= 10,
+	DEFENCE_BONUS	= 11,
+	HEALTH_BONUS	= 12,
+	ENERGY_BONUS	= 13,
+};
+
+
+// These enums defined how a Combat reaction should be done..
+enum COMBAT_REACTION_TYPES {
+	/// <summary>
+	/// No explicit values, so members are numbered 0 to 11 by position, and inserting one renumbers
+	/// all that follow.
+	/// </summary>
+	CRT_HIT,
+	CRT_MISS,
+	CRT_DODGE,
+	CRT_BLOCK,
+	CRT_DODGE2,
+	CRT_BLOCK2,
+	CRT_PARRY,
+	CRT_SKILL_HIT_AGG,
+	CRT_SKILL_HIT_POS,
+	CRT_STATUS_HIT_AGG,
+	CRT_STATUS_HIT_POS,
+	CRT_NO_REACTION,
+};
+
+public enum ANIMATION_STATE {
+	IDLE = 0,
+	WALKING = 1,	
+	RUNNING = 2,
+	ATTACKING	= 3,
+	ATTACKING_STAND	= 4,
+	DEATH	= 5,
+	ATTACKING_SWORD = 6,
+	ATTACKING_SWORD_STAND = 7	
+};
+
+/// <summary>
+/// START, PROJECTILE and FINALE are numbered 0, 1 and 2 in that order.
+/// </summary>
+enum EFFECT_STAGE {
+	ES_START		= 0,
+	ES_PROJECTILE	= 1,
+	ES_FINALE		= 2,
+};
+
+enum EMOTE_ANIMATIONS {
+	/// <summary>
+	/// Value 1 is unused.
+	/// </summary>
+	EMOTE_ANIMATIONS_WAVE = 0,
+	EMOTE_ANIMATIONS_BOW = 2,
+};
+
+public enum BASIC_ANIMATIONS {
+	/// <summary>
+	/// NONE is -1, and value 28 is unused.
+	/// </summary>
+	BASIC_ANIMATIONS_NONE = -1,
+	BASIC_ANIMATIONS_STAND = 0,
+	BASIC_ANIMATIONS_WALK = 1,
+	BASIC_ANIMATIONS_RUN = 2,
+	BASIC_ANIMATIONS_ATTACK_MODE_STAND = 3,
+	BASIC_ANIMATIONS_DEATH_1 = 4,
+	BASIC_ANIMATIONS_SKILL_GENERAL = 5,
+	BASIC_ANIMATIONS_SKILL_TOWARDS = 6,
+	BASIC_ANIMATIONS_ATTACK1 = 7,
+	BASIC_ANIMATIONS_ATTACK2 = 8,
+	BASIC_ANIMATIONS_ATTACK3 = 9,
+	BASIC_ANIMATIONS_WAVE = 10,
+	BASIC_ANIMATIONS_BOW = 11,
+	BASIC_ANIMATIONS_HIT = 12,
+	BASIC_ANIMATIONS_BLOCK = 13,
+	BASIC_ANIMATIONS_DODGE_1 = 14,
+	BASIC_ANIMATIONS_DODGE_2 = 15,
+	BASIC_ANIMATIONS_DEATH_2 = 16,
+	BASIC_ANIMATIONS_KISS = 17,
+	BASIC_ANIMATIONS_CHEER = 18,
+	BASIC_ANIMATIONS_DISAPOINTED = 19,
+	BASIC_ANIMATIONS_JUMP = 20,
+	BASIC_ANIMATIONS_SALUTE = 21,
+	BASIC_ANIMATIONS_NO = 22,
+	BASIC_ANIMATIONS_SKILL_CHARGING = 23,
+	BASIC_ANIMATIONS_BLOCK_OFFHAND = 24,
+	BASIC_ANIMATIONS_PICK_UP = 25,
+	BASIC_ANIMATIONS_IN_CONVO = 26,
+	BASIC_ANIMATIONS_UI_SCREEN_IDLE = 27,
+	BASIC_ANIMATIONS_DANCE = 29,
+	BASIC_ANIMATIONS_SPECIAL_ATTACK = 30,
+	BASIC_ANIMATIONS_SKILL_GENERAL_LONG = 31,
+	BASIC_ANIMATIONS_EMOTE_WEAPON = 32,
+	BASIC_ANIMATIONS_LEVEL_UP = 33,
+	BASIC_ANIMATIONS_STAND_VARIATION1 = 34,
+	BASIC_ANIMATIONS_STAND_VARIATION2 = 35,
+	BASIC_ANIMATIONS_STAND_VARIATION3 = 36,
+	BASIC_ANIMATIONS_SPECIAL_ATTACK2 = 37,
+	BASIC_ANIMATIONS_SKILL_GENERAL2 = 38,
+	BASIC_ANIMATIONS_SKILL_TOWARDS2 = 39,
+	BASIC_ANIMATIONS_TEST = 40,
+	BASIC_ANIMATIONS_BANDAGE_WOUNDS = 41,
+	BASIC_ANIMATIONS_PROTECTIVE_STANCE = 42,
+	BASIC_ANIMATIONS_NATURES_TOUCH = 43,
+	BASIC_ANIMATIONS_ICE_SHARDS = 44,
+	BASIC_ANIMATIONS_HIDE = 45,
+	BASIC_ANIMATIONS_SNEAKY_ATTACK = 46,
+	BASIC_ANIMATIONS_GELEBRON_SPECIAL_ATTACK = 47,
+	BASIC_ANIMATIONS_INTO_MOVE = 48,
+	BASIC_ANIMATIONS_OUTOF_MOVE = 49,
+	BASIC_ANIMATIONS_ATTACK_RUN = 50,
+};
+
+public enum BLENDMODE {
+	BLENDMODE_NONE = 0,
+	BLENDMODE_ALPHA_ONE_MINUS_ALPHA = 1,
+	BLENDMODE_ONE_ZERO = 2,
+};
+
+public enum BONE_POSITION {
+	BONE_POSITION_GROUND = -2,
+	BONE_POSITION_NONE = -1,
+	BONE_POSITION_RIGHT_HAND = 0,
+	BONE_POSITION_LEFT_HAND = 1,
+	BONE_POSITION_RIGHT_HAND_WEAPON = 2,
+	BONE_POSITION_LEFT_HAND_WEAPON = 3,
+	BONE_POSIITON_HEAD = 4,
+	BONE_POSIITON_LOWER_JAW = 5,
+};
+
+public enum CLAN_CONFIRM_STATE {
+	CONFIRM_STATE_NONE = -1,
+	CONFIRM_STATE_PROMOTE_LEADER = 0,
+	CONFIRM_STATE_DEMOTE_KICK = 1,
+	CONFIRM_STATE_LEAVE = 2,
+	CONFIRM_STATE_CREATE_CLAN = 3,
+};
+
+public enum CLASS_TYPE {
+	CLASS_TYPE_UNDEFINED = 0,
+	CLASS_TYPE_WARRIOR = 1,
+	CLASS_TYPE_DRUID = 2,
+	CLASS_TYPE_MAGE = 3,
+	CLASS_TYPE_RANGER = 4,
+	CLASS_TYPE_ROGUE = 5,
+};
+
+/// <summary>
+/// Values 11 to 28 are unused.
+/// </summary>
+enum EFFECT_ID {
+	EFFECT_ID_NONE = 0,
+	EFFECT_ID_PROTECTIVE_STANCE = 1,
+	EFFECT_ID_RECUPERATE = 2,
+	EFFECT_ID_STRANGLING_VINES = 3,
+	EFFECT_ID_HOWLING_WIND = 4,
+	EFFECT_ID_GRASPING_ROOTS = 5,
+	EFFECT_ID_CLOAK_OF_FIRE = 6,
+	EFFECT_ID_STEADY_AIM = 7,
+	EFFECT_ID_BOLAS = 8,
+	EFFECT_ID_HIDE = 9,
+	EFFECT_ID_REND = 10,
+	EFFECT_ID_INVISIBILITY_POT = 29,
+	EFFECT_ID_INVISIBILITY_ELIXIR = 30,
+};
+
+enum EQUIPMENT_PAGE {
+	/// <summary>
+	/// NONE is 0, the default of an unset field.
+	/// </summary>
+	NONE = 0,
+	EQUIPMENT = 1,
+	JEWELLERY = 2,
+	FASHION = 3,
+};

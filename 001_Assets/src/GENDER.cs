@@ -1,0 +1,9 @@
+/// <summary>
+/// GENDER_BOTH is 0, so a zeroed value means no gender restriction.
+/// </summary>
+public enum GENDER
+{
+	GENDER_BOTH = 0,
+	GENDER_MALE,
+	GENDER_FEMALE
+};
