@@ -12,6 +12,15 @@ public class CItemManager //! handles the loading of itme templates from a datab
 {
     const bool HighMemFlag = true;
     const int DEFAULT_NULL_TEMPLATE_ID = 1;
+    /// <summary>
+    /// Kinds of number box; UI_NumBox.Open takes the kind as its start number, so a single number
+    /// box starts at 1 and a gold box at 0.
+    /// </summary>
+    internal static class NUM_BOX_TYPE
+    {
+        internal const int NUM_BOX_TYPE_NUMBER_AND_GOLD = 0;
+        internal const int NUM_BOX_TYPE_SINGLE_NUMBER = 1;
+    }
     public enum STRING_IDS
     {
         STRING_ID_NONE = 0,

@@ -7,6 +7,17 @@ using UnityEngine;
 /// </summary>
 class CSkillEffect
 {
+	/// <summary>
+	/// The primary stat a skill's damage scales with; same order as PRIMARY_STAT_TYPE.
+	/// </summary>
+	internal enum STAT_TYPES
+	{
+		STRENGTH = 0,
+		DEXTERITY,
+		FOCUS,
+		VITALITY
+	}
+
 	private readonly CGame m_Game;
 	public CSkillEffectConfig m_skillEffectConfig;
 	private CCharacter m_caster;

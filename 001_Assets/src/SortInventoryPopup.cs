@@ -21,6 +21,14 @@ public class SortInventoryPopup : MonoBehaviour, IButtonHandler {
         Descending = 2,
     }
 
+    /// <summary>
+    /// The saved sort method under which the order is kept as an id list: the custom order.
+    /// </summary>
+    public enum SortType
+    {
+        SortMethodID = eSortMethod.Custom,
+    }
+
     //Enum used to determine how to filter the inventory
     public enum eFilterOptions
     {

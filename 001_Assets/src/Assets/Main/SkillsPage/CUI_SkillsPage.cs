@@ -402,46 +402,46 @@ namespace Assets.Main.SkillsPage
                 CIcon m_SlotIcon = null;
                 switch (h.m_itemType)
                 {
-                    case CHudItem.ICON_TYPE.SKILL:
+                    case ICON_TYPE.SKILL:
                         CSkill skill = m_game.GetPlayer().getSkillForID(h.m_serverID);
                         if (skill != null)
                         {
                             string filename = m_game.GetSkillTemplateManager().getSkillIconFilenameForSkillID(skill.GetTemplate().GetSkillID());
                             // strip the ".png"
                             filename = filename.Substring(0, filename.Length - 4);
-                            m_SlotIcon = new CIcon(this, filename, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, 0, skill.GetTemplate().GetSkillID(), CHudItem.ICON_TYPE.SKILL, box_scale , m_game.m_NumberFont, true, false, null, 0.75f);
+                            m_SlotIcon = new CIcon(this, filename, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, 0, skill.GetTemplate().GetSkillID(), ICON_TYPE.SKILL, box_scale , m_game.m_NumberFont, true, false, null, 0.75f);
                         }
                         else
                         {
-                            m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, -1, -1, CHudItem.ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
+                            m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, -1, -1, ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
                         }
                         break;
-                    case CHudItem.ICON_TYPE.CONSUMABLE:
+                    case ICON_TYPE.CONSUMABLE:
                         CItem item = inventory.getItemFromServerID(h.m_serverID);
                         if (item != null)
                         {
                             string iconName = item.m_itemTemplate.getIconImage(gender);
-                            m_SlotIcon = new CIcon(this, iconName, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, item.m_number, item.m_ServerInventoryID, CHudItem.ICON_TYPE.CONSUMABLE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
+                            m_SlotIcon = new CIcon(this, iconName, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, item.m_number, item.m_ServerInventoryID, ICON_TYPE.CONSUMABLE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
                         }
                         else
                         {
-                            m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, -1, -1, CHudItem.ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
+                            m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, -1, -1, ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
                         }
                         break;
-                    case CHudItem.ICON_TYPE.EQUIPMENT:
+                    case ICON_TYPE.EQUIPMENT:
                         CItem equipItem = inventory.getItemFromServerID(h.m_serverID);
                         if (equipItem != null)
                         {
                             string equipIconName = equipItem.m_itemTemplate.getIconImage(gender);
-                            m_SlotIcon = new CIcon(this, equipIconName, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, equipItem.m_number, equipItem.m_ServerInventoryID, CHudItem.ICON_TYPE.EQUIPMENT, box_scale, m_game.m_NumberFont, true, equipItem.IsFavourite, "favourite_overlay", 0.75f);
+                            m_SlotIcon = new CIcon(this, equipIconName, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, equipItem.m_number, equipItem.m_ServerInventoryID, ICON_TYPE.EQUIPMENT, box_scale, m_game.m_NumberFont, true, equipItem.IsFavourite, "favourite_overlay", 0.75f);
                         }
                         else
                         {
-                            m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, -1, -1, CHudItem.ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
+                            m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft, "inv_rightboxiconbg", 1000 + i, -1, -1, ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
                         }
                         break;
-                    case global::CHudItem.ICON_TYPE.NONE:
-                        m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft,"inv_rightboxiconbg", 1000 + i, -1, -1, CHudItem.ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
+                    case global::ICON_TYPE.NONE:
+                        m_SlotIcon = new CIcon(this, string.Empty, m_pnlLeft,"inv_rightboxiconbg", 1000 + i, -1, -1, ICON_TYPE.NONE, box_scale, m_game.m_NumberFont, true, false, null, 0.75f);
                         break;
                         
                 }
@@ -457,7 +457,7 @@ namespace Assets.Main.SkillsPage
             {
                 int startX = START_X - ((i / 4) * (box_scale + BOX_SEPARATION));
                 int startY = ((i % 4) * (box_scale + BOX_SEPARATION)) + START_Y;
-                CIcon slotBuyIcon = new CIcon(this, "skillpage_skillbutton_buyslot", m_pnlLeft, "skillpage_skillbutton_buyslot", 1000 + i, 0, -1, CHudItem.ICON_TYPE.PURCHASE, box_scale, m_font, true, false, null, 0.75f);
+                CIcon slotBuyIcon = new CIcon(this, "skillpage_skillbutton_buyslot", m_pnlLeft, "skillpage_skillbutton_buyslot", 1000 + i, 0, -1, ICON_TYPE.PURCHASE, box_scale, m_font, true, false, null, 0.75f);
                 slotBuyIcon.setPosition(new Vector3(startX, startY, 0.0f));
                 m_SlotIcons.Add(slotBuyIcon);
             }
@@ -486,7 +486,7 @@ namespace Assets.Main.SkillsPage
 
             switch (iconDragged.m_iconType)
             {
-                case CHudItem.ICON_TYPE.CONSUMABLE:
+                case ICON_TYPE.CONSUMABLE:
                     CItem item = m_game.m_playersInvent.getItemFromServerID(iconDragged.m_server_id);
                     if (item != null)
                     {
@@ -498,7 +498,7 @@ namespace Assets.Main.SkillsPage
                         m_itemPopup.SetPosition(m_itemPopupPosition);
                     }
                     break;
-                case CHudItem.ICON_TYPE.SKILL:
+                case ICON_TYPE.SKILL:
                     CSkill skill = CGame.ThePlayer.getSkillForID(iconDragged.m_server_id);
                     m_skillPopup = new CSkillPopup(m_game, m_pnlMain, skill, iconDragged.m_server_id, BOX_SIZE);
                     m_skillPopup.setLayer(10);
@@ -516,7 +516,7 @@ namespace Assets.Main.SkillsPage
                     }
                     m_skillPopup.SetPosition(m_skillPopupPosition);
                     break;
-                case CHudItem.ICON_TYPE.EQUIPMENT:
+                case ICON_TYPE.EQUIPMENT:
                     CItem eqItem = m_game.m_playersInvent.getItemFromServerID(iconDragged.m_server_id);
                     if (eqItem != null)
                     {
@@ -733,7 +733,7 @@ namespace Assets.Main.SkillsPage
                     if (m_DraggedIcon.m_index >= 1000)
                     {
                         // drag it back to the icon cell
-                        CHudItem h = new CHudItem(CHudItem.ICON_TYPE.NONE, m_DraggedIcon.m_index % 1000, -1);
+                        CHudItem h = new CHudItem(ICON_TYPE.NONE, m_DraggedIcon.m_index % 1000, -1);
                         m_currentSlotSet.SetSlot(m_DraggedIcon.m_index % 1000, h);
                         BuildCurrentHudPage();
                     }
@@ -791,7 +791,7 @@ namespace Assets.Main.SkillsPage
                             // Whichever lookup found the dragged id decides which comparison runs.
                             if (dragItem != null && currentHudItem != null)
                             {
-                                CHudItem emptyItem = new CHudItem(CHudItem.ICON_TYPE.NONE, 0, -1);
+                                CHudItem emptyItem = new CHudItem(ICON_TYPE.NONE, 0, -1);
                                 if (dragItem.m_ServerInventoryID == currentHudItem.m_serverID)
                                 {
                                     // Empty current slot if it is already being used. Only one of each object type can equipped
@@ -799,7 +799,7 @@ namespace Assets.Main.SkillsPage
                                 }
                             } else if (dragSkill != null && currentHudItem != null)
                             {
-                                CHudItem emptyItem = new CHudItem(CHudItem.ICON_TYPE.NONE, 0, -1);
+                                CHudItem emptyItem = new CHudItem(ICON_TYPE.NONE, 0, -1);
                                 if (dragSkill.GetTemplate().m_skillID == currentHudItem.m_serverID)
                                 {
                                     // Empty current slot if it is already being used. Only one of each object type can equipped
@@ -834,7 +834,7 @@ namespace Assets.Main.SkillsPage
                 if (this.m_SlotIcons[i].m_ImageObject == button)
                 {
                     // Purchase placeholders are not draggable.
-                    if (m_SlotIcons[i].m_iconType == CHudItem.ICON_TYPE.PURCHASE)
+                    if (m_SlotIcons[i].m_iconType == ICON_TYPE.PURCHASE)
                     {
                         CUtilities.logDebug("purchase slot");
                     }
@@ -847,7 +847,7 @@ namespace Assets.Main.SkillsPage
                         m_DraggedIcon.select(m_pnlMain);
                         m_DraggedIcon.setDepth(DRAG_DEPTH);
                         // create new blank icon
-                        CIcon blankIcon = new CIcon(this, string.Empty, m_pnlMain, "inv_rightboxiconbg", -1, 0, -1, CHudItem.ICON_TYPE.NONE, box_scale, m_font, true, false, null, 0.75f);
+                        CIcon blankIcon = new CIcon(this, string.Empty, m_pnlMain, "inv_rightboxiconbg", -1, 0, -1, ICON_TYPE.NONE, box_scale, m_font, true, false, null, 0.75f);
                         // Slot positions are relative to the left panel, so the panel's offset is
                         // added to keep the icon visually in place on the main panel. The panel's
                         // y is negated because screen-style y grows downward. The z of -1 draws
@@ -975,7 +975,7 @@ namespace Assets.Main.SkillsPage
             int iSlot = GetSlotForIconInCurrentSet(serverID);
             if (iSlot != -1)
             {
-                CHudItem h_item = new CHudItem(CHudItem.ICON_TYPE.NONE, iSlot, -1);
+                CHudItem h_item = new CHudItem(ICON_TYPE.NONE, iSlot, -1);
                 m_currentSlotSet.SetSlot(iSlot, h_item);
                 BuildCurrentHudPage();
             }
@@ -992,7 +992,7 @@ namespace Assets.Main.SkillsPage
 
             for (int i = 0; i < m_currentSlotSet.GetNumSlotsInSet(); i++ )
             {
-                if (m_SlotIcons[i].m_iconType == CHudItem.ICON_TYPE.NONE)
+                if (m_SlotIcons[i].m_iconType == ICON_TYPE.NONE)
                 {
                     outSlot = i;
                     break;
@@ -1007,16 +1007,16 @@ namespace Assets.Main.SkillsPage
 
                 if (item.IsFavourite)
                 {
-                    h_item = new CHudItem(CHudItem.ICON_TYPE.EQUIPMENT, outSlot, serverID);
+                    h_item = new CHudItem(ICON_TYPE.EQUIPMENT, outSlot, serverID);
                 } 
                 else
                 {
-                    h_item = new CHudItem(CHudItem.ICON_TYPE.CONSUMABLE, outSlot, serverID);
+                    h_item = new CHudItem(ICON_TYPE.CONSUMABLE, outSlot, serverID);
                 }
             }
             else if (m_skillPopup != null)
             {
-                h_item = new CHudItem(CHudItem.ICON_TYPE.SKILL, outSlot, serverID);
+                h_item = new CHudItem(ICON_TYPE.SKILL, outSlot, serverID);
             }
             m_currentSlotSet.SetSlot(outSlot, h_item);
             BuildCurrentHudPage();
