@@ -14,6 +14,8 @@ partial class CGame : MonoBehaviour, IGameEventListener
     public enum GameScreen
     {
         Game = 0,
+        Running = Game,
+        ZoneView = Game,
         Inventory = 1,
         Character = 2,
         Quest = 3,

@@ -33,6 +33,21 @@ public class CInventory
         SLOT_FASH_LEGS      =  17,
         SLOT_FASH_FEET      =  18,
         SLOT_FASH_HANDS     =  19,
+
+        // Other spellings of the slots above.
+        SLOT_INVALID        = SLOT_UNEQUIPABLE,
+        SLOT_BASE           = SLOT_WEAPON,
+        SLOT_MAINHAND       = SLOT_WEAPON,
+        SLOT_MAIN_HAND      = SLOT_WEAPON,
+        SLOT_TWO_HANDED     = SLOT_WEAPON,
+        SLOT_SHIELD         = SLOT_OFFHAND,
+        SLOT_OTHER1Start    = SLOT_MISC,
+        SLOT_INSTRUMENTS    = SLOT_MISC,
+        SLOT_FASHION_HEADGEAR = SLOT_FASH_HEAD,
+        SLOT_FASHION_TOP    = SLOT_FASH_TORSO,
+        SLOT_FASHION_LEGS   = SLOT_FASH_LEGS,
+        SLOT_FASHION_FEET   = SLOT_FASH_FEET,
+        SLOT_FASHION_HANDS  = SLOT_FASH_HANDS,
     }
 
 	public List<CItem> m_InventoryItems = new List<CItem>();

@@ -292,7 +292,7 @@ public class CMD5_ModelController : C3DEntity {
 
 				(CGame.Instance == null || 
 
-				 (CGame.Instance != null && CGame.Instance.m_activeScreen == CGame.m_activeScreenEnum.e_activeScreen_game))) 
+				 (CGame.Instance != null && CGame.Instance.m_activeScreen == CGame.GameScreen.Game))) 
 
 			{
 

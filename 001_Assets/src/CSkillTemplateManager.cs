@@ -12,7 +12,8 @@ internal class CSkillTemplateManager
     internal enum STRING_IDS
     {
         SID_AVOIDANCE_TYPE = 1,
-        SID_AVOIDANCE_TYPE_ABILITY_HEADER = 2
+        SID_AVOIDANCE_TYPE_ABILITY_HEADER = 2,
+        STRING_ID_AVOIDABLE_BY = 3
     }
 
     internal const string SkillsListFile = "skills_list";

@@ -5,6 +5,7 @@ using P31RestKit.Utilities;
 /// MOB is implicitly 1.
 /// </summary>
 public enum ACTOR_TYPE {
+	ACTOR_TYPE_NONE = -1,
 	ACTOR_TYPE_HUMAN=0,
 	ACTOR_TYPE_MOB,
 };
@@ -21,6 +22,7 @@ public enum ATTACK_TYPE {	// The type of attack.
 	ATTACK_TYPE_STATUS_EFFECT	= 2,	// The attack was just a status effect.
 	ATTACK_TYPE_ATTACK_TRIGGERED_SKILL	= 3,	// The attack was part of a status effect (like Lasting KO).
 	ATTACK_TYPE_AOE_SKILL		= 4,	// The attack was a skill based air based effect.
+	ATTACK_TYPE_NORMAL_ATTACK	= ATTACK_TYPE_ATTACK,
 };
 
 /// <summary>
@@ -110,6 +112,7 @@ public enum BASIC_ANIMATIONS {
 	/// NONE is -1, and value 28 is unused.
 	/// </summary>
 	BASIC_ANIMATIONS_NONE = -1,
+	BA_NONE = BASIC_ANIMATIONS_NONE,
 	BASIC_ANIMATIONS_STAND = 0,
 	BASIC_ANIMATIONS_WALK = 1,
 	BASIC_ANIMATIONS_RUN = 2,
@@ -194,6 +197,7 @@ public enum CLASS_TYPE {
 	CLASS_TYPE_MAGE = 3,
 	CLASS_TYPE_RANGER = 4,
 	CLASS_TYPE_ROGUE = 5,
+	CLASS_TYPE_NONE = 6,
 };
 
 /// <summary>

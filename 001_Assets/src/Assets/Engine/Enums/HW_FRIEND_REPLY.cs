@@ -8,6 +8,7 @@ namespace Assets.Engine.Enums
         ERROR = 0,
         ACCEPT = 1,
         REJECT = 2,
-        TIMEOUT = 3
+        TIMEOUT = 3,
+        NONE = ERROR
     }
 }

@@ -24,6 +24,8 @@ namespace Assets.Engine.Enums
 		/// </summary>
 		CS_Disconnected,
 		CS_Connecting,
-		CS_Connected
+		CS_Connected,
+		CS_ConnectionLost,
+		CS_ConnectingToWorldServer = CS_Connecting
 	}
 }

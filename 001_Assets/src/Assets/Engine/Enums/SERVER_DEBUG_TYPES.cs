@@ -10,5 +10,6 @@ namespace Assets.Engine.Enums
         /// Keep this last; it equals the number of debug types listed above it.
         /// </summary>
         SERVER_DEBUG_TYPES_MAX,
+        SERVER_DEBUG_MAX = SERVER_DEBUG_TYPES_MAX,
     }
 }
