@@ -1,0 +1,23 @@
+// Part of the stand-in for the UnityEngine engine.
+namespace UnityEngine
+{
+    // Half-line from origin along a unit direction.
+    public struct Ray
+    {
+        Vector3 m_origin;
+        Vector3 m_direction;
+
+        public Ray(Vector3 origin, Vector3 direction) { m_origin = origin; m_direction = direction.normalized; }
+
+        public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
+        public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+    }
+
+    // What a physics ray query hit.
+    public struct RaycastHit
+    {
+        public Collider collider { get; set; }
+        public Vector3 normal { get; set; }
+        public Vector3 point { get; set; }
+    }
+}
