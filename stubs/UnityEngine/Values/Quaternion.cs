@@ -14,6 +14,26 @@ namespace UnityEngine
 
         public Quaternion(float x, float y, float z, float w) { this.x = x; this.y = y; this.z = z; this.w = w; }
 
+        public float this[int index]
+        {
+            get
+            {
+                switch (index)
+                {
+                    case 0: return x; case 1: return y; case 2: return z; case 3: return w;
+                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+                }
+            }
+            set
+            {
+                switch (index)
+                {
+                    case 0: x = value; break; case 1: y = value; break; case 2: z = value; break; case 3: w = value; break;
+                    default: throw new IndexOutOfRangeException("Invalid Quaternion index!");
+                }
+            }
+        }
+
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
         public static Quaternion AngleAxis(float angle, Vector3 axis)
@@ -61,7 +81,8 @@ namespace UnityEngine
         {
             double d = radians * 180.0 / Math.PI % 360.0;
             if (d < 0.0) d += 360.0;
-            return (float)d;
+            float f = (float)d + 0f;
+            return f >= 360f ? 0f : f;
         }
 
         public static Quaternion FromToRotation(Vector3 fromDirection, Vector3 toDirection)
