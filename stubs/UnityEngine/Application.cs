@@ -36,6 +36,9 @@ namespace UnityEngine
 
         public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);
 
+        // The host sees the request (EngineHost.QuitRequested) and ends the run.
+        public static void Quit() => EngineHost.QuitRequested = true;
+
         public static bool CanStreamedLevelBeLoaded(string levelName) => Engine.s_scenes.ContainsKey(levelName);
 
         // The load happens at the end of the frame: the other scene's objects (those not kept with
@@ -104,6 +107,13 @@ namespace UnityEngine
             if (p.StartsWith("icons/") || p.StartsWith("maps/") || p.StartsWith("textures/") || p.Contains("texture") || p.Contains("splash"))
                 return typeof(Texture2D);
             return typeof(GameObject);
+        }
+
+        public static AsyncOperation UnloadUnusedAssets()
+        {
+            foreach (var pair in new List<KeyValuePair<string, Object>>(s_loaded))
+                if (!pair.Value) s_loaded.Remove(pair.Key);
+            return new AsyncOperation { m_isDone = true };
         }
 
         public static void UnloadAsset(Object assetToUnload)

@@ -57,6 +57,7 @@ namespace UnityEngine
         public void SetFloat(string propertyName, float value) => m_values[propertyName] = value;
         public void SetTexture(string propertyName, Texture texture) => m_values[propertyName] = texture;
         public void SetTextureOffset(string propertyName, Vector2 offset) => m_values[propertyName + "_Offset"] = offset;
+        public void SetTextureScale(string propertyName, Vector2 scale) => m_values[propertyName + "_Scale"] = scale;
     }
 
     public class Texture : Object
@@ -140,6 +141,7 @@ namespace UnityEngine
         readonly byte[] m_bytes;
 
         internal TextAsset() : this(new byte[0]) { }
+        public TextAsset(string text) : this(Encoding.UTF8.GetBytes(text ?? "")) { }
         internal TextAsset(byte[] bytes) { m_bytes = bytes; }
 
         public string text

@@ -7,8 +7,11 @@ namespace UnityEngine
     // Rendering, lighting, physics, audio, animation and particle components: they hold the values
     // set on them and draw, simulate or play nothing.
 
+    public enum CameraClearFlags { Skybox = 1, SolidColor = 2, Depth = 3, Nothing = 4 }
+
     public class Camera : Behaviour
     {
+        public CameraClearFlags clearFlags { get; set; } = CameraClearFlags.Skybox;
         public Color backgroundColor { get; set; }
         public float farClipPlane { get; set; } = 1000f;
         public Rect rect { get; set; } = new Rect(0f, 0f, 1f, 1f);

@@ -11,6 +11,9 @@ namespace UnityEngine
         // URLs the game opened (Application.OpenURL).
         public static readonly List<string> OpenedUrls = new List<string>();
 
+        // Set when the game called Application.Quit.
+        public static bool QuitRequested;
+
         // Exceptions thrown by the game's messages; the engine reports them and goes on.
         public static readonly List<Exception> Errors = new List<Exception>();
 
@@ -52,6 +55,7 @@ namespace UnityEngine
             Time.Reset();
             OpenedUrls.Clear();
             Errors.Clear();
+            QuitRequested = false;
             Application.s_loadedLevelName = "";
         }
 

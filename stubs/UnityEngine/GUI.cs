@@ -17,6 +17,7 @@ namespace UnityEngine
         public static GUISkin skin { get { return s_skin; } set { s_skin = value ?? new GUISkin(); } }
 
         public static bool Button(Rect position, string text) => Pressed(text);
+        public static bool Button(Rect position, string text, GUIStyle style) => Pressed(text);
         public static void Label(Rect position, string text) => s_shown.Add(text);
 
         public static Rect Window(int id, Rect clientRect, WindowFunction func, string text)

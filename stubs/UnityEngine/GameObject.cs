@@ -4,6 +4,8 @@ using System.Collections.Generic;
 
 namespace UnityEngine
 {
+    public enum SendMessageOptions { RequireReceiver, DontRequireReceiver }
+
     // A node of the scene: a name, tag, layer, active flag and a list of components, the first of
     // which is its Transform. A blank object stands for missing scene or prefab content.
     public sealed class GameObject : Object
@@ -151,6 +153,8 @@ namespace UnityEngine
 
         public void SendMessage(string methodName) => Messages.Send(this, methodName, null, false);
         public void SendMessage(string methodName, object value) => Messages.Send(this, methodName, value, true);
+        public void SendMessage(string methodName, SendMessageOptions options) => Messages.Send(this, methodName, null, false);
+        public void SendMessage(string methodName, object value, SendMessageOptions options) => Messages.Send(this, methodName, value, true);
 
         public void BroadcastMessage(string methodName)
         {
