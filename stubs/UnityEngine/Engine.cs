@@ -147,12 +147,13 @@ namespace UnityEngine
             foreach (Transform child in go.transform.m_children.ToArray()) Activate(child.m_gameObject);
         }
 
-        static void Deactivate(GameObject go)
+        // The top object may have just been switched off itself; below it only active ones were running.
+        static void Deactivate(GameObject go, bool top = true)
         {
-            if (!go.m_activeSelf) return;
+            if (!top && !go.m_activeSelf) return;
             foreach (Component c in go.m_components.ToArray())
                 if (c is MonoBehaviour mb && mb.m_awoken && mb.m_enabled && !mb.m_destroyed) Messages.Call(mb, "OnDisable");
-            foreach (Transform child in go.transform.m_children.ToArray()) Deactivate(child.m_gameObject);
+            foreach (Transform child in go.transform.m_children.ToArray()) Deactivate(child.m_gameObject, false);
         }
 
         // --- blank objects ---
