@@ -65,11 +65,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (Component c in go.m_components.ToArray())
-                {
-                    if (c.m_destroyed || !type.IsInstanceOfType(c)) continue;
-                    if (c is Behaviour b && !b.m_enabled && c is MonoBehaviour) continue;
-                    yield return c;
-                }
+                    if (!c.m_destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
 

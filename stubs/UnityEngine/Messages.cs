@@ -10,35 +10,31 @@ namespace UnityEngine
     // exception in a message is reported and the frame goes on, as in the engine.
     internal static class Messages
     {
-        static readonly Dictionary<(Type, string), MethodInfo> s_cache = new Dictionary<(Type, string), MethodInfo>();
+        static readonly Dictionary<(Type, string, int), MethodInfo> s_cache = new Dictionary<(Type, string, int), MethodInfo>();
 
-        internal static MethodInfo Find(Type type, string name)
+        // The instance method of the name taking the number of parameters (0 or 1), in the class or its bases.
+        static MethodInfo Find(Type type, string name, int parameters)
         {
-            if (s_cache.TryGetValue((type, name), out MethodInfo found)) return found;
+            if (s_cache.TryGetValue((type, name, parameters), out MethodInfo found)) return found;
             const BindingFlags flags = BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly;
-            for (Type t = type; t != null && t != typeof(MonoBehaviour) && t != typeof(Object); t = t.BaseType)
-            {
+            for (Type t = type; t != null && found == null && t != typeof(MonoBehaviour) && t != typeof(Object); t = t.BaseType)
                 foreach (MethodInfo m in t.GetMethods(flags))
-                    if (m.Name == name && m.GetParameters().Length <= 1 && !m.ContainsGenericParameters) { found = m; break; }
-                if (found != null) break;
-            }
-            s_cache[(type, name)] = found;
+                    if (m.Name == name && m.GetParameters().Length == parameters && !m.ContainsGenericParameters) { found = m; break; }
+            s_cache[(type, name, parameters)] = found;
             return found;
         }
 
-        // Calls the message on the target if it has it; a message returning IEnumerator runs as a coroutine.
+        // Calls the message on the target if it has it: with the argument when given and a method takes
+        // one, else without. A message returning IEnumerator runs as a coroutine.
         internal static bool Call(object target, string name, object arg = null, bool hasArg = false)
         {
-            MethodInfo m = Find(target.GetType(), name);
+            MethodInfo m = hasArg ? Find(target.GetType(), name, 1) ?? Find(target.GetType(), name, 0) : Find(target.GetType(), name, 0);
             if (m == null) return false;
             object[] args = null;
-            ParameterInfo[] ps = m.GetParameters();
-            if (ps.Length == 1)
+            if (m.GetParameters().Length == 1)
             {
-                Type pt = ps[0].ParameterType;
-                object v = hasArg ? arg : null;
-                if (v == null && pt.IsValueType) v = Activator.CreateInstance(pt);
-                args = new[] { v };
+                Type pt = m.GetParameters()[0].ParameterType;
+                args = new[] { arg == null && pt.IsValueType ? Activator.CreateInstance(pt) : arg };
             }
             try
             {

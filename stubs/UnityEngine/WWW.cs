@@ -21,7 +21,7 @@ namespace UnityEngine
             m_task = Fetch(url);
         }
 
-        public string url { get; }
+        internal string url { get; }
         public bool isDone => m_done;
         public float progress => m_done ? 1f : 0f;
         public string error => m_done ? m_error : null;
