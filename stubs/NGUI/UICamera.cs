@@ -230,11 +230,11 @@ public class UICamera : MonoBehaviour
 	{
 		if (param == null)
 		{
-			go.SendMessage(funcName, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage(funcName);
 		}
 		else
 		{
-			go.SendMessage(funcName, param, SendMessageOptions.DontRequireReceiver);
+			go.SendMessage(funcName, param);
 		}
 	}
 }
