@@ -10,14 +10,14 @@ public class UIToggle : MonoBehaviour
 	public bool startsActive;
 
 	private bool m_value;
-	private bool m_started;
+	private bool m_begun;
 
 	public bool value
 	{
-		get { return m_started ? m_value : startsActive; }
+		get { return m_begun ? m_value : startsActive; }
 		set
 		{
-			if (!m_started)
+			if (!m_begun)
 			{
 				startsActive = value;
 			}
@@ -34,7 +34,7 @@ public class UIToggle : MonoBehaviour
 	void Start()
 	{
 		m_value = startsActive;
-		m_started = true;
+		m_begun = true;
 	}
 
 	void OnClick()
