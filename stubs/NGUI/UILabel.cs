@@ -14,6 +14,8 @@ public class UILabel : UIWidget
 	}
 
 	private string m_text = string.Empty;
+	// Saved with the label, so a label standing for missing prefab content gets a font.
+	[SerializeField]
 	private UIFont m_font;
 	private Overflow m_overflow = Overflow.ShrinkContent;
 

@@ -78,7 +78,7 @@ public class UIPanel : UIRect
 		for (int i = m_widgets.Count - 1; i >= 0; i--)
 		{
 			UIWidget w = m_widgets[i];
-			if (w == null || Find(w.transform) != this)
+			if (w == null || NGUITools.FindInParents<UIPanel>(w.gameObject) != this)
 			{
 				m_widgets.RemoveAt(i);
 			}
