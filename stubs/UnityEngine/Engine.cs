@@ -65,11 +65,7 @@ namespace UnityEngine
                 if (!go.activeInHierarchy) continue;
                 if (type.IsInstanceOfType(go)) yield return go;
                 foreach (Component c in go.m_components.ToArray())
-                {
-                    if (c.m_destroyed || !type.IsInstanceOfType(c)) continue;
-                    if (c is Behaviour b && !b.m_enabled && c is MonoBehaviour) continue;
-                    yield return c;
-                }
+                    if (!c.m_destroyed && type.IsInstanceOfType(c)) yield return c;
             }
         }
 
@@ -147,12 +143,13 @@ namespace UnityEngine
             foreach (Transform child in go.transform.m_children.ToArray()) Activate(child.m_gameObject);
         }
 
-        static void Deactivate(GameObject go)
+        // The top object may have just been switched off itself; below it only active ones were running.
+        static void Deactivate(GameObject go, bool top = true)
         {
-            if (!go.m_activeSelf) return;
+            if (!top && !go.m_activeSelf) return;
             foreach (Component c in go.m_components.ToArray())
                 if (c is MonoBehaviour mb && mb.m_awoken && mb.m_enabled && !mb.m_destroyed) Messages.Call(mb, "OnDisable");
-            foreach (Transform child in go.transform.m_children.ToArray()) Deactivate(child.m_gameObject);
+            foreach (Transform child in go.transform.m_children.ToArray()) Deactivate(child.m_gameObject, false);
         }
 
         // --- blank objects ---
