@@ -5,13 +5,13 @@ using UnityEngine;
 
 /// <summary>
 /// First-run install of the data that cannot be read straight from the resources: the text
-/// database is built from its shipped SQL script (text_db.sql) into the data folder. The install
+/// database is built from its shipped SQL script (text_db.txt) into the data folder. The install
 /// is redone when the build version changes or the database is missing.
 /// </summary>
 internal class FileInstaller
 {
 	private const string INSTALLED_VERSION_KEY = "INSTALLED_DATA_VERSION";
-	private const string TEXT_DB_SCRIPT = "text_db.sql";
+	private const string TEXT_DB_SCRIPT = "text_db.txt";
 
 	private readonly CController m_controller;
 	private bool m_decompressionComplete;
