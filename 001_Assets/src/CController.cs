@@ -246,7 +246,7 @@ class CController : MonoBehaviour
 					break;
 				}
 
-				m_currentDownloader = new FileDownloader("http://203.0.113.8:14246/obb/celticheroes.main.obb", mainObbPath, DateTime.Now);
+				m_currentDownloader = new FileDownloader(CUtilities.PATCH_SERVER_ROOT + "obb/celticheroes.main.obb", mainObbPath, DateTime.Now);
 				EnableDownloadingScreen(true);
 				setState(Assets.Engine.Enums.ControllerState.DownloadingObb);
 				break;
