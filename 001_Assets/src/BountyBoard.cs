@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq; 
 using Assets.Engine.Enums;
 using UnityEngine;
-using Game;
-using CommonTypes;
 
 /// <summary>
 /// Static holder for the day's bounty list and limits sent by the server. Every field is replaced

@@ -2,9 +2,7 @@ using UnityEngine;
 
 using Lidgren.Network;
 
-using HeavyWeaponX;
 using Assets.Engine.Enums;
-using P31RestKit;
 
 /// <summary>
 /// A spell effect that lasts a set time and can tell its caster once that the effect has ended.

@@ -4,22 +4,14 @@ using System.IO;
 using System.Threading;
 
 using Assets.Engine.Consts;
-using Assets.Engine.Delegates;
 using Assets.Engine.Enums;
-using Assets.Global.Scripts.Login_and_Character_Selection;
-using Assets.Main.CommonMenu;
-using Assets.Main.Logging;
-using Assets.Main.Network.Patching;
 using Assets.Main.Script;
-using Assets.Main.Script.Interfaces;
 
-using Devdog.General;
 
 using Lidgren.Network;
 
 using UnityEngine;
 
-using P31RestKit;
 
 class CController : MonoBehaviour
 {

@@ -5,16 +5,8 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
-using Assets.CS.Common;
-using UI.Tutorial;
-using Assets.Scripts.UI.Game;
 using CelticHeroesGUI;
-using Assets.Scripts.Network.Data;
-using Assets.RestKit.Network.Data;
-using Assets.RestKit.Common.Network;
-using Assets.Scripts.UI.Loading;
 using Assets.Engine.Enums;
-using Assets.Scripts.Engine.Enums;
 #endregion
 
 

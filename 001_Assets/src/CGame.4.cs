@@ -2,12 +2,6 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using Lidgren.Network;
-using Assets.RPG.Motion;
-using Assets.Scripts.ComboSystem;
-using Assets.Scripts.UI;
-using Assets.Scripts.UI.Inventory;
-using Assets.Scripts.UI.Social;
-using Assets.Scripts.UIHUD;
 
 partial class CGame : MonoBehaviour, IGameEventListener
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using UnityEngine;
-using Assets.Main.Combat;
 using Assets.Main.SkillsPage;
 using Assets.Engine.Enums;
 

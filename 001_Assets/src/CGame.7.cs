@@ -1,12 +1,7 @@
 using UnityEngine;
-using Rain.Core;
 
-using KPE;
-using P31RestKit;
 
-using I2.Loc;
 using Lidgren.Network;
-using Assets.Main.GameUI.Components;
 using Assets.Main.HUD;
 
 partial class CGame : MonoBehaviour, IGameEventListener

@@ -5,8 +5,6 @@ using UnityEngine;
 
 using Lidgren.Network;
 
-using Assets.Engine.Sql;
-using Assets.Code;
 using Assets.Engine.Enums;
 
 	/// <summary>

@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using UnityEngine;
 using Lidgren.Network;
-using Assets.Engine.Sql;
-using Assets.Code;
 using Assets.Engine.Enums;
 
 	/// <summary>

@@ -1,19 +1,11 @@
-using DataUtility;
 using UnityEngine;
 using System.Xml.Serialization;
 
 using Lidgren.Network;
 
-using HeavyWeaponX;
-using HeavyWeaponX.UI;
 using Assets.Engine;
 using Assets.Engine.Enums;
-using Assets.Engine.Data.EngineDataContainers;
-using P31URDBRestApi.ApiModel;
-using NetworkAccess;
 using Assets.Main;
-using Assets.Main.MetaWidget;
-using Assets.Main.MetaWidget.SingleWidget;
 using Assets.Main.HUD;
 
 /// <summary>

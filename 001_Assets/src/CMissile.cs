@@ -1,6 +1,4 @@
 using UnityEngine;
-using CSLockStepClient;
-using CSProtocol;
 using System.Collections.Generic;
 using System;
 

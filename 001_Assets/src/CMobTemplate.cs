@@ -1,5 +1,3 @@
-using CSLockStepClient;
-using CSProtocol;
 using System;
 using UnityEngine;
 

@@ -1,7 +1,6 @@
 using System;
 using UnityEngine;
 using Assets.Engine.Enums;
-using Assets.Engine.ModelController;
 
 /// <summary>
 /// Projectile spell effect that flies from a point on the caster toward the destination character's

@@ -2,7 +2,6 @@ using System;
 using UnityEngine;
 
 using Assets.Engine.Enums;
-using Assets.Engine.ModelController;
 
 /// <summary>
 /// Targeted spell effect that stays on a character's body points, with a delayed start, an optional

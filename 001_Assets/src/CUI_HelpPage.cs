@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using Assets.Scripts.Game;
 using System.Collections.Generic;
 using UnityEngine;
 

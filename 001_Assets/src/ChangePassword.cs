@@ -1,6 +1,5 @@
 using System;
 using UnityEngine;
-using PriveRoUtilities;
 using Assets.Engine.Enums;
 
 /// <summary>

@@ -1,8 +1,5 @@
 using UnityEngine;
 using System;
-using P31RestKit.Networking;
-using P31RestKit.CoreLocation;
-using Midnight.Views.Utils;
 using Lidgren.Network;
 using Assets.Engine.Consts;
 

@@ -1,5 +1,4 @@
 using Lidgren.Network;
-using P31RestKit.Utilities;
 
 /// <summary>
 /// MOB is implicitly 1.

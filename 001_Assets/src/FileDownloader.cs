@@ -7,7 +7,6 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 
 using UnityEngine;
-using Ionic.Zip;
 
 
 

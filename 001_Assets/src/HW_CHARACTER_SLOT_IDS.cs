@@ -1,5 +1,3 @@
-using Assets.Scripts.Network.NetworkedClasses;
-using Ionic.Zlib;
 
 /// <summary>
 /// Values are explicit because they act as fixed slot ids; NONE is -1 so it never collides with

@@ -1,5 +1,3 @@
-using Assets.Scripts.Model;
-using Assets.Scripts.Model.ZoneClasses;
 using UnityEngine;
 using System;
 

@@ -1,7 +1,5 @@
 using UnityEngine;
 
-using PG;
-using RenvaLor;
 
 public class ImportantItemPopup : MonoBehaviour, IButtonHandler
 {

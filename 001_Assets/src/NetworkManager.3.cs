@@ -2,7 +2,6 @@ using UnityEngine;
 using Lidgren.Network;
 using System;
 using System.Runtime;
-using ExtensionMethods;
 using Assets.Engine.Enums;
 using Assets.Main.HUD;
 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Ionic.Zip;
 
 /// <summary>
 /// Highlight ring that is reparented onto a mob so it moves with it, and fades out over about one

@@ -1,5 +1,4 @@
 using Assets.Engine.Enums.MainMenu;
-using Assets.Scripts.UI;
 
 /// <summary>
 /// Fade value is set and read back so page transitions can continue from where they stand.

@@ -1,10 +1,6 @@
 using UnityEngine;
 using System;
-using P31RestKit.Security;
-using Assets.Engine.Shared;
-using Assets.Main.Fonts;
 using Assets.Engine.Enums;
-using Assets.Engine.InterfacesMarshalling;
 
 /// <summary>
 /// Sign-in subpage of the main menu. It checks the input fields, stores the last credentials in the

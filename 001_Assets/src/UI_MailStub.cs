@@ -1,5 +1,4 @@
 using UnityEngine;
-using Assets.ClientApiCommunication;
 
 /// <summary>
 /// One inbox row; clicking it opens that letter.

@@ -2,7 +2,6 @@ using CelticHeroesGUI;
 using Assets.Engine.Enums;
 using UnityEngine;
 using System.Collections.Generic;
-using Assets.Main.Utils;
 
 namespace CelticHeroesGUI
 {

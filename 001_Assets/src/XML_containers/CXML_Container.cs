@@ -3,8 +3,6 @@ namespace XML_containers {
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using Assets.CMonsters.UI;
-using Assets.Scripts;
 using Assets.Engine.Enums;
 using UnityEngine;
 using HTMLEngine;

@@ -1,7 +1,6 @@
 using UnityEngine;
 using Lidgren.Network;
 using CelticHeroesGUI;
-using Assets.Engine.Misc;
 
 namespace Assets.Main.GUIHelper
 {

@@ -1,9 +1,6 @@
 using Assets.Engine.Enums;
-using Assets.Engine.Main.Assets.Main.SpellEffects;
 using Assets.Main.HUD;
 using Assets.Main.Tutorial;
-using Assets.Main.UI;
-using Assets.Objects.Plane;
 using System;
 using UnityEngine;
 

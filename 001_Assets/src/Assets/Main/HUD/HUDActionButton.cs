@@ -1,5 +1,4 @@
 using Assets.Engine.Enums;
-using Assets.Main.Dialog;
 using UnityEngine;
 
 namespace Assets.Main.HUD

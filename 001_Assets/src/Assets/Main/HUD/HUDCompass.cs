@@ -1,4 +1,3 @@
-using PELVELIN.System;
 using System.Collections.Generic;
 using Assets.Main.HUD;
 using UnityEngine;

@@ -1,4 +1,3 @@
-using PELVELIN.System;
 using System.Collections.Generic;
 using UnityEngine;
 

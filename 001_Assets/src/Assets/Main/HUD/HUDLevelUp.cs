@@ -1,6 +1,5 @@
 #region
 
-using Assets.Main.Map;
 using UnityEngine;
 
 #endregion

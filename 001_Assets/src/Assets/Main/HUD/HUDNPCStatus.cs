@@ -1,10 +1,7 @@
 using Assets.Engine.Enums;
 using Assets.Main;
-using Assets.Main.Map;
-using Assets.Main.LocalisationManagement;
 using System.Collections.Generic;
 using System;
-using status;
 
 namespace Assets.Main.HUD
 {

@@ -1,6 +1,4 @@
 using Assets.Engine.Enums;
-using Assets.Main.HUD.Holders;
-using Assets.Main.Interfaces;
 
 namespace Assets.Main.HUD
 {

@@ -2,10 +2,8 @@
 
 using Assets.Engine.Enums;
 using Assets.Main;
-using Assets.Main.Map;
 using System;
 using System.Collections.Generic;
-using status;
 using UnityEngine;
 
 #endregion

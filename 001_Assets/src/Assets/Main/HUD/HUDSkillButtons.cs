@@ -1,8 +1,6 @@
-using Assets.Scripts.EBUtils;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Engine.Enums;
-using Assets.Scripts.PlayerTemplate;
 using UnityEngine;
 
 namespace Assets.Main.HUD

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using Assets.Scripts.UI._2D;
 using UnityEngine;
 
 namespace Assets.Main.HUD

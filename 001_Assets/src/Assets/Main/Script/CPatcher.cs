@@ -1,10 +1,6 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
-using SmartLocalization;
-using Platform;
-using Platform.FilePath;
-using Zip = Ionic.Zip;
 
 
 namespace Assets.Main.Script

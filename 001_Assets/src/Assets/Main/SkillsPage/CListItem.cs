@@ -1,8 +1,4 @@
-using CMessageSerializationJetHack;
 using UnityEngine;
-using Assets.Engine.Shared;
-using Assets.Main.Fonts;
-using Assets.Main.Lib;
 
 namespace Assets.Main.SkillsPage
 {

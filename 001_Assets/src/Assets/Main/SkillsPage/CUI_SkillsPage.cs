@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using Assets.Main.Script;
 using UnityEngine;
-using Assets.Main.Script.Messaging.Requests.PacketStructures;
 
 namespace Assets.Main.SkillsPage
 {

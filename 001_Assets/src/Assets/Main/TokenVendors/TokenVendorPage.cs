@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Assets.Main.ItemPopup;
 using UnityEngine;
-using HatchUtilities;
 
 namespace Assets.Main.TokenVendors
 {

@@ -1,7 +1,5 @@
 using Community.CsharpSqlite;
 using UnityEngine;
-using SimpleJSON;
-using ObjectTemplate;
 
 namespace Assets.Main.Tutorial
 {

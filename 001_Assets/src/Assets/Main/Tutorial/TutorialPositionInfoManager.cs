@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using Community.CsharpSqlite;
 using UnityEngine;
-using SimpleJSON;
-using ObjectTemplate;
 
 namespace Assets.Main.Tutorial
 {

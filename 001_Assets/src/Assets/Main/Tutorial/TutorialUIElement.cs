@@ -1,6 +1,5 @@
 using UnityEngine;
 using System;
-using Ionic.Zip;
 
 namespace Assets.Main.Tutorial
 {

@@ -1,4 +1,3 @@
-using Ionic.Zip;
 using Community.CsharpSqlite;
 using UnityEngine;
 
