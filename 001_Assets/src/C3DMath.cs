@@ -1,3 +1,4 @@
+using System;
 using UnityEngine;
 
 /// <summary>
@@ -11,7 +12,7 @@ internal static class C3DMath
 	/// </summary>
 	internal static float GetYAngleForDirection(Vector3 direction)
 	{
-		float angle = Mathf.Atan2(direction.x, direction.z) * 180f / Mathf.PI;
+		float angle = (float)(Math.Atan2(direction.x, direction.z) * 180.0 / Math.PI);
 		if (angle < 0f)
 		{
 			angle += 360f;
@@ -21,7 +22,7 @@ internal static class C3DMath
 
 	internal static float Magnitude2D(Vector3 vector)
 	{
-		return Mathf.Sqrt(Magnitude2DSquared(vector));
+		return (float)Math.Sqrt(Magnitude2DSquared(vector));
 	}
 
 	internal static float Magnitude2DSquared(Vector3 vector)

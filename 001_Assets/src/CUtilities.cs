@@ -218,8 +218,6 @@ public static class CUtilities
 	{
 		switch (scrollView.movement)
 		{
-			case UIScrollView.Movement.Horizontal:
-				return new Vector3(1f, 0f, 0f);
 			case UIScrollView.Movement.Vertical:
 				return new Vector3(0f, 1f, 0f);
 			case UIScrollView.Movement.Custom:
