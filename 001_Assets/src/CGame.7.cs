@@ -1,12 +1,7 @@
 using UnityEngine;
-using Rain.Core;
 
-using KPE;
-using P31RestKit;
 
-using I2.Loc;
 using Lidgren.Network;
-using Assets.Main.GameUI.Components;
 using Assets.Main.HUD;
 
 partial class CGame : MonoBehaviour, IGameEventListener
@@ -14,6 +9,8 @@ partial class CGame : MonoBehaviour, IGameEventListener
     public enum GameScreen
     {
         Game = 0,
+        Running = Game,
+        ZoneView = Game,
         Inventory = 1,
         Character = 2,
         Quest = 3,
