@@ -116,11 +116,9 @@ public partial class NetworkManager
 		{
 			return null;
 		}
-		CWorldData world = new CWorldData(int.Parse(fields[0]), fields[1], fields[2], int.Parse(fields[3]),
-			fields[4] == "1", fields[5] == "1", (CWorldData.StatusCode)int.Parse(fields[6]));
-		world.m_numCharacters = int.Parse(fields[7]);
-		world.m_numMaxCharacters = int.Parse(fields[8]);
-		return world;
+		return new CWorldData(int.Parse(fields[0]), fields[1], fields[2], int.Parse(fields[3]),
+			(CWorldData.StatusCode)int.Parse(fields[6]), fields[5] == "1", fields[4] == "1",
+			int.Parse(fields[7]), int.Parse(fields[8]));
 	}
 
 	/// <summary>
@@ -275,11 +273,11 @@ public partial class NetworkManager
 			return;
 		}
 		NetOutgoingMessage msg = createMessage(NetworkCommandType.AccountOptionsChange);
-		msg.WriteVariableInt32((int)action.m_action);
-		msg.Write(action.m_username ?? String.Empty);
-		msg.Write(action.m_oldPassword ?? String.Empty);
-		msg.Write(action.m_newPassword ?? String.Empty);
-		msg.Write(action.m_email ?? String.Empty);
+		msg.WriteVariableInt32((int)action.GetAction());
+		msg.Write(action.GetUsername());
+		msg.Write(action.GetOldPassword());
+		msg.Write(action.GetNewPassword());
+		msg.Write(action.GetEmail());
 		m_client.SendMessage(msg, NetDeliveryMethod.ReliableOrdered);
 	}
 
@@ -303,7 +301,10 @@ public partial class NetworkManager
 		NetworkCommandStatus status = (NetworkCommandStatus)msg.ReadByte();
 		m_currentNetworkCommandReplyString = msg.ReadString();
 		updateStatus(m_currentNetworkCommandReplyString);
-		m_controller.OpenAccountOptionsFromAccountAction(m_accountAction, status == NetworkCommandStatus.Accepted, m_currentNetworkCommandReplyString);
+		if (m_accountAction != null)
+		{
+			m_accountAction.Completed(status == NetworkCommandStatus.Accepted, m_currentNetworkCommandReplyString);
+		}
 		m_currentCommandStatus = status;
 	}
 
@@ -1057,7 +1058,8 @@ public partial class NetworkManager
 			int bundleID = msg.ReadVariableInt32();
 			string identifier = msg.ReadString();
 			string text = msg.ReadString();
-			m_controller.GetPlatinumBundles().Add(new CPlatinumBundleInfo(bundleID, identifier, text));
+			string price = msg.ReadString();
+			m_controller.GetPlatinumBundles().Add(new CPlatinumBundleInfo(bundleID, identifier, text, price));
 		}
 	}
 
