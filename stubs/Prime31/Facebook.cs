@@ -5,6 +5,9 @@
 using System;
 using System.Collections.Generic;
 
+// Events raised only by an answer the stand-in never gives (a sign-in, a completed purchase).
+#pragma warning disable CS0067
+
 namespace Prime31
 {
 	public static class FacebookManager

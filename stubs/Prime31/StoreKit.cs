@@ -6,6 +6,9 @@
 using System;
 using System.Collections.Generic;
 
+// Events raised only by an answer the stand-in never gives (a sign-in, a completed purchase).
+#pragma warning disable CS0067
+
 public enum StoreKitTransactionState
 {
 	Purchasing,

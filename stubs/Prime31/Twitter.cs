@@ -3,6 +3,9 @@
 // with requestDidFailEvent.
 using System;
 
+// Events raised only by an answer the stand-in never gives (a sign-in, a completed purchase).
+#pragma warning disable CS0067
+
 namespace Prime31
 {
 	public static class TwitterManager
