@@ -1,18 +1,12 @@
 // Stand-in for the on-screen keyboard asset's OnScreenKeyboard component: draws a keyboard along
 // the bottom of the screen with the engine's immediate-mode GUI, one GUI.Button per key (letters,
 // or digits and signs in the numbers layout), and GetKeyPressed hands out the caption of the key
-// pressed since the last call. The shift state takes the values of the asset's ShiftState enum,
-// which the game declares (Off 0, Shift 1, CapsLock 2, Numbers 3, Symbols 4); see GetShiftState.
-using System;
+// pressed since the last call. The asset's ShiftState enum is the first commit's
+// 001_Assets/src/ShiftState.cs, built into this library beside it (stubs/Stubs.csproj).
 using UnityEngine;
 
 public class OnScreenKeyboard : MonoBehaviour
 {
-	private const int SHIFT_OFF = 0;
-	private const int SHIFT_ON = 1;
-	private const int SHIFT_CAPS_LOCK = 2;
-	private const int SHIFT_NUMBERS = 3;
-
 	private static readonly string[][] s_letterRows =
 	{
 		new[] { "q", "w", "e", "r", "t", "y", "u", "i", "o", "p", "Backspace" },
@@ -35,7 +29,7 @@ public class OnScreenKeyboard : MonoBehaviour
 	public Vector2 spaceKeySize = new Vector2(512f, 64f);
 
 	private string m_keyPressed = string.Empty;
-	private int m_shiftState = SHIFT_OFF;
+	private ShiftState m_shiftState = ShiftState.Off;
 
 	// The screen area the keyboard covers: the full width, four rows of keys high, at the bottom.
 	public Rect screenRect
@@ -54,20 +48,19 @@ public class OnScreenKeyboard : MonoBehaviour
 		return key;
 	}
 
-	// The game compares this with its ShiftState values: osk.GetShiftState() == ShiftState.CapsLock.
-	public KeyboardShiftState GetShiftState()
+	public ShiftState GetShiftState()
 	{
-		return new KeyboardShiftState(m_shiftState);
+		return m_shiftState;
 	}
 
-	public void SetShiftState<TShiftState>(TShiftState state) where TShiftState : struct, Enum
+	public void SetShiftState(ShiftState state)
 	{
-		m_shiftState = Convert.ToInt32(state);
+		m_shiftState = state;
 	}
 
 	private void OnGUI()
 	{
-		string[][] rows = m_shiftState >= SHIFT_NUMBERS ? s_numberRows : s_letterRows;
+		string[][] rows = m_shiftState >= ShiftState.Numbers ? s_numberRows : s_letterRows;
 		Rect area = screenRect;
 		for (int row = 0; row < rows.Length; row++)
 		{
@@ -94,15 +87,15 @@ public class OnScreenKeyboard : MonoBehaviour
 	private void Press(string caption)
 	{
 		m_keyPressed = caption;
-		if (m_shiftState == SHIFT_ON && caption.Length == 1 && char.IsLetter(caption[0]))
+		if (m_shiftState == ShiftState.Shift && caption.Length == 1 && char.IsLetter(caption[0]))
 		{
-			m_shiftState = SHIFT_OFF;
+			m_shiftState = ShiftState.Off;
 		}
 	}
 
 	private string Caption(string key)
 	{
-		bool upper = m_shiftState == SHIFT_ON || m_shiftState == SHIFT_CAPS_LOCK;
+		bool upper = m_shiftState == ShiftState.Shift || m_shiftState == ShiftState.CapsLock;
 		if (upper && key.Length == 1)
 		{
 			return key.ToUpperInvariant();
@@ -121,36 +114,5 @@ public class OnScreenKeyboard : MonoBehaviour
 			return lgeKeySize;
 		}
 		return stdKeySize;
-	}
-}
-
-// A shift state of the keyboard, compared with the game's ShiftState enum values by number.
-public struct KeyboardShiftState
-{
-	private readonly int m_value;
-
-	internal KeyboardShiftState(int value)
-	{
-		m_value = value;
-	}
-
-	public static bool operator ==(KeyboardShiftState state, Enum other)
-	{
-		return other != null && state.m_value == Convert.ToInt32(other);
-	}
-
-	public static bool operator !=(KeyboardShiftState state, Enum other)
-	{
-		return !(state == other);
-	}
-
-	public override bool Equals(object obj)
-	{
-		return obj is KeyboardShiftState && ((KeyboardShiftState)obj).m_value == m_value;
-	}
-
-	public override int GetHashCode()
-	{
-		return m_value;
 	}
 }
