@@ -10,7 +10,7 @@ namespace UnityEngine
         public Bounds(Vector3 center, Vector3 size) { m_center = center; m_extents = size * 0.5f; }
 
         public Vector3 center { get { return m_center; } set { m_center = value; } }
-        public Vector3 extents { get { return m_extents; } set { m_extents = value; } }
+        public Vector3 extents => m_extents;
         public Vector3 size { get { return m_extents * 2f; } set { m_extents = value * 0.5f; } }
         public Vector3 min => m_center - m_extents;
         public Vector3 max => m_center + m_extents;

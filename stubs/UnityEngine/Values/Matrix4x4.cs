@@ -63,11 +63,6 @@ namespace UnityEngine
             return r;
         }
 
-        public Vector3 MultiplyPoint3x4(Vector3 p) => new Vector3(
-            m00 * p.x + m01 * p.y + m02 * p.z + m03,
-            m10 * p.x + m11 * p.y + m12 * p.z + m13,
-            m20 * p.x + m21 * p.y + m22 * p.z + m23);
-
         // The inverse by Gauss-Jordan elimination; a singular matrix gives the zero matrix.
         public Matrix4x4 inverse
         {

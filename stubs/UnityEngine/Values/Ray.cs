@@ -9,8 +9,8 @@ namespace UnityEngine
 
         public Ray(Vector3 origin, Vector3 direction) { m_origin = origin; m_direction = direction.normalized; }
 
-        public Vector3 origin { get { return m_origin; } set { m_origin = value; } }
-        public Vector3 direction { get { return m_direction; } set { m_direction = value.normalized; } }
+        public Vector3 origin => m_origin;
+        public Vector3 direction => m_direction;
     }
 
     // What a physics ray query hit.

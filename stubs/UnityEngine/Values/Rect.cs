@@ -10,20 +10,16 @@ namespace UnityEngine
 
         public Rect(float x, float y, float width, float height) { m_x = x; m_y = y; m_width = width; m_height = height; }
 
-        public float x { get { return m_x; } set { m_x = value; } }
-        public float y { get { return m_y; } set { m_y = value; } }
-        public float width { get { return m_width; } set { m_width = value; } }
-        public float height { get { return m_height; } set { m_height = value; } }
-
+        public float x => m_x;
+        public float y => m_y;
+        public float width => m_width;
+        public float height => m_height;
         public float left => m_x;
         public float top => m_y;
-
-        // Setting a min or max edge moves only that edge.
-        public float xMin { get { return m_x; } set { float max = xMax; m_x = value; m_width = max - value; } }
-        public float yMin { get { return m_y; } set { float max = yMax; m_y = value; m_height = max - value; } }
-        public float xMax { get { return m_x + m_width; } set { m_width = value - m_x; } }
-        public float yMax { get { return m_y + m_height; } set { m_height = value - m_y; } }
-
+        public float xMin => m_x;
+        public float yMin => m_y;
+        public float xMax => m_x + m_width;
+        public float yMax => m_y + m_height;
         public Vector2 center => new Vector2(m_x + m_width / 2f, m_y + m_height / 2f);
 
         public override string ToString()
