@@ -54,12 +54,17 @@ public class CCharacterDetails
     }
 
     internal int GetEnergy() { return m_energy; }
+    internal void SetEnergy(int energy) { m_energy = energy; }
+
     internal int GetMaxEnergy() { return m_maxEnergy; }
+    internal void SetMaxEnergy(int maxEnergy) { m_maxEnergy = maxEnergy; }
 
     internal float GetExperience() { return m_experience; }
     internal void SetExperience(float experience) { m_experience = experience; }
 
     internal int GetAttributePoints() { return m_attributePoints; }
+    internal void SetAttributePoints(int attributePoints) { m_attributePoints = attributePoints; }
+
     internal int GetSkillPoints() { return m_skillPoints; }
 
     internal int GetStrength() { return m_strength; }
@@ -68,14 +73,28 @@ public class CCharacterDetails
     internal int GetVitality() { return m_vitality; }
 
     internal int GetArmourValue() { return m_armour; }
+    internal void SetArmourValue(int armour) { m_armour = armour; }
+
     internal int GetAttack() { return m_attack; }
+    internal void SetAttack(int attack) { m_attack = attack; }
+
     internal int GetDefence() { return m_defence; }
+    internal void SetDefence(int defence) { m_defence = defence; }
+
     internal int GetWeaponDamage() { return m_weaponDamage; }
+    internal void SetWeaponDamage(int weaponDamage) { m_weaponDamage = weaponDamage; }
+
     internal int GetEncumbrance() { return m_encumbrance; }
+    internal void SetEncumbrance(int encumbrance) { m_encumbrance = encumbrance; }
+
     internal int GetFastTravelLimit() { return m_fastTravelLimit; }
+    internal void SetFastTravelLimit(int fastTravelLimit) { m_fastTravelLimit = fastTravelLimit; }
+
     internal int GetSoloBankItemLimit() { return m_soloBankItemLimit; }
+    internal void SetSoloBankItemLimit(int soloBankItemLimit) { m_soloBankItemLimit = soloBankItemLimit; }
 
     internal float GetMaxSpeed() { return m_maxSpeed; }
+    internal void SetMaxSpeed(float maxSpeed) { m_maxSpeed = maxSpeed; }
 
     internal float GetAttackRange() { return m_attackRange; }
     internal void SetAttackRange(float attackRange) { m_attackRange = attackRange; }

@@ -7,6 +7,7 @@ using Lidgren.Network;
 using UnityEngine;
 
 using Assets.Engine.Enums;
+using Assets.Main.Tutorial;
 
 /// <summary>
 /// Connection, login, account and character messages, and the sends and reply handlers the other

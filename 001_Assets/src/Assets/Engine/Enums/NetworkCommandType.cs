@@ -157,6 +157,8 @@ namespace Assets.Engine.Enums
 		Inactivity = 250,
 		ClientBackgrounding = 251,
 		ClientResume = 252,
-		ServerDynamicDataRequest = 253
+		ServerDynamicDataRequest = 253,
+		QuestStart = 254,
+		QuestStageProgress = 255
 	}
 }

@@ -3,8 +3,8 @@ using System.Collections.Generic;
 namespace Assets.Main.Tutorial
 {
 	/// <summary>
-	/// The local player's tutorials. They are built from the game's TutorialManager on the first
-	/// update in game. Every tutorial is rechecked after RecheckRequired; otherwise an event only
+	/// The local player's tutorials. They are built from the game's TutorialManager when first
+	/// needed in game. Every tutorial is rechecked after RecheckRequired; otherwise an event only
 	/// rechecks the tutorials whose current stage has conditions it can change.
 	/// </summary>
 	internal class PlayerTutorialManager
@@ -18,6 +18,10 @@ namespace Assets.Main.Tutorial
 
 		internal Tutorial GetTutorialForID(int tutorialID)
 		{
+			if (m_tutorials == null && CGame.Instance != null)
+			{
+				CreateTutorials(CGame.Instance);
+			}
 			if (m_tutorials != null)
 			{
 				for (int i = 0; i < m_tutorials.Count; i++)
@@ -31,6 +35,15 @@ namespace Assets.Main.Tutorial
 			return null;
 		}
 
+		private void CreateTutorials(CGame game)
+		{
+			if (game.MasterTutorialManager != null)
+			{
+				m_tutorials = game.MasterTutorialManager.CreateTutorials();
+				m_recheckRequired = true;
+			}
+		}
+
 		internal void RecheckRequired()
 		{
 			m_recheckRequired = true;
@@ -40,12 +53,15 @@ namespace Assets.Main.Tutorial
 		{
 			if (m_tutorials == null)
 			{
-				if (controller.m_game == null || controller.m_game.MasterTutorialManager == null)
+				if (controller.m_game == null)
 				{
 					return;
 				}
-				m_tutorials = controller.m_game.MasterTutorialManager.CreateTutorials();
-				m_recheckRequired = true;
+				CreateTutorials(controller.m_game);
+			}
+			if (m_tutorials == null)
+			{
+				return;
 			}
 
 			if (m_recheckRequired)
