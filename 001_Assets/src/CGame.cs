@@ -137,7 +137,7 @@ internal partial class CGame : MonoBehaviour, IGameEventListener
     internal UI_MailCompose m_UI_MailCompose;
     internal CUI_Abilities m_UI_Abilities;
     internal CUI_Social m_UI_Social;
-    internal GUIQuestLog m_UI_QuestPage;
+    internal CUI_QuestPage m_UI_QuestPage;
     internal ExamineHUD m_examineScreen;
     internal CUI_SupportRequest m_UI_IG_SupportRequest;
     internal TokenVendorPage m_UI_Token_Vendor;

@@ -1,5 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
+using Lidgren.Network;
+using Assets.Main.GUIHelper;
 
 public class questPressed : MonoBehaviour {
 	// Use this for initialization
@@ -94,6 +96,7 @@ class CUI_QuestPage : MonoBehaviour {
 		try
 		{
 			m_game = GameObject.Find("GameController").GetComponent<CGame>();
+			m_game.m_UI_QuestPage = this;
 			QuestHolder questHolder = m_game.GetQuestHolder();
 
 			GameObject btnTemplate = (GameObject)Resources.Load("Prefabs/btnQuestTopic");
@@ -476,6 +479,17 @@ class CUI_QuestPage : MonoBehaviour {
 		// last stage, so dragging anywhere on the content scrolls it.
 		m_lblBody.GetComponent<BoxCollider>().size   = (Vector2.right * m_rightPanelWidth + Vector2.up * (m_objTitle.transform.localPosition.y - yPos)) * CController.ScalingCorrection;
 		m_lblBody.GetComponent<BoxCollider>().center = (Vector2.right * m_rightPanelWidth/2 + Vector2.up * ((yPos - m_objTitle.transform.localPosition.y)/2 + m_objTitle.transform.localPosition.y - m_objBody.transform.localPosition.y)) * CController.ScalingCorrection;
+	}
+	
+	internal void UpdateQuestDetailsWithAccurateData() {
+		if (m_selectedQuest != null)
+			loadQuest(m_selectedQuest);
+	}
+	
+	internal void UpdateQuestRewardPreview(NetIncomingMessage buffer, int quest_id) {
+		QuestRewardPreview preview = GetComponentInChildren<QuestRewardPreview>();
+		if (preview != null && m_selectedQuest != null && m_selectedQuest.m_quest.m_quest_id == quest_id)
+			preview.fillDetailsFromBuffer(buffer, quest_id);
 	}
 	
 	internal void buttonPressed(GameObject gameObject) {

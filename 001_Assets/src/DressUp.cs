@@ -746,7 +746,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
 
         if (modelBase != null)
         {
-            CRig rig = modelBase.GetRig();
+            CCharacterRig rig = modelBase.GetRig();
 
             if (rig != null)
             {
