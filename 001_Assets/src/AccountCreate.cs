@@ -3,6 +3,7 @@ using System.IO;
 using System.Net;
 using UnityEngine;
 using Assets.Engine.Enums;
+using MainMenu = Assets.Engine.Enums.MainMenu;
 
 class AccountCreate : MonoBehaviour, UIMainMenuSubPage, IButtonHandler
 {

@@ -3,6 +3,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using Assets.Engine.Enums;
+using MainMenu = Assets.Engine.Enums.MainMenu;
 using System.Xml.Serialization;
 
 /// <summary>

@@ -8,6 +8,7 @@ using Lidgren.Network;
 using UnityEngine;
 
 using Assets.Engine.Enums;
+using MainMenu = Assets.Engine.Enums.MainMenu;
 using Random = System.Random;
 
 public partial class NetworkManager {

@@ -7,6 +7,7 @@ using UnityEngine;
 using System.Threading;
 
 using Assets.Engine.Enums;
+using MainMenu = Assets.Engine.Enums.MainMenu;
 using Assets.Main.Script.networking_classes;
 
 public partial class NetworkManager

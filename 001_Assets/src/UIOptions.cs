@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Engine.Enums;
+using MainMenu = Assets.Engine.Enums.MainMenu;
 using UnityEngine;
 using Assets.Main.Script;
 

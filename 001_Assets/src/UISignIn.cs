@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using Assets.Engine.Enums;
+using MainMenu = Assets.Engine.Enums.MainMenu;
 
 /// <summary>
 /// Sign-in subpage of the main menu. It checks the input fields, stores the last credentials in the
