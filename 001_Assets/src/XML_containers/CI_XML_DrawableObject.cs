@@ -38,7 +38,7 @@ namespace XML_containers {
             SRIL_FILLS_TO_NEXT_LINE,
         }
 
-        protected int m_setHeight;
+        protected int m_height;
 
         protected float m_firstLineY;
 
@@ -84,16 +84,16 @@ namespace XML_containers {
         /// returns 0 when nothing is set.
         /// </summary>
         internal float GetHeight() {
-            if(m_setHeight == 0 && m_owner != null) {
+            if(m_height == 0 && m_owner != null) {
                 return m_owner.GetHeight();
             }
-            return m_setHeight;
+            return m_height;
         }
         internal float GetSetHeight() {
-            return m_setHeight;
+            return m_height;
         }
         internal void SetHeight(int newVal) {
-            m_setHeight = newVal;
+            m_height = newVal;
         }
 
 

@@ -156,6 +156,7 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 #endregion
 
 #region E.
+	private int eo;
 #endregion
 
 #region F.

@@ -16,6 +16,7 @@ namespace XML_containers
     //==============================================================================================================
     class CXML_TableRow : CI_XML_DrawableContentOwner
     {
+        private int m_intPixelHeight;
 
         /// <summary>
         /// A row is drawable content owned by a table; the owner supplies the depth this row draws
