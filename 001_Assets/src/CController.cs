@@ -1858,7 +1858,7 @@ class CController : MonoBehaviour
 		}
 	}
 
-	internal bool AddConfirmPopup(string in_text, PopupDataContainer.POPUP_TYPE in_type, HW_SOUND_EFFECT_ID soundID, int in_ID, int in_time, int dataID)
+	internal bool AddConfirmPopup(string in_text, PopupDataContainer.POPUP_TYPE in_type, HW_SOUND_EFFECT_ID soundID, int in_ID = -1, int in_time = 0, int dataID = -1)
 	{
 		CUtilities.logDebug("AddConfirmPopup:" + in_type + " -" + in_text);
 		if (m_popupHUD != null) {

@@ -1228,7 +1228,7 @@ partial class CGame : MonoBehaviour, IGameEventListener
 	
 	
 	
-	internal void AddLine(string theText, HW_CHAT_BOX_CHANNEL textChannel, int textID, bool suppress = false)
+	internal void AddLine(string theText, HW_CHAT_BOX_CHANNEL textChannel, int textID = 0, bool suppress = false)
 	{
 		if (GameHUD.GetTextBox() != null)
 		{

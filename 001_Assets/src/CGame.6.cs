@@ -652,7 +652,7 @@ internal partial class CGame : MonoBehaviour, IGameEventListener
             }
 
             //Inform the game manager that we might need to zone
-            GameEventManager.instance.QueueGameEvent(new GameEvent(GameEventType.ZoneMessageLoadingCheck));
+            GameEventManager.instance.QueueGameEvent(new GameEvent(GameEventType.ZoneMessageLoadingCheck, null));
         }
         else
         {
@@ -842,9 +842,9 @@ internal partial class CGame : MonoBehaviour, IGameEventListener
             m_zonePointManager = null;
         }
 
-        if (this.GameHUD != null)
+        if (GameHUD != null)
         {
-            this.GameHUD.ResetHud();
+            GameHUD.ResetHud();
         }
 
         //Clear the cache of references to items (so that we don't hold on to them and prevent them from being garbage collected)
@@ -975,7 +975,7 @@ internal partial class CGame : MonoBehaviour, IGameEventListener
 
     internal void backCheck()
     {
-        this.GameHUD.ChangeScreen(Assets.Main.HUD.GameHUD.HUDScreen.None);
+        GameHUD.ChangeScreen(Assets.Main.HUD.GameHUD.HUDScreen.None);
 
         // Back first closes an open text entry or keyboard and stops there. Screen navigation
         // happens only when nothing is being typed.

@@ -26,10 +26,10 @@ public class CIcon
         m_favouriteTexture = m_favouriteObject.GetComponent<UITexture>();
     }
 
-    public CIcon(IIconProcessor iconProcessor, string filename, GameObject parent, string backgroundFilename, int index, int number, int server_id, ICON_TYPE iconType, float iconsize, UIFont font, bool prescaled, bool isFavourite, string favouriteOverlayFilename, float colliderSize = 0.75f)
+    public CIcon(IIconProcessor iconProcessor, string filename, GameObject parent, string backgroundFilename, int index, int number, int server_id, ICON_TYPE iconType, float iconsize, UIFont font, bool prescaled = false, bool isFavourite = false, string favouriteIcon = null, float scale = 0.75f)
         : this()
     {
-        SetupIconWithData(iconProcessor, filename, parent, backgroundFilename, index, number, server_id, iconType, iconsize, font, prescaled, isFavourite, favouriteOverlayFilename, colliderSize);
+        SetupIconWithData(iconProcessor, filename, parent, backgroundFilename, index, number, server_id, iconType, iconsize, font, prescaled, isFavourite, favouriteIcon, scale);
     }
 
     /// <summary>

@@ -229,8 +229,8 @@ class CUI_Abilities : MonoBehaviour
                     // units, leaving a gap between rows.
                     y -= (int)(sprite.height * 1.5 * CController.m_uiScaling);
 
-                    BoxCollider col = ability_object.GetComponent<BoxCollider> ();
-                    col.size = new Vector3 (sprite.width, sprite.height, 0.0f);
+                    BoxCollider abilityCol = ability_object.GetComponent<BoxCollider> ();
+                    abilityCol.size = new Vector3 (sprite.width, sprite.height, 0.0f);
                 }
                 
             }

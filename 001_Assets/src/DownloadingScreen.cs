@@ -30,7 +30,7 @@ class DownloadingScreen : MonoBehaviour
 	  
 
 		
-	void Awake()
+	internal void Awake()
 	{
 		
 		{

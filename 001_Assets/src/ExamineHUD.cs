@@ -246,7 +246,7 @@ internal class ExamineHUD : MonoBehaviour, iItemPopupHandler, IButtonHandler, II
             {
                 if (isBlocked(m_basicPC.m_serverID))
                 {
-                    bool result = m_game.m_controller.m_networkManager.FriendNetworkHandler.sendUnblockCharacter(m_basicPC.m_serverID);
+                    m_game.m_controller.m_networkManager.FriendNetworkHandler.sendUnblockCharacter(m_basicPC.m_serverID);
                 }
             }
         }

@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using Lidgren.Network;
+using Assets.Engine.Enums;
 
 
 /// <summary>

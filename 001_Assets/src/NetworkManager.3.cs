@@ -779,7 +779,7 @@ public partial class NetworkManager{
 					// skill tree switches to the skill tree.
 					if (CGame.Instance.m_activeScreen == CGame.GameScreen.ZoneView)
 					{
-						CGame.GameHUD.m_notifications.CreateNotification(HUDNotificationType.Skill, skillName, "You learned a new skill!");
+						CGame.GameHUD.m_notifications.CreateNotification(HUDNotificationType.Skill, skillName, "You learned a new skill!", null, null);
 					}else if(CGame.Instance.m_activeScreen != CGame.GameScreen.SkillTree)
 					{
 						CGame.Instance.setNextScreen(CGame.GameScreen.SkillTree);

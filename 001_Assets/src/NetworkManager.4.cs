@@ -35,7 +35,7 @@ player.CharacterData.CharacterDetails.SetExperience(experience);
 // Inventory is read after the reward list and experience; changing this order breaks parsing
 // because the fields are sequential in the stream.
 readInventoryWithMoney(buffer, CGame.Instance.m_playersInvent);
-CNonPlayerCharacter mobForID = CGame.Instance.GetMobForID(mobServerID);
+CNonPlayerCharacter mobForID = (CNonPlayerCharacter)CGame.Instance.GetMobForID(mobServerID);
 // The death report is attached to the live mob only when its server ID still maps to the same
 // template; a missing or reused ID falls back to a standalone death report.
 if (mobForID == null || mobForID.m_basicNPC == null || mobForID.m_basicNPC.m_templateNumber != mobTemplateID)

@@ -112,7 +112,7 @@ public class SoundInfo
 
 public class MusicInfo
 {
-    public MusicInfo(MusicSituation situation, bool loop)
+    public MusicInfo(MusicSituation situation, bool loop = true)
     {
         MusicSituation = situation;
         Looping = loop;

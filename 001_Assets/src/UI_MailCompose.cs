@@ -758,7 +758,7 @@ public class UI_MailCompose : MonoBehaviour, IButtonHandler, INumBoxOwner
 	{
 		int maxCoins = m_game.m_playersInvent.getCoins();
 		
-		m_coinBox.Open(m_currentlyAddedCoins, maxCoins, "How many coins do you want to trade?");
+		m_coinBox.Open(m_currentlyAddedCoins, maxCoins, "How many coins do you want to trade?", 0, -1);
 	}
 
 	private bool CheckInputValues()
