@@ -1,6 +1,5 @@
 using System;
 using System.Reflection;
-using System.Runtime.CompilerServices;
 using Assets.Engine.Enums;
 using Lidgren.Network;
 using Xunit;
@@ -18,19 +17,11 @@ namespace Game.Tests
 
         public NetworkReplyTests()
         {
-            m_controller = (CController)RuntimeHelpers.GetUninitializedObject(typeof(CController));
+            m_controller = new UnityEngine.GameObject("controller").AddComponent<CController>();
             m_controller.m_settings = new GameSettings(m_controller);
-            m_network = (NetworkManager)RuntimeHelpers.GetUninitializedObject(typeof(NetworkManager));
-            Set("m_controller", m_controller);
-            Set("m_worldList", new System.Collections.Generic.List<CWorldData>());
-            Set("m_clanNetworkHandler", Activator.CreateInstance(typeof(CH_ClanNetworkHandler), Any, null, new object[] { m_controller, m_network }, null));
+            m_network = new NetworkManager(m_controller);
             m_network.m_currentCommandStatus = NetworkCommandStatus.Outstanding;
             m_network.m_currentNetworkCommandReplyString = string.Empty;
-        }
-
-        void Set(string field, object value)
-        {
-            typeof(NetworkManager).GetField(field, Any).SetValue(m_network, value);
         }
 
         static NetOutgoingMessage Message(NetworkCommandType command)
@@ -41,7 +32,7 @@ namespace Game.Tests
         }
 
         // What the client's ReadMessage would hand over for the written bytes.
-        void Receive(NetOutgoingMessage written)
+        NetIncomingMessage Receive(NetOutgoingMessage written)
         {
             byte[] data = (byte[])typeof(NetBuffer).GetField("m_data", Any).GetValue(written);
             int length = written.LengthBytes;
@@ -51,6 +42,7 @@ namespace Game.Tests
                 .GetConstructor(Any, null, new[] { typeof(NetIncomingMessageType), typeof(NetConnection), typeof(byte[]), typeof(int) }, null)
                 .Invoke(new object[] { NetIncomingMessageType.Data, null, copy, length });
             typeof(NetworkManager).GetMethod("processCommand", Any).Invoke(m_network, new object[] { incoming });
+            return incoming;
         }
 
         [Fact]
@@ -105,8 +97,9 @@ namespace Game.Tests
             msg.Write((byte)1);             // slot 0 used
             WriteCharacter(msg, 7, "Brannoc", 3);
             msg.Write((byte)0);             // slot 1 empty
-            Receive(msg);
+            NetIncomingMessage read = Receive(msg);
 
+            Assert.Equal(read.LengthBits, read.Position);
             Assert.Equal(1, world.m_numCharacters);
             Assert.Equal(NetworkCommandStatus.Accepted, m_network.m_currentCommandStatus);
         }
@@ -124,7 +117,7 @@ namespace Game.Tests
             Assert.Equal(NetworkCommandStatus.Rejected, m_network.m_currentCommandStatus);
         }
 
-        [Fact(Skip = "layout of the test message out of step with the reader; being fixed")]
+        [Fact]
         public void AcceptedStartGameIsReadToTheEndAndAccepted()
         {
             NetOutgoingMessage msg = Message(NetworkCommandType.StartGameReply);
@@ -146,8 +139,9 @@ namespace Game.Tests
             msg.WriteVariableInt32(0);                  // teleport points
             msg.WriteVariableInt32(-1);                 // no clan
             msg.WriteVariableInt32(0);                  // zones
-            Receive(msg);
+            NetIncomingMessage read = Receive(msg);
 
+            Assert.Equal(read.LengthBits, read.Position);
             Assert.Equal(NetworkCommandStatus.Accepted, m_network.m_currentCommandStatus);
         }
 
@@ -161,7 +155,7 @@ namespace Game.Tests
             msg.WriteVariableInt32(0);                  // gender
             msg.WriteVariableInt32(4);                  // level
             msg.WriteVariableInt32(zone);
-            for (int i = 0; i < 8; i++) msg.WriteVariableInt32(1);  // face .. face accessory colour
+            for (int i = 0; i < 7; i++) msg.WriteVariableInt32(1);  // face .. face accessory colour
             msg.Write(1f);                              // scale
             msg.Write((byte)1);                         // show helmet
             msg.Write((byte)1);                         // show fashion
