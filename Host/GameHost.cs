@@ -1,0 +1,187 @@
+using System;
+using System.Collections.Concurrent;
+using System.Diagnostics;
+using System.IO;
+using System.Text;
+using System.Threading;
+using UnityEngine;
+
+namespace Host
+{
+    // The engine's part of a run: starts a scene, runs frames at a steady rate, and carries out the
+    // typed commands that stand for the player's touches and keys. Tests start the game the same way.
+    public static class GameHost
+    {
+        public const int FramesPerSecond = 30;
+
+        static readonly Stopwatch s_clock = Stopwatch.StartNew();
+        static double s_nextFrame;
+
+        // A clean engine with the scenes registered, then the scene (the first one by default) built.
+        public static void Start(string scene = Scenes.First)
+        {
+            EngineHost.Reset();
+            Scenes.Register();
+            EngineHost.StartScene(scene);
+            s_nextFrame = s_clock.Elapsed.TotalSeconds;
+        }
+
+        // One frame, waiting for its turn so that frames come FramesPerSecond times a second.
+        public static void Frame()
+        {
+            double wait = s_nextFrame - s_clock.Elapsed.TotalSeconds;
+            if (wait > 0) Thread.Sleep(TimeSpan.FromSeconds(wait));
+            s_nextFrame = Math.Max(s_nextFrame, s_clock.Elapsed.TotalSeconds - 1.0) + 1.0 / FramesPerSecond;
+            EngineHost.RunFrame();
+        }
+
+        public static void Frames(int count)
+        {
+            for (int i = 0; i < count && !EngineHost.QuitRequested; i++) Frame();
+        }
+
+        // Runs frames until the condition holds (true) or the seconds pass (false).
+        public static bool RunUntil(Func<bool> done, double seconds)
+        {
+            double end = s_clock.Elapsed.TotalSeconds + seconds;
+            while (!done())
+            {
+                if (s_clock.Elapsed.TotalSeconds > end || EngineHost.QuitRequested) return false;
+                Frame();
+            }
+            return true;
+        }
+
+        // --- the commands ---
+
+        // The active object at the path ("root/child/...") or with the name.
+        public static GameObject Find(string path) => GameObject.Find(path);
+
+        // A tap on the object with the path or name, or on the button whose label shows the caption;
+        // otherwise the caption goes to the immediate-mode GUI, whose button reports it next frame.
+        public static string Click(string target)
+        {
+            GameObject go = Find(target) ?? ButtonWithCaption(target);
+            if (go != null)
+                return UICamera.Tap(go) ? "clicked " + PathOf(go) : PathOf(go) + " does not take touches";
+            EngineHost.ClickGUI(target);
+            return EngineHost.GUIShown.Contains("[" + target + "]") ? "clicked GUI button " + target : "no object or button named " + target + " (sent to the GUI)";
+        }
+
+        // Types the text into the input at the path and submits it.
+        public static string Type(string path, string text)
+        {
+            GameObject go = Find(path);
+            if (go == null) return "no object " + path;
+            return UICamera.Type(go, text, true) ? "typed into " + PathOf(go) : PathOf(go) + " does not take input";
+        }
+
+        public static string Key(string keyName)
+        {
+            if (!Enum.TryParse(keyName, true, out KeyCode key)) return "no key " + keyName;
+            EngineHost.PressKey(key);
+            return "pressed " + key;
+        }
+
+        // The active objects, indented, with each label's text and each input's value, and the
+        // immediate-mode GUI's captions of the last frame.
+        public static string Show()
+        {
+            var sb = new StringBuilder();
+            foreach (GameObject root in EngineHost.RootObjects())
+                if (root.activeInHierarchy) ShowTree(sb, root.transform, 0);
+            if (EngineHost.GUIShown.Count > 0) sb.AppendLine("GUI: " + string.Join(" ", EngineHost.GUIShown));
+            return sb.ToString();
+        }
+
+        // One typed command; returns what it prints, or null for quit.
+        public static string Execute(string line)
+        {
+            line = line.Trim();
+            int space = line.IndexOf(' ');
+            string verb = space < 0 ? line : line.Substring(0, space);
+            string rest = space < 0 ? "" : line.Substring(space + 1).Trim();
+            switch (verb)
+            {
+                case "":
+                    return "";
+                case "click":
+                    return Click(rest);
+                case "type":
+                    int cut = rest.IndexOf(' ');
+                    return cut < 0 ? "usage: type <object path> <text>" : Type(rest.Substring(0, cut), rest.Substring(cut + 1));
+                case "key":
+                    return Key(rest);
+                case "frames":
+                    if (!int.TryParse(rest, out int n)) return "usage: frames <n>";
+                    Frames(n);
+                    return "";
+                case "show":
+                    return Show();
+                case "quit":
+                    return null;
+                default:
+                    return "commands: click <object path or caption>, type <object path> <text>, key <KeyCode>, frames <n>, show, quit";
+            }
+        }
+
+        // Runs frames steadily while carrying out the commands read from the input, one between
+        // frames, until quit, the end of the input, or the game quitting.
+        public static void Run(TextReader input, TextWriter output)
+        {
+            var commands = new BlockingCollection<string>();
+            var reader = new Thread(() =>
+            {
+                for (string line = input.ReadLine(); line != null; line = input.ReadLine()) commands.Add(line);
+                commands.Add("quit");
+            }) { IsBackground = true };
+            reader.Start();
+            while (!EngineHost.QuitRequested)
+            {
+                if (commands.TryTake(out string line))
+                {
+                    string said = Execute(line);
+                    if (said == null) break;
+                    if (said.Length > 0) output.WriteLine(said.TrimEnd());
+                    output.Flush();
+                }
+                Frame();
+            }
+        }
+
+        // --- reading the scene ---
+
+        static void ShowTree(StringBuilder sb, Transform t, int depth)
+        {
+            GameObject go = t.gameObject;
+            sb.Append(' ', depth * 2).Append(go.name);
+            foreach (UILabel label in go.GetComponents<UILabel>()) sb.Append(" \"").Append(label.text).Append('"');
+            foreach (UIInput input in go.GetComponents<UIInput>()) sb.Append(" [input \"").Append(input.value).Append("\"]");
+            sb.AppendLine();
+            for (int i = 0; i < t.childCount; i++)
+                if (t.GetChild(i).gameObject.activeInHierarchy) ShowTree(sb, t.GetChild(i), depth + 1);
+        }
+
+        // The nearest object at or above an active label showing the caption that takes a touch.
+        static GameObject ButtonWithCaption(string caption)
+        {
+            foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+            {
+                if (!string.Equals(label.text?.Trim(), caption, StringComparison.OrdinalIgnoreCase)) continue;
+                for (Transform t = label.transform; t != null; t = t.parent)
+                    if (t.GetComponents<UIButton>().Length > 0 || t.GetComponents<UIToggle>().Length > 0 ||
+                        t.GetComponents<UIEventListener>().Length > 0 || t.GetComponents<Collider>().Length > 0)
+                        return t.gameObject;
+                return label.gameObject;
+            }
+            return null;
+        }
+
+        static string PathOf(GameObject go)
+        {
+            string path = go.name;
+            for (Transform t = go.transform.parent; t != null; t = t.parent) path = t.gameObject.name + "/" + path;
+            return path;
+        }
+    }
+}

@@ -1,0 +1,110 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using UnityEngine;
+
+namespace Host
+{
+    // The scenes the game loads, as the engine would load them from the project: each scene's roots
+    // by name, the objects under a root that the game finds by name (made before the root's scripts
+    // wake), and the project's scripts the root carries. Read off the game's code: the objects it
+    // finds with GameObject.Find, the scripts it finds with FindObjectOfType, who sets CGame.Instance.
+    public static class Scenes
+    {
+        // The first scene: the one the engine starts with.
+        public const string First = "Controller";
+
+        internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
+
+        public static void Register()
+        {
+            s_children.Clear();
+
+            // CController runs the start; the ad handler is found by name (its own children are made
+            // when the controller looks them up).
+            Root(First, "ControllerObject", null, "CController");
+            Root(First, "NativeXHandler", null, "NativeXHandler");
+
+            // The menu scene: the background zone and its camera, and the menu, which finds its
+            // widgets by name and wires the buttons among its children in Awake. (The controller's
+            // ScreenController would instantiate prefabs/pages/UIMainMenu, but a missing prefab is a
+            // blank object without the script, so the menu is the scene's.)
+            foreach (string scene in new[] { "3dscene", "3dscene_LowEnd" })
+            {
+                Root(scene, "ZoneRoot", null, "MenuBackgroundControl");
+                Root(scene, "MainMenuCamera", null, "Camera");
+                Root(scene, "UIMainMenu", new[] { "UIMainMenuPanel", "container", "btnAlert", "btnEditor", "btnContinue", "btnSignIn", "btnTouch" }, "UIMainMenu");
+            }
+
+            // The game, loaded over the menu: CGame sets CGame.Instance and finds the controller and
+            // its object roots by path; the HUD finds its four screens by type and its widgets by
+            // name; the context menu is kept by name.
+            Root("Game", "GameController", new[] { "Game Objects/Mobs and Players", "Game Objects/Zone Objects", "Game Objects/Collectables", "Game Objects/Damage" }, "CGame");
+            Root("Game", "Hud", new[] { "LatencyInd", "optionsBackground", "pnlHud", "pnlLeftButtons", "btnOptions", "btnSocial", "btnChat", "btnEmotes", "lblTimer", "lblCountdownToStart" },
+                 "HUDOptionsScreen", "HUDSocialScreen", "HUDEmotesScreen", "HUDChatScreen", "GameHUD");
+            Root("Game", "Switch", null);
+
+            // The zones of the zone list ("id;name;title" lines): each has its ZoneRoot and its light.
+            TextAsset zones = Resources.Load<TextAsset>("zone_names");
+            if (zones != null)
+                using (var reader = new StringReader(zones.text))
+                    for (string line = reader.ReadLine(); line != null; line = reader.ReadLine())
+                    {
+                        string id = line.Split(';')[0].Trim();
+                        if (id.Length == 0) continue;
+                        Root("Zone" + id, "ZoneRoot", null);
+                        Root("Zone" + id, "Directional light", null, "Light");
+                    }
+
+            // The model viewer: DressUp finds its cameras, light, character root, and its template
+            // with the labels and slider; its buttons are among its own children.
+            Root("Dressup", "Camera", null, "UICamera");
+            Root("Dressup", "Main Camera", null, "Camera");
+            Root("Dressup", "Directional light", null, "Light");
+            Root("Dressup", "CharacterRoot", null);
+            Root("Dressup", "Dressup", new[] { "lblSelectModel", "lblSelectAnimation", "lblSelectItem", "lblSelectEquipment", "lblPauseAnimation", "sliderAnimation", "lblSlider" }, "DressUp");
+
+            // The ad test screens.
+            Root("TestUI", "TestUI", null, "TestUI");
+            Root("SuperSonicAdsGUI", "SuperSonicAdsGUI", null, "SuperSonicAdsGUI");
+        }
+
+        static void Root(string scene, string rootName, string[] children, params string[] scripts)
+        {
+            var types = new List<Type>();
+            if (children != null)
+            {
+                s_children[rootName] = children;
+                types.Add(typeof(SceneContent));
+            }
+            foreach (string script in scripts)
+            {
+                Type t = Script(script);
+                if (t != null) types.Add(t);
+                else Console.Error.WriteLine("Host: " + script + " is not in the build; scene " + scene + " goes without it");
+            }
+            EngineHost.RegisterScene(scene, rootName, types.ToArray());
+        }
+
+        // The component class of the name: the game's own (its scripts are mostly internal), or one of
+        // the stand-ins for the engine and the libraries.
+        static Type Script(string name)
+        {
+            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly })
+                foreach (Type t in a.GetTypes())
+                    if (t.Name == name && typeof(Component).IsAssignableFrom(t)) return t;
+            return null;
+        }
+    }
+
+    // Makes the objects under a scene root that the game finds by name, before the root's scripts wake.
+    sealed class SceneContent : MonoBehaviour
+    {
+        void Awake()
+        {
+            if (Scenes.s_children.TryGetValue(name, out string[] paths))
+                foreach (string path in paths) transform.Find(path);
+        }
+    }
+}
