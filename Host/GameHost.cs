@@ -52,6 +52,13 @@ namespace Host
             return true;
         }
 
+        // The end of the run: every script hears OnApplicationQuit, as when the player closes the app.
+        public static void Stop()
+        {
+            foreach (GameObject root in EngineHost.RootObjects())
+                if (root.activeInHierarchy) root.BroadcastMessage("OnApplicationQuit");
+        }
+
         // --- the commands ---
 
         // The active object at the path ("root/child/...") or with the name.

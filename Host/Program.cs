@@ -15,6 +15,9 @@ namespace Host
             Console.SetOut(Console.Error);
             GameHost.Start(args.Length > 0 ? args[0] : Scenes.First);
             GameHost.Run(Console.In, output);
+            GameHost.Stop();
+            // The game's background threads run until the process ends, as on a device.
+            Environment.Exit(0);
             return 0;
         }
     }
