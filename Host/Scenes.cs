@@ -6,9 +6,9 @@ using UnityEngine;
 
 namespace Host
 {
-    // The scenes the game loads, as the engine would load them from the project: each scene's roots
-    // by name, the objects under a root that the game finds by name (made before the root's scripts
-    // wake), and the project's scripts the root carries. Read off the game's code: the objects it
+    // The scenes and prefabs the game loads, as the engine would load them from the project: each
+    // scene's roots by name, the objects under a root or in a prefab that the game finds by name
+    // (made before the scripts wake), and the project's scripts they carry. Read off the game's code: the objects it
     // finds with GameObject.Find, the scripts it finds with FindObjectOfType, who sets CGame.Instance.
     public static class Scenes
     {
@@ -26,16 +26,20 @@ namespace Host
             Root(First, "ControllerObject", null, "CController");
             Root(First, "NativeXHandler", null, "NativeXHandler");
 
-            // The menu scene: the background zone and its camera, and the menu, which finds its
-            // widgets by name and wires the buttons among its children in Awake. (The controller's
-            // ScreenController would instantiate prefabs/pages/UIMainMenu, but a missing prefab is a
-            // blank object without the script, so the menu is the scene's.)
+            // The menu's background scene: the zone with its camera path, which the menu and the
+            // character pages find by name.
             foreach (string scene in new[] { "3dscene", "3dscene_LowEnd" })
-            {
-                Root(scene, "ZoneRoot", null, "MenuBackgroundControl");
-                Root(scene, "MainMenuCamera", null, "Camera");
-                Root(scene, "UIMainMenu", new[] { "UIMainMenuPanel", "container", "btnAlert", "btnEditor", "btnContinue", "btnSignIn", "btnTouch" }, "UIMainMenu");
-            }
+                Root(scene, "ZoneRoot", new[] { "Cameras/Camera_Movement", "Cameras/MainMenuCamera" }, "MenuBackgroundControl");
+
+            // The menu (ScreenController instantiates it once the menu scene is in): UIMainMenu finds
+            // its widgets by name and wires the buttons among its children; in its Awake it
+            // instantiates the character select and create pages, which find theirs by name.
+            Prefab("prefabs/pages/UIMainMenu", new[] { "UIMainMenuPanel", "container", "btnAlert", "btnEditor", "btnContinue", "btnSignIn", "btnTouch" }, "UIMainMenu");
+            var select = new List<string> { "2D UI", "labelHeadings", "lblHeadings", "lblArea", "lblName", "lblLevelClass", "detailsRoot", "btnCreate", "btnLeftArrow", "btnRightArrow", "btnWorldSelect", "btnZoom" };
+            for (int i = 0; i < 5; i++)
+                select.AddRange(new[] { "btnChar" + i, "btnChar" + i + "Back", "btnChar" + i + "Camera", "btnDeleteChar" + i });
+            Prefab("prefabs/pages/UICharacterSelect", select.ToArray(), "CharacterSelect");
+            Prefab("prefabs/pages/UICharacterCreate", null, "CharacterCreate");
 
             // The game, loaded over the menu: CGame sets CGame.Instance and finds the controller and
             // its object roots by path; the HUD finds its four screens by type and its widgets by
@@ -78,13 +82,29 @@ namespace Host
                 s_children[rootName] = children;
                 types.Add(typeof(SceneContent));
             }
-            foreach (string script in scripts)
-            {
-                Type t = Script(script);
-                if (t != null) types.Add(t);
-                else Console.Error.WriteLine("Host: " + script + " is not in the build; scene " + scene + " goes without it");
-            }
+            types.AddRange(Scripts(scene, scripts));
             EngineHost.RegisterScene(scene, rootName, types.ToArray());
+        }
+
+        // A prefab with no file loads as a blank template: its children and scripts are put on the
+        // template, so each copy the game instantiates carries them (a template's scripts wake in
+        // the copies only).
+        static void Prefab(string path, string[] children, params string[] scripts)
+        {
+            var template = (GameObject)Resources.Load(path);
+            if (children != null)
+                foreach (string child in children) template.transform.Find(child);
+            foreach (Type t in Scripts(path, scripts)) template.AddComponent(t);
+        }
+
+        static IEnumerable<Type> Scripts(string where, string[] names)
+        {
+            foreach (string name in names)
+            {
+                Type t = Script(name);
+                if (t != null) yield return t;
+                else Console.Error.WriteLine("Host: " + name + " is not in the build; " + where + " goes without it");
+            }
         }
 
         // The component class of the name: the game's own (its scripts are mostly internal), or one of
