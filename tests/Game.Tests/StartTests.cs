@@ -2,7 +2,7 @@ using System;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
-using Assets.Engine.Enums;
+using Assets.Engine.Enums.MainMenu;
 using Host;
 using Xunit;
 
@@ -19,11 +19,7 @@ public class StartTests : IDisposable
         Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", "http://localhost:" + UnusedPort() + "/");
     }
 
-    public void Dispose()
-    {
-        GameHost.Stop();
-        if (CController.instance != null) CController.instance.m_backgroundThreadExit = true;
-    }
+    public void Dispose() => GameHost.Stop();
 
     [Fact]
     public void TheStartReachesTheMainMenu()
@@ -32,9 +28,8 @@ public class StartTests : IDisposable
 
         bool reached = GameHost.RunUntil(() =>
         {
-            CController controller = CController.instance;
-            return controller != null && controller.m_state == ControllerState.Menu && controller.m_uiMainMenu != null &&
-                   controller.m_uiMainMenu.getCurrentSubPage() == (UIMainMenuSubPage)controller.m_uiMainMenu;
+            UIMainMenu menu = UnityEngine.Object.FindObjectOfType<UIMainMenu>();
+            return menu != null && menu.GetCurrentPageType() == SIGNIN_PAGES.MainMenu;
         }, 60);
 
         Assert.True(reached, "the main menu's first page did not open; the screen:\n" + GameHost.Show());
