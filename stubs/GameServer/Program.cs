@@ -26,13 +26,9 @@ namespace GameServer
 			string patchDir = Setting(args, "--patch-dir", "GAME_SERVER_PATCH_DIR");
 			string dataDir = Setting(args, "--data-dir", "GAME_SERVER_DATA_DIR") ?? FindDataFolder();
 
-			World world = new World();
-			GameProtocol game = new GameProtocol(world, gamePort != null ? int.Parse(gamePort) : DEFAULT_GAME_PORT);
-			game.Start();
-			int webPort = httpPort != null ? int.Parse(httpPort) : DEFAULT_HTTP_PORT;
-			PatchWebServer web = new PatchWebServer(world, webPort, patchDir, dataDir, game.Port);
-			web.Start();
-			Console.WriteLine("game server: game port 127.0.0.1:" + game.Port + ", web root http://127.0.0.1:" + webPort + "/"
+			Running server = Start(httpPort != null ? int.Parse(httpPort) : DEFAULT_HTTP_PORT,
+				gamePort != null ? int.Parse(gamePort) : DEFAULT_GAME_PORT, patchDir, dataDir);
+			Console.WriteLine("game server: game port 127.0.0.1:" + server.Game.Port + ", web root http://127.0.0.1:" + server.WebPort + "/"
 				+ ", patch folder " + (patchDir ?? "(none)") + ", data folder " + (dataDir ?? "(none)"));
 
 			ManualResetEvent stop = new ManualResetEvent(false);
@@ -41,10 +37,42 @@ namespace GameServer
 			{
 				stop.WaitOne();
 			}
-			web.Stop();
-			game.Stop();
+			server.Dispose();
 			Console.WriteLine("game server: stopped");
 			return 0;
+		}
+
+		/// <summary>Starts the web side and the game port; tests run the server in their own process this way.</summary>
+		public static Running Start(int webPort, int gamePort, string patchDir, string dataDir)
+		{
+			World world = new World();
+			GameProtocol game = new GameProtocol(world, gamePort);
+			game.Start();
+			PatchWebServer web = new PatchWebServer(world, webPort, patchDir, dataDir ?? FindDataFolder(), game.Port);
+			web.Start();
+			return new Running(world, game, web, webPort);
+		}
+
+		public sealed class Running : IDisposable
+		{
+			internal readonly World World;
+			internal readonly GameProtocol Game;
+			readonly PatchWebServer m_web;
+			public readonly int WebPort;
+
+			internal Running(World world, GameProtocol game, PatchWebServer web, int webPort)
+			{
+				World = world;
+				Game = game;
+				m_web = web;
+				WebPort = webPort;
+			}
+
+			public void Dispose()
+			{
+				m_web.Stop();
+				Game.Stop();
+			}
 		}
 
 		static string Setting(string[] args, string option, string variable)
