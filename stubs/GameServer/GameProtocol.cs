@@ -12,7 +12,7 @@ namespace GameServer
 	/// <summary>
 	/// One client connection: who is logged in on it and which character it plays.
 	/// </summary>
-	internal class Session
+	internal partial class Session
 	{
 		internal NetConnection m_connection;
 		internal Account m_account;

@@ -4,7 +4,7 @@ using System.Collections.Generic;
 
 namespace GameServer
 {
-	internal class Account
+	internal partial class Account
 	{
 		internal string m_user;
 		internal string m_password;
@@ -30,7 +30,7 @@ namespace GameServer
 		}
 	}
 
-	internal class Item
+	internal partial class Item
 	{
 		internal int m_serverID;
 		internal int m_templateID;
@@ -40,7 +40,7 @@ namespace GameServer
 		internal bool m_favourite;
 	}
 
-	internal class Skill
+	internal partial class Skill
 	{
 		internal int m_skillID;
 		internal int m_level;
@@ -48,7 +48,7 @@ namespace GameServer
 		internal float m_weaponDelay;
 	}
 
-	internal class Character
+	internal partial class Character
 	{
 		internal const int EQUIPMENT_SLOTS = 20;
 		internal const int BAG_SIZE = 30;
@@ -92,7 +92,7 @@ namespace GameServer
 	/// <summary>
 	/// Everything the server holds; callers lock Lock around each request.
 	/// </summary>
-	internal class World
+	internal partial class World
 	{
 		internal const int CHARACTER_SLOTS = 5;
 		internal const int START_ZONE = 0;
