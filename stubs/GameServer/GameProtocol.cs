@@ -50,6 +50,10 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
+			new ItemHandlers(this).Register();
+			new TradeHandlers(this).Register();
+			new MailHandlers(this).Register();
+			new PremiumHandlers(this).Register();
 		}
 
 		internal World World
@@ -107,6 +111,17 @@ namespace GameServer
 					found.Add(session);
 			}
 			return found;
+		}
+
+		/// <summary>The live session playing the character; null when nobody plays it.</summary>
+		internal Session SessionPlaying(Character character)
+		{
+			foreach (Session session in m_sessions.Values)
+			{
+				if (session.m_character == character)
+					return session;
+			}
+			return null;
 		}
 
 		void Run()
