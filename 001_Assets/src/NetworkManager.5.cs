@@ -741,6 +741,11 @@ public partial class NetworkManager
 	{
 		int characterID = (int)msg.ReadVariableUInt32();
 		CBasicPC pc = (CGame.Instance != null) ? CGame.Instance.getBasicPC(characterID) : null;
+		if (pc == null && CGame.Instance != null && CGame.ThePlayer != null && CGame.ThePlayer.CharacterData.m_ServerCharacter_id == (uint)characterID)
+		{
+			readPlayerAppearance(msg, CGame.ThePlayer);
+			return;
+		}
 		if (pc == null)
 		{
 			CBasicPC.updateAppearance(msg);
@@ -751,6 +756,46 @@ public partial class NetworkManager
 		{
 			character.RefreshModel(CBGLoadingTask.Priority.Low, false);
 		}
+	}
+
+	/// <summary>
+	/// The player's own look (APP): the helmet and fashion options are applied and the model
+	/// rebuilt; the other slots are read past.
+	/// </summary>
+	private void readPlayerAppearance(NetIncomingMessage msg, CPlayableCharacter player)
+	{
+		int count = msg.ReadVariableInt32();
+		for (int i = 0; i < count; i++)
+		{
+			HW_CHARACTER_SLOT_IDS slot = (HW_CHARACTER_SLOT_IDS)msg.ReadVariableInt32();
+			switch (slot)
+			{
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SHOW_HEADGEAR:
+					player.CharacterData.GetAppearance().SetShowHeadGear(msg.ReadByte() == 1);
+					break;
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SHOW_FASHION:
+					player.CharacterData.GetAppearance().SetShowFashion(msg.ReadByte() == 1);
+					break;
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_ATTACK_RANGE:
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SCALE:
+					msg.ReadFloat();
+					break;
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_NAME:
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_CLAN_NAME:
+					msg.ReadString();
+					break;
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_CREATURESKIN:
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_CREATURESKIN_COLOUR:
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_RIG:
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SERVER_ID:
+				case HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_ZONE_ID:
+					break;
+				default:
+					msg.ReadVariableInt32();
+					break;
+			}
+		}
+		player.RefreshModel(CBGLoadingTask.Priority.Low, false);
 	}
 
 	private void processBasicAppearanceUpdate(NetIncomingMessage msg)
