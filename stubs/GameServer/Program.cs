@@ -2,11 +2,13 @@
 // state in memory and answers the client's HTTP requests under the patch root and its game messages.
 //
 //   dotnet run --project stubs/GameServer -- [--http-port N] [--game-port N] [--patch-dir DIR] [--data-dir DIR]
+//       [--account user:password:character]
 //
 // Each option may come from an environment variable instead: GAME_SERVER_HTTP_PORT (else the port of
 // GAME_SERVER_ROOT, the client's setting, else 14250), GAME_SERVER_GAME_PORT (14251),
 // GAME_SERVER_PATCH_DIR (none: no patches, no notice), GAME_SERVER_DATA_DIR (the game's
-// 001_Assets/Resources, found above the working or program folder).
+// 001_Assets/Resources, found above the working or program folder), GAME_SERVER_ACCOUNT (an account
+// with one character, held from the start, so a run can sign in and play without the front end).
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -30,6 +32,9 @@ namespace GameServer
 				gamePort != null ? int.Parse(gamePort) : DEFAULT_GAME_PORT, patchDir, dataDir);
 			Console.WriteLine("game server: game port 127.0.0.1:" + server.Game.Port + ", web root http://127.0.0.1:" + server.WebPort + "/"
 				+ ", patch folder " + (patchDir ?? "(none)") + ", data folder " + (dataDir ?? "(none)"));
+			string account = Setting(args, "--account", "GAME_SERVER_ACCOUNT");
+			if (account != null)
+				server.World.HoldAccount(account);
 
 			ManualResetEvent stop = new ManualResetEvent(false);
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
