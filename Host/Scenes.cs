@@ -41,6 +41,18 @@ namespace Host
             Prefab("prefabs/pages/UICharacterSelect", select.ToArray(), "CharacterSelect");
             Prefab("prefabs/pages/UICharacterCreate", null, "CharacterCreate");
 
+            // The menu's sub-pages (UIMainMenu.changeToPage instantiates them by path): each page's
+            // script finds its panel, buttons and inputs by name, under the page or scene-wide.
+            Prefab("prefabs/pages/UISignIn", new[] { "UISignInPanel", "imgTitle", "btnBack", "btnOptions", "btnSignIn", "inptUsername", "inptPassword", "chkRememberPassword" }, "UISignIn");
+            Prefab("prefabs/pages/UIOptions", new[] { "UIOptionsPanel", "Options", "btnBack", "btnForgottenPassword", "btnRegisterAccount", "btnSignIn", "btnGraphics",
+                "btnChangeEmail", "btnChangePassword", "btnRegisterEmail", "btnCharacterStuck", "WarningPopup/lblWarning", "WarningPopup/btnRegisterNow", "WarningPopup/btnContinue",
+                "Graphics", "btnGraphicsBack", "btnApply", "cbLowMemory", "cbPlayerImpostors", "cbGraphicImpostor", "CharacterStuck/btnCharacterStuckBack", "CharacterStuck/btnReset" }, "UIOptions");
+            Prefab("prefabs/pages/UIAccountCreate", new[] { "UIAccountCreatePanel", "lblTitle", "btnBack", "btnCreateAccount", "btnRegisterFacebook", "chkSound", "chkHidePassword",
+                "txtUsername", "txtPassword", "txtConfirmPassword" }, "AccountCreate");
+            Prefab("prefabs/pages/UIResetPassword", new[] { "UIResetPasswordPanel", "btn_back", "btn_password", "txtUsername", "txtEmail" }, "ResetPassword");
+            Prefab("prefabs/pages/UIChangePassword", new[] { "Panel", "chkHidePassword", "btn_back", "btn_change", "txtCurrentPass", "txtNewPass", "txtConfirmPass" }, "ChangePassword");
+            Prefab("prefabs/pages/UIWorldSelect", new[] { "UIWorldSelectPanel", "btnBack", "pnlWorlds" }, "CUI_WorldSelect");
+
             // The game, loaded over the menu: CGame sets CGame.Instance and finds the controller and
             // its object roots by path; the HUD finds its four screens by type and its widgets by
             // name; the context menu is kept by name.

@@ -135,12 +135,9 @@ namespace UnityEngine
             foreach (Transform child in m_transform.m_children) child.m_gameObject.CollectInto(list, type, includeInactive);
         }
 
-        internal Component Find(Type type)
-        {
-            foreach (Component c in m_components)
-                if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
-            return null;
-        }
+        // The shortcut properties (camera, renderer, ...) answer as GetComponent does, so a blank
+        // object gains the component as the prefab it stands for would have it.
+        internal Component Find(Type type) => GetComponent(type);
 
         public Animation animation => (Animation)Find(typeof(Animation));
         public Camera camera => (Camera)Find(typeof(Camera));
