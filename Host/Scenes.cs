@@ -16,10 +16,12 @@ namespace Host
         public const string First = "Controller";
 
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
+        internal static readonly Dictionary<string, List<ButtonMessage.Entry>> s_buttonMessages = new Dictionary<string, List<ButtonMessage.Entry>>();
 
         public static void Register()
         {
             s_children.Clear();
+            s_buttonMessages.Clear();
 
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
@@ -40,6 +42,12 @@ namespace Host
                 select.AddRange(new[] { "btnChar" + i, "btnChar" + i + "Back", "btnChar" + i + "Camera", "btnDeleteChar" + i });
             Prefab("prefabs/pages/UICharacterSelect", select.ToArray(), "CharacterSelect");
             Prefab("prefabs/pages/UICharacterCreate", null, "CharacterCreate");
+            // The select page's buttons report to its buttonPressed through the prefab's button messages.
+            var selectButtons = new List<string> { "btnPlay", "btnCreate", "btnBack", "btnLeftArrow", "btnRightArrow", "btnWorldSelect", "btnOptions",
+                "btnRegisterNow", "btnRegisterLater", "btnOffScreenPress", "btnOffDeleteScreenPress", "btnDeleteBack" };
+            for (int i = 0; i < 5; i++)
+                selectButtons.AddRange(new[] { "btnChar" + i, "btnDeleteChar" + i });
+            ButtonMessages("UICharacterSelect", "buttonPressed", null, selectButtons.ToArray());
 
             // The menu's sub-pages (UIMainMenu.changeToPage instantiates them by path): each page's
             // script finds its panel, buttons and inputs by name, under the page or scene-wide.
@@ -86,6 +94,15 @@ namespace Host
             Root("SuperSonicAdsGUI", "SuperSonicAdsGUI", null, "SuperSonicAdsGUI");
         }
 
+        // The prefab's or root's button-message components (named by the object's name): a click on one
+        // of the named objects below it calls the function on the target (the object itself when null).
+        static void ButtonMessages(string objectName, string function, string target, params string[] buttons)
+        {
+            if (!s_buttonMessages.TryGetValue(objectName, out List<ButtonMessage.Entry> entries))
+                s_buttonMessages[objectName] = entries = new List<ButtonMessage.Entry>();
+            entries.Add(new ButtonMessage.Entry { Function = function, Target = target, Buttons = buttons });
+        }
+
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
         {
             var types = new List<Type>();
@@ -95,6 +112,7 @@ namespace Host
                 types.Add(typeof(SceneContent));
             }
             types.AddRange(Scripts(scene, scripts));
+            types.Add(typeof(ButtonMessage));
             EngineHost.RegisterScene(scene, rootName, types.ToArray());
         }
 
@@ -107,6 +125,7 @@ namespace Host
             if (children != null)
                 foreach (string child in children) template.transform.Find(child);
             foreach (Type t in Scripts(path, scripts)) template.AddComponent(t);
+            template.AddComponent<ButtonMessage>();
         }
 
         static IEnumerable<Type> Scripts(string where, string[] names)
@@ -126,6 +145,48 @@ namespace Host
             foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly })
                 foreach (Type t in a.GetTypes())
                     if (t.Name == name && typeof(Component).IsAssignableFrom(t)) return t;
+            return null;
+        }
+    }
+
+    // What the editor's button-message components on a page do: a click on a named button under the
+    // object sends the function, with the button, to the target's scripts. Hooked up at the object's
+    // first frame, once the page's own name is set.
+    sealed class ButtonMessage : MonoBehaviour
+    {
+        internal sealed class Entry
+        {
+            internal string Function;
+            internal string Target;
+            internal string[] Buttons;
+        }
+
+        void Start()
+        {
+            if (!Scenes.s_buttonMessages.TryGetValue(name.Replace("(Clone)", ""), out List<Entry> entries)) return;
+            foreach (Entry entry in entries)
+                foreach (string button in entry.Buttons)
+                {
+                    GameObject go = FindBelow(transform, button) ?? transform.Find(button)?.gameObject;
+                    if (go == null) continue;
+                    Entry e = entry;
+                    UIEventListener.Get(go).onClick += clicked =>
+                    {
+                        GameObject target = e.Target == null ? gameObject : GameObject.Find(e.Target);
+                        if (target != null) target.SendMessage(e.Function, clicked, SendMessageOptions.DontRequireReceiver);
+                    };
+                }
+        }
+
+        static GameObject FindBelow(Transform t, string name)
+        {
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Transform child = t.GetChild(i);
+                if (child.name == name) return child.gameObject;
+                GameObject found = FindBelow(child, name);
+                if (found != null) return found;
+            }
             return null;
         }
     }
