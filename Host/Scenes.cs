@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using UnityEngine;
 
@@ -17,11 +18,13 @@ namespace Host
 
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
         internal static readonly Dictionary<string, List<ButtonMessage.Entry>> s_buttonMessages = new Dictionary<string, List<ButtonMessage.Entry>>();
+        internal static readonly Dictionary<string, List<(string path, string[] scripts)>> s_childScripts = new Dictionary<string, List<(string, string[])>>();
 
         public static void Register()
         {
             s_children.Clear();
             s_buttonMessages.Clear();
+            s_childScripts.Clear();
 
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
@@ -65,9 +68,28 @@ namespace Host
             // its object roots by path; the HUD finds its four screens by type and its widgets by
             // name; the context menu is kept by name.
             Root("Game", "GameController", new[] { "Game Objects/Mobs and Players", "Game Objects/Zone Objects", "Game Objects/Collectables", "Game Objects/Damage" }, "CGame");
-            Root("Game", "Hud", new[] { "LatencyInd", "optionsBackground", "pnlHud", "pnlLeftButtons", "btnOptions", "btnSocial", "btnChat", "btnEmotes", "lblTimer", "lblCountdownToStart" },
-                 "HUDOptionsScreen", "HUDSocialScreen", "HUDEmotesScreen", "HUDChatScreen", "GameHUD");
-            Root("Game", "Switch", null);
+            // The switch HUD (SwitchHud) with the chat box (CInGameTextBox), found by name.
+            Root("Game", "Switch", new[] { "Switch Camera/pnlTopMenu/btnChatSwitch", "Switch Camera/pnlTopMenu/btnOptionsSwitch", "Switch Camera/pnlTopMenu/btnSocialSwitch",
+                "Switch Camera/pnlChatToggle/btnChatToggle", "Switch Camera/pnlChatToggle/btnChatSwitchToggle", "Switch Camera/pnlBlackOverlay", "Switch Camera/imgHUDMail",
+                "Switch Camera/chatRoot/pnlChatHistory", "Switch Camera/chatRoot/pnlClippedChatWindow/txtClippedChat", "Switch Camera/chatRoot/imgHudTextbox",
+                "Switch Camera/chatInput", "Switch Camera/floatingTextRoot/lblFloatingText" });
+            // The HUD's four menus are panels of their own under it, each with its script; their
+            // buttons call the script's ...Pressed methods, as the HUD's own buttons call GameHUD's.
+            ChildScripts("Hud", "pnlHud/pnlOptionsMenu", "HUDOptionsScreen");
+            ChildScripts("Hud", "pnlHud/pnlSocialMenu", "HUDSocialScreen");
+            ChildScripts("Hud", "pnlHud/pnlEmotesMenu", "HUDEmotesScreen");
+            ChildScripts("Hud", "pnlHud/pnlChatMenu", "HUDChatScreen");
+            Root("Game", "Hud", new[] { "Hud Camera", "LatencyInd", "optionsBackground", "pnlHud", "pnlLeftButtons", "btnOptions", "btnSocial", "btnChat", "btnEmotes", "lblTimer", "lblCountdownToStart",
+                "objNotifyLevel", "objNotifySocial" }, "GameHUD");
+            Presses("Hud", null, "btnOptions=OptionsPressed", "btnSocial=SocialPressed", "btnChat=ChatPressed", "btnEmotes=EmotesPressed", "optionsBackground=OptionsBackgroundPressed");
+            Presses("Hud", "Hud/pnlHud/pnlOptionsMenu", "inventoryButton=InventoryPressed", "btnStats=StatsPressed", "abilitiesButton=AbilitiesPressed", "questsButton=QuestsPressed",
+                "skillsButton=SkillsPressed", "btnItemShop=ItemShopPressed", "btnSupport=SupportPressed", "mapButton=MapPressed", "btnGameOptions=OptionsPressed",
+                "btnNativeX=NativeXPressed", "btnSpecialOffers=SpecialOffersPressed", "btnSupersonic=SupersonicPressed");
+            Presses("Hud", "Hud/pnlHud/pnlSocialMenu", "btnArea=AreaPressed", "btnClan=ClanPressed", "btnFriends=FriendsPressed", "btnGroup=GroupPressed",
+                "btnOnlineRankings=OnlineRankingsPressed", "btnLeaderboards=LeaderboardsPressed", "btnAchievements=AchievementsPresssed", "btnSocialNetworking=SocialNetworkingPressed");
+            Presses("Hud", "Hud/pnlHud/pnlEmotesMenu", "btnWave=WavePressed", "btnBow=BowPressed", "btnBlowKiss=BlowKissPressed", "btnCheer=CheerPressed", "btnSad=SadPressed",
+                "btnJump=JumpPressed", "btnSalute=SalutePressed", "btnNo=NoPressed", "btnRollDice=RollDicePressed", "btnTapDance=TapDancePressed");
+            Presses("Hud", "Hud/pnlHud/pnlChatMenu", "btnSay=SayPressed", "btnShout=ShoutPressed", "replyButton=ReplyPressed", "groupButton=GroupPressed", "clanButton=ClanPressed");
 
             // The zones of the zone list ("id;name;title" lines): each has its ZoneRoot and its light.
             TextAsset zones = Resources.Load<TextAsset>("zone_names");
@@ -77,7 +99,7 @@ namespace Host
                     {
                         string id = line.Split(';')[0].Trim();
                         if (id.Length == 0) continue;
-                        Root("Zone" + id, "ZoneRoot", null);
+                        Root("Zone" + id, "ZoneRoot", new[] { "ZonePoints" });
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
 
@@ -103,12 +125,34 @@ namespace Host
             entries.Add(new ButtonMessage.Entry { Function = function, Target = target, Buttons = buttons });
         }
 
+        // Each "button=Function" pair: a click on the button calls the function on the target's scripts.
+        static void Presses(string objectName, string target, params string[] pairs)
+        {
+            foreach (string pair in pairs)
+            {
+                string[] parts = pair.Split('=');
+                ButtonMessages(objectName, parts[1], target, parts[0]);
+            }
+        }
+
+        // Scripts on an object under a root, made with the root's other named objects.
+        static void ChildScripts(string rootName, string path, params string[] scripts)
+        {
+            if (!s_childScripts.TryGetValue(rootName, out List<(string, string[])> list))
+                s_childScripts[rootName] = list = new List<(string, string[])>();
+            list.Add((path, scripts));
+        }
+
+        internal static IEnumerable<Type> ScriptTypes(string where, string[] names) => Scripts(where, names);
+
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
         {
             var types = new List<Type>();
-            if (children != null)
+            if (children != null || s_childScripts.ContainsKey(rootName))
             {
-                s_children[rootName] = children;
+                children = children ?? new string[0];
+                // Roots of one name in several scenes (the zones' ZoneRoot) share the list.
+                s_children[rootName] = s_children.TryGetValue(rootName, out string[] known) ? known.Union(children).ToArray() : children;
                 types.Add(typeof(SceneContent));
             }
             types.AddRange(Scripts(scene, scripts));
@@ -167,13 +211,17 @@ namespace Host
             foreach (Entry entry in entries)
                 foreach (string button in entry.Buttons)
                 {
-                    GameObject go = FindBelow(transform, button) ?? transform.Find(button)?.gameObject;
-                    if (go == null) continue;
+                    // A target under this object ("Root/a/b") is found whether it shows or not; a
+                    // button missing from the page is made under its target.
                     Entry e = entry;
+                    bool below = e.Target != null && e.Target.StartsWith(name + "/");
+                    GameObject target = below ? transform.Find(e.Target.Substring(name.Length + 1))?.gameObject : null;
+                    GameObject go = FindBelow(target != null ? target.transform : transform, button) ?? (target != null ? target.transform : transform).Find(button)?.gameObject;
+                    if (go == null) continue;
                     UIEventListener.Get(go).onClick += clicked =>
                     {
-                        GameObject target = e.Target == null ? gameObject : GameObject.Find(e.Target);
-                        if (target != null) target.SendMessage(e.Function, clicked, SendMessageOptions.DontRequireReceiver);
+                        GameObject to = e.Target == null ? gameObject : below ? target : GameObject.Find(e.Target);
+                        if (to != null) to.SendMessage(e.Function, clicked, SendMessageOptions.DontRequireReceiver);
                     };
                 }
         }
@@ -198,6 +246,12 @@ namespace Host
         {
             if (Scenes.s_children.TryGetValue(name, out string[] paths))
                 foreach (string path in paths) transform.Find(path);
+            if (Scenes.s_childScripts.TryGetValue(name, out List<(string path, string[] scripts)> children))
+                foreach (var (path, scripts) in children)
+                {
+                    GameObject child = transform.Find(path).gameObject;
+                    foreach (Type t in Scenes.ScriptTypes(path, scripts)) child.AddComponent(t);
+                }
         }
     }
 }

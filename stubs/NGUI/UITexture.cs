@@ -7,6 +7,8 @@ using UnityEngine;
 public class UITexture : UIWidget
 {
 	private Texture m_texture;
+	// Saved with the widget, so a widget from a prefab comes with its material.
+	[SerializeField]
 	private Material m_material;
 	private Shader m_shader;
 

@@ -20,6 +20,9 @@ namespace UnityEngine
         internal static readonly List<string> s_sceneOrder = new List<string>();
         static readonly List<(string scene, bool additive, AsyncOperation op)> s_pendingLoads = new List<(string, bool, AsyncOperation)>();
         const int MaxBlankDepth = 5;
+        // While a scene is built: its roots, and the scripts that wake once all its objects are made.
+        static List<GameObject> s_buildingRoots;
+        static List<MonoBehaviour> s_toWake;
 
         sealed class InvokeTimer
         {
@@ -99,7 +102,11 @@ namespace UnityEngine
             if (!CanAdd(type)) throw new ArgumentException("cannot add a component of type " + type);
             Component c = Create(go, type);
             if (go.m_blank) FillBlank(c);
-            if (c is MonoBehaviour mb && go.activeInHierarchy) Wake(mb);
+            if (c is MonoBehaviour mb && go.activeInHierarchy)
+            {
+                if (s_toWake != null) s_toWake.Add(mb);
+                else Wake(mb);
+            }
             return c;
         }
 
@@ -184,13 +191,26 @@ namespace UnityEngine
                 if (value != null && !(value is Object)) continue;
                 if (ft == typeof(GameObject)) value = Child(go, f.Name);
                 else if (ft == typeof(Transform)) value = Child(go, f.Name).transform;
-                else if (CanAdd(ft)) value = Child(go, f.Name).GetComponent(ft);
+                else if (CanAdd(ft)) value = SceneRootComponent(ft) ?? Child(go, f.Name).GetComponent(ft);
                 else if (typeof(Object).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(Object) && !typeof(Component).IsAssignableFrom(ft))
                     value = Placeholder(ft, f.Name);
                 else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType())) value = Array.CreateInstance(ft.GetElementType(), 0);
+                else if (ft.IsGenericType && ft.GetGenericTypeDefinition() == typeof(List<>) && typeof(Object).IsAssignableFrom(ft.GetGenericArguments()[0]))
+                    value = Activator.CreateInstance(ft);
                 else continue;
                 if (value != null) f.SetValue(c, value);
             }
+        }
+
+        // A field naming a script that one of the scene's roots carries refers to that root's script,
+        // as the scene's saved references do.
+        static Component SceneRootComponent(Type type)
+        {
+            if (s_buildingRoots == null) return null;
+            foreach (GameObject root in s_buildingRoots)
+                foreach (Component c in root.m_components)
+                    if (!c.m_destroyed && type.IsInstanceOfType(c)) return c;
+            return null;
         }
 
         static GameObject Child(GameObject go, string name) => go.transform.FindPath(name, true).gameObject;
@@ -373,12 +393,35 @@ namespace UnityEngine
         {
             if (!s_scenes.TryGetValue(scene, out var roots))
                 throw new ArgumentException("Scene '" + scene + "' is not registered with EngineHost.RegisterScene");
+            // As the engine loads a scene: every object and script is made and the saved references
+            // filled first, then the scripts wake in the order of the roots.
             var made = new List<GameObject>();
-            foreach (var (rootName, components) in roots)
+            var created = new List<Component>();
+            s_buildingRoots = made;
+            s_toWake = new List<MonoBehaviour>();
+            try
             {
-                GameObject root = Blank(rootName, false);
-                made.Add(root);
-                foreach (Type t in components) AddComponent(root, t);
+                foreach (var (rootName, components) in roots)
+                {
+                    GameObject root = Blank(rootName, false);
+                    made.Add(root);
+                    foreach (Type t in components)
+                    {
+                        if (!CanAdd(t)) throw new ArgumentException("cannot add a component of type " + t);
+                        Component c = Create(root, t);
+                        created.Add(c);
+                        if (c is MonoBehaviour mb) s_toWake.Add(mb);
+                    }
+                }
+                foreach (Component c in created) FillBlank(c);
+            }
+            finally
+            {
+                List<MonoBehaviour> toWake = s_toWake;
+                s_buildingRoots = null;
+                s_toWake = null;
+                foreach (MonoBehaviour mb in toWake)
+                    if (!mb.m_destroyed && mb.gameObject.activeInHierarchy) Wake(mb);
             }
             Time.LevelLoaded();
             Application.s_loadedLevelName = scene;
