@@ -22,8 +22,25 @@ namespace Host
         {
             EngineHost.Reset();
             Scenes.Register();
-            EngineHost.StartScene(scene);
+            bool byController = Scenes.ByController.TryGetValue(scene, out Assets.Engine.Enums.ControllerState state);
+            EngineHost.StartScene(byController ? Scenes.First : scene);
             s_nextFrame = s_clock.Elapsed.TotalSeconds;
+            if (byController) StartByController(scene, state);
+        }
+
+        // A scene the controller loads itself: the start runs to the main menu, then the controller is
+        // put in the scene's state, as the menu's button for it did.
+        static void StartByController(string scene, Assets.Engine.Enums.ControllerState state)
+        {
+            bool atMenu = RunUntil(() =>
+            {
+                UIMainMenu menu = UnityEngine.Object.FindObjectOfType<UIMainMenu>();
+                return menu != null && menu.GetCurrentPageType() == Assets.Engine.Enums.MainMenu.SIGNIN_PAGES.MainMenu;
+            }, 60);
+            if (atMenu)
+                Find("ControllerObject").SendMessage("setState", state);
+            else
+                Console.Error.WriteLine("Host: the start did not reach the main menu; " + scene + " is not loaded");
         }
 
         // One frame, waiting for its turn so that frames come FramesPerSecond times a second.

@@ -15,6 +15,13 @@ namespace Host
         // The first scene: the one the engine starts with.
         public const string First = "Controller";
 
+        // Scenes the controller loads itself in a state of its own (their scripts use the controller's
+        // managers): the scene argument starts the controller and puts it in that state.
+        public static readonly Dictionary<string, Assets.Engine.Enums.ControllerState> ByController = new Dictionary<string, Assets.Engine.Enums.ControllerState>
+        {
+            { "Dressup", Assets.Engine.Enums.ControllerState.Dressup },
+        };
+
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
 
         public static void Register()
