@@ -107,7 +107,7 @@ namespace Host
             return "pressed " + key;
         }
 
-        // The active objects, indented, with each label's text and each input's value, and the
+        // The active objects, indented, with each label's and screen text's text and each input's value, and the
         // immediate-mode GUI's captions of the last frame.
         public static string Show()
         {
@@ -181,6 +181,7 @@ namespace Host
             sb.Append(' ', depth * 2).Append(go.name);
             foreach (UILabel label in go.GetComponents<UILabel>()) sb.Append(" \"").Append(label.text).Append('"');
             foreach (UIInput input in go.GetComponents<UIInput>()) sb.Append(" [input \"").Append(input.value).Append("\"]");
+            foreach (GUIText text in go.GetComponents<GUIText>()) sb.Append(" \"").Append(text.text).Append('"');
             sb.AppendLine();
             for (int i = 0; i < t.childCount; i++)
                 if (t.GetChild(i).gameObject.activeInHierarchy) ShowTree(sb, t.GetChild(i), depth + 1);

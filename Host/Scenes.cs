@@ -23,14 +23,19 @@ namespace Host
         };
 
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
+        internal static readonly Dictionary<string, Type[]> s_childScripts = new Dictionary<string, Type[]>();
 
         public static void Register()
         {
             s_children.Clear();
+            s_childScripts.Clear();
 
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
-            Root(First, "ControllerObject", null, "CController");
+            // The frame-rate readout is one of the controller's overlays, so it lasts the whole run; it
+            // finds the controller by name and draws with its own GUIText.
+            Root(First, "ControllerObject", new[] { "HUDFPS" }, "CController");
+            ChildScripts("ControllerObject/HUDFPS", "GUIText", "HUDFPS");
             Root(First, "NativeXHandler", null, "NativeXHandler");
 
             // The menu's background scene: the zone with its camera path, which the menu and the
@@ -79,6 +84,11 @@ namespace Host
             // The ad test screens.
             Root("TestUI", "TestUI", null, "TestUI");
             Root("SuperSonicAdsGUI", "SuperSonicAdsGUI", null, "SuperSonicAdsGUI");
+
+            // The developers' test scenes: each script on its own root (the fly camera on a camera).
+            Root("memtest", "memtest", null, "memtest");
+            Root("testscript", "testscript", null, "testscript");
+            Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
         }
 
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
@@ -91,6 +101,12 @@ namespace Host
             }
             types.AddRange(Scripts(scene, scripts));
             EngineHost.RegisterScene(scene, rootName, types.ToArray());
+        }
+
+        // The scripts a child under a scene root ("root/child") carries.
+        static void ChildScripts(string path, params string[] scripts)
+        {
+            s_childScripts[path] = new List<Type>(Scripts(path, scripts)).ToArray();
         }
 
         // A prefab with no file loads as a blank template: its children and scripts are put on the
@@ -125,13 +141,19 @@ namespace Host
         }
     }
 
-    // Makes the objects under a scene root that the game finds by name, before the root's scripts wake.
+    // Makes the objects under a scene root that the game finds by name, with their scripts, before the
+    // root's scripts wake.
     sealed class SceneContent : MonoBehaviour
     {
         void Awake()
         {
             if (Scenes.s_children.TryGetValue(name, out string[] paths))
-                foreach (string path in paths) transform.Find(path);
+                foreach (string path in paths)
+                {
+                    Transform child = transform.Find(path);
+                    if (Scenes.s_childScripts.TryGetValue(name + "/" + path, out Type[] scripts))
+                        foreach (Type t in scripts) child.gameObject.AddComponent(t);
+                }
         }
     }
 }

@@ -19,7 +19,8 @@ public static class CUtilities
 
 	private const string FILTERED_WORDS_FILE = "filtered_words.txt";
 
-	internal static readonly TargetEnvironment TARGET_ENVIRONMENT = TargetEnvironment.Prod;
+	// The build's environment is a setting; a build made for no other environment is Prod.
+	public const string TARGET_ENVIRONMENT_SETTING = "GAME_TARGET_ENVIRONMENT";
 	internal const string TARGET_BUILD_VERSION = "1.0.0";
 
 	internal static int downloadPercentage;
@@ -44,6 +45,22 @@ public static class CUtilities
 				root += "/";
 			}
 			return root;
+		}
+	}
+
+	/// <summary>
+	/// The environment the build was made for: Prod unless the setting names Test or Beta.
+	/// </summary>
+	internal static TargetEnvironment TARGET_ENVIRONMENT
+	{
+		get
+		{
+			TargetEnvironment environment;
+			if (!Enum.TryParse(Environment.GetEnvironmentVariable(TARGET_ENVIRONMENT_SETTING), true, out environment) || !Enum.IsDefined(typeof(TargetEnvironment), environment) || environment == TargetEnvironment.Unknown)
+			{
+				environment = TargetEnvironment.Prod;
+			}
+			return environment;
 		}
 	}
 

@@ -20,7 +20,7 @@ public class memtest : MonoBehaviour {
 			objs.Add(g);
 		}
 		
-		double lt2 = NetTime.Now - lt1;
+		double lt2 = NetTime.Now - t1;
 		Debug.Log("loadtime1="+(lt1*1000).ToString("F2")+ " loadtime2="+(lt2*1000).ToString("F2"));
 	}
 	

@@ -53,7 +53,9 @@ namespace UnityEngine
                 if (r.owner.m_destroyed || !r.owner.gameObject.activeInHierarchy) { r.handle.m_done = true; continue; }
                 if (r.ready != null && !r.ready()) continue;
                 if (r.until > Time.time || (phase != Phase.EndOfFrame && r.frame >= Engine.s_frame)) continue;
-                Step(r);
+                // An exception ends the coroutine; the engine reports it and the frame goes on.
+                try { Step(r); }
+                catch (Exception e) { r.handle.m_done = true; EngineHost.ReportException(e); }
             }
             s_routines.RemoveAll(r => r.handle.m_done);
         }

@@ -57,6 +57,7 @@ namespace UnityEngine
             Errors.Clear();
             QuitRequested = false;
             Application.s_loadedLevelName = "";
+            CrashReport.Watch();
         }
 
         // --- input for the next frame ---

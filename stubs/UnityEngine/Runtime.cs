@@ -190,11 +190,45 @@ namespace UnityEngine
         public static void DrawWireSphere(Vector3 center, float radius) { }
     }
 
-    // The crash report of the last run; none is kept here.
+    // The reports of runs that crashed (ended by an exception nothing caught): one text file each in
+    // the CrashReports folder of Application.persistentDataPath, written as the run ends and read by
+    // the next run; the newest is lastReport.
     public sealed class CrashReport
     {
-        public static CrashReport lastReport => null;
         public readonly DateTime time;
         public readonly string text;
+        static bool s_watching;
+
+        CrashReport(DateTime time, string text)
+        {
+            this.time = time;
+            this.text = text;
+        }
+
+        static string Folder => System.IO.Path.Combine(Application.persistentDataPath, "CrashReports");
+
+        public static CrashReport lastReport
+        {
+            get
+            {
+                if (!System.IO.Directory.Exists(Folder)) return null;
+                System.IO.FileInfo newest = null;
+                foreach (System.IO.FileInfo file in new System.IO.DirectoryInfo(Folder).GetFiles("*.txt"))
+                    if (newest == null || file.LastWriteTimeUtc > newest.LastWriteTimeUtc) newest = file;
+                return newest == null ? null : new CrashReport(newest.LastWriteTime, System.IO.File.ReadAllText(newest.FullName));
+            }
+        }
+
+        // From the engine's start on, a crash leaves its report.
+        internal static void Watch()
+        {
+            if (s_watching) return;
+            s_watching = true;
+            AppDomain.CurrentDomain.UnhandledException += (sender, e) =>
+            {
+                System.IO.Directory.CreateDirectory(Folder);
+                System.IO.File.WriteAllText(System.IO.Path.Combine(Folder, DateTime.Now.ToString("yyyyMMdd-HHmmss-fff") + ".txt"), e.ExceptionObject.ToString());
+            };
+        }
     }
 }
