@@ -9,12 +9,13 @@ using UnityEngine;
 namespace Game.Tests
 {
     // One run of the program as a player has it: the server stand-in on loopback (unless a test
-    // wants it down), the game started through Host's own setup, each run in its own temp folders.
+    // wants it down), the game started through Host's own setup (from the first scene unless a test
+    // names another, as Host's scene argument does), each run in its own temp folders.
     public sealed class GameRun : IDisposable
     {
         public readonly server::GameServer.Program.Running Server;
 
-        public GameRun(bool withServer = true)
+        public GameRun(bool withServer = true, string scene = Scenes.First)
         {
             string dir = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(dir, "persistent"));
@@ -23,7 +24,7 @@ namespace Game.Tests
             if (withServer)
                 Server = server::GameServer.Program.Start(webPort, 0, null, null);
             Environment.SetEnvironmentVariable("GAME_SERVER_ROOT", "http://localhost:" + webPort + "/");
-            GameHost.Start();
+            GameHost.Start(scene);
         }
 
         // Runs frames until the condition holds; false after the seconds pass.
