@@ -16,9 +16,16 @@ namespace Host
         // The first scene: the one the engine starts with.
         public const string First = "Controller";
 
+        // Scenes the controller loads itself in a state of its own (their scripts use the controller's
+        // managers): the scene argument starts the controller and puts it in that state.
+        public static readonly Dictionary<string, Assets.Engine.Enums.ControllerState> ByController = new Dictionary<string, Assets.Engine.Enums.ControllerState>
+        {
+            { "Dressup", Assets.Engine.Enums.ControllerState.Dressup },
+        };
+
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
         internal static readonly Dictionary<string, List<ButtonMessage.Entry>> s_buttonMessages = new Dictionary<string, List<ButtonMessage.Entry>>();
-        internal static readonly Dictionary<string, List<(string path, string[] scripts)>> s_childScripts = new Dictionary<string, List<(string, string[])>>();
+        internal static readonly Dictionary<string, Type[]> s_childScripts = new Dictionary<string, Type[]>();
 
         public static void Register()
         {
@@ -28,7 +35,10 @@ namespace Host
 
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
-            Root(First, "ControllerObject", null, "CController");
+            // The frame-rate readout is one of the controller's overlays, so it lasts the whole run; it
+            // finds the controller by name and draws with its own GUIText.
+            Root(First, "ControllerObject", new[] { "HUDFPS" }, "CController");
+            ChildScripts("ControllerObject/HUDFPS", "GUIText", "HUDFPS");
             Root(First, "NativeXHandler", null, "NativeXHandler");
 
             // The menu's background scene: the zone with its camera path, which the menu and the
@@ -75,12 +85,12 @@ namespace Host
                 "Switch Camera/chatInput", "Switch Camera/floatingTextRoot/lblFloatingText" });
             // The HUD's four menus are panels of their own under it, each with its script; their
             // buttons call the script's ...Pressed methods, as the HUD's own buttons call GameHUD's.
-            ChildScripts("Hud", "pnlHud/pnlOptionsMenu", "HUDOptionsScreen");
-            ChildScripts("Hud", "pnlHud/pnlSocialMenu", "HUDSocialScreen");
-            ChildScripts("Hud", "pnlHud/pnlEmotesMenu", "HUDEmotesScreen");
-            ChildScripts("Hud", "pnlHud/pnlChatMenu", "HUDChatScreen");
+            ChildScripts("Hud/pnlHud/pnlOptionsMenu", "HUDOptionsScreen");
+            ChildScripts("Hud/pnlHud/pnlSocialMenu", "HUDSocialScreen");
+            ChildScripts("Hud/pnlHud/pnlEmotesMenu", "HUDEmotesScreen");
+            ChildScripts("Hud/pnlHud/pnlChatMenu", "HUDChatScreen");
             Root("Game", "Hud", new[] { "Hud Camera", "LatencyInd", "optionsBackground", "pnlHud", "pnlLeftButtons", "btnOptions", "btnSocial", "btnChat", "btnEmotes", "lblTimer", "lblCountdownToStart",
-                "objNotifyLevel", "objNotifySocial" }, "GameHUD");
+                "objNotifyLevel", "objNotifySocial", "pnlHud/pnlOptionsMenu", "pnlHud/pnlSocialMenu", "pnlHud/pnlEmotesMenu", "pnlHud/pnlChatMenu" }, "GameHUD");
             Presses("Hud", null, "btnOptions=OptionsPressed", "btnSocial=SocialPressed", "btnChat=ChatPressed", "btnEmotes=EmotesPressed", "optionsBackground=OptionsBackgroundPressed");
             Presses("Hud", "Hud/pnlHud/pnlOptionsMenu", "inventoryButton=InventoryPressed", "btnStats=StatsPressed", "abilitiesButton=AbilitiesPressed", "questsButton=QuestsPressed",
                 "skillsButton=SkillsPressed", "btnItemShop=ItemShopPressed", "btnSupport=SupportPressed", "mapButton=MapPressed", "btnGameOptions=OptionsPressed",
@@ -114,6 +124,11 @@ namespace Host
             // The ad test screens.
             Root("TestUI", "TestUI", null, "TestUI");
             Root("SuperSonicAdsGUI", "SuperSonicAdsGUI", null, "SuperSonicAdsGUI");
+
+            // The developers' test scenes: each script on its own root (the fly camera on a camera).
+            Root("memtest", "memtest", null, "memtest");
+            Root("testscript", "testscript", null, "testscript");
+            Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one
@@ -135,22 +150,11 @@ namespace Host
             }
         }
 
-        // Scripts on an object under a root, made with the root's other named objects.
-        static void ChildScripts(string rootName, string path, params string[] scripts)
-        {
-            if (!s_childScripts.TryGetValue(rootName, out List<(string, string[])> list))
-                s_childScripts[rootName] = list = new List<(string, string[])>();
-            list.Add((path, scripts));
-        }
-
-        internal static IEnumerable<Type> ScriptTypes(string where, string[] names) => Scripts(where, names);
-
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
         {
             var types = new List<Type>();
-            if (children != null || s_childScripts.ContainsKey(rootName))
+            if (children != null)
             {
-                children = children ?? new string[0];
                 // Roots of one name in several scenes (the zones' ZoneRoot) share the list.
                 s_children[rootName] = s_children.TryGetValue(rootName, out string[] known) ? known.Union(children).ToArray() : children;
                 types.Add(typeof(SceneContent));
@@ -158,6 +162,12 @@ namespace Host
             types.AddRange(Scripts(scene, scripts));
             types.Add(typeof(ButtonMessage));
             EngineHost.RegisterScene(scene, rootName, types.ToArray());
+        }
+
+        // The scripts a child under a scene root ("root/child") carries.
+        static void ChildScripts(string path, params string[] scripts)
+        {
+            s_childScripts[path] = new List<Type>(Scripts(path, scripts)).ToArray();
         }
 
         // A prefab with no file loads as a blank template: its children and scripts are put on the
@@ -239,18 +249,18 @@ namespace Host
         }
     }
 
-    // Makes the objects under a scene root that the game finds by name, before the root's scripts wake.
+    // Makes the objects under a scene root that the game finds by name, with their scripts, before the
+    // root's scripts wake.
     sealed class SceneContent : MonoBehaviour
     {
         void Awake()
         {
             if (Scenes.s_children.TryGetValue(name, out string[] paths))
-                foreach (string path in paths) transform.Find(path);
-            if (Scenes.s_childScripts.TryGetValue(name, out List<(string path, string[] scripts)> children))
-                foreach (var (path, scripts) in children)
+                foreach (string path in paths)
                 {
-                    GameObject child = transform.Find(path).gameObject;
-                    foreach (Type t in Scenes.ScriptTypes(path, scripts)) child.AddComponent(t);
+                    Transform child = transform.Find(path);
+                    if (Scenes.s_childScripts.TryGetValue(name + "/" + path, out Type[] scripts))
+                        foreach (Type t in scripts) child.gameObject.AddComponent(t);
                 }
         }
     }
