@@ -38,6 +38,7 @@ namespace GameServer
 		readonly NetServer m_server;
 		readonly Dictionary<NetworkCommandType, CommandHandler> m_handlers = new Dictionary<NetworkCommandType, CommandHandler>();
 		readonly Dictionary<NetConnection, Session> m_sessions = new Dictionary<NetConnection, Session>();
+		WorldHandlers m_worldHandlers;
 		Thread m_thread;
 		volatile bool m_running;
 
@@ -50,6 +51,8 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
+			m_worldHandlers = new WorldHandlers(this);
+			m_worldHandlers.Register();
 			new DeveloperHandlers(this).Register();
 		}
 
@@ -96,6 +99,23 @@ namespace GameServer
 		internal void Send(Session session, NetOutgoingMessage msg)
 		{
 			m_server.SendMessage(msg, session.m_connection, NetDeliveryMethod.ReliableOrdered);
+		}
+
+		internal WorldHandlers WorldHandlers
+		{
+			get { return m_worldHandlers; }
+		}
+
+		/// <summary>The live sessions playing a character.</summary>
+		internal List<Session> Playing()
+		{
+			List<Session> found = new List<Session>();
+			foreach (Session session in m_sessions.Values)
+			{
+				if (session.m_character != null)
+					found.Add(session);
+			}
+			return found;
 		}
 
 		/// <summary>The other live sessions logged in to an account.</summary>

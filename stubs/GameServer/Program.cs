@@ -51,6 +51,7 @@ namespace GameServer
 		public static Running Start(int webPort, int gamePort, string patchDir, string dataDir)
 		{
 			World world = new World();
+			world.LoadZoneData(dataDir ?? FindDataFolder());
 			GameProtocol game = new GameProtocol(world, gamePort);
 			game.Start();
 			PatchWebServer web = new PatchWebServer(world, webPort, patchDir, dataDir ?? FindDataFolder(), game.Port);
