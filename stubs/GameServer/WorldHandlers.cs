@@ -216,6 +216,7 @@ namespace GameServer
 		/// <summary>GeneralChat: VI channel, S from, S text, VI server message id.</summary>
 		void SendChat(Session session, int channel, string from, string text)
 		{
+			World.m_chatLog.Add(channel + "|" + from + "|" + text);
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.GeneralChat);
 			msg.WriteVariableInt32(channel);
 			msg.Write(from);
@@ -241,6 +242,7 @@ namespace GameServer
 			int emote = msg.ReadVariableInt32();
 			if (c == null)
 				return;
+			c.m_lastEmote = emote;
 			foreach (Session other in m_protocol.Playing())
 			{
 				if (other.m_character.m_zoneID != c.m_zoneID)

@@ -79,6 +79,7 @@ namespace GameServer
 	internal partial class Character
 	{
 		internal bool m_dead;
+		internal int m_lastEmote = -1;
 		internal int m_attackTargetID = -1;
 		internal Dictionary<int, List<KeyValuePair<int, int>>> m_hudSlots = new Dictionary<int, List<KeyValuePair<int, int>>>();
 		/// <summary>Ability id and level.</summary>
@@ -96,6 +97,8 @@ namespace GameServer
 		internal const int SKILL_POINTS_PER_LEVEL = 1;
 		internal static readonly int[] TotemTemplates = { 7, 8 };
 
+		/// <summary>What was said, as delivered: channel, from, text.</summary>
+		internal readonly List<string> m_chatLog = new List<string>();
 		internal readonly List<Mob> m_mobs = new List<Mob>();
 		internal readonly List<GroundItem> m_groundItems = new List<GroundItem>();
 		internal readonly Dictionary<int, ZoneMap> m_maps = new Dictionary<int, ZoneMap>();

@@ -1,3 +1,5 @@
+extern alias server;
+using System.Linq;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -8,7 +10,7 @@ namespace Game.Tests
     public class WorldJobTests
     {
         [Fact]
-        public void EnteringTheWorldLoadsTheZoneAndShowsTheHud()
+        public void EnteringTheWorldLoadsTheZoneWithItsMobsAndShowsTheHud()
         {
             using (var run = new GameRun())
             {
@@ -16,6 +18,84 @@ namespace Game.Tests
 
                 Assert.Equal("Hero", CGame.ThePlayer.CharacterData.GetName());
                 Assert.NotNull(GameHost.Find("ZoneRoot/ZonePoints"));
+                Assert.True(run.Until(() => CGame.Instance.GetBasicNPC(100) != null && CGame.Instance.GetBasicNPC(102) != null, 5), "the zone's mobs did not arrive");
+            }
+        }
+
+        [Fact]
+        public void MovingWithTheKeysReachesTheServerAndItsCorrectionIsApplied()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_x = 150f);     // outside the start zone's map
+
+                for (int i = 0; i < 60 && hero.m_x != 100f; i++)
+                {
+                    GameHost.Key("W");
+                    GameHost.Frame();
+                }
+
+                Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 100f, 5), "the correction did not reach the player: x=" + CGame.ThePlayer.GetPos().x);
+                Assert.Equal(100f, hero.m_x);
+            }
+        }
+
+        [Fact]
+        public void SayingSomethingIsHeardInTheZone()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                run.Click("btnChat");
+                run.Click("btnSay");
+                GameHost.Type("chatInput", "hello there");
+
+                Assert.True(run.Until(() => WorldSteps.ChatShows("hello there"), 5), "the line did not come back:\n" + GameHost.Show());
+                Assert.Contains("1|Hero|hello there", run.Server.World.m_chatLog);
+            }
+        }
+
+        [Fact]
+        public void AWhisperComesBackAndReplyAnswersTheWhisperer()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                run.Click("btnChat");
+                run.Click("btnSay");
+                GameHost.Type("chatInput", "w Hero, psst");
+                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|psst"), 5), "the whisper was not delivered");
+
+                run.Click("btnChat");
+                run.Click("replyButton");
+                Assert.Equal("w Hero, ", GameHost.Find("chatInput").GetComponent<UIInput>().value);
+                GameHost.Type("chatInput", "w Hero, back at you");
+                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|back at you"), 5), "the reply was not delivered");
+            }
+        }
+
+        [Fact]
+        public void AnEmoteFromTheMenuIsPlayedForTheZone()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                run.Click("btnEmotes");
+                run.Click("btnWave");
+
+                Assert.True(run.Until(() => hero.m_lastEmote >= 0, 5), "the emote did not reach the server");
+            }
+        }
+
+        [Fact]
+        public void LeavingTheGameGoesBackToCharacterSelect()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                GameHost.Key("Escape");
+                GameHost.Frame();
+                Assert.True(run.Until(() => GameHost.Find("btnPlay") != null || GameRun.Find<UILabel>() != null && WorldSteps.PopupButton() != null, 5), GameHost.Show());
             }
         }
     }

@@ -48,6 +48,16 @@ namespace Game.Tests
             return character;
         }
 
+        // A line of the chat box shows the text.
+        internal static bool ChatShows(string text)
+        {
+            foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
+                if (label.text != null && label.text.Contains(text)) return true;
+            return false;
+        }
+
+        internal static GameObject PopupButton() => null;
+
         // The zone is loaded, the server's zone messages have all come, and the HUD is showing.
         internal static bool InWorld()
         {
