@@ -5,7 +5,7 @@
 /// </summary>
 public class CCharacterAppearanceData
 {
-    private RACE_TYPE m_raceID = RACE_TYPE.RACE_TYPE_IRRELEVANT;
+    private RACE_TYPE m_raceID = RACE_TYPE.RACE_TYPE_HIGHLANDER;
     private GENDER m_gender = GENDER.GENDER_MALE;
     private int m_rigID = -1;
     private int m_faceID = -1;

@@ -135,7 +135,9 @@ public class UIInput : MonoBehaviour
 	{
 		if (m_label == null)
 		{
-			m_label = NGUITools.GetInChildren<UILabel>(gameObject);
+			// Found as the game finds it (GetComponentInChildren), so that a blank input's label is
+			// the one the game reads back.
+			m_label = gameObject.GetComponentInChildren<UILabel>();
 			if (m_label == null)
 			{
 				return;
