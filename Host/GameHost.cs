@@ -75,6 +75,14 @@ namespace Host
             return EngineHost.GUIShown.Contains("[" + target + "]") ? "clicked GUI button " + target : "no object or button named " + target + " (sent to the GUI)";
         }
 
+        // A finger put down on (pressed) or lifted from the object with the path or name: a held button.
+        public static string Press(string target, bool pressed)
+        {
+            GameObject go = Find(target);
+            if (go == null) return "no object " + target;
+            return UICamera.Press(go, pressed) ? (pressed ? "pressed " : "released ") + PathOf(go) : PathOf(go) + " does not take touches";
+        }
+
         // Types the text into the input at the path and submits it.
         public static string Type(string path, string text)
         {
@@ -114,6 +122,10 @@ namespace Host
                     return "";
                 case "click":
                     return Click(rest);
+                case "press":
+                    return Press(rest, true);
+                case "release":
+                    return Press(rest, false);
                 case "type":
                     int cut = rest.IndexOf(' ');
                     return cut < 0 ? "usage: type <object path> <text>" : Type(rest.Substring(0, cut), rest.Substring(cut + 1));
@@ -128,7 +140,7 @@ namespace Host
                 case "quit":
                     return null;
                 default:
-                    return "commands: click <object path or caption>, type <object path> <text>, key <KeyCode>, frames <n>, show, quit";
+                    return "commands: click <object path or caption>, press <object path>, release <object path>, type <object path> <text>, key <KeyCode>, frames <n>, show, quit";
             }
         }
 

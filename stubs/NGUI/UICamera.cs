@@ -87,6 +87,25 @@ public class UICamera : MonoBehaviour
 	}
 
 	/// <summary>
+	/// Host side: a finger put down on the object (OnPress(true)) or lifted from it (OnPress(false),
+	/// no click), so a button can be held.
+	/// </summary>
+	public static bool Press(GameObject go, bool pressed)
+	{
+		if (!CanReceive(go))
+		{
+			return false;
+		}
+		Begin(go);
+		Notify(go, "OnPress", pressed);
+		if (pressed)
+		{
+			selectedObject = go;
+		}
+		return true;
+	}
+
+	/// <summary>
 	/// Host side: a finger pressed on the object, moved by delta pixels and lifted. It gets
 	/// OnPress(true), OnDrag(delta) and OnPress(false), and OnClick when the movement is under the
 	/// camera's mouseClickThreshold.
@@ -125,7 +144,8 @@ public class UICamera : MonoBehaviour
 		}
 		Begin(go);
 		selectedObject = go;
-		UIInput input = NGUITools.Get<UIInput>(go);
+		// A blank text field gains its input as the game's own GetComponent would give it one.
+		UIInput input = go.GetComponent<UIInput>();
 		if (input != null)
 		{
 			input.value = string.Empty;
