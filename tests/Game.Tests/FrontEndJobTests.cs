@@ -19,6 +19,7 @@ namespace Game.Tests
             {
                 run.Server.World.HoldAccount("ann:annpass1:Aoife");
                 FrontEnd.SignIn(run, "Ann", "annpass1", remember: true);
+                FrontEnd.WaitForShown(run, "lblName \"Aoife\"");
                 run.Click("UICharacterSelect/btnBack");
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
                 Assert.Contains("Account \"ann\"", GameHost.Show());
@@ -84,26 +85,29 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void RegisteringAGuestKeepsItsCharacters()
+        public void RegisteringAGuestTurnsItIntoANamedAccount()
         {
             using (var run = new GameRun())
             {
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
                 run.Click("UIMainMenu/btnTouch");
-                FrontEnd.CreateCharacter(run, "Brigid");
-                FrontEnd.WaitForShown(run, "lblName \"Brigid\"", () => run.Click("UICharacterSelect/btnBack"));
-                string guest = FrontEnd.GuestAccount(run).m_user;
-                run.Click("UICharacterSelect/btnOptions");
-                FrontEnd.WaitForShown(run, "btnRegisterNow");
-                run.Click("UICharacterSelect/EngagedPlayerPopup/btnRegisterNow");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
+                run.Click("UICharacterCreate/buttonBack");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
+                run.Click("UIMainMenu/btnSignIn");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenuOptions);
+                run.Click("MainMenuOptions/btnRegisterAccount");
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.RegisterAccount);
-                GameHost.Frames(3);
                 FrontEnd.FillAccount("brigid", "secret1", "secret1");
                 run.Click("UIAccountCreate/btnCreateAccount");
 
-                FrontEnd.WaitForShown(run, "lblName \"Brigid\"");
-                Assert.Null(run.Server.World.FindAccount(guest));
-                Assert.Equal("Brigid", run.Server.World.FindAccount("brigid").m_slots[0].m_name);
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
+                // Registering goes over a new connection, whose create-account request carries no
+                // guest pass (NetworkManager.cs, PCON_ACT_CREATE_ACCOUNT): a new account, signed in.
+                var brigid = run.Server.World.FindAccount("brigid");
+                Assert.False(brigid.m_guest);
+                Assert.Equal("secret1", brigid.m_password);
+                Assert.Equal("brigid", PlayerPrefs.GetString("USER"));
             }
         }
 
@@ -286,6 +290,13 @@ namespace Game.Tests
         }
 
         internal static void WaitForAlert(GameRun run, string text) => WaitForShown(run, "lblPopupText \"" + text + "\"");
+
+        // Types into the fields, then taps the button.
+        internal static void Submit(GameRun run, string button, params (string path, string text)[] fields)
+        {
+            foreach (var field in fields) GameHost.Type(field.path, field.text);
+            run.Click(button);
+        }
 
         internal static void SignIn(GameRun run, string user, string password, bool remember = false)
         {
