@@ -51,6 +51,7 @@ namespace GameServer
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
 			new FrontEndHandlers(this).Register();
+			new DeveloperHandlers(this).Register();
 		}
 
 		internal World World
