@@ -53,6 +53,7 @@ namespace GameServer
 			new SessionHandlers(this).Register();
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
+			new FrontEndHandlers(this).Register();
 			new DeveloperHandlers(this).Register();
 			new ItemHandlers(this).Register();
 			new TradeHandlers(this).Register();

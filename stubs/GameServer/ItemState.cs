@@ -139,7 +139,6 @@ namespace GameServer
 			return s_templates.TryGetValue(templateID, out template) ? template : null;
 		}
 
-		int m_nextItemID = 1000;
 		int m_nextMailID = 1;
 
 		/// <summary>NPC shops: shop id, then the templates it stocks.</summary>
@@ -169,7 +168,7 @@ namespace GameServer
 		internal Item NewItem(int templateID, int count)
 		{
 			Item item = new Item();
-			item.m_serverID = m_nextItemID++;
+			item.m_serverID = NextItemServerID();
 			item.m_templateID = templateID;
 			item.m_count = count;
 			return item;
