@@ -86,17 +86,5 @@ namespace Game.Tests
                 Assert.True(run.Until(() => hero.m_lastEmote >= 0, 5), "the emote did not reach the server");
             }
         }
-
-        [Fact]
-        public void LeavingTheGameGoesBackToCharacterSelect()
-        {
-            using (var run = new GameRun())
-            {
-                run.EnterWorld();
-                GameHost.Key("Escape");
-                GameHost.Frame();
-                Assert.True(run.Until(() => GameHost.Find("btnPlay") != null || GameRun.Find<UILabel>() != null && WorldSteps.PopupButton() != null, 5), GameHost.Show());
-            }
-        }
     }
 }

@@ -56,8 +56,6 @@ namespace Game.Tests
             return false;
         }
 
-        internal static GameObject PopupButton() => null;
-
         // The zone is loaded, the server's zone messages have all come, and the HUD is showing.
         internal static bool InWorld()
         {
