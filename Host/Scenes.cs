@@ -129,6 +129,15 @@ namespace Host
             Root("memtest", "memtest", null, "memtest");
             Root("testscript", "testscript", null, "testscript");
             Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
+
+            ItemPages();
+        }
+
+        // The item pages (issue 15), each prefab with the script its loader looks for and the
+        // objects the script finds scene-wide by name.
+        static void ItemPages()
+        {
+            Prefab("prefabs/pages/InventoryPage", new[] { "EquipmentAnchor", "Inventory Anchor", "anchorCharBack", "btnSort", "scrollbarAnchorInventory" }, "CUI_Inventory");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one
