@@ -138,6 +138,9 @@ namespace Host
         static void ItemPages()
         {
             Prefab("prefabs/pages/InventoryPage", new[] { "EquipmentAnchor", "Inventory Anchor", "anchorCharBack", "btnSort", "scrollbarAnchorInventory" }, "CUI_Inventory");
+            Prefab("prefabs/pnlItemDeletePopup", null, "ItemDeletePopup");
+            Prefab("prefabs/objImportantItemPopup", null, "ImportantItemPopup");
+            Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one

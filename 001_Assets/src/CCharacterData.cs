@@ -167,7 +167,7 @@ public class CCharacterData
 
     /// <summary>
     /// Takes over everything the other character data holds; appearance, stats and lists are
-    /// copied, the equipped items are shared.
+    /// copied, the equipped items are shared where no real item is worn.
     /// </summary>
     internal void CopyCharacterData(CCharacterData other)
     {
@@ -193,7 +193,13 @@ public class CCharacterData
         CInventory otherInventory = other.GetInventory();
         for (int slot = 0; slot < CInventory.NO_EQUIP_SLOTS; slot++)
         {
-            m_inventory.m_EquipedItems[slot] = otherInventory.m_EquipedItems[slot];
+            // A real item already worn here (one with a server id, as the player's inventory
+            // reply gives) is not replaced by an appearance-only copy.
+            CItem worn = m_inventory.m_EquipedItems[slot];
+            if (worn == null || worn.m_ServerInventoryID < 0)
+            {
+                m_inventory.m_EquipedItems[slot] = otherInventory.m_EquipedItems[slot];
+            }
         }
 
         m_abilityList = new List<CCharacterAbility>(other.m_abilityList);

@@ -1266,7 +1266,8 @@ public partial class NetworkManager
 
 	/// <summary>
 	/// B status; a rejection carries its reason, then every item reply carries the inventory the
-	/// server now holds (INV), which undoes any local change the server refused.
+	/// server now holds (INV), which undoes any local change the server refused; an open
+	/// inventory page is laid out again.
 	/// </summary>
 	private void readItemReply(NetIncomingMessage msg)
 	{
@@ -1285,6 +1286,10 @@ public partial class NetworkManager
 		if (CGame.Instance != null)
 		{
 			CGame.Instance.RefreshSkillPage(false, true);
+			if (CGame.Instance.m_UI_Inventory != null)
+			{
+				CGame.Instance.m_UI_Inventory.layout();
+			}
 		}
 	}
 
