@@ -133,6 +133,13 @@ namespace Host
             ItemPages();
         }
 
+        // A component a prefab's child carries as the prefab is saved.
+        static void PrefabChild(string path, string child, Type component)
+        {
+            var template = (GameObject)Resources.Load(path);
+            template.transform.Find(child).gameObject.AddComponent(component);
+        }
+
         // The item pages (issue 15), each prefab with the script its loader looks for and the
         // objects the script finds scene-wide by name.
         static void ItemPages()
@@ -140,6 +147,9 @@ namespace Host
             Prefab("prefabs/pages/InventoryPage", new[] { "EquipmentAnchor", "Inventory Anchor", "anchorCharBack", "btnSort", "scrollbarAnchorInventory" }, "CUI_Inventory");
             Prefab("prefabs/pnlItemDeletePopup", null, "ItemDeletePopup");
             Prefab("prefabs/objImportantItemPopup", null, "ImportantItemPopup");
+            // The item popup's favourite check box is a toggle in the prefab (so it flips before the
+            // popup's click handler reads it).
+            PrefabChild("Prefabs/pnlPopup", "chkFavourite", typeof(UIToggle));
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 

@@ -83,6 +83,75 @@ namespace Game.Tests
                 Assert.True(run.Until(() => GameHost.Find("InventoryPage/DragScrollObj/ring_gold") == null, 5));
             }
         }
+
+        [Fact]
+        public void AFavouriteMarkIsKeptByTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => ItemSteps.Give(run, c, 100, 1));
+                ItemSteps.OpenInventory(run);
+                run.Click("btnWeapons");
+
+                ItemSteps.TapIcon(run, "InventoryPage/DragScrollObj/sword");
+                run.Click("chkFavourite");
+
+                Assert.True(run.Until(() => hero.m_carried[0].m_favourite, 5), "the server has no favourite mark:\n" + ItemSteps.Screen());
+                Assert.True(CGame.Instance.m_playersInvent.m_InventoryItems[0].IsFavourite);
+            }
+        }
+
+        [Fact]
+        public void DraggingOneItemOntoAnotherSwapsThem()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => { ItemSteps.Give(run, c, 101, 1); ItemSteps.Give(run, c, 102, 1); });
+                ItemSteps.OpenInventory(run);
+
+                ItemSteps.DragIconOnto(run, "InventoryPage/DragScrollObj/leather_cap", "InventoryPage/DragScrollObj/iron_helm");
+
+                Assert.True(run.Until(() => hero.m_carried[0].m_templateID == 102, 5), "the server kept the old order:\n" + ItemSteps.Screen());
+                Assert.Equal(102, CGame.Instance.m_playersInvent.m_InventoryItems[0].GetTemplateID());
+            }
+        }
+
+        [Fact]
+        public void TheSortOrderChosenIsKeptInThePlayersSettings()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld(c => { ItemSteps.Give(run, c, 102, 1); ItemSteps.Give(run, c, 101, 1); });
+                ItemSteps.OpenInventory(run);
+
+                run.Click("btnSort");
+                GameHost.Frames(2);
+                run.Click("btnDescending");
+                run.Click("btnConfirmed");
+                GameHost.Frames(2);
+
+                string key = "HERO_" + CController.instance.GetSettings().GetLastSelectedWorldID() + "_SORT_INVENTORY_METHOD";
+                Assert.Equal(2, PlayerPrefs.GetInt(key));
+                Assert.Equal("Leather Cap", CGame.Instance.m_playersInvent.m_InventoryItems[0].getItemName());
+            }
+        }
+
+        [Fact]
+        public void HidingTheHelmetGoesThroughTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld();
+                ItemSteps.OpenInventory(run);
+                Assert.True(GameHost.Find("chkShowHelmet").GetComponent<UIToggle>().value);
+
+                run.Click("chkShowHelmet");
+
+                Assert.True(run.Until(() => !GameHost.Find("chkShowHelmet").GetComponent<UIToggle>().value && !CGame.ThePlayer.CharacterData.GetAppearance().GetShowHeadGear(), 5), "the helmet still shows:\n" + ItemSteps.Screen());
+                Assert.False(hero.m_showHelmet);
+                Assert.True(hero.m_showFashion);
+            }
+        }
     }
 
     // What a player's finger does on the item pages.
@@ -124,11 +193,34 @@ namespace Game.Tests
             GameHost.Frames(2);
         }
 
+        // A finger pressing one bag icon, moving it over another and lifting it there.
+        internal static void DragIconOnto(GameRun run, string iconPath, string otherPath)
+        {
+            GameObject icon = GameHost.Find(iconPath), other = GameHost.Find(otherPath);
+            Assert.True(icon != null && other != null, "no icons " + iconPath + ", " + otherPath + ":\n" + Screen());
+            Vector3 from = icon.transform.localPosition, to = other.transform.localPosition;
+            EngineHost.SetMousePosition(new Vector3(to.x + UnityEngine.Screen.width / 2, to.y + UnityEngine.Screen.height / 2, 0));
+            Assert.True(UICamera.Drag(GameHost.Find(iconPath + "/ImageObject"), new Vector2(to.x - from.x, to.y - from.y)), "the icon takes no touches");
+            GameHost.Frames(2);
+        }
+
         // The important-item popup's yes.
         internal static void ConfirmImportant(GameRun run)
         {
-            run.Click("objImportantItemPopup(Clone)/btnYes");
-            GameHost.Frames(2);
+            ClickUnder(run, "objImportantItemPopup(Clone)", "btnYes");
+        }
+
+        // A tap on the named object that sits directly under an object of the other name.
+        internal static void ClickUnder(GameRun run, string parentName, string name)
+        {
+            foreach (Transform t in Object.FindObjectsOfType<Transform>())
+                if (t.name == name && t.parent != null && t.parent.name == parentName)
+                {
+                    Assert.True(UICamera.Tap(t.gameObject), name + " under " + parentName + " takes no touches");
+                    GameHost.Frames(2);
+                    return;
+                }
+            Assert.True(false, "no " + name + " under " + parentName + ":\n" + Screen());
         }
 
         // The screen and the scripts' exceptions, for a failing check.
