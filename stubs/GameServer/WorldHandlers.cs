@@ -662,12 +662,18 @@ namespace GameServer
 			SendChat(session, CHANNEL_SYSTEM, string.Empty, "You have not found that waypoint.");
 		}
 
-		/// <summary>Back to the zone's first waypoint (or its centre).</summary>
+		/// <summary>
+		/// In play: back to the zone's first waypoint (or its centre). From the menu's options: the
+		/// account's last chosen character goes back to the start zone's origin.
+		/// </summary>
 		void CharacterStuck(Session session, NetIncomingMessage msg)
 		{
 			Character c = session.m_character;
 			if (c == null)
+			{
+				FrontEndHandlers.ResetLastSelected(session, World);
 				return;
+			}
 			Stone stone = FirstStone(c.m_zoneID);
 			c.m_x = stone != null ? stone.m_x : 0f;
 			c.m_y = stone != null ? stone.m_y : 0f;
