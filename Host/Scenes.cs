@@ -150,6 +150,10 @@ namespace Host
             // The item popup's favourite check box is a toggle in the prefab (so it flips before the
             // popup's click handler reads it).
             PrefabChild("Prefabs/pnlPopup", "chkFavourite", typeof(UIToggle));
+            Prefab("prefabs/pages/UIItemShopPage", new[] { "UIItemShopPanel", "buttonContainer", "chkElixirs", "chkGold", "chkItemsUpgrades", "chkPlatinum", "chkPotionsScrolls",
+                "lblGold", "lblPlat", "objGold", "objPlat", "pnlShop", "btnBack", "platContainer", "btnHandful", "btnPile", "btnBag", "btnSack",
+                "btnBox", "btnChest" }, "CUI_ItemShop");
+            Prefab("Prefabs/pnlNumBox", null, "UI_NumBox");
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 

@@ -167,7 +167,8 @@ namespace GameServer
 
 		/// <summary>
 		/// VI server id, VI target id, VI target type. A potion heals and goes; a mystery chest
-		/// needs a key, which the item shop sells, so the shop's popup follows the refusal.
+		/// needs a key (it and the key go, its coins come); without one the refusal is followed by
+		/// the item shop's popup, where keys are sold.
 		/// </summary>
 		void UseItem(Session session, NetIncomingMessage msg)
 		{
@@ -181,8 +182,14 @@ namespace GameServer
 			string refusal = null;
 			if (item == null)
 				refusal = "You do not have that item.";
-			else if (item.Template.m_mysteryChest)
+			else if (item.Template.m_mysteryChest && c.CountCarried(World.KEY_TEMPLATE) == 0)
 				refusal = "This chest needs a key.";
+			else if (item.Template.m_mysteryChest)
+			{
+				World.TakeItems(c.m_carried, World.KEY_TEMPLATE, 1);
+				World.SplitItem(c.m_carried, item, 1);
+				c.m_coins += World.CHEST_COINS;
+			}
 			else if (item.Template.m_heal > 0)
 			{
 				c.m_health = System.Math.Min(c.MaxHealth, c.m_health + item.Template.m_heal);
@@ -191,13 +198,13 @@ namespace GameServer
 			else
 				refusal = "That item cannot be used.";
 			ItemReply(session, NetworkCommandType.UseItemReply, refusal);
-			if (item != null && item.Template.m_mysteryChest)
+			if (refusal != null && item != null && item.Template.m_mysteryChest)
 			{
 				NetOutgoingMessage popup = m_protocol.CreateMessage(NetworkCommandType.ItemShop);
 				popup.WriteVariableInt32(ITEM_SHOP_MYSTERY_CHEST);
 				m_protocol.Send(session, popup);
 			}
-			else if (refusal == null)
+			else if (refusal == null && item.Template.m_heal > 0)
 			{
 				NetOutgoingMessage stats = m_protocol.CreateMessage(NetworkCommandType.StatsUpdate);
 				MessageBlocks.WriteStats(stats, c);

@@ -109,6 +109,12 @@ namespace GameServer
 		internal const int POSTAGE = 10;
 		internal const int STAMP_TEMPLATE = 21948;
 		internal const int TOKEN_TEMPLATE = 130;
+		internal const int KEY_TEMPLATE = 151;
+		internal const int CHEST_COINS = 100;
+		// CUI_ItemShop.eItemShopFilterCategories.
+		internal const int SHOP_ITEMS_AND_UPGRADES = 1, SHOP_POTIONS_AND_SCROLLS = 2;
+		/// <summary>Platinum in each of the item shop's six bundles.</summary>
+		internal static readonly int[] PLATINUM_BUNDLES = { 100, 250, 550, 1200, 2500, 6500 };
 
 		static readonly Dictionary<int, ItemTemplate> s_templates = new Dictionary<int, ItemTemplate>();
 
@@ -125,6 +131,7 @@ namespace GameServer
 			AddTemplate(new ItemTemplate { m_id = TOKEN_TEMPLATE, m_name = "Valour Token", m_stackable = true });
 			AddTemplate(new ItemTemplate { m_id = 140, m_name = "Iron Ore", m_stackable = true, m_buyPrice = 4, m_sellPrice = 2 });
 			AddTemplate(new ItemTemplate { m_id = 150, m_name = "Mystery Chest", m_mysteryChest = true });
+			AddTemplate(new ItemTemplate { m_id = KEY_TEMPLATE, m_name = "Chest Key" });
 			AddTemplate(new ItemTemplate { m_id = STAMP_TEMPLATE, m_name = "Postage Stamp", m_stackable = true, m_buyPrice = 2, m_sellPrice = 1 });
 		}
 
@@ -160,9 +167,10 @@ namespace GameServer
 
 		internal readonly List<PremiumStock> m_itemShop = new List<PremiumStock>
 		{
-			new PremiumStock { m_stockID = 1, m_templateID = 103, m_platinumCost = 50 },
-			new PremiumStock { m_stockID = 2, m_templateID = 110, m_platinumCost = 10, m_number = 5 },
-			new PremiumStock { m_stockID = 3, m_templateID = 150, m_platinumCost = 200 },
+			new PremiumStock { m_stockID = 1, m_templateID = 103, m_platinumCost = 50, m_itemType = SHOP_ITEMS_AND_UPGRADES },
+			new PremiumStock { m_stockID = 2, m_templateID = 110, m_platinumCost = 10, m_number = 5, m_itemType = SHOP_POTIONS_AND_SCROLLS },
+			new PremiumStock { m_stockID = 3, m_templateID = 150, m_platinumCost = 200, m_itemType = SHOP_ITEMS_AND_UPGRADES },
+			new PremiumStock { m_stockID = 4, m_templateID = KEY_TEMPLATE, m_platinumCost = 30, m_itemType = SHOP_ITEMS_AND_UPGRADES },
 		};
 
 		internal Item NewItem(int templateID, int count)

@@ -124,6 +124,7 @@ namespace GameServer
 		/// </summary>
 		void ShopPage(Session session)
 		{
+			SendBundles(session);
 			NetOutgoingMessage reply = m_protocol.CreateMessage(NetworkCommandType.ItemShop);
 			reply.WriteVariableInt32(SHOP_REPLY);
 			reply.Write((byte)NetworkCommandStatus.Accepted);
@@ -140,6 +141,24 @@ namespace GameServer
 				reply.WriteVariableInt32(entry.m_itemType);
 			}
 			m_protocol.Send(session, reply);
+		}
+
+		/// <summary>
+		/// PlatinumBundleInfo, before the shop: VI n × (VI bundle id (the shop's six buttons are 0-5),
+		/// S store product, S text, S price). The store gives the real prices.
+		/// </summary>
+		void SendBundles(Session session)
+		{
+			NetOutgoingMessage bundles = m_protocol.CreateMessage(NetworkCommandType.PlatinumBundleInfo);
+			bundles.WriteVariableInt32(World.PLATINUM_BUNDLES.Length);
+			for (int i = 0; i < World.PLATINUM_BUNDLES.Length; i++)
+			{
+				bundles.WriteVariableInt32(i);
+				bundles.Write("platinum.bundle" + (i + 1));
+				bundles.Write(World.PLATINUM_BUNDLES[i] + " Platinum");
+				bundles.Write(string.Empty);
+			}
+			m_protocol.Send(session, bundles);
 		}
 
 		/// <summary>VI stock id, VI count. 3: B status, S what to tell the player, VI platinum now, INV when accepted.</summary>

@@ -152,6 +152,64 @@ namespace Game.Tests
                 Assert.True(hero.m_showFashion);
             }
         }
+
+        [Fact]
+        public void BuyingFromTheItemShopSpendsPlatinum()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => c.m_platinum = 60);
+                ItemSteps.OpenItemShop(run);
+
+                ItemSteps.ClickUnderLabel(run, "Party Hat", "chkItemBack");
+                run.Click("btnBuy");
+
+                Assert.True(run.Until(() => ItemSteps.LabelShows("lblPlat", "10"), 5), "the platinum shown did not drop:\n" + ItemSteps.Screen());
+                Assert.True(WorldSteps.ChatShows("You bought Party Hat."));
+                Assert.Equal(10, hero.m_platinum);
+                Assert.Equal(103, hero.m_carried.Single().m_templateID);
+            }
+        }
+
+        [Fact]
+        public void OpeningAMysteryChestWithoutAKeyOffersTheItemShop()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => ItemSteps.Give(run, c, 150, 1));
+                ItemSteps.OpenInventory(run);
+                run.Click("btnOther");
+                ItemSteps.TapIcon(run, "InventoryPage/DragScrollObj/chest");
+                run.Click("btnUse");
+
+                Assert.True(run.Until(() => ItemSteps.LabelShows("lblPopupText", "This chest needs a key"), 5), "no item shop offer:\n" + ItemSteps.Screen());
+                run.Click("btnOk");
+
+                Assert.True(run.Until(() => CGame.Instance.m_UI_ItemShop != null && ItemSteps.LabelShows("lblItemName", "Chest Key"), 5), "the item shop did not open:\n" + ItemSteps.Screen());
+                Assert.Equal(1, hero.CountCarried(150));
+            }
+        }
+
+        [Fact]
+        public void BuyingPlatinumWithMoneyFailsAtTheStoreAndGrantsNothing()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => c.m_platinum = 60);
+                ItemSteps.OpenItemShop(run);
+                run.Click("chkPlatinum");
+                GameHost.Frames(2);
+
+                run.Click("btnHandful");
+                Assert.False(GameHost.Find("btnHandful").GetComponent<UIButton>().isEnabled, "the bundle stayed open:\n" + ItemSteps.Screen());
+
+                Assert.True(run.Until(() => GameHost.Find("btnHandful").GetComponent<UIButton>().isEnabled, 5), "the store never answered:\n" + ItemSteps.Screen());
+                GameHost.Frames(10);
+                Assert.Equal(60, hero.m_platinum);
+                Assert.Equal(60, CGame.Instance.m_playersInvent.getPlatCoins());
+                Assert.True(ItemSteps.LabelShows("lblPlat", "60"));
+            }
+        }
     }
 
     // What a player's finger does on the item pages.
@@ -169,6 +227,16 @@ namespace Game.Tests
             run.Click("inventoryButton");
             Assert.True(run.Until(() => CGame.Instance.m_UI_Inventory != null && GameHost.Find("InventoryPage/DragScrollObj") != null, 5), "the inventory did not open:\n" + ItemSteps.Screen());
             GameHost.Frames(2);
+        }
+
+        internal static void OpenItemShop(GameRun run)
+        {
+            run.Click("btnOptions");
+            GameHost.Frames(2);
+            run.Click("btnItemShop");
+            Assert.True(run.Until(() => CGame.Instance.m_UI_ItemShop != null && GameHost.Find("chkItemsUpgrades") != null, 5), "the item shop did not open:\n" + Screen());
+            run.Click("chkItemsUpgrades");
+            Assert.True(run.Until(() => LabelShows("lblItemName", "Party Hat"), 5), "the item shop shows no items:\n" + Screen());
         }
 
         // A finger on the icon (the game reads icon places as screen pixels from the screen's
@@ -227,6 +295,34 @@ namespace Game.Tests
         internal static string Screen()
         {
             return GameHost.Show() + string.Join("\n", EngineHost.Errors.Select(e => e.ToString()));
+        }
+
+        // A tap on the named object of the entry (a shop item, a mail) whose label shows the text.
+        internal static void ClickUnderLabel(GameRun run, string text, string name)
+        {
+            foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
+                if (label.text == text)
+                    for (Transform entry = label.transform.parent; entry != null; entry = entry.parent)
+                    {
+                        Transform target = FindBelow(entry, name);
+                        if (target == null) continue;
+                        Assert.True(UICamera.Tap(target.gameObject), name + " of " + text + " takes no touches");
+                        GameHost.Frames(2);
+                        return;
+                    }
+            Assert.True(false, "no " + name + " by " + text + ":\n" + Screen());
+        }
+
+        static Transform FindBelow(Transform t, string name)
+        {
+            for (int i = 0; i < t.childCount; i++)
+            {
+                Transform child = t.GetChild(i);
+                if (child.name == name) return child;
+                Transform found = FindBelow(child, name);
+                if (found != null) return found;
+            }
+            return null;
         }
 
         internal static bool LabelShows(string name, string text)
