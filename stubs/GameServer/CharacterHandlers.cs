@@ -194,7 +194,7 @@ namespace GameServer
 			reply.WriteVariableInt32(c.m_teleportPoints.Count);
 			foreach (int teleport in c.m_teleportPoints)
 				reply.WriteVariableInt32(teleport);
-			MessageBlocks.WriteClan(reply, c);
+			m_protocol.Social.WriteClan(reply, c);
 			reply.WriteVariableInt32(c.m_knownZones.Count);
 			foreach (int zone in c.m_knownZones)
 				reply.WriteVariableInt32(zone);

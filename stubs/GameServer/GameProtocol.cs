@@ -50,7 +50,15 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
+			Social = new SocialHandlers(this);
+			Social.Register();
+			Support = new SupportHandlers(this);
+			Support.Register();
 		}
+
+		/// <summary>The social and server-driven replies; tests and the companion's moves go through them.</summary>
+		internal readonly SocialHandlers Social;
+		internal readonly SupportHandlers Support;
 
 		internal World World
 		{
@@ -107,6 +115,17 @@ namespace GameServer
 					found.Add(session);
 			}
 			return found;
+		}
+
+		/// <summary>The live session playing a character, null when it is offline.</summary>
+		internal Session SessionOf(Character character)
+		{
+			foreach (Session session in m_sessions.Values)
+			{
+				if (character != null && session.m_character == character)
+					return session;
+			}
+			return null;
 		}
 
 		void Run()

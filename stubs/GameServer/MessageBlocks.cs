@@ -156,12 +156,5 @@ namespace GameServer
 			msg.WriteVariableInt32(0);
 		}
 
-		/// <summary>
-		/// CLAN (ReadClanFromMessage): a negative id is "no clan", with nothing after it.
-		/// </summary>
-		internal static void WriteClan(NetOutgoingMessage msg, Character c)
-		{
-			msg.WriteVariableInt32(-1);
-		}
 	}
 }
