@@ -73,6 +73,19 @@ namespace Host
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
 
+            // The social pages (CGame.setNextScreen instantiates them by path): each script finds its
+            // widgets by name, some scene-wide; the social list's rows and page-number box are
+            // prefabs of their own; the offer-wall popup comes from the server (NetworkManager).
+            Prefab("prefabs/pages/SocialPage", new[] { "SocialCamera", "pnlMain", "lblBanner", "ButtonHolder", "imgScrollBack", "pnlScrolling", "objScrollBar", "scrollSocial",
+                "btnAddFriend", "btnRemoveFriend", "btnBlock", "btnUnblock", "btnInviteGroup", "btnLeaveGroup", "btnCreateClan", "btnInviteClan", "btnLeaveClan", "btnPromote", "btnDemote",
+                "btnTrade", "btnWhisper", "btnBack", "btnClanMessage", "lblClanName", "lblClanOnline", "pnlCreateClanInput", "lblInsertClan", "inputInsertClan",
+                "pnlClanMessage", "btnConfirm", "btnWriteMessage", "inputMessage", "lblMessage", "lblEmpty" }, "CUI_Social");
+            Prefab("prefabs/tmpSocialItem", null, "tmpSocialItem");
+            Prefab("prefabs/pnlNumBox", null, "UI_NumBox");
+            Prefab("prefabs/pages/SupportRequest", new[] { "SupportRequestCamera", "btnBack", "btnSend", "lblSubject", "lblMain", "imgTitle" }, "CUI_SupportRequest");
+            Prefab("prefabs/pages/SocialNetworkPage", null, "CUI_SocialNetwork");
+            Prefab("Prefabs/OfferwallPopup", new[] { "btnExit", "btnNativeXOfferwall", "btnSupersonicOfferwall" }, "OfferwallPopup");
+
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.
             Root("Dressup", "Camera", null, "UICamera");
