@@ -88,6 +88,8 @@ namespace Host
                 "btnAddFriend", "btnRemoveFriend", "btnBlock", "btnUnblock", "btnInviteGroup", "btnLeaveGroup", "btnCreateClan", "btnInviteClan", "btnLeaveClan", "btnPromote", "btnDemote",
                 "btnTrade", "btnWhisper", "btnBack", "btnClanMessage", "lblClanName", "lblClanOnline", "pnlCreateClanInput", "lblInsertClan", "inputInsertClan",
                 "pnlClanMessage", "btnConfirm", "btnWriteMessage", "inputMessage", "lblMessage", "lblEmpty" }, "CUI_Social");
+            // The clan-name label is the text the name input shows (the page reads the label).
+            InputLabel.Register("prefabs/pages/SocialPage", "SocialPage", "inputInsertClan", "lblInsertClan");
             Prefab("prefabs/tmpSocialItem", null, "tmpSocialItem");
             Prefab("prefabs/pnlNumBox", null, "UI_NumBox");
             Prefab("prefabs/pages/SupportRequest", new[] { "SupportRequestCamera", "btnBack", "btnSend", "lblSubject", "lblMain", "imgTitle" }, "CUI_SupportRequest");
@@ -201,6 +203,26 @@ namespace Host
                 if (found != null) return found;
             }
             return null;
+        }
+    }
+
+    // An input whose label the page finds by name beside it: at the page's first frame the label is
+    // put under the input, so the input shows its text there, as the prefab has it.
+    sealed class InputLabel : MonoBehaviour
+    {
+        static readonly Dictionary<string, string[]> s_pairs = new Dictionary<string, string[]>();
+
+        internal static void Register(string path, string objectName, string input, string label)
+        {
+            s_pairs[objectName] = new[] { input, label };
+            ((GameObject)Resources.Load(path)).AddComponent<InputLabel>();
+        }
+
+        void Start()
+        {
+            if (!s_pairs.TryGetValue(name.Replace("(Clone)", ""), out string[] pair)) return;
+            Transform input = transform.Find(pair[0]), label = transform.Find(pair[1]);
+            label.parent = input;
         }
     }
 
