@@ -54,6 +54,7 @@ namespace GameServer
 			Social.Register();
 			Support = new SupportHandlers(this);
 			Support.Register();
+			new DeveloperHandlers(this).Register();
 		}
 
 		/// <summary>The social and server-driven replies; tests and the companion's moves go through them.</summary>
