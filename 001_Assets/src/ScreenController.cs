@@ -48,7 +48,7 @@ internal class ScreenController
 		}
 		if (m_controller.OverlayManager != null)
 		{
-			m_controller.OverlayManager.ResignControl(loadingScreen);
+			m_controller.OverlayManager.RemoveMember(loadingScreen);
 		}
 		loadingScreen.Destroy();
 		m_controller.ControllerLoadingScreen = null;

@@ -730,6 +730,71 @@ namespace GameServer
 
 		#endregion
 
+		#region entering a zone
+
+		/// <summary>
+		/// The player's zone has loaded: the companion stands beside them (CharacterZoningIn, before
+		/// AllZoningMessagesSent, so no model is queued to load), then the friend and block lists
+		/// and the party follow.
+		/// </summary>
+		internal void ZoneEntered(Session session)
+		{
+			Character me = session.m_character;
+			Character companion = World.Companion;
+			if (companion.m_duel == null)
+			{
+				companion.m_zoneID = me.m_zoneID;
+				companion.m_x = me.m_x + 3f;
+				companion.m_y = me.m_y;
+				companion.m_z = me.m_z + 3f;
+			}
+			SendTo(me, NetworkCommandType.CharacterZoningIn, msg => WriteBasicPC(msg, companion));
+			SendFriendList(me);
+			SendBlockedList(me);
+			if (me.m_party != null)
+				SendPartyConfiguration(me);
+		}
+
+		/// <summary>
+		/// BPC (CBasicPC): VU id, S name, S clan, VI race, face, skin, skin colour, hair, hair colour,
+		/// face accessory, its colour, F scale, B gender, B show helmet, B show fashion, 20 × VI
+		/// equipped template, VI zone, level, class, F attack range, VI attack speed, pvp level, pvp
+		/// rating, F x, y, z, direction.
+		/// </summary>
+		static void WriteBasicPC(NetOutgoingMessage msg, Character c)
+		{
+			msg.WriteVariableUInt32(c.m_id);
+			msg.Write(c.m_name);
+			msg.Write(c.m_clanName);
+			msg.WriteVariableInt32(c.m_race);
+			msg.WriteVariableInt32(c.m_face);
+			msg.WriteVariableInt32(c.m_skin);
+			msg.WriteVariableInt32(c.m_skinColour);
+			msg.WriteVariableInt32(c.m_hair);
+			msg.WriteVariableInt32(c.m_hairColour);
+			msg.WriteVariableInt32(c.m_faceAccessory);
+			msg.WriteVariableInt32(c.m_faceAccessoryColour);
+			msg.Write(c.m_scale);
+			msg.Write((byte)c.m_gender);
+			msg.Write((byte)(c.m_showHelmet ? 1 : 0));
+			msg.Write((byte)(c.m_showFashion ? 1 : 0));
+			for (int slot = 0; slot < Character.EQUIPMENT_SLOTS; slot++)
+				msg.WriteVariableInt32(c.m_equipped[slot] != null ? c.m_equipped[slot].m_templateID : 0);
+			msg.WriteVariableInt32(c.m_zoneID);
+			msg.WriteVariableInt32(c.m_level);
+			msg.WriteVariableInt32(c.m_class);
+			msg.Write(0.5f);
+			msg.WriteVariableInt32(1000);
+			msg.WriteVariableInt32(c.m_pvpLevel);
+			msg.WriteVariableInt32(c.m_pvpRating);
+			msg.Write(c.m_x);
+			msg.Write(c.m_y);
+			msg.Write(c.m_z);
+			msg.Write(c.m_direction);
+		}
+
+		#endregion
+
 		#region the companion's own requests
 
 		/// <summary>The companion asks a player to be friends; the player's answer comes as ClientFriendReply.</summary>
