@@ -124,6 +124,14 @@ namespace GameServer
 			m_protocol.Send(session, msg);
 		}
 
+		/// <summary>OpenGuiPage: VI CGame.GameScreen.</summary>
+		internal void SendOpenGuiPage(Session session, int screen)
+		{
+			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.OpenGuiPage);
+			msg.WriteVariableInt32(screen);
+			m_protocol.Send(session, msg);
+		}
+
 		/// <summary>OfferwallPopup: empty.</summary>
 		internal void SendOfferwallPopup(Session session)
 		{

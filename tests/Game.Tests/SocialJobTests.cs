@@ -1,0 +1,349 @@
+extern alias server;
+using System;
+using System.Diagnostics;
+using System.Reflection;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+using Character = server::GameServer.Character;
+
+namespace Game.Tests
+{
+    // Steps shared by the social jobs: the pages a player opens from the HUD, what the screen shows,
+    // and the server's state read under its lock.
+    internal static class SocialSteps
+    {
+        internal const string Companion = "Cadoc";
+        internal const string CompanionRow = "Cadoc, 5";
+
+        // Back to the game if a page is open, then the HUD's social menu and one of its lists.
+        internal static void OpenSocialList(this GameRun run, string listButton, string banner)
+        {
+            if (GameHost.Find("SocialPage") != null)
+            {
+                run.Click("SocialPage/btnBack");
+                Assert.True(run.Until(() => GameHost.Find("SocialPage") == null, 5), "the social page did not close");
+            }
+            run.Click("Hud/btnSocial");
+            Assert.True(run.Until(() => GameHost.Find(listButton) != null, 5), "the social menu did not open:\n" + GameHost.Show());
+            run.Click(listButton);
+            Assert.True(run.Until(() => Label("SocialPage/lblBanner") == banner, 5), "the " + banner + " list did not open:\n" + GameHost.Show());
+        }
+
+        // A row of the list, once the page has drawn it.
+        internal static void ClickRow(this GameRun run, string caption)
+        {
+            run.See(caption);
+            run.Click(caption);
+            run.Until(() => false, 0.1);
+        }
+
+        internal static string Label(string path)
+        {
+            GameObject go = GameHost.Find(path);
+            return go != null && go.activeInHierarchy ? go.GetComponent<UILabel>().text : null;
+        }
+
+        internal static bool Shows(string text) => GameHost.Show().Contains(text);
+
+        internal static void See(this GameRun run, string text, double seconds = 5) =>
+            Assert.True(run.Until(() => Shows(text), seconds), "the screen does not show \"" + text + "\":\n" + GameHost.Show());
+
+        internal static T Server<T>(this GameRun run, Func<T> read)
+        {
+            lock (run.Server.World.Lock)
+                return read();
+        }
+
+        internal static void Server(this GameRun run, Action act)
+        {
+            lock (run.Server.World.Lock)
+                act();
+        }
+
+        internal static bool ServerHolds(this GameRun run, Func<bool> condition, double seconds = 5) =>
+            run.Until(() => run.Server(condition), seconds);
+
+        // A confirm popup with the text, answered yes or no.
+        internal static void Answer(this GameRun run, string text, bool yes)
+        {
+            run.See(text);
+            run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/" + (yes ? "btnOk" : "btnCancel"));
+            Assert.True(run.Until(() => !Shows(text), 5), "the popup did not close:\n" + GameHost.Show());
+        }
+
+        internal static server::GameServer.Session SessionOf(this GameRun run, Character c) => run.Server(() => run.Server.Game.SessionOf(c));
+
+        // The friend request throttle counts from the game's start: its first request goes only
+        // 15 s after the start.
+        internal static void WaitOutFriendThrottle(this GameRun run)
+        {
+            object controller = Type.GetType("CController, Game").GetField("instance", BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).GetValue(null);
+            MethodInfo sinceStart = controller.GetType().GetMethod("timeSinceAppStarted", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+            run.Until(() => (double)sinceStart.Invoke(controller, null) > 15.1, 20);
+        }
+    }
+
+    // One test per social job, each from the start through the program as Host joins it.
+    public class SocialJobTests
+    {
+        [Fact]
+        public void FriendsAreRequestedAcceptedRemovedAndAskedFor()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                Character cadoc = run.Server(() => run.Server.World.Companion);
+                run.WaitOutFriendThrottle();
+
+                run.OpenSocialList("btnArea", "Area");
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnAddFriend");
+                run.See("Cadoc accepted your friend request");
+                Assert.True(run.Server(() => me.m_friends.Contains(cadoc) && cadoc.m_friends.Contains(me)));
+
+                run.OpenSocialList("btnFriends", "Friends");
+                run.See(SocialSteps.CompanionRow);
+                GameObject online = GameHost.Find("SocialPage/pnlScrolling/tmpSocialItem(Clone)/chkOnline");
+                Assert.True(online.GetComponent<UIToggle>().value, "the friend is not shown online");
+
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnRemoveFriend");
+                run.See("You have not added any friends yet.");
+                Assert.False(run.Server(() => me.m_friends.Contains(cadoc)));
+
+                run.Server(() => run.Server.Game.Social.CompanionAsksFriend(me));
+                run.Answer("Cadoc would like to be your friend. Accept?", false);
+                Assert.True(run.ServerHolds(() => me.m_friendRequestsFrom.Count == 0));
+                Assert.False(run.Server(() => me.m_friends.Contains(cadoc)));
+
+                run.Server(() => run.Server.Game.Social.CompanionAsksFriend(me));
+                run.Answer("Cadoc would like to be your friend. Accept?", true);
+                Assert.True(run.ServerHolds(() => me.m_friends.Contains(cadoc)));
+                run.See(SocialSteps.CompanionRow);
+            }
+        }
+
+        [Fact]
+        public void ACharacterIsBlockedAndUnblocked()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                Character cadoc = run.Server(() => run.Server.World.Companion);
+
+                run.OpenSocialList("btnArea", "Area");
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnBlock");
+                run.Answer("Block Cadoc? You will no longer hear from them.", true);
+                Assert.True(run.ServerHolds(() => me.m_blocked.Contains(cadoc)));
+                Assert.True(run.Until(() => GameHost.Find("SocialPage/btnUnblock") != null, 5), GameHost.Show());
+
+                run.Click("btnUnblock");
+                Assert.True(run.ServerHolds(() => !me.m_blocked.Contains(cadoc)));
+                Assert.True(run.Until(() => GameHost.Find("SocialPage/btnBlock") != null, 5), GameHost.Show());
+            }
+        }
+
+        [Fact]
+        public void APartyIsFormedShownOnTheHudAndLeft()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+
+                run.OpenSocialList("btnArea", "Area");
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnInviteGroup");
+                run.See("Cadoc accepted your party request");
+                Assert.True(run.Server(() => me.m_party != null && me.m_party.m_members.Count == 2));
+
+                run.OpenSocialList("btnGroup", "Group");
+                run.See(SocialSteps.CompanionRow);
+                run.Click("SocialPage/btnBack");
+                Assert.True(run.Until(() => SocialSteps.Label("Hud/groupDisplay/groupMemberPrefab(Clone)/nameLabel") == SocialSteps.Companion
+                    || SocialSteps.Shows("nameLabel \"Cadoc\""), 5), "the HUD does not list the party:\n" + GameHost.Show());
+
+                run.OpenSocialList("btnGroup", "Group");
+                run.Click("btnLeaveGroup");
+                run.See("You are not in a group.");
+                Assert.True(run.ServerHolds(() => me.m_party == null));
+            }
+        }
+
+        [Fact]
+        public void AClanIsMadeRunAndDisbanded()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld(c => c.m_carried.Add(new server::GameServer.Item { m_serverID = 900, m_templateID = server::GameServer.World.CLAN_TOKEN_TEMPLATE }));
+                Character cadoc = run.Server(() => run.Server.World.Companion);
+
+                run.OpenSocialList("btnClan", "Clan");
+                run.See("You are not in a clan.");
+                run.Click("btnCreateClan");
+                run.Answer("Creating a clan uses up your clan token. Continue?", true);
+                Assert.True(run.Until(() => GameHost.Find("SocialPage/pnlCreateClanInput") != null, 5), GameHost.Show());
+                run.Click("SocialPage/inputInsertClan");
+                GameHost.Type("SocialPage/inputInsertClan", "Wolves of the Glen");
+                run.See("Clan Wolves of the Glen");
+                Assert.True(run.Server(() => me.m_clan != null && me.m_clan.m_name == "Wolves of the Glen" && me.m_clanRank == 4 && me.m_carried.Count == 0));
+
+                run.OpenSocialList("btnArea", "Area");
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnInviteClan");
+                Assert.True(run.ServerHolds(() => cadoc.m_clan == me.m_clan && cadoc.m_clanRank == 0));
+
+                run.OpenSocialList("btnClan", "Clan");
+                run.See("Online: 2");
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnPromote");
+                Assert.True(run.ServerHolds(() => cadoc.m_clanRank == 1));
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnDemote");
+                Assert.True(run.ServerHolds(() => cadoc.m_clanRank == 0));
+
+                run.Click("btnClanMessage");
+                run.Click("btnWriteMessage");
+                GameHost.Type("SocialPage/inputMessage", "Meet at the standing stones");
+                Assert.True(run.ServerHolds(() => me.m_clan.m_message == "Meet at the standing stones"));
+
+                run.ClickRow(SocialSteps.CompanionRow);
+                run.Click("btnDemote");
+                run.Answer("Remove Cadoc from the clan?", true);
+                Assert.True(run.ServerHolds(() => cadoc.m_clan == null));
+                run.See("Online: 1");
+
+                run.Click("btnLeaveClan");
+                run.Answer("You are the last member. Disband the clan?", true);
+                run.See("You are not in a clan.");
+                Assert.True(run.Server(() => me.m_clan == null && !run.Server.World.Clans.Any()));
+            }
+        }
+
+        [Fact]
+        public void ADuelIsDeclinedThenAcceptedBegunAndEnded()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                run.Server(() => run.Server.World.m_duelSeconds = 2);
+
+                run.Server(() => run.Server.Game.Social.CompanionChallenges(me));
+                run.See("Cadoc challenges you to a duel");
+                run.Answer("Cadoc (5) challenges you to a duel. Accept?", false);
+                Assert.True(run.ServerHolds(() => me.m_duelRequestsFrom.Count == 0 && me.m_duel == null));
+
+                run.Server(() => run.Server.Game.Social.CompanionChallenges(me));
+                run.Answer("Cadoc (5) challenges you to a duel. Accept?", true);
+                Assert.True(run.ServerHolds(() => me.m_duel != null));
+                run.See("lblCountdownToStart \"Preparing To Duel\"");
+                run.See("lblCountdownToStart \"Duel Ended\"", 12);
+                Assert.Null(run.Server(() => me.m_duel));
+            }
+        }
+
+        [Fact]
+        public void ASupportRequestIsSent()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                var account = run.Server(() => run.Server.World.FindAccount(WorldSteps.User));
+                Assert.Equal(0, run.Server(() => account.m_supportRequests.Count));
+
+                run.Click("Hud/btnOptions");
+                Assert.True(run.Until(() => GameHost.Find("btnSupport") != null, 5), GameHost.Show());
+                run.Click("btnSupport");
+                Assert.True(run.Until(() => GameHost.Find("SupportRequest") != null, 5), GameHost.Show());
+                GameHost.Type("SupportRequest/lblSubject", "Stuck in a wall");
+                GameHost.Type("SupportRequest/lblMain", "My character cannot move near the well.");
+                run.Click("SupportRequest/btnSend");
+                run.See("Your support request has been sent");
+                Assert.Equal("Stuck in a wall", run.Server(() => account.m_supportRequests.Single().m_subject));
+            }
+        }
+
+        [Fact]
+        public void TheSocialNetworkPageRefusesSignIn()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                run.Click("Hud/btnSocial");
+                run.Click("btnSocialNetworking");
+                run.See("Coming soon!");
+                run.Click("btnOk");
+
+                run.Server.Game.Support.SendOpenGuiPage(run.SessionOf(me), 16);
+                Assert.True(run.Until(() => GameHost.Find("SocialNetworkPage") != null, 5), GameHost.Show());
+                run.Click("SocialNetworkPage/btnLogin");
+                run.Until(() => false, 0.5);
+                Assert.True(GameHost.Find("SocialNetworkPage/LoggedInFacebook") == null, GameHost.Show());
+                run.Click("SocialNetworkPage/btnViewFacebook");
+                Assert.Contains("http://www.facebook.com/examplegame", EngineHost.OpenedUrls);
+            }
+        }
+
+        [Fact]
+        public void TheOffersButtonsAndTheOfferWallFindNothing()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                var session = run.SessionOf(me);
+
+                run.Click("Hud/btnOptions");
+                run.Click("btnSpecialOffers");
+                run.See("No offers are available at the moment.");
+                Assert.Equal(new[] { 2 }, run.Server(() => session.m_offerPagesAsked.ToArray()));
+
+                run.Server.Game.Support.SendOfferwallPopup(session);
+                Assert.True(run.Until(() => GameHost.Find("OfferwallPopup(Clone)") != null, 5), GameHost.Show());
+                run.Click("btnSupersonicOfferwall");
+                Assert.True(run.Until(() => GameHost.Find("OfferwallPopup(Clone)") == null, 5), GameHost.Show());
+                Assert.True(run.ServerHolds(() => session.m_offerPagesAsked.SequenceEqual(new[] { 2, 1 })));
+                Assert.Empty(EngineHost.OpenedUrls);
+            }
+        }
+
+        [Theory]
+        [InlineData("btnLeaderboards", "Leaderboard")]
+        [InlineData("btnAchievements", "Achievements")]
+        public void LeaderboardsAndAchievementsAreComingSoon(string button, string title)
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                run.Click("Hud/btnSocial");
+                run.Click(button);
+                run.See("\"" + title + "\"");
+                run.See("Coming soon!");
+            }
+        }
+
+        [Fact]
+        public void ServerPopupsAreShownAndAnswered()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                var session = run.SessionOf(me);
+
+                run.Server.Game.Support.SendOpenWebPage(session, "http://localhost/news");
+                Assert.True(run.Until(() => EngineHost.OpenedUrls.Contains("http://localhost/news"), 5));
+
+                run.Server.Game.Support.SendInGamePopup(session, 7, "<body><p>A festival starts today. Join in?</p><a href=\"CLOSE_AND_SEND;1\"><img src=\"btnYes\"/></a></body>");
+                run.See("A festival starts today. Join in?");
+                GameObject link = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name.Contains("btnYes"));
+                Assert.True(link != null, GameHost.Show());
+                UICamera.Tap(link);
+                Assert.True(run.ServerHolds(() => session.m_popupAnswers.Any(a => a.Key == 7 && a.Value == 1)));
+
+                run.Server.Game.Support.SendRateUs(session, "<body><p>Enjoying the game? Rate us!</p></body>");
+                run.See("Enjoying the game? Rate us!");
+            }
+        }
+    }
+}
