@@ -142,7 +142,9 @@ namespace Game.Tests
 
                 run.Click("btnUnblock");
                 Assert.True(run.ServerHolds(() => !me.m_blocked.Contains(cadoc)));
-                Assert.True(run.Until(() => GameHost.Find("SocialPage/btnBlock") != null, 5), GameHost.Show());
+                // The block list no longer holds Cadoc; blocking had shown him offline, so he leaves
+                // the area list until he is seen again.
+                Assert.True(run.Until(() => GameHost.Find("SocialPage/btnUnblock") == null, 5), GameHost.Show());
             }
         }
 
@@ -187,7 +189,7 @@ namespace Game.Tests
                 Assert.True(run.Until(() => GameHost.Find("SocialPage/pnlCreateClanInput") != null, 5), GameHost.Show());
                 run.Click("SocialPage/inputInsertClan");
                 GameHost.Type("SocialPage/inputInsertClan", "Wolves of the Glen");
-                run.See("Clan Wolves of the Glen");
+                run.See("lblRank \"Leader\"");
                 Assert.True(run.Server(() => me.m_clan != null && me.m_clan.m_name == "Wolves of the Glen" && me.m_clanRank == 4 && me.m_carried.Count == 0));
 
                 run.OpenSocialList("btnArea", "Area");
@@ -196,6 +198,7 @@ namespace Game.Tests
                 Assert.True(run.ServerHolds(() => cadoc.m_clan == me.m_clan && cadoc.m_clanRank == 0));
 
                 run.OpenSocialList("btnClan", "Clan");
+                run.See("Clan Wolves of the Glen");
                 run.See("Online: 2");
                 run.ClickRow(SocialSteps.CompanionRow);
                 run.Click("btnPromote");
