@@ -125,7 +125,12 @@ namespace Host
             Prefab("prefabs/tmpSocialItem", null, "tmpSocialItem");
             Prefab("prefabs/pnlNumBox", null, "UI_NumBox");
             Prefab("prefabs/pages/SupportRequest", new[] { "SupportRequestCamera", "btnBack", "btnSend", "lblSubject", "lblMain", "imgTitle" }, "CUI_SupportRequest");
-            Prefab("prefabs/pages/SocialNetworkPage", null, "CUI_SocialNetwork");
+            // The subject and body are text fields (the page reads their inputs' values when sending).
+            foreach (string field in new[] { "lblSubject", "lblMain" })
+                ((GameObject)Resources.Load("prefabs/pages/SupportRequest")).transform.Find(field).gameObject.AddComponent<UIInput>();
+            Prefab("prefabs/pages/SocialNetworkPage", new[] { "SocialNetworkCamera", "btnBack", "btnLogin", "btnLogout", "chkFacebook", "chkTwitter", "txtTwitterInput",
+                "pnlMenuFacebook", "chkPostFacebook", "LoggedInFacebook", "btnPost", "btnLike", "btnViewFacebook", "pnlMenuTwitter", "chkTweetTwitter", "LoggedInTwitter",
+                "btnFollow", "btnTweet" }, "CUI_SocialNetwork");
             Prefab("Prefabs/OfferwallPopup", new[] { "btnExit", "btnNativeXOfferwall", "btnSupersonicOfferwall" }, "OfferwallPopup");
 
             // The model viewer: DressUp finds its cameras, light, character root, and its template

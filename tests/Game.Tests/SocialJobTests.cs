@@ -252,7 +252,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                Character me = run.EnterWorld();
+                Character me = run.EnterWorld(c => run.Server.World.FindAccount(WorldSteps.User).m_email = "tester@localhost");
                 var account = run.Server(() => run.Server.World.FindAccount(WorldSteps.User));
                 Assert.Equal(0, run.Server(() => account.m_supportRequests.Count));
 
@@ -263,8 +263,13 @@ namespace Game.Tests
                 GameHost.Type("SupportRequest/lblSubject", "Stuck in a wall");
                 GameHost.Type("SupportRequest/lblMain", "My character cannot move near the well.");
                 run.Click("SupportRequest/btnSend");
-                run.See("Your support request has been sent");
+                Assert.True(run.ServerHolds(() => account.m_supportRequests.Count == 1));
                 Assert.Equal("Stuck in a wall", run.Server(() => account.m_supportRequests.Single().m_subject));
+                // The answer goes to the chat history, seen in the chat window back in the game.
+                run.Click("SupportRequest/btnBack");
+                Assert.True(run.Until(() => GameHost.Find("btnChatToggle") != null, 5), GameHost.Show());
+                run.Click("btnChatToggle");
+                run.See("Your support request has been sent. We will answer you at tester@localhost.");
             }
         }
 
@@ -281,11 +286,19 @@ namespace Game.Tests
 
                 run.Server.Game.Support.SendOpenGuiPage(run.SessionOf(me), 16);
                 Assert.True(run.Until(() => GameHost.Find("SocialNetworkPage") != null, 5), GameHost.Show());
+                // Sign-in with the social networks fails: the page stays signed out, offering sign-in.
                 run.Click("SocialNetworkPage/btnLogin");
-                run.Until(() => false, 0.5);
-                Assert.True(GameHost.Find("SocialNetworkPage/LoggedInFacebook") == null, GameHost.Show());
-                run.Click("SocialNetworkPage/btnViewFacebook");
-                Assert.Contains("http://www.facebook.com/examplegame", EngineHost.OpenedUrls);
+                Assert.True(run.Until(() => SdkCalls.Calls.Any(c => c.StartsWith("FacebookAndroid.loginWithPublishPermissions")), 5));
+                run.Until(() => false, 0.3);
+                Assert.NotNull(GameHost.Find("SocialNetworkPage/btnLogin"));
+                Assert.Null(GameHost.Find("SocialNetworkPage/btnLogout"));
+                Assert.Null(GameHost.Find("SocialNetworkPage/LoggedInFacebook"));
+                run.Click("SocialNetworkPage/chkTwitter");
+                run.Click("SocialNetworkPage/btnLogin");
+                Assert.True(run.Until(() => SdkCalls.Calls.Any(c => c.StartsWith("TwitterAndroid.showLoginDialog")), 5));
+                run.Until(() => false, 0.3);
+                Assert.NotNull(GameHost.Find("SocialNetworkPage/btnLogin"));
+                Assert.Null(GameHost.Find("SocialNetworkPage/LoggedInTwitter"));
             }
         }
 
