@@ -53,12 +53,20 @@ namespace GameServer
 			new SessionHandlers(this).Register();
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
+			Social = new SocialHandlers(this);
+			Social.Register();
+			Support = new SupportHandlers(this);
+			Support.Register();
 			new DeveloperHandlers(this).Register();
 			new ItemHandlers(this).Register();
 			new TradeHandlers(this).Register();
 			new MailHandlers(this).Register();
 			new PremiumHandlers(this).Register();
 		}
+
+		/// <summary>The social and server-driven replies; tests and the companion's moves go through them.</summary>
+		internal readonly SocialHandlers Social;
+		internal readonly SupportHandlers Support;
 
 		internal World World
 		{
@@ -134,12 +142,12 @@ namespace GameServer
 			return found;
 		}
 
-		/// <summary>The live session playing the character; null when nobody plays it.</summary>
-		internal Session SessionPlaying(Character character)
+		/// <summary>The live session playing a character, null when it is offline.</summary>
+		internal Session SessionOf(Character character)
 		{
 			foreach (Session session in m_sessions.Values)
 			{
-				if (session.m_character == character)
+				if (character != null && session.m_character == character)
 					return session;
 			}
 			return null;

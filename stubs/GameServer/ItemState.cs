@@ -27,9 +27,10 @@ namespace GameServer
 
 	internal partial class Item
 	{
+		/// <summary>The item's template; one with no properties when the table lacks it.</summary>
 		internal ItemTemplate Template
 		{
-			get { return World.TemplateFor(m_templateID); }
+			get { return World.TemplateFor(m_templateID) ?? new ItemTemplate { m_id = m_templateID, m_name = string.Empty }; }
 		}
 	}
 
@@ -122,6 +123,7 @@ namespace GameServer
 		static World()
 		{
 			AddTemplate(new ItemTemplate { m_id = 1, m_name = "Nothing" });
+			AddTemplate(new ItemTemplate { m_id = 6, m_name = "Clan Token", m_stackable = true });
 			AddTemplate(new ItemTemplate { m_id = 100, m_name = "Short Sword", m_slot = 0, m_buyPrice = 40, m_sellPrice = 10 });
 			AddTemplate(new ItemTemplate { m_id = 101, m_name = "Leather Cap", m_slot = 1, m_bindOnEquip = true, m_buyPrice = 20, m_sellPrice = 5 });
 			AddTemplate(new ItemTemplate { m_id = 102, m_name = "Iron Helm", m_slot = 1, m_buyPrice = 60, m_sellPrice = 15 });

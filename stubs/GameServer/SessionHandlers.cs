@@ -49,6 +49,7 @@ namespace GameServer
 				return;
 			session.m_zoneLoaded = true;
 			m_protocol.WorldHandlers.SendZoneState(session);
+			m_protocol.Social.ZoneEntered(session);
 			m_protocol.Send(session, m_protocol.CreateMessage(NetworkCommandType.AllZoningMessagesSent));
 		}
 	}

@@ -61,7 +61,7 @@ namespace GameServer
 
 		Session SessionOf(Character character)
 		{
-			return m_protocol.SessionPlaying(character);
+			return m_protocol.SessionOf(character);
 		}
 
 		void Send(Character character, NetOutgoingMessage msg)
