@@ -174,6 +174,11 @@ namespace Host
                 "lblGold", "lblPlat", "objGold", "objPlat", "pnlShop", "btnBack", "platContainer", "btnHandful", "btnPile", "btnBag", "btnSack",
                 "btnBox", "btnChest" }, "CUI_ItemShop");
             Prefab("Prefabs/pnlNumBox", null, "UI_NumBox");
+            // The trade page wires its buttons before it looks them up, so they are the prefab's.
+            Prefab("prefabs/pages/TradePage", new[] { "tradeAnchor", "btnBack", "chkArmour", "chkWeapons", "chkOther", "chkReady", "chkTradeReady", "btnAddGold",
+                "btnOtherPlayerGold", "btnSort", "objConfirm/btnCancelTrade", "objConfirm/btnConfirmTrade" }, "CUI_Trade");
+            PrefabChild("prefabs/pages/TradePage", "chkReady", typeof(UIToggle));
+            PrefabChild("prefabs/pages/TradePage", "chkTradeReady", typeof(UIToggle));
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 

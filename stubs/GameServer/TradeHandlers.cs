@@ -106,6 +106,21 @@ namespace GameServer
 			Send(other, request);
 		}
 
+		/// <summary>
+		/// A character the server plays asks a player to trade (1: VI from, B 0); the player's
+		/// accepting reply opens the trade.
+		/// </summary>
+		internal void Asks(Character from, Character player)
+		{
+			if (from.m_trade != null || player.m_trade != null)
+				return;
+			player.m_tradeRequestsFrom.Add(from.m_id);
+			NetOutgoingMessage request = Message(OTHER_INITIATE);
+			request.WriteVariableInt32((int)from.m_id);
+			request.Write((byte)0);
+			Send(player, request);
+		}
+
 		void Open(Character a, Character b)
 		{
 			a.m_trade = new TradeOffer { m_partner = b };

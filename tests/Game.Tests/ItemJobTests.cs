@@ -210,6 +210,39 @@ namespace Game.Tests
                 Assert.True(ItemSteps.LabelShows("lblPlat", "60"));
             }
         }
+
+        [Fact]
+        public void TradingGivesAnItemAndGoldToTheOtherCharacter()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => { c.m_coins = 100; ItemSteps.Give(run, c, 102, 1); });
+                Hero cadoc = run.Server(() => run.Server.World.Companion);
+                Assert.True(run.Until(() => CGame.Instance.GetSocialPC((int)cadoc.m_id) != null, 5), "the companion is not beside the player");
+
+                run.Server(() => new server::GameServer.TradeHandlers(run.Server.Game).Asks(cadoc, hero));
+                run.Answer("Cadoc wants to trade with you. Accept?", true);
+                Assert.True(run.Until(() => CGame.Instance.m_UI_Trade != null && GameHost.Find("TradePage/pnlInventory") != null, 5), "the trade did not open:\n" + ItemSteps.Screen());
+                GameHost.Frames(3);
+
+                ItemSteps.DragIconIntoPanel(run, "TradePage/pnlEquipment/iron_helm", "TradePage/pnlTradeInventory");
+                Assert.True(run.Until(() => run.Server(() => hero.m_trade != null && hero.m_trade.m_items.Count == 1), 5), "the helm is not offered:\n" + ItemSteps.Screen());
+                run.Click("btnAddGold");
+                ItemSteps.EnterNumber(run, 25);
+                Assert.True(run.Until(() => run.Server(() => hero.m_trade.m_coins == 25), 5), "the gold is not offered:\n" + ItemSteps.Screen());
+
+                run.Click("chkReady");
+                Assert.True(run.Until(() => GameHost.Find("btnConfirmTrade") != null, 5), "no confirm button:\n" + ItemSteps.Screen());
+                run.Click("btnConfirmTrade");
+
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Trade Complete"), 5), "the trade did not complete:\n" + ItemSteps.Screen());
+                Assert.Equal(75, run.Server(() => hero.m_coins));
+                Assert.Equal(25, run.Server(() => cadoc.m_coins));
+                Assert.Equal(0, run.Server(() => hero.CountCarried(102)));
+                Assert.Equal(1, run.Server(() => cadoc.CountCarried(102)));
+                Assert.Equal(75, CGame.Instance.m_playersInvent.getCoins());
+            }
+        }
     }
 
     // What a player's finger does on the item pages.
@@ -269,6 +302,29 @@ namespace Game.Tests
             Vector3 from = icon.transform.localPosition, to = other.transform.localPosition;
             EngineHost.SetMousePosition(new Vector3(to.x + UnityEngine.Screen.width / 2, to.y + UnityEngine.Screen.height / 2, 0));
             Assert.True(UICamera.Drag(GameHost.Find(iconPath + "/ImageObject"), new Vector2(to.x - from.x, to.y - from.y)), "the icon takes no touches");
+            GameHost.Frames(2);
+        }
+
+        // The open number box: the number typed into it, then OK.
+        internal static void EnterNumber(GameRun run, int number)
+        {
+            Assert.True(run.Until(() => Object.FindObjectsOfType<UI_NumBox>().Any(b => b.gameObject.activeInHierarchy), 5), "no number box:\n" + Screen());
+            UI_NumBox box = Object.FindObjectsOfType<UI_NumBox>().First(b => b.gameObject.activeInHierarchy);
+            Transform input = FindBelow(box.transform, "txtNumItems"), ok = FindBelow(box.transform, "btnOK");
+            Assert.True(UICamera.Type(input.gameObject, number.ToString(), true), "the number box takes no typing");
+            Assert.True(UICamera.Tap(ok.gameObject), "the number box's OK takes no touches");
+            GameHost.Frames(2);
+        }
+
+        // A finger pressing the icon and lifting it over the middle of the panel's shown area.
+        internal static void DragIconIntoPanel(GameRun run, string iconPath, string panelPath)
+        {
+            GameObject icon = GameHost.Find(iconPath), panel = GameHost.Find(panelPath);
+            Assert.True(icon != null && panel != null, "no " + iconPath + " or " + panelPath + ":\n" + Screen());
+            Vector4 region = panel.GetComponent<UIPanel>().finalClipRegion;
+            Vector3 target = new Vector3(region.x, region.y, 0) + panel.transform.localPosition;
+            Vector3 at = icon.transform.localPosition + icon.transform.parent.localPosition;
+            Assert.True(UICamera.Drag(GameHost.Find(iconPath + "/ImageObject"), new Vector2(target.x - at.x, target.y - at.y)), "the icon takes no touches");
             GameHost.Frames(2);
         }
 
