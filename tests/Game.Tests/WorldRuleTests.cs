@@ -27,5 +27,28 @@ namespace Game.Tests
                 Assert.Equal(new[] { "2|Hero|anyone here?" }, run.Server.World.m_chatLog);
             }
         }
+    
+
+        // --- world3: skills, attributes ---
+
+        [Fact]
+        public void AHotBarSkillIsRefusedWithoutEnergyOrWithoutATargetAndNothingIsSent()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                int energy = hero.m_energy;
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_skillButtons/icon_heavy_blow/ImageObject") != null, 5), "the hot bar has no icons:\n" + GameHost.Show());
+
+                run.Click("Hud/m_skillButtons/icon_heavy_blow/ImageObject");     // costs 150
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Not enough energy to cast this skill"), 5), "no energy message:\n" + GameHost.Show());
+                run.Click("Hud/m_skillButtons/icon_strike/ImageObject");         // nothing targeted
+                Assert.True(run.Until(() => WorldSteps.ChatShows("No target selected"), 5), "no target message:\n" + GameHost.Show());
+
+                GameHost.Frames(10);
+                Assert.Equal(energy, hero.m_energy);
+                Assert.All(run.Server.World.m_mobs, m => Assert.Equal(m.m_maxHealth, m.m_health));
+            }
+        }
     }
 }
