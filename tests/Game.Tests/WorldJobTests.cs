@@ -1,4 +1,5 @@
 extern alias server;
+using System;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -84,6 +85,35 @@ namespace Game.Tests
                 run.Click("btnWave");
 
                 Assert.True(run.Until(() => hero.m_lastEmote >= 0, 5), "the emote did not reach the server");
+            }
+        }
+    
+
+        // --- world3: hot bar, skills, stats, abilities, map, death, leaving ---
+
+        [Fact]
+        public void AndroidBackTwiceAsksToLeaveAndOkGoesBackToCharacterSelect()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
+                try
+                {
+                    GameHost.Key("Escape");                                      // the game's options
+                    Assert.True(run.Until(() => CGame.Instance.m_activeScreen == CGame.GameScreen.Options, 5), "back did not open the options");
+                    GameHost.Key("Escape");                                      // the leave popup
+                    Assert.True(run.Until(() => WorldSteps.ChatShows("Leave the game?"), 5), "no leave popup:\n" + GameHost.Show());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+                }
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => GameHost.Find("UICharacterSelect/btnPlay") != null && GameHost.Find("UICharacterSelect/lblName").GetComponent<UILabel>().text == "Hero", 20),
+                    "character select did not come back:\n" + GameHost.Show());
+                Assert.Null(GameHost.Find("Hud"));
             }
         }
     }
