@@ -16,8 +16,6 @@ namespace GameServer
 			CHANNEL_WHISPER_OUTGOING = 7, CHANNEL_SYSTEM = 8, CHANNEL_COMMAND = 10;
 		// The health records of a combat message name players 0 and mobs 1.
 		const int KIND_PLAYER = 0, KIND_MOB = 1;
-		// ICON_TYPE of a hot bar slot.
-		const int ICON_NONE = 0, ICON_SKILL = 1;
 
 		readonly GameProtocol m_protocol;
 
@@ -104,36 +102,6 @@ namespace GameServer
 				msg.Write(item.m_x);
 				msg.Write(item.m_y);
 				msg.Write(item.m_z);
-			}
-			m_protocol.Send(session, msg);
-			SendHudSlots(session);
-		}
-
-		/// <summary>
-		/// ServerHUDUpdate: VI n sets × (VI set, VI n slots × (VI icon type, VI server id)). A
-		/// character who never laid out the bar gets one set with its skills in the first slots.
-		/// </summary>
-		void SendHudSlots(Session session)
-		{
-			Character c = session.m_character;
-			if (c.m_hudSlots.Count == 0)
-			{
-				List<KeyValuePair<int, int>> slots = new List<KeyValuePair<int, int>>();
-				for (int i = 0; i < World.HUD_SLOTS_PER_SET; i++)
-					slots.Add(i < c.m_skills.Count ? new KeyValuePair<int, int>(ICON_SKILL, c.m_skills[i].m_skillID) : new KeyValuePair<int, int>(ICON_NONE, -1));
-				c.m_hudSlots[0] = slots;
-			}
-			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.ServerHUDUpdate);
-			msg.WriteVariableInt32(c.m_hudSlots.Count);
-			foreach (KeyValuePair<int, List<KeyValuePair<int, int>>> set in c.m_hudSlots)
-			{
-				msg.WriteVariableInt32(set.Key);
-				msg.WriteVariableInt32(set.Value.Count);
-				foreach (KeyValuePair<int, int> slot in set.Value)
-				{
-					msg.WriteVariableInt32(slot.Key);
-					msg.WriteVariableInt32(slot.Value);
-				}
 			}
 			m_protocol.Send(session, msg);
 		}

@@ -95,7 +95,6 @@ namespace GameServer
 		internal const int FIRST_SPAWN_ID = 200;
 		internal const int ATTRIBUTE_POINTS_PER_LEVEL = 5;
 		internal const int SKILL_POINTS_PER_LEVEL = 1;
-		internal const int HUD_SLOTS_PER_SET = 4;
 		internal static readonly int[] TotemTemplates = { 7, 8 };
 
 		/// <summary>What was said, as delivered: channel, from, text.</summary>
