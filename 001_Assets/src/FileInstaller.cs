@@ -1,12 +1,14 @@
 using System;
 using System.IO;
+using System.Text.RegularExpressions;
 using Community.CsharpSqlite;
 using UnityEngine;
 
 /// <summary>
 /// First-run install of the data that cannot be read straight from the resources: the text
-/// database is built from its shipped SQL script (text_db.txt) into the data folder. The install
-/// is redone when the build version changes or the database is missing.
+/// database is built from its shipped SQL script (text_db.txt; a statement ends with ';' at the end
+/// of a line, as values may hold ';') into the data folder. The install is redone when the build
+/// version changes or the database is missing.
 /// </summary>
 internal class FileInstaller
 {
@@ -50,7 +52,7 @@ internal class FileInstaller
 		db.Open(dbPath);
 		try
 		{
-			foreach (string statement in script.text.Split(';'))
+			foreach (string statement in Regex.Split(script.text, ";[ \\t]*\\r?$", RegexOptions.Multiline))
 			{
 				if (statement.Trim().Length == 0)
 				{

@@ -50,6 +50,7 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
+			new ContentHandlers(this).Register();
 		}
 
 		internal World World

@@ -147,13 +147,25 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// FQL (readFullQuestList): completed quest ids, then the active quests with their stages.
-		/// No quests are kept yet, so both lists are empty.
+		/// FQL (readFullQuestList): completed quest ids, then the current quests with their stages
+		/// (B done, B active).
 		/// </summary>
 		internal static void WriteFullQuestList(NetOutgoingMessage msg, Character c)
 		{
-			msg.WriteVariableInt32(0);
-			msg.WriteVariableInt32(0);
+			msg.WriteVariableInt32(c.m_completedQuests.Count);
+			foreach (int questID in c.m_completedQuests)
+				msg.WriteVariableInt32(questID);
+			msg.WriteVariableInt32(c.m_currentQuests.Count);
+			foreach (QuestProgress quest in c.m_currentQuests)
+			{
+				msg.WriteVariableInt32(quest.m_questID);
+				msg.WriteVariableInt32(quest.m_done.Length);
+				for (int i = 0; i < quest.m_done.Length; i++)
+				{
+					msg.Write((byte)(quest.m_done[i] ? 1 : 0));
+					msg.Write((byte)(quest.m_active[i] ? 1 : 0));
+				}
+			}
 		}
 
 		/// <summary>
