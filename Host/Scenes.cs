@@ -72,6 +72,30 @@ namespace Host
             // The ad test screens.
             Root("TestUI", "TestUI", null, "TestUI");
             Root("SuperSonicAdsGUI", "SuperSonicAdsGUI", null, "SuperSonicAdsGUI");
+
+            // The content pages (issue 17). The quest log finds its panels and labels under itself; the
+            // help page finds its body and line by name anywhere; the in-game options page activates its
+            // panel and then finds every group, slider, check box and button by name.
+            Prefab("prefabGUIs/UI Root - Quests", new[] { "QuestCamera", "btnBack", "pnlLeft", "left Scrollbar", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/lineBreak1", "pnlRight/lineBreak2", "right Scrollbar" }, "CUI_QuestPage");
+            Prefab("prefabs/pages/HelpPage", new[] { "HelpCamera", "btnBack", "pnlLeft", "scrollLeft", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/line break", "scrollRight" }, "CUI_HelpPage");
+            var options = new List<string> { "GamesOptionsCamera", "GameOptionsPanel/MainBackground", "GameOptionsPanel/scrollbar", "GameOptionsPanel/lblBuildVersion", "GameOptionsPanel/lblServerTime" };
+            foreach (string button in new[] { "btnBack", "btnHelp", "btnMainMenu", "btnApply", "cbAudio", "cbGameplay", "cbGraphics", "cbNotify", "cbChat" })
+                options.Add("GameOptionsPanel/MainButtons/" + button);
+            foreach (string widget in new[] { "sbDrawDistance", "sbDetailDistance", "cbLowMemory", "cbPlayerImpostors", "cbGraphicImpostor", "scrollGraphics" })
+                options.Add("GameOptionsPanel/MenuGraphics/" + widget);
+            foreach (string widget in new[] { "sbCameraSense", "cbAutoAttack", "cbInvertX", "cbInvertY", "cbPreventCancelAttacks", "cbFilterOtherPlayers", "cbShowNames", "cbShowSymbols", "cbTutorialOn", "cbGuidenceArrowOn", "cbFastLoginTransitions", "sbNameSize" })
+                options.Add("GameOptionsPanel/MenuGameplay/" + widget);
+            foreach (string widget in new[] { "sbMusicVolume", "cbMusicOn", "cbPlayFootsteps", "cbSoundOn" })
+                options.Add("GameOptionsPanel/MenuAudio/" + widget);
+            foreach (string widget in new[] { "cbDeviceNotify", "cbEmailNotify" })
+                options.Add("GameOptionsPanel/MenuNotify/" + widget);
+            foreach (string widget in new[] { "scrollChat", "sbChatTextScale", "cbProfanityFilter", "cbShowShouts", "cbShowGeneral", "cbShowClan", "cbShowGroup", "cbShowSystem", "cbShowWhispers", "btnRestoreAllToDefault" })
+                options.Add("GameOptionsPanel/MenuChat/" + widget);
+            foreach (string channel in new[] { "General", "Group", "Clan", "Shout", "WhisperOutgoing", "WhisperIncoming", "System" })
+                options.Add("GameOptionsPanel/MenuChat/btn" + channel + "/lbl" + channel);
+            foreach (string widget in new[] { "sbRed", "sbGreen", "sbBlue", "lblDisplayColor", "btnApplyColorChange", "btnRevertChanges", "btnCloseColorMenu" })
+                options.Add("GameOptionsPanel/MenuColor/" + widget);
+            Prefab("prefabs/pages/GameOptionsPage", options.ToArray(), "CUI_GameOptionsPage");
         }
 
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
