@@ -18,6 +18,7 @@ namespace GameServer
 		internal ContentHandlers(GameProtocol protocol)
 		{
 			m_protocol = protocol;
+			World.AddContentTemplates();
 		}
 
 		internal void Register()
@@ -157,13 +158,7 @@ namespace GameServer
 			c.m_experience += quest.m_xp;
 			c.m_coins += quest.m_coins;
 			if (quest.m_itemID > 0)
-			{
-				Item item = new Item();
-				item.m_serverID = c.NewItemServerID();
-				item.m_templateID = quest.m_itemID;
-				item.m_count = quest.m_itemCount;
-				c.m_carried.Add(item);
-			}
+				m_protocol.World.AddItems(c.m_carried, Character.BAG_SIZE, quest.m_itemID, quest.m_itemCount);
 			Bounty bounty = c.FindBounty(quest.m_questID);
 			if (bounty != null)
 				bounty.m_status = Bounty.HANDED_IN;

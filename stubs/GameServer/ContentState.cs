@@ -119,26 +119,24 @@ namespace GameServer
 			}
 			return later;
 		}
-
-		/// <summary>A server inventory id no item of the character holds.</summary>
-		internal int NewItemServerID()
-		{
-			int id = 0;
-			foreach (Item item in m_carried)
-				id = System.Math.Max(id, item.m_serverID);
-			foreach (Item item in m_equipped)
-			{
-				if (item != null)
-					id = System.Math.Max(id, item.m_serverID);
-			}
-			return id + 1;
-		}
 	}
 
 	internal partial class Account
 	{
 		/// <summary>The notification settings the client sent, by SettingTypes value.</summary>
 		internal Dictionary<int, bool> m_settings = new Dictionary<int, bool>();
+	}
+
+	internal partial class World
+	{
+		/// <summary>The quest and bounty items, as in the client's item_list.txt.</summary>
+		internal static void AddContentTemplates()
+		{
+			AddTemplate(new ItemTemplate { m_id = 500, m_name = "Wolf Pelt", m_stackable = true });
+			AddTemplate(new ItemTemplate { m_id = 501, m_name = "Rusty Key" });
+			AddTemplate(new ItemTemplate { m_id = 502, m_name = "Shepherd's Crook" });
+			AddTemplate(new ItemTemplate { m_id = QuestBook.BOUNTY_TOKEN, m_name = "Bounty Token", m_stackable = true });
+		}
 	}
 
 	internal class QuestInfo
