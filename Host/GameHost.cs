@@ -22,8 +22,25 @@ namespace Host
         {
             EngineHost.Reset();
             Scenes.Register();
-            EngineHost.StartScene(scene);
+            bool byController = Scenes.ByController.TryGetValue(scene, out Assets.Engine.Enums.ControllerState state);
+            EngineHost.StartScene(byController ? Scenes.First : scene);
             s_nextFrame = s_clock.Elapsed.TotalSeconds;
+            if (byController) StartByController(scene, state);
+        }
+
+        // A scene the controller loads itself: the start runs to the main menu, then the controller is
+        // put in the scene's state, as the menu's button for it did.
+        static void StartByController(string scene, Assets.Engine.Enums.ControllerState state)
+        {
+            bool atMenu = RunUntil(() =>
+            {
+                UIMainMenu menu = UnityEngine.Object.FindObjectOfType<UIMainMenu>();
+                return menu != null && menu.GetCurrentPageType() == Assets.Engine.Enums.MainMenu.SIGNIN_PAGES.MainMenu;
+            }, 60);
+            if (atMenu)
+                Find("ControllerObject").SendMessage("setState", state);
+            else
+                Console.Error.WriteLine("Host: the start did not reach the main menu; " + scene + " is not loaded");
         }
 
         // One frame, waiting for its turn so that frames come FramesPerSecond times a second.
@@ -90,7 +107,7 @@ namespace Host
             return "pressed " + key;
         }
 
-        // The active objects, indented, with each label's text and each input's value, and the
+        // The active objects, indented, with each label's and screen text's text and each input's value, and the
         // immediate-mode GUI's captions of the last frame.
         public static string Show()
         {
@@ -164,6 +181,7 @@ namespace Host
             sb.Append(' ', depth * 2).Append(go.name);
             foreach (UILabel label in go.GetComponents<UILabel>()) sb.Append(" \"").Append(label.text).Append('"');
             foreach (UIInput input in go.GetComponents<UIInput>()) sb.Append(" [input \"").Append(input.value).Append("\"]");
+            foreach (GUIText text in go.GetComponents<GUIText>()) sb.Append(" \"").Append(text.text).Append('"');
             sb.AppendLine();
             for (int i = 0; i < t.childCount; i++)
                 if (t.GetChild(i).gameObject.activeInHierarchy) ShowTree(sb, t.GetChild(i), depth + 1);

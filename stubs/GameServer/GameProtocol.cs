@@ -55,6 +55,7 @@ namespace GameServer
 			new MailHandlers(this).Register();
 			new PremiumHandlers(this).Register();
 			new ContentHandlers(this).Register();
+			new DeveloperHandlers(this).Register();
 		}
 
 		internal World World
