@@ -152,6 +152,15 @@ namespace Host
             foreach (string widget in new[] { "sbRed", "sbGreen", "sbBlue", "lblDisplayColor", "btnApplyColorChange", "btnRevertChanges", "btnCloseColorMenu" })
                 options.Add("GameOptionsPanel/MenuColor/" + widget);
             Prefab("prefabs/pages/GameOptionsPage", options.ToArray(), "CUI_GameOptionsPage");
+
+            ItemPages();
+        }
+
+        // The item pages (issue 15), each prefab with the script its loader looks for and the
+        // objects the script finds scene-wide by name.
+        static void ItemPages()
+        {
+            Prefab("prefabs/pages/InventoryPage", new[] { "EquipmentAnchor", "Inventory Anchor", "anchorCharBack", "btnSort", "scrollbarAnchorInventory" }, "CUI_Inventory");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one
