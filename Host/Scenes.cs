@@ -130,12 +130,13 @@ namespace Host
             Root("testscript", "testscript", null, "testscript");
             Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
             // The content pages (issue 17). The quest log finds its panels and labels under itself; the
-            // help page finds its body and line by name anywhere; the in-game options page activates its
-            // panel and then finds every group, slider, check box and button by name.
+            // help page finds its body and line by name anywhere; the in-game options page finds its back
+            // and help buttons under itself, activates its panel and then finds every group, slider,
+            // check box and button by name.
             Prefab("prefabGUIs/UI Root - Quests", new[] { "QuestCamera", "btnBack", "pnlLeft", "left Scrollbar", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/lineBreak1", "pnlRight/lineBreak2", "right Scrollbar" }, "CUI_QuestPage");
             Prefab("prefabs/pages/HelpPage", new[] { "HelpCamera", "btnBack", "pnlLeft", "scrollLeft", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/line break", "scrollRight" }, "CUI_HelpPage");
-            var options = new List<string> { "GamesOptionsCamera", "GameOptionsPanel/MainBackground", "GameOptionsPanel/scrollbar", "GameOptionsPanel/lblBuildVersion", "GameOptionsPanel/lblServerTime" };
-            foreach (string button in new[] { "btnBack", "btnHelp", "btnMainMenu", "btnApply", "cbAudio", "cbGameplay", "cbGraphics", "cbNotify", "cbChat" })
+            var options = new List<string> { "GamesOptionsCamera", "btnBack", "btnHelp", "scrollbar", "GameOptionsPanel/MainBackground", "GameOptionsPanel/lblBuildVersion", "GameOptionsPanel/lblServerTime" };
+            foreach (string button in new[] { "btnMainMenu", "btnApply", "cbAudio", "cbGameplay", "cbGraphics", "cbNotify", "cbChat" })
                 options.Add("GameOptionsPanel/MainButtons/" + button);
             foreach (string widget in new[] { "sbDrawDistance", "sbDetailDistance", "cbLowMemory", "cbPlayerImpostors", "cbGraphicImpostor", "scrollGraphics" })
                 options.Add("GameOptionsPanel/MenuGraphics/" + widget);
@@ -152,6 +153,14 @@ namespace Host
             foreach (string widget in new[] { "sbRed", "sbGreen", "sbBlue", "lblDisplayColor", "btnApplyColorChange", "btnRevertChanges", "btnCloseColorMenu" })
                 options.Add("GameOptionsPanel/MenuColor/" + widget);
             Prefab("prefabs/pages/GameOptionsPage", options.ToArray(), "CUI_GameOptionsPage");
+            // Its check boxes carry their toggles ahead of the click handlers the page adds, so a
+            // handler reads the value the click has just set.
+            var optionsTemplate = (GameObject)Resources.Load("prefabs/pages/GameOptionsPage");
+            foreach (string widget in options)
+                if (widget.Substring(widget.LastIndexOf('/') + 1).StartsWith("cb"))
+                    optionsTemplate.transform.Find(widget).gameObject.AddComponent<UIToggle>();
+            // The HUD's action button (attack, talk, inspect, pick up the selection).
+            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
 
             ItemPages();
         }

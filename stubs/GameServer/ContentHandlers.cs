@@ -2,6 +2,7 @@
 // preview), the bounty board's dynamic data and dropping a bounty, conversations' server messages,
 // finished tutorials and notification settings. Requests: QuestHolder.cs, BountyBoard.cs,
 // NetworkManager.2.cs and .5.cs; replies read by NetworkManager.2-.5.cs (see PROTOCOL.md).
+using System.Collections.Generic;
 using Assets.Engine.Enums;
 using Lidgren.Network;
 
@@ -12,6 +13,8 @@ namespace GameServer
 		const string BOUNTY_DATA = "BB-DATA";
 		const string BOUNTY_BUY = "BB-BUY";
 		const int DROP_BOUNTY = 1;
+		const int HOT_BAR_SLOTS = 8;
+		const int ICON_SKILL = 1;
 
 		readonly GameProtocol m_protocol;
 
@@ -37,14 +40,54 @@ namespace GameServer
 		/// </summary>
 		internal static void WriteAvailableQuests(NetOutgoingMessage msg, Character c)
 		{
-			System.Collections.Generic.List<int> available = c.AvailableQuests();
+			List<int> available = c.AvailableQuests();
 			msg.WriteVariableInt32(available.Count);
 			foreach (int questID in available)
 				msg.WriteVariableInt32(questID);
-			System.Collections.Generic.List<int> later = c.NotYetAvailableQuests();
+			List<int> later = c.NotYetAvailableQuests();
 			msg.WriteVariableInt32(later.Count);
 			foreach (int questID in later)
 				msg.WriteVariableInt32(questID);
+		}
+
+		/// <summary>
+		/// As the character enters its zone: its hot bar (ServerHUDUpdate: the sets it laid out, else
+		/// one set of HOT_BAR_SLOTS holding its skills), which EnteringNewZoneUpdate then draws:
+		/// F x, F y, F z, F zone edition (0), AQ, VU players already there (none), FRL (none).
+		/// </summary>
+		internal static void SendEnteringZone(GameProtocol protocol, Session session)
+		{
+			Character c = session.m_character;
+			NetOutgoingMessage msg = protocol.CreateMessage(NetworkCommandType.ServerHUDUpdate);
+			if (c.m_hudSlots.Count == 0)
+			{
+				List<KeyValuePair<int, int>> slots = new List<KeyValuePair<int, int>>();
+				for (int i = 0; i < HOT_BAR_SLOTS; i++)
+					slots.Add(new KeyValuePair<int, int>(i < c.m_skills.Count ? ICON_SKILL : 0, i < c.m_skills.Count ? c.m_skills[i].m_skillID : 0));
+				c.m_hudSlots[0] = slots;
+			}
+			msg.WriteVariableInt32(c.m_hudSlots.Count);
+			foreach (KeyValuePair<int, List<KeyValuePair<int, int>>> set in c.m_hudSlots)
+			{
+				msg.WriteVariableInt32(set.Key);
+				msg.WriteVariableInt32(set.Value.Count);
+				foreach (KeyValuePair<int, int> slot in set.Value)
+				{
+					msg.WriteVariableInt32(slot.Key);
+					msg.WriteVariableInt32(slot.Value);
+				}
+			}
+			protocol.Send(session, msg);
+
+			msg = protocol.CreateMessage(NetworkCommandType.EnteringNewZoneUpdate);
+			msg.Write(c.m_x);
+			msg.Write(c.m_y);
+			msg.Write(c.m_z);
+			msg.Write(0f);
+			WriteAvailableQuests(msg, c);
+			msg.WriteVariableUInt32(0);
+			msg.WriteVariableInt32(0);
+			protocol.Send(session, msg);
 		}
 
 		/// <summary>

@@ -48,6 +48,7 @@ namespace GameServer
 			if (session.m_character == null)
 				return;
 			session.m_zoneLoaded = true;
+			ContentHandlers.SendEnteringZone(m_protocol, session);
 			m_protocol.WorldHandlers.SendZoneState(session);
 			ContentHandlers.SendCompletedTutorials(m_protocol, session);
 			m_protocol.Send(session, m_protocol.CreateMessage(NetworkCommandType.AllZoningMessagesSent));

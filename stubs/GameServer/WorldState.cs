@@ -130,8 +130,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The zones' maps and zone points and the skills from the data folder, then what stands in
-		/// the zones: in the start zone a wolf, a bear, the druid who teaches and an item on the
-		/// ground; in the next zone a wolf.
+		/// the zones: in the start zone a wolf, a bear, the druid who teaches, an item on the ground,
+		/// the farmer and the bounty board; in the next zone a wolf.
 		/// </summary>
 		internal void LoadZoneData(string dataDir)
 		{
@@ -146,6 +146,8 @@ namespace GameServer
 			AddMob(0, 2, 3, 80, -6, 0, 6, 0, -1);
 			AddMob(0, 3, 10, 500, 0, 0, 8, 100, 1);
 			AddMob(1, 1, 2, 40, 5, 0, -5, 0, -1);
+			AddMob(0, 101, 5, 200, 3, 0, 3, 100, 1);
+			AddMob(0, 110, 1, 100, -3, 0, 3, 100, 440);
 			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID, m_templateID = 100, m_count = 1, m_zoneID = 0, m_x = 2, m_y = 0, m_z = 2 });
 		}
 
