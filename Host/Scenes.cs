@@ -113,6 +113,8 @@ namespace Host
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
 
+            WorldPages();
+
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.
             Root("Dressup", "Camera", null, "UICamera");
@@ -170,6 +172,32 @@ namespace Host
         static void ItemPages()
         {
             Prefab("prefabs/pages/InventoryPage", new[] { "EquipmentAnchor", "Inventory Anchor", "anchorCharBack", "btnSort", "scrollbarAnchorInventory" }, "CUI_Inventory");
+        }
+
+        // The character's pages opened from the HUD's options menu (CGame.gotoNextScreen instantiates
+        // them by path), the map and the respawn popup (issue 14). The skills and stats pages hook up
+        // the buttons under them as they wake (SetUpButtonManager), so those are made in the prefab;
+        // the map and abilities pages and the respawn popup get their buttons' messages.
+        static void WorldPages()
+        {
+            Prefab("prefabs/pages/SkillsPage", new[] { "SkillsCamera", "pnlMain", "pnlLeft", "pnlScrolling", "Scroll Bar", "btnBack", "btnLeftArrow", "btnRightArrow",
+                "btnSkills", "btnItems", "btnEquipment", "objSkillPoints", "lblSkillPoints" }, "CUI_SkillsPage");
+            Prefab("prefabs/pages/StatsPage", new[] { "StatsCamera", "pnlMain", "LeftPanel", "RightPanel", "XPBarRoot", "MainXPBar", "SegmentXPBar", "btnBack", "btnCommit", "lblCommit",
+                "Strength", "btnStrPlus", "btnStrNum", "btnStrMinus", "lblStrVal", "lblStrExt", "Dexterity", "btnDexPlus", "btnDexNum", "btnDexMinus", "lblDexVal", "lblDexExt",
+                "Focus", "btnFocPlus", "btnFocNum", "btnFocMinus", "lblFocVal", "lblFocExt", "Vitality", "btnVitPlus", "btnVitNum", "btnVitMinus", "lblVitVal", "lblVitExt",
+                "lblName", "lblLevel", "lblAttributePoints", "lblHealth", "lblEnergy", "lblArmour", "lblAttack", "lblDamage", "lblDefence", "lblGold", "lblPlat",
+                "lblCarriedItems", "lblEquipedWeight", "lblSigilHealth", "lblSigilEnergy" }, "CUI_Character");
+            Prefab("prefabs/pages/AbilityPage", new[] { "AbilityPageCamera", "btnBack", "DragScrollObj", "pnlScrolling", "Scroll Bar", "imgScrollBar", "scrollbarAnchor" }, "CUI_Abilities");
+            ButtonMessages("AbilityPage", "buttonPressed", null, "btnBack");
+            // The map finds its picture, scrolling area and area button scene-wide; the waypoint and
+            // zone link buttons it lays on the map report to it as the map's other buttons do.
+            Prefab("prefabs/pages/MapScreen", new[] { "MapCamera", "pnlClipped", "imgMap", "ScrollingArea", "pnlLeft", "leftBackground", "btnOpenAreaPanel", "btnBack" }, "CUI_Map");
+            ButtonMessages("MapScreen", "buttonPressed", null, "btnBack", "btnOpenAreaPanel");
+            foreach (string button in new[] { "btnZoneLinkT", "btnZoneLinkB", "btnWaypointTL", "btnWaypointT", "btnWaypointTR", "btnWaypointBL", "btnWaypointB", "btnWaypointBR" })
+                Prefab("Maps/" + button, new[] { "Background", "Background/Label" }, "ButtonMessageUpwards");
+            // The respawn popup is the HUD's template, copied while the player is dead.
+            ChildScripts("Hud/m_resPopupTemplate", "ButtonMessage");
+            Presses("m_resPopupTemplate", null, "btnResurrectWithIdol=ResurrectWithIdolPressed", "btnResurrectAtLeystone=ResurrectAtLeystonePressed");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one
@@ -233,11 +261,11 @@ namespace Host
             }
         }
 
-        // The component class of the name: the game's own (its scripts are mostly internal), or one of
-        // the stand-ins for the engine and the libraries.
+        // The component class of the name: the game's own (its scripts are mostly internal), one of
+        // the stand-ins for the engine and the libraries, or the host's stand-in for an editor part.
         static Type Script(string name)
         {
-            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly })
+            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly, typeof(Scenes).Assembly })
                 foreach (Type t in a.GetTypes())
                     if (t.Name == name && typeof(Component).IsAssignableFrom(t)) return t;
             return null;
@@ -287,6 +315,17 @@ namespace Host
                 if (found != null) return found;
             }
             return null;
+        }
+    }
+
+    // A button-message component whose target is the page holding the button: a click sends
+    // buttonPressed, with the button, to the scripts above it (the map's waypoints and zone links).
+    sealed class ButtonMessageUpwards : MonoBehaviour
+    {
+        void OnClick()
+        {
+            for (Transform t = transform.parent; t != null; t = t.parent)
+                t.gameObject.SendMessage("buttonPressed", gameObject, SendMessageOptions.DontRequireReceiver);
         }
     }
 

@@ -116,5 +116,36 @@ namespace Game.Tests
                 Assert.Null(GameHost.Find("Hud"));
             }
         }
+    
+        // Opens one of the character's pages from the HUD's options menu.
+        static void OpenPage(GameRun run, string button, string page)
+        {
+            run.Click("btnOptions");
+            run.Click(button);
+            Assert.True(run.Until(() => GameHost.Find(page) != null, 5), page + " did not open:\n" + GameHost.Show());
+            GameHost.Frames(5);
+        }
+
+        [Fact]
+        public void SpendingAttributePointsOnTheStatsPageIsCommittedToTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_attributePoints = 3);
+                OpenPage(run, "btnStats", "StatsPage");
+                Assert.Equal("3", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
+
+                run.Click("StatsPage/btnStrPlus");
+                run.Click("StatsPage/btnStrPlus");
+                run.Click("StatsPage/btnVitPlus");
+                Assert.Equal("0", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
+                run.Click("StatsPage/btnCommit");
+
+                Assert.True(run.Until(() => GameHost.Find("StatsPage/lblStrVal").GetComponent<UILabel>().text == "12", 5), "strength did not come back:\n" + GameHost.Show());
+                Assert.Equal("11", GameHost.Find("StatsPage/lblVitVal").GetComponent<UILabel>().text);
+                Assert.Equal(12, hero.m_strength);
+                Assert.Equal(0, hero.m_attributePoints);
+            }
+        }
     }
 }

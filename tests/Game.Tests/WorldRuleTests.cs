@@ -50,5 +50,26 @@ namespace Game.Tests
                 Assert.All(run.Server.World.m_mobs, m => Assert.Equal(m.m_maxHealth, m.m_health));
             }
         }
+    
+        [Fact]
+        public void APlusAddsAPointOnlyWhilePointsRemain()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_attributePoints = 1);
+                run.Click("btnOptions");
+                run.Click("btnStats");
+                Assert.True(run.Until(() => GameHost.Find("StatsPage") != null, 5), "no stats page");
+                GameHost.Frames(5);
+
+                run.Click("StatsPage/btnDexPlus");
+                run.Click("StatsPage/btnDexPlus");                                // no point left
+                run.Click("StatsPage/btnCommit");
+
+                Assert.True(run.Until(() => hero.m_dexterity == 11, 5), "the point was not committed");
+                Assert.Equal("11", GameHost.Find("StatsPage/lblDexVal").GetComponent<UILabel>().text);
+                Assert.Equal(0, hero.m_attributePoints);
+            }
+        }
     }
 }
