@@ -196,6 +196,7 @@ namespace Host
             foreach (string button in new[] { "btnZoneLinkT", "btnZoneLinkB", "btnWaypointTL", "btnWaypointT", "btnWaypointTR", "btnWaypointBL", "btnWaypointB", "btnWaypointBR" })
                 Prefab("Maps/" + button, new[] { "Background", "Background/Label" }, "ButtonMessageUpwards");
             // The respawn popup is the HUD's template, copied while the player is dead.
+            s_children["Hud"] = s_children["Hud"].Union(new[] { "m_resPopupTemplate" }).ToArray();
             ChildScripts("Hud/m_resPopupTemplate", "ButtonMessage");
             Presses("m_resPopupTemplate", null, "btnResurrectWithIdol=ResurrectWithIdolPressed", "btnResurrectAtLeystone=ResurrectAtLeystonePressed");
         }

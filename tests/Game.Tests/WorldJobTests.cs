@@ -147,5 +147,47 @@ namespace Game.Tests
                 Assert.Equal(0, hero.m_attributePoints);
             }
         }
+    
+        [Fact]
+        public void ADeadPlayerRisesAtTheWaystoneFromTheRespawnPopup()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_health = 0; c.m_dead = true; });
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") != null, 5), "no respawn popup:\n" + GameHost.Show());
+                GameHost.Frames(2);
+
+                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone");
+
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") == null, 5), "the popup stayed");
+                Assert.False(hero.m_dead);
+                Assert.Equal(5f, hero.m_x);                                     // the zone's Start Stone
+                Assert.Equal(hero.MaxHealth / 2, hero.m_health);
+                Assert.NotEqual(Assets.Engine.Enums.CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_DEAD, CGame.ThePlayer.GetBehaviourState());
+            }
+        }
+
+        [Fact]
+        public void ADeadPlayerWithATotemRisesWhereTheyFellAndTheTotemIsSpent()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c =>
+                {
+                    c.m_health = 0;
+                    c.m_dead = true;
+                    c.m_carried.Add(new server::GameServer.Item { m_serverID = 900, m_templateID = 8 });
+                });
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") != null, 5), "no respawn popup:\n" + GameHost.Show());
+                GameHost.Frames(2);
+
+                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol");
+
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") == null, 5), "the popup stayed");
+                Assert.Equal(hero.MaxHealth, hero.m_health);
+                Assert.Empty(hero.m_carried);
+                Assert.Equal(0f, hero.m_x);
+            }
+        }
     }
 }
