@@ -644,17 +644,20 @@ namespace GameServer
 			SendCorrection(session);
 		}
 
-		/// <summary>VI sender, VI waypoint: to a stone the character has found, in any zone.</summary>
+		/// <summary>
+		/// VI waypoint, VI zone of the map it was picked on (the map's teleport popup sends the
+		/// waypoint as its sender and the zone as its data): to a stone the character has found.
+		/// </summary>
 		void TeleportRequest(Session session, NetIncomingMessage msg)
 		{
 			Character c = session.m_character;
-			msg.ReadVariableInt32();
 			int teleportID = msg.ReadVariableInt32();
+			int zoneID = msg.ReadVariableInt32();
 			if (c == null || c.m_dead)
 				return;
 			foreach (ZoneMap map in World.m_maps.Values)
 				foreach (Stone stone in map.m_stones)
-					if (stone.m_teleportID == teleportID && c.m_teleportPoints.Contains(teleportID))
+					if (stone.m_teleportID == teleportID && stone.m_zoneID == zoneID && c.m_teleportPoints.Contains(teleportID))
 					{
 						MoveTo(session, stone.m_zoneID, stone.m_x, stone.m_y, stone.m_z);
 						return;

@@ -189,5 +189,23 @@ namespace Game.Tests
                 Assert.Equal(0f, hero.m_x);
             }
         }
+    
+        [Fact]
+        public void AKnownWaystoneOnTheMapTeleportsThePlayerThere()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_teleportPoints.Add(1); c.m_x = -20f; });
+                OpenPage(run, "mapButton", "MapScreen");
+                Assert.True(WorldSteps.ChatShows("Start Stone"), "the waystone is not on the map:\n" + GameHost.Show());
+
+                run.Click("MapScreen/ScrollingArea/btnWaypointT(Clone)");
+                Assert.True(run.Until(() => GameHost.Find("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk") != null, 5), "no teleport popup:\n" + GameHost.Show());
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => hero.m_x == 5f && hero.m_z == 5f, 5), "the server did not move the player: x=" + hero.m_x);
+                Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 5f, 10), "the player did not arrive: " + CGame.ThePlayer.GetPos());
+            }
+        }
     }
 }
