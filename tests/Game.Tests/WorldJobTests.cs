@@ -207,5 +207,28 @@ namespace Game.Tests
                 Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 5f, 10), "the player did not arrive: " + CGame.ThePlayer.GetPos());
             }
         }
+    
+        [Fact]
+        public void BuyingASkillLevelOnTheSkillsPageSpendsTheSkillPoint()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_skillPoints = 1; c.m_skills[0].m_level = 0; });     // Strike at its first level (the client counts from 0)
+                OpenPage(run, "skillsButton", "SkillsPage");
+                Assert.Equal("Skill Points : 1", GameHost.Find("SkillsPage/lblSkillPoints").GetComponent<UILabel>().text);
+
+                // A tap on the skill in the list opens its popup; upgrade, type the level, confirm.
+                GameHost.Press("SkillsPage/pnlScrolling/skill_Strike/icon_strike/ImageObject", true);
+                GameHost.Press("SkillsPage/pnlScrolling/skill_Strike/icon_strike/ImageObject", false);
+                Assert.True(run.Until(() => GameHost.Find("SkillsPage/pnlMain/pnlSkillPopup") != null, 5), "no skill popup:\n" + GameHost.Show());
+                run.Click("SkillsPage/pnlMain/pnlSkillPopup/objOptions/btnUpgrade");
+                GameHost.Type("SkillsPage/pnlMain/pnlSkillPopup/objUpgrade/btnUpgradeSkill", "2");
+                run.Click("SkillsPage/pnlMain/pnlSkillPopup/objUpgrade/btnConfirm");
+
+                Assert.True(run.Until(() => hero.m_skills.Find(k => k.m_skillID == 1).m_level == 1, 5), "the level was not bought");
+                Assert.Equal(0, hero.m_skillPoints);
+                Assert.True(run.Until(() => GameHost.Find("SkillsPage/pnlMain/pnlSkillPopup/lblCurrentSkillLevel").GetComponent<UILabel>().text == "2", 5), "the popup did not show the new level:\n" + GameHost.Show());
+            }
+        }
     }
 }
