@@ -115,6 +115,26 @@ namespace Host
 
             WorldPages();
 
+            // The social pages (CGame.setNextScreen instantiates them by path): each script finds its
+            // widgets by name, some scene-wide; the social list's rows and page-number box are
+            // prefabs of their own; the offer-wall popup comes from the server (NetworkManager).
+            Prefab("prefabs/pages/SocialPage", new[] { "SocialCamera", "pnlMain", "lblBanner", "ButtonHolder", "imgScrollBack", "pnlScrolling", "objScrollBar", "scrollSocial",
+                "btnAddFriend", "btnRemoveFriend", "btnBlock", "btnUnblock", "btnInviteGroup", "btnLeaveGroup", "btnCreateClan", "btnInviteClan", "btnLeaveClan", "btnPromote", "btnDemote",
+                "btnTrade", "btnWhisper", "btnBack", "btnClanMessage", "lblClanName", "lblClanOnline", "pnlCreateClanInput", "lblInsertClan", "inputInsertClan",
+                "pnlClanMessage", "btnConfirm", "btnWriteMessage", "inputMessage", "lblMessage", "lblEmpty" }, "CUI_Social");
+            // The clan-name label is the text the name input shows (the page reads the label).
+            InputLabel.Register("prefabs/pages/SocialPage", "SocialPage", "inputInsertClan", "lblInsertClan");
+            Prefab("prefabs/tmpSocialItem", null, "tmpSocialItem");
+            Prefab("prefabs/pnlNumBox", null, "UI_NumBox");
+            Prefab("prefabs/pages/SupportRequest", new[] { "SupportRequestCamera", "btnBack", "btnSend", "lblSubject", "lblMain", "imgTitle" }, "CUI_SupportRequest");
+            // The subject and body are text fields (the page reads their inputs' values when sending).
+            foreach (string field in new[] { "lblSubject", "lblMain" })
+                ((GameObject)Resources.Load("prefabs/pages/SupportRequest")).transform.Find(field).gameObject.AddComponent<UIInput>();
+            Prefab("prefabs/pages/SocialNetworkPage", new[] { "SocialNetworkCamera", "btnBack", "btnLogin", "btnLogout", "chkFacebook", "chkTwitter", "txtTwitterInput",
+                "pnlMenuFacebook", "chkPostFacebook", "LoggedInFacebook", "btnPost", "btnLike", "btnViewFacebook", "pnlMenuTwitter", "chkTweetTwitter", "LoggedInTwitter",
+                "btnFollow", "btnTweet" }, "CUI_SocialNetwork");
+            Prefab("Prefabs/OfferwallPopup", new[] { "btnExit", "btnNativeXOfferwall", "btnSupersonicOfferwall" }, "OfferwallPopup");
+
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.
             Root("Dressup", "Camera", null, "UICamera");
@@ -327,6 +347,26 @@ namespace Host
         {
             for (Transform t = transform.parent; t != null; t = t.parent)
                 t.gameObject.SendMessage("buttonPressed", gameObject, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    // An input whose label the page finds by name beside it: at the page's first frame the label is
+    // put under the input, so the input shows its text there, as the prefab has it.
+    sealed class InputLabel : MonoBehaviour
+    {
+        static readonly Dictionary<string, string[]> s_pairs = new Dictionary<string, string[]>();
+
+        internal static void Register(string path, string objectName, string input, string label)
+        {
+            s_pairs[objectName] = new[] { input, label };
+            ((GameObject)Resources.Load(path)).AddComponent<InputLabel>();
+        }
+
+        void Start()
+        {
+            if (!s_pairs.TryGetValue(name.Replace("(Clone)", ""), out string[] pair)) return;
+            Transform input = transform.Find(pair[0]), label = transform.Find(pair[1]);
+            label.parent = input;
         }
     }
 

@@ -58,8 +58,16 @@ namespace GameServer
 			new ContentHandlers(this).Register();
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
+			Social = new SocialHandlers(this);
+			Social.Register();
+			Support = new SupportHandlers(this);
+			Support.Register();
 			new DeveloperHandlers(this).Register();
 		}
+
+		/// <summary>The social and server-driven replies; tests and the companion's moves go through them.</summary>
+		internal readonly SocialHandlers Social;
+		internal readonly SupportHandlers Support;
 
 		internal World World
 		{
@@ -135,15 +143,21 @@ namespace GameServer
 			return found;
 		}
 
-		/// <summary>The live session playing the character; null when nobody plays it.</summary>
-		internal Session SessionPlaying(Character character)
+		/// <summary>The live session playing a character, null when it is offline.</summary>
+		internal Session SessionOf(Character character)
 		{
 			foreach (Session session in m_sessions.Values)
 			{
-				if (session.m_character == character)
+				if (character != null && session.m_character == character)
 					return session;
 			}
 			return null;
+		}
+
+		/// <summary>The live session playing the character; null when nobody plays it.</summary>
+		internal Session SessionPlaying(Character character)
+		{
+			return SessionOf(character);
 		}
 
 		void Run()

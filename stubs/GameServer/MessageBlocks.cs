@@ -168,12 +168,5 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>
-		/// CLAN (ReadClanFromMessage): a negative id is "no clan", with nothing after it.
-		/// </summary>
-		internal static void WriteClan(NetOutgoingMessage msg, Character c)
-		{
-			msg.WriteVariableInt32(-1);
-		}
 	}
 }
