@@ -54,6 +54,10 @@ namespace GameServer
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
 			new DeveloperHandlers(this).Register();
+			new ItemHandlers(this).Register();
+			new TradeHandlers(this).Register();
+			new MailHandlers(this).Register();
+			new PremiumHandlers(this).Register();
 		}
 
 		internal World World
@@ -128,6 +132,17 @@ namespace GameServer
 					found.Add(session);
 			}
 			return found;
+		}
+
+		/// <summary>The live session playing the character; null when nobody plays it.</summary>
+		internal Session SessionPlaying(Character character)
+		{
+			foreach (Session session in m_sessions.Values)
+			{
+				if (session.m_character == character)
+					return session;
+			}
+			return null;
 		}
 
 		void Run()
