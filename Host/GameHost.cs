@@ -92,6 +92,49 @@ namespace Host
             return EngineHost.GUIShown.Contains("[" + target + "]") ? "clicked GUI button " + target : "no object or button named " + target + " (sent to the GUI)";
         }
 
+        // A tap on the screen where the 3D object with the path or name shows through the main camera
+        // (its collider's middle): the pointer goes there and the touch lands on the layer behind the
+        // HUD that takes the world's touches.
+        public static string Tap(string target)
+        {
+            GameObject go = Find(target);
+            if (go == null) return "no object " + target;
+            Camera camera = Camera.main;
+            if (camera == null) return "no main camera";
+            Vector3 screen = camera.WorldToScreenPoint(MiddleOf(go));
+            if (screen.z <= 0f || screen.x < 0f || screen.y < 0f || screen.x > Screen.width || screen.y > Screen.height)
+                return PathOf(go) + " is not in view";
+            GameObject layer = Find(Scenes.WorldTouchLayer);
+            if (layer == null) return "no world to tap (" + Scenes.WorldTouchLayer + ")";
+            EngineHost.SetMousePosition(new Vector3(screen.x, screen.y, 0f));
+            return UICamera.Tap(layer) ? "tapped " + PathOf(go) + " at " + (int)screen.x + "," + (int)screen.y : Scenes.WorldTouchLayer + " does not take touches";
+        }
+
+        static Vector3 MiddleOf(GameObject go)
+        {
+            if (go.GetComponents<BoxCollider>().Length > 0) return go.transform.TransformPoint(go.GetComponents<BoxCollider>()[0].center);
+            if (go.GetComponents<CapsuleCollider>().Length > 0) return go.transform.TransformPoint(go.GetComponents<CapsuleCollider>()[0].center);
+            if (go.GetComponents<CharacterController>().Length > 0) return go.transform.TransformPoint(go.GetComponents<CharacterController>()[0].center);
+            return go.transform.position;
+        }
+
+        // A finger put on the screen at (x, y) pixels, slid by (dx, dy) and held there for the frames,
+        // then lifted: touches the game reads itself, as the joystick does.
+        public static void Finger(float x, float y, float dx, float dy, int frames)
+        {
+            var at = new Vector2(x, y);
+            var to = new Vector2(x + dx, y + dy);
+            EngineHost.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Began, position = at });
+            Frame();
+            for (int i = 0; i < frames && !EngineHost.QuitRequested; i++)
+            {
+                EngineHost.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Moved, position = to });
+                Frame();
+            }
+            EngineHost.SetTouches(new Touch { fingerId = 0, phase = TouchPhase.Ended, position = to });
+            Frame();
+        }
+
         // A finger put down on (pressed) or lifted from the object with the path or name: a held button.
         public static string Press(string target, bool pressed)
         {
@@ -148,6 +191,15 @@ namespace Host
                     return cut < 0 ? "usage: type <object path> <text>" : Type(rest.Substring(0, cut), rest.Substring(cut + 1));
                 case "key":
                     return Key(rest);
+                case "tap":
+                    return Tap(rest);
+                case "finger":
+                    string[] f = rest.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                    if (f.Length != 5 || !float.TryParse(f[0], out float fx) || !float.TryParse(f[1], out float fy) || !float.TryParse(f[2], out float fdx) ||
+                        !float.TryParse(f[3], out float fdy) || !int.TryParse(f[4], out int fn))
+                        return "usage: finger <x> <y> <dx> <dy> <frames>";
+                    Finger(fx, fy, fdx, fdy, fn);
+                    return "";
                 case "frames":
                     if (!int.TryParse(rest, out int n)) return "usage: frames <n>";
                     Frames(n);
@@ -157,7 +209,8 @@ namespace Host
                 case "quit":
                     return null;
                 default:
-                    return "commands: click <object path or caption>, press <object path>, release <object path>, type <object path> <text>, key <KeyCode>, frames <n>, show, quit";
+                    return "commands: click <object path or caption>, press <object path>, release <object path>, type <object path> <text>, key <KeyCode>, " +
+                        "tap <3D object path>, finger <x> <y> <dx> <dy> <frames>, frames <n>, show, quit";
             }
         }
 

@@ -26,12 +26,17 @@ namespace Host
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
         internal static readonly Dictionary<string, List<ButtonMessage.Entry>> s_buttonMessages = new Dictionary<string, List<ButtonMessage.Entry>>();
         internal static readonly Dictionary<string, Type[]> s_childScripts = new Dictionary<string, Type[]>();
+        internal static readonly Dictionary<string, string> s_tags = new Dictionary<string, string>();
+
+        // The layer behind the HUD that takes the touches on the 3D world (Host's tap lands there).
+        public const string WorldTouchLayer = "Hud/m_clickableLayer";
 
         public static void Register()
         {
             s_children.Clear();
             s_buttonMessages.Clear();
             s_childScripts.Clear();
+            s_tags.Clear();
 
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
@@ -101,7 +106,19 @@ namespace Host
                 "btnJump=JumpPressed", "btnSalute=SalutePressed", "btnNo=NoPressed", "btnRollDice=RollDicePressed", "btnTapDance=TapDancePressed");
             Presses("Hud", "Hud/pnlHud/pnlChatMenu", "btnSay=SayPressed", "btnShout=ShoutPressed", "replyButton=ReplyPressed", "groupButton=GroupPressed", "clanButton=ClanPressed");
 
-            // The zones of the zone list ("id;name;title" lines): each has its ZoneRoot and its light.
+            // The world under the HUD: a tap on the HUD's clickable layer picks what is under the
+            // pointer (GameHUD.ScreenPressed). The game's camera rig: the holder carries the camera
+            // controller that keeps it behind the player, and the main camera below it.
+            Presses("Hud", null, "m_clickableLayer=ScreenPressed");
+            // The action button (attack, talk, inspect or pick up the target) reports to its own script.
+            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
+            EngineHost.RegisterReference("GameController", "m_cameraController", "m_gameCameraHolder");
+            EngineHost.RegisterReference("GameController", "m_gameCamera", "m_gameCameraHolder/Main Camera");
+            Tag("GameController/m_gameCameraHolder/Main Camera", "MainCamera");
+
+            // The zones of the zone list ("id;name;title" lines): each has its ZoneRoot with its ground
+            // (the level the server's positions stand on) and its light.
+            ChildScripts("ZoneRoot/Ground", "ZoneGround");
             TextAsset zones = Resources.Load<TextAsset>("zone_names");
             if (zones != null)
                 using (var reader = new StringReader(zones.text))
@@ -109,7 +126,7 @@ namespace Host
                     {
                         string id = line.Split(';')[0].Trim();
                         if (id.Length == 0) continue;
-                        Root("Zone" + id, "ZoneRoot", new[] { "ZonePoints" });
+                        Root("Zone" + id, "ZoneRoot", new[] { "ZonePoints", "Ground" });
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
 
@@ -162,6 +179,15 @@ namespace Host
             }
         }
 
+        // The tag of the object at the path ("root/child/...") under a scene root.
+        static void Tag(string path, string tag)
+        {
+            s_tags[path] = tag;
+            int cut = path.IndexOf('/');
+            string root = path.Substring(0, cut), child = path.Substring(cut + 1);
+            s_children[root] = s_children.TryGetValue(root, out string[] known) ? known.Union(new[] { child }).ToArray() : new[] { child };
+        }
+
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
         {
             var types = new List<Type>();
@@ -204,11 +230,11 @@ namespace Host
             }
         }
 
-        // The component class of the name: the game's own (its scripts are mostly internal), or one of
-        // the stand-ins for the engine and the libraries.
+        // The component class of the name: the game's own (its scripts are mostly internal), one of
+        // the stand-ins for the engine and the libraries, or the host's own scene content.
         static Type Script(string name)
         {
-            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly })
+            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly, typeof(Scenes).Assembly })
                 foreach (Type t in a.GetTypes())
                     if (t.Name == name && typeof(Component).IsAssignableFrom(t)) return t;
             return null;
@@ -238,7 +264,8 @@ namespace Host
                     Entry e = entry;
                     bool below = e.Target != null && e.Target.StartsWith(name + "/");
                     GameObject target = below ? transform.Find(e.Target.Substring(name.Length + 1))?.gameObject : null;
-                    GameObject go = FindBelow(target != null ? target.transform : transform, button) ?? (target != null ? target.transform : transform).Find(button)?.gameObject;
+                    GameObject go = target != null && target.name == button ? target :
+                        FindBelow(target != null ? target.transform : transform, button) ?? (target != null ? target.transform : transform).Find(button)?.gameObject;
                     if (go == null) continue;
                     UIEventListener.Get(go).onClick += clicked =>
                     {
@@ -271,9 +298,21 @@ namespace Host
                 foreach (string path in paths)
                 {
                     Transform child = transform.Find(path);
+                    if (Scenes.s_tags.TryGetValue(name + "/" + path, out string tag)) child.gameObject.tag = tag;
                     if (Scenes.s_childScripts.TryGetValue(name + "/" + path, out Type[] scripts))
                         foreach (Type t in scripts) child.gameObject.AddComponent(t);
                 }
+        }
+    }
+
+    // A zone's ground: the level its objects stand on (y = 0, where the server puts them), a wide flat
+    // mesh collider as the zone's terrain would have.
+    sealed class ZoneGround : MonoBehaviour
+    {
+        void Awake()
+        {
+            var mesh = new Mesh { name = "ground", bounds = new Bounds(new Vector3(0f, -0.5f, 0f), new Vector3(4000f, 1f, 4000f)) };
+            gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
         }
     }
 }

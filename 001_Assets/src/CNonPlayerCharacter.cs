@@ -57,6 +57,14 @@ internal class CNonPlayerCharacter : CCharacter
     }
 
     /// <summary>
+    /// The server's opinion of the player carried by the actor (below 50 hostile).
+    /// </summary>
+    public override int GetOpinionOf(CCharacter otherCharacter)
+    {
+        return m_actor != null ? m_actor.GetOpinion() : base.GetOpinionOf(otherCharacter);
+    }
+
+    /// <summary>
     /// The server's target lock state of this mob, read as a TargetLockType.
     /// </summary>
     internal int GetLockStatus()

@@ -154,9 +154,10 @@ namespace UnityEngine
         }
     }
 
-    // Vertex counts and bone data only; there is no geometry.
+    // Vertex counts, bone data and bounds only; there is no geometry.
     public class Mesh : Object
     {
+        public Bounds bounds { get; set; }
         public Matrix4x4[] bindposes { get; set; } = new Matrix4x4[0];
         public BoneWeight[] boneWeights { get; set; } = new BoneWeight[0];
         public int vertexCount { get; internal set; }

@@ -116,28 +116,64 @@ namespace UnityEngine
         public void SetWidth(float start, float end) { m_startWidth = start; m_endWidth = end; }
     }
 
+    // A collider's shape is taken as a box in its object's space (see Physics).
     public class Collider : Component
     {
         public bool enabled { get; set; } = true;
         public bool isTrigger { get; set; }
+
+        // The box's center and half size in the object's space; false when the collider has no shape.
+        internal virtual bool LocalBox(out Vector3 center, out Vector3 half)
+        {
+            center = half = Vector3.zero;
+            return false;
+        }
     }
 
     public class BoxCollider : Collider
     {
         public Vector3 center { get; set; }
         public Vector3 size { get; set; } = Vector3.one;
+
+        internal override bool LocalBox(out Vector3 c, out Vector3 half)
+        {
+            c = center;
+            half = size * 0.5f;
+            return true;
+        }
     }
 
+    // Upright capsule: its bounding box.
     public class CapsuleCollider : Collider
     {
         public Vector3 center { get; set; }
         public float radius { get; set; } = 0.5f;
         public float height { get; set; } = 2f;
+
+        internal override bool LocalBox(out Vector3 c, out Vector3 half)
+        {
+            c = center;
+            half = new Vector3(radius, Mathf.Max(height * 0.5f, radius), radius);
+            return true;
+        }
     }
 
-    public class MeshCollider : Collider { }
+    // The bounds of its mesh.
+    public class MeshCollider : Collider
+    {
+        public Mesh sharedMesh { get; set; }
 
-    // Moves its object by the asked motion; no ground or walls are there to stop it.
+        internal override bool LocalBox(out Vector3 c, out Vector3 half)
+        {
+            c = sharedMesh != null ? sharedMesh.bounds.center : Vector3.zero;
+            half = sharedMesh != null ? sharedMesh.bounds.extents : Vector3.zero;
+            return sharedMesh != null;
+        }
+    }
+
+    // An upright capsule (its bounding box) moved by the asked motion: solid colliders in the way stop
+    // it, one axis at a time (up or down first, so it slides along what it meets), and its scripts hear
+    // OnControllerColliderHit for each; stopped going down, it is grounded.
     public class CharacterController : Collider
     {
         public Vector3 center { get; set; }
@@ -147,7 +183,32 @@ namespace UnityEngine
         public float stepOffset { get; set; } = 0.3f;
         public bool isGrounded { get; private set; }
 
-        public void Move(Vector3 motion) => transform.position = transform.position + motion;
+        internal override bool LocalBox(out Vector3 c, out Vector3 half)
+        {
+            c = center;
+            half = new Vector3(radius, Mathf.Max(height * 0.5f, radius), radius);
+            return true;
+        }
+
+        public void Move(Vector3 motion)
+        {
+            var hits = new List<Collider>();
+            bool grounded = false;
+            foreach (int axis in new[] { 1, 0, 2 })
+            {
+                float d = axis == 0 ? motion.x : axis == 1 ? motion.y : motion.z;
+                if (d == 0f) continue;
+                Collider hit = Physics.Sweep(this, axis, ref d);
+                Vector3 step = axis == 0 ? new Vector3(d, 0f, 0f) : axis == 1 ? new Vector3(0f, d, 0f) : new Vector3(0f, 0f, d);
+                transform.position = transform.position + step;
+                if (hit == null) continue;
+                if (!hits.Contains(hit)) hits.Add(hit);
+                if (axis == 1 && motion.y < 0f) grounded = true;
+            }
+            isGrounded = grounded;
+            foreach (Collider hit in hits)
+                gameObject.SendMessage("OnControllerColliderHit", new ControllerColliderHit { collider = hit }, SendMessageOptions.DontRequireReceiver);
+        }
     }
 
     public class ControllerColliderHit

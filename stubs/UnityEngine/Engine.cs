@@ -18,6 +18,8 @@ namespace UnityEngine
         internal static readonly Dictionary<string, List<(string root, Type[] components)>> s_scenes =
             new Dictionary<string, List<(string, Type[])>>(StringComparer.OrdinalIgnoreCase);
         internal static readonly List<string> s_sceneOrder = new List<string>();
+        // Saved references the host told: (object name, field) -> path of the referred object below it.
+        internal static readonly Dictionary<(string, string), string> s_references = new Dictionary<(string, string), string>();
         static readonly List<(string scene, bool additive, AsyncOperation op)> s_pendingLoads = new List<(string, bool, AsyncOperation)>();
         const int MaxBlankDepth = 5;
         // While a scene is built: its roots, and the scripts that wake once all its objects are made.
@@ -42,6 +44,7 @@ namespace UnityEngine
             s_invokes.Clear();
             s_scenes.Clear();
             s_sceneOrder.Clear();
+            s_references.Clear();
             s_pendingLoads.Clear();
             Coroutines.Reset();
             s_frame = 0;
@@ -189,9 +192,10 @@ namespace UnityEngine
                 object value = f.GetValue(c);
                 if (value is Object o && o) continue;
                 if (value != null && !(value is Object)) continue;
-                if (ft == typeof(GameObject)) value = Child(go, f.Name);
-                else if (ft == typeof(Transform)) value = Child(go, f.Name).transform;
-                else if (CanAdd(ft)) value = SceneRootComponent(ft) ?? Child(go, f.Name).GetComponent(ft);
+                string path = s_references.TryGetValue((go.name, f.Name), out string told) ? told : f.Name;
+                if (ft == typeof(GameObject)) value = Child(go, path);
+                else if (ft == typeof(Transform)) value = Child(go, path).transform;
+                else if (CanAdd(ft)) value = SceneRootComponent(ft) ?? Child(go, path).GetComponent(ft);
                 else if (typeof(Object).IsAssignableFrom(ft) && !ft.IsAbstract && ft != typeof(Object) && !typeof(Component).IsAssignableFrom(ft))
                     value = Placeholder(ft, f.Name);
                 else if (ft.IsArray && typeof(Object).IsAssignableFrom(ft.GetElementType())) value = Array.CreateInstance(ft.GetElementType(), 0);
@@ -473,6 +477,7 @@ namespace UnityEngine
             }
             Each("FixedUpdate");
             Coroutines.Run(Coroutines.Phase.Fixed);
+            Physics.Simulate();
             Each("Update");
             RunInvokes();
             Coroutines.Run(Coroutines.Phase.Frame);

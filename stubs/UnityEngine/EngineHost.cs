@@ -28,6 +28,11 @@ namespace UnityEngine
             roots.Add((rootName, rootComponents));
         }
 
+        // A saved reference of the scripts on blank objects named objectName: their field refers to the
+        // object at the path below (or its component of the field's type) instead of a blank child
+        // named after the field, so several fields can share one object as in the saved prefab.
+        public static void RegisterReference(string objectName, string field, string path) => Engine.s_references[(objectName, field)] = path;
+
         // Registers a root object of the scene named after the scene.
         public static void RegisterScene(string scene, params Type[] rootComponents) => RegisterScene(scene, scene, rootComponents);
 
@@ -52,6 +57,7 @@ namespace UnityEngine
             Shader.Reset();
             GUI.Reset();
             Input.Reset();
+            Physics.Reset();
             Time.Reset();
             OpenedUrls.Clear();
             Errors.Clear();

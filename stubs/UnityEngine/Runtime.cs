@@ -163,23 +163,6 @@ namespace UnityEngine
         public static void Combine(GameObject staticBatchRoot) { }
     }
 
-    // No physics world is simulated: rays hit nothing.
-    public static class Physics
-    {
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo)
-        {
-            hitInfo = default;
-            return false;
-        }
-
-        public static bool Raycast(Vector3 origin, Vector3 direction, out RaycastHit hitInfo, float distance, int layerMask) =>
-            Raycast(origin, direction, out hitInfo);
-
-        public static RaycastHit[] RaycastAll(Ray ray, float distance, int layerMask) => new RaycastHit[0];
-
-        public static void IgnoreCollision(Collider collider1, Collider collider2) { }
-    }
-
     // Editor drawing aids; they draw nothing.
     public static class Gizmos
     {
