@@ -86,5 +86,134 @@ namespace Game.Tests
                 Assert.True(run.Until(() => hero.m_lastEmote >= 0, 5), "the emote did not reach the server");
             }
         }
+
+        // --- world2: targets in the 3D world, attack, inspect, pick up, zone points, joystick, god camera ---
+
+        [Fact]
+        public void TappingAMobInTheWorldMakesItTheTarget()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 100") != null, 5), "the wolf did not arrive");
+                GameHost.Tap("mob 100");
+
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Wolf (1)") && GameHost.Find("Hud/m_actionButton/attackImage") != null, 5),
+                    "the target display and the attack action do not show the wolf:\n" + GameHost.Show());
+            }
+        }
+
+        [Fact]
+        public void TheActionButtonAttacksTheTargetedMob()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
+                GameHost.Tap("mob 101");
+                run.Click("m_actionButton");
+
+                Assert.True(run.Until(() => run.Server.World.FindMob(101).m_health < 80, 10), "the bear was not hit");
+            }
+        }
+
+        [Fact]
+        public void TheActionButtonPressedAgainStopsTheAttack()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
+                GameHost.Tap("mob 101");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.m_attackTargetID == 101, 10), "the attack did not start");
+                run.Click("m_actionButton");
+
+                Assert.True(run.Until(() => hero.m_attackTargetID == -1 && !CGame.ThePlayer.GetAttackState(), 5), "the attack did not stop");
+                Assert.NotNull(GameHost.Find("Hud/m_actionButton/background"));
+            }
+        }
+
+        [Fact]
+        public void AFriendlyTargetIsInspectedNotAttacked()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 102") != null, 5), "the druid did not arrive");
+                GameHost.Tap("mob 102");
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_actionButton/inspectImage") != null, 5), "no inspect action:\n" + GameHost.Show());
+                run.Click("m_actionButton");
+                GameHost.Frames(15);
+
+                Assert.Equal(-1, hero.m_attackTargetID);
+                Assert.False(CGame.ThePlayer.GetAttackState());
+            }
+        }
+
+        [Fact]
+        public void AnItemOnTheGroundIsPickedUp()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("obj 200") != null, 5), "the item is not on the ground:\n" + GameHost.Show());
+                GameHost.Tap("obj 200");
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_actionButton/pickupImage") != null, 5), "no pick up action");
+                run.Click("m_actionButton");
+
+                Assert.True(run.Until(() => hero.m_carried.Exists(i => i.m_templateID == 100), 10), "the item did not reach the bag");
+                Assert.True(run.Until(() => GameHost.Find("obj 200") == null, 5), "the item is still on the ground");
+            }
+        }
+
+        [Fact]
+        public void WalkingIntoAZonePointAsksToTravelAndTooLowALevelIsRefused()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_z = 16f);
+                for (int i = 0; i < 90 && !WorldSteps.ChatShows("Travel to Far Fields?"); i++)
+                {
+                    GameHost.Key("W");
+                    GameHost.Frame();
+                }
+                Assert.True(WorldSteps.ChatShows("Travel to Far Fields?"), "no travel popup at z=" + CGame.ThePlayer.GetPos().z + ":\n" + GameHost.Show());
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => WorldSteps.ChatShows("You must be level 5 to go there."), 5), "no refusal:\n" + GameHost.Show());
+                Assert.Equal(0, hero.m_zoneID);
+            }
+        }
+
+        [Fact]
+        public void TheJoystickMovesThePlayer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Vector3 centre = CGame.GameHUD.m_compass.GetCenterPoint();
+                GameHost.Finger(centre.x, centre.y, 0f, 60f, 30);
+
+                Assert.True(run.Until(() => hero.m_z > 1f, 5), "the move did not reach the server: z=" + hero.m_z);
+                Assert.True(CGame.ThePlayer.GetPos().z > 1f);
+            }
+        }
+
+        [Fact]
+        public void TheGodModeKeyTogglesTheFreeCamera()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                GameHost.Key("G");
+                Assert.True(run.Until(() => GameHost.Find("GodModeCamera(Clone)") != null, 5), "no god camera");
+                GameHost.Frames(5);
+                GameHost.Key("G");
+
+                Assert.True(run.Until(() => GameHost.Find("GodModeCamera(Clone)") == null, 5), "the god camera stayed");
+                Assert.Empty(EngineHost.Errors.FindAll(e => e.StackTrace != null && e.StackTrace.Contains("GodMode")));
+            }
+        }
     }
 }
