@@ -15,22 +15,21 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                run.EnterWorld();
-                GameHost.Frames(30);
-                o.WriteLine("player " + CGame.ThePlayer.GetPos() + " root " + CGame.ThePlayer.GetModelBase().m_rootObject.transform.position);
-                foreach (var n in new[] { "Wolf (100)", "mob 100", "zone to Far Fields", "m_gameCameraHolder", "Main Camera" })
-                {
-                    var go = GameObject.Find(n);
-                    o.WriteLine(n + " " + (go == null ? "null" : go.transform.position + " layer " + go.layer + " tag " + go.tag));
-                }
-                o.WriteLine("main " + (Camera.main == null ? "null" : Camera.main.name + " " + Camera.main.transform.position + " fwd " + Camera.main.transform.forward));
-                o.WriteLine(GameHost.Tap("mob 100"));
+                var hero = run.EnterWorld();
                 GameHost.Frames(10);
-                o.WriteLine("target " + CGame.ThePlayer.GetCharacterTarget());
-                o.WriteLine(GameHost.Tap("mob 101"));
+                int errs = EngineHost.Errors.Count;
+                o.WriteLine(GameHost.Key("G"));
+                GameHost.Frames(3);
+                o.WriteLine("god " + GameObject.Find("GodModeCamera(Clone)") + " " + GameObject.Find("GodModeCamera"));
+                foreach (var e in EngineHost.Errors.GetRange(errs, EngineHost.Errors.Count - errs)) o.WriteLine("ERR " + e.Message + e.StackTrace);
+                GameHost.Key("G"); GameHost.Frames(3);
+                Vector3 centre = CGame.GameHUD.m_compass.GetCenterPoint();
+                o.WriteLine("centre " + centre + " width " + CGame.GameHUD.m_compass.m_imgCompass.width + " scale " + CController.m_uiScaling + " screen " + Screen.width + "x" + Screen.height);
+                errs = EngineHost.Errors.Count;
+                GameHost.Finger(centre.x, centre.y, 0f, 60f, 30);
                 GameHost.Frames(10);
-                o.WriteLine("target " + CGame.ThePlayer.GetCharacterTarget());
-                foreach (var e in EngineHost.Errors) o.WriteLine("ERR " + e.Message + e.StackTrace);
+                o.WriteLine("pos " + CGame.ThePlayer.GetPos() + " server z " + hero.m_z);
+                foreach (var e in EngineHost.Errors.GetRange(errs, EngineHost.Errors.Count - errs)) o.WriteLine("ERR " + e.Message + e.StackTrace);
             }
         }
     }

@@ -1,4 +1,5 @@
 extern alias server;
+using System;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -122,6 +123,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
+                PlayerPrefs.SetInt("PREVENT_COMBAT_ATTACKS", 0);     // the player's option: a second press may cancel
                 var hero = run.EnterWorld();
                 Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
                 GameHost.Tap("mob 101");
@@ -193,7 +195,15 @@ namespace Game.Tests
             {
                 var hero = run.EnterWorld();
                 Vector3 centre = CGame.GameHUD.m_compass.GetCenterPoint();
-                GameHost.Finger(centre.x, centre.y, 0f, 60f, 30);
+                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");     // a phone: no keyboard polling
+                try
+                {
+                    GameHost.Finger(centre.x, centre.y, 0f, 60f, 30);               // pushed forward, held for a second
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+                }
 
                 Assert.True(run.Until(() => hero.m_z > 1f, 5), "the move did not reach the server: z=" + hero.m_z);
                 Assert.True(CGame.ThePlayer.GetPos().z > 1f);
