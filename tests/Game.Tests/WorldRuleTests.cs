@@ -27,5 +27,41 @@ namespace Game.Tests
                 Assert.Equal(new[] { "2|Hero|anyone here?" }, run.Server.World.m_chatLog);
             }
         }
+
+        [Fact]
+        public void AZonePointTakesACharacterOfTheLinksLevelToTheNextZone()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_z = 16f; c.m_level = 5; });
+                for (int i = 0; i < 90 && !WorldSteps.ChatShows("Travel to Far Fields?"); i++)
+                {
+                    GameHost.Key("W");
+                    GameHost.Frame();
+                }
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => hero.m_zoneID == 1, 5), "the server did not move the character");
+                Assert.True(run.Until(() => CGame.Instance != null && CGame.Instance.m_zone == 1 && WorldSteps.InWorld(), 20), "the next zone did not load");
+            }
+        }
+
+        [Fact]
+        public void ASecondPressKeepsAttackingWhileTheOptionPreventsCancelling()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
+                GameHost.Tap("mob 101");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.m_attackTargetID == 101, 10), "the attack did not start");
+                run.Click("m_actionButton");
+                GameHost.Frames(10);
+
+                Assert.Equal(101, hero.m_attackTargetID);
+                Assert.True(CGame.ThePlayer.GetAttackState());
+            }
+        }
     }
 }
