@@ -130,6 +130,8 @@ namespace Host
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
 
+            WorldPages();
+
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.
             Root("Dressup", "Camera", null, "UICamera");
@@ -146,6 +148,38 @@ namespace Host
             Root("memtest", "memtest", null, "memtest");
             Root("testscript", "testscript", null, "testscript");
             Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
+            // The content pages (issue 17). The quest log finds its panels and labels under itself; the
+            // help page finds its body and line by name anywhere; the in-game options page finds its back
+            // and help buttons under itself, activates its panel and then finds every group, slider,
+            // check box and button by name.
+            Prefab("prefabGUIs/UI Root - Quests", new[] { "QuestCamera", "btnBack", "pnlLeft", "left Scrollbar", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/lineBreak1", "pnlRight/lineBreak2", "right Scrollbar" }, "CUI_QuestPage");
+            Prefab("prefabs/pages/HelpPage", new[] { "HelpCamera", "btnBack", "pnlLeft", "scrollLeft", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/line break", "scrollRight" }, "CUI_HelpPage");
+            var options = new List<string> { "GamesOptionsCamera", "btnBack", "btnHelp", "scrollbar", "GameOptionsPanel/MainBackground", "GameOptionsPanel/lblBuildVersion", "GameOptionsPanel/lblServerTime" };
+            foreach (string button in new[] { "btnMainMenu", "btnApply", "cbAudio", "cbGameplay", "cbGraphics", "cbNotify", "cbChat" })
+                options.Add("GameOptionsPanel/MainButtons/" + button);
+            foreach (string widget in new[] { "sbDrawDistance", "sbDetailDistance", "cbLowMemory", "cbPlayerImpostors", "cbGraphicImpostor", "scrollGraphics" })
+                options.Add("GameOptionsPanel/MenuGraphics/" + widget);
+            foreach (string widget in new[] { "sbCameraSense", "cbAutoAttack", "cbInvertX", "cbInvertY", "cbPreventCancelAttacks", "cbFilterOtherPlayers", "cbShowNames", "cbShowSymbols", "cbTutorialOn", "cbGuidenceArrowOn", "cbFastLoginTransitions", "sbNameSize" })
+                options.Add("GameOptionsPanel/MenuGameplay/" + widget);
+            foreach (string widget in new[] { "sbMusicVolume", "cbMusicOn", "cbPlayFootsteps", "cbSoundOn" })
+                options.Add("GameOptionsPanel/MenuAudio/" + widget);
+            foreach (string widget in new[] { "cbDeviceNotify", "cbEmailNotify" })
+                options.Add("GameOptionsPanel/MenuNotify/" + widget);
+            foreach (string widget in new[] { "scrollChat", "sbChatTextScale", "cbProfanityFilter", "cbShowShouts", "cbShowGeneral", "cbShowClan", "cbShowGroup", "cbShowSystem", "cbShowWhispers", "btnRestoreAllToDefault" })
+                options.Add("GameOptionsPanel/MenuChat/" + widget);
+            foreach (string channel in new[] { "General", "Group", "Clan", "Shout", "WhisperOutgoing", "WhisperIncoming", "System" })
+                options.Add("GameOptionsPanel/MenuChat/btn" + channel + "/lbl" + channel);
+            foreach (string widget in new[] { "sbRed", "sbGreen", "sbBlue", "lblDisplayColor", "btnApplyColorChange", "btnRevertChanges", "btnCloseColorMenu" })
+                options.Add("GameOptionsPanel/MenuColor/" + widget);
+            Prefab("prefabs/pages/GameOptionsPage", options.ToArray(), "CUI_GameOptionsPage");
+            // Its check boxes carry their toggles ahead of the click handlers the page adds, so a
+            // handler reads the value the click has just set.
+            var optionsTemplate = (GameObject)Resources.Load("prefabs/pages/GameOptionsPage");
+            foreach (string widget in options)
+                if (widget.Substring(widget.LastIndexOf('/') + 1).StartsWith("cb"))
+                    optionsTemplate.transform.Find(widget).gameObject.AddComponent<UIToggle>();
+            // The HUD's action button (attack, talk, inspect, pick up the selection).
+            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
 
             ItemPages();
         }
@@ -158,6 +192,33 @@ namespace Host
             Prefab("prefabs/pnlItemDeletePopup", null, "ItemDeletePopup");
             Prefab("prefabs/objImportantItemPopup", null, "ImportantItemPopup");
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
+        }
+
+        // The character's pages opened from the HUD's options menu (CGame.gotoNextScreen instantiates
+        // them by path), the map and the respawn popup (issue 14). The skills and stats pages hook up
+        // the buttons under them as they wake (SetUpButtonManager), so those are made in the prefab;
+        // the map and abilities pages and the respawn popup get their buttons' messages.
+        static void WorldPages()
+        {
+            Prefab("prefabs/pages/SkillsPage", new[] { "SkillsCamera", "pnlMain", "pnlLeft", "pnlScrolling", "Scroll Bar", "btnBack", "btnLeftArrow", "btnRightArrow",
+                "btnSkills", "btnItems", "btnEquipment", "objSkillPoints", "lblSkillPoints" }, "CUI_SkillsPage");
+            Prefab("prefabs/pages/StatsPage", new[] { "StatsCamera", "pnlMain", "LeftPanel", "RightPanel", "XPBarRoot", "MainXPBar", "SegmentXPBar", "btnBack", "btnCommit", "lblCommit",
+                "Strength", "btnStrPlus", "btnStrNum", "btnStrMinus", "lblStrVal", "lblStrExt", "Dexterity", "btnDexPlus", "btnDexNum", "btnDexMinus", "lblDexVal", "lblDexExt",
+                "Focus", "btnFocPlus", "btnFocNum", "btnFocMinus", "lblFocVal", "lblFocExt", "Vitality", "btnVitPlus", "btnVitNum", "btnVitMinus", "lblVitVal", "lblVitExt",
+                "lblName", "lblLevel", "lblAttributePoints", "lblHealth", "lblEnergy", "lblArmour", "lblAttack", "lblDamage", "lblDefence", "lblGold", "lblPlat",
+                "lblCarriedItems", "lblEquipedWeight", "lblSigilHealth", "lblSigilEnergy" }, "CUI_Character");
+            Prefab("prefabs/pages/AbilityPage", new[] { "AbilityPageCamera", "btnBack", "DragScrollObj", "pnlScrolling", "Scroll Bar", "imgScrollBar", "scrollbarAnchor" }, "CUI_Abilities");
+            ButtonMessages("AbilityPage", "buttonPressed", null, "btnBack");
+            // The map finds its picture, scrolling area and area button scene-wide; the waypoint and
+            // zone link buttons it lays on the map report to it as the map's other buttons do.
+            Prefab("prefabs/pages/MapScreen", new[] { "MapCamera", "pnlClipped", "imgMap", "ScrollingArea", "pnlLeft", "leftBackground", "btnOpenAreaPanel", "btnBack" }, "CUI_Map");
+            ButtonMessages("MapScreen", "buttonPressed", null, "btnBack", "btnOpenAreaPanel");
+            foreach (string button in new[] { "btnZoneLinkT", "btnZoneLinkB", "btnWaypointTL", "btnWaypointT", "btnWaypointTR", "btnWaypointBL", "btnWaypointB", "btnWaypointBR" })
+                Prefab("Maps/" + button, new[] { "Background", "Background/Label" }, "ButtonMessageUpwards");
+            // The respawn popup is the HUD's template, copied while the player is dead.
+            s_children["Hud"] = s_children["Hud"].Union(new[] { "m_resPopupTemplate" }).ToArray();
+            ChildScripts("Hud/m_resPopupTemplate", "ButtonMessage");
+            Presses("m_resPopupTemplate", null, "btnResurrectWithIdol=ResurrectWithIdolPressed", "btnResurrectAtLeystone=ResurrectAtLeystonePressed");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one
@@ -231,7 +292,11 @@ namespace Host
         }
 
         // The component class of the name: the game's own (its scripts are mostly internal), one of
+<<<<<<< HEAD
         // the stand-ins for the engine and the libraries, or the host's own scene content.
+=======
+        // the stand-ins for the engine and the libraries, or the host's stand-in for an editor part.
+>>>>>>> world3
         static Type Script(string name)
         {
             foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly, typeof(Scenes).Assembly })
@@ -285,6 +350,17 @@ namespace Host
                 if (found != null) return found;
             }
             return null;
+        }
+    }
+
+    // A button-message component whose target is the page holding the button: a click sends
+    // buttonPressed, with the button, to the scripts above it (the map's waypoints and zone links).
+    sealed class ButtonMessageUpwards : MonoBehaviour
+    {
+        void OnClick()
+        {
+            for (Transform t = transform.parent; t != null; t = t.parent)
+                t.gameObject.SendMessage("buttonPressed", gameObject, SendMessageOptions.DontRequireReceiver);
         }
     }
 

@@ -51,13 +51,20 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
+<<<<<<< HEAD
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
 			new DeveloperHandlers(this).Register();
+=======
+>>>>>>> world3
 			new ItemHandlers(this).Register();
 			new TradeHandlers(this).Register();
 			new MailHandlers(this).Register();
 			new PremiumHandlers(this).Register();
+			new ContentHandlers(this).Register();
+			m_worldHandlers = new WorldHandlers(this);
+			m_worldHandlers.Register();
+			new DeveloperHandlers(this).Register();
 		}
 
 		internal World World

@@ -27,6 +27,52 @@ namespace Game.Tests
                 Assert.Equal(new[] { "2|Hero|anyone here?" }, run.Server.World.m_chatLog);
             }
         }
+    
+
+        // --- world3: skills, attributes ---
+
+        [Fact]
+        public void AHotBarSkillIsRefusedWithoutEnergyOrWithoutATargetAndNothingIsSent()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                int energy = hero.m_energy;
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_skillButtons/icon_heavy_blow/ImageObject") != null, 5), "the hot bar has no icons:\n" + GameHost.Show());
+
+                run.Click("Hud/m_skillButtons/icon_heavy_blow/ImageObject");     // costs 150
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Not enough energy to cast this skill"), 5), "no energy message:\n" + GameHost.Show());
+                run.Click("Hud/m_skillButtons/icon_strike/ImageObject");         // nothing targeted
+                Assert.True(run.Until(() => WorldSteps.ChatShows("No target selected"), 5), "no target message:\n" + GameHost.Show());
+
+                GameHost.Frames(10);
+                Assert.Equal(energy, hero.m_energy);
+                Assert.All(run.Server.World.m_mobs, m => Assert.Equal(m.m_maxHealth, m.m_health));
+            }
+        }
+    
+        [Fact]
+        public void APlusAddsAPointOnlyWhilePointsRemain()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_attributePoints = 1);
+                run.Click("btnOptions");
+                run.Click("btnStats");
+                Assert.True(run.Until(() => GameHost.Find("StatsPage") != null, 5), "no stats page");
+                GameHost.Frames(5);
+
+                run.Click("StatsPage/btnDexPlus");
+                run.Click("StatsPage/btnDexPlus");                                // no point left
+                run.Click("StatsPage/btnCommit");
+
+                Assert.True(run.Until(() => hero.m_dexterity == 11, 5), "the point was not committed");
+                Assert.Equal("11", GameHost.Find("StatsPage/lblDexVal").GetComponent<UILabel>().text);
+                Assert.Equal(0, hero.m_attributePoints);
+            }
+        }
+
+        // --- world2: zone points, attack cancelling ---
 
         [Fact]
         public void AZonePointTakesACharacterOfTheLinksLevelToTheNextZone()
