@@ -292,11 +292,8 @@ namespace Host
         }
 
         // The component class of the name: the game's own (its scripts are mostly internal), one of
-<<<<<<< HEAD
-        // the stand-ins for the engine and the libraries, or the host's own scene content.
-=======
-        // the stand-ins for the engine and the libraries, or the host's stand-in for an editor part.
->>>>>>> world3
+        // the stand-ins for the engine and the libraries, or the host's own scene content and stand-ins
+        // for editor parts.
         static Type Script(string name)
         {
             foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly, typeof(Scenes).Assembly })

@@ -51,12 +51,6 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
-<<<<<<< HEAD
-			m_worldHandlers = new WorldHandlers(this);
-			m_worldHandlers.Register();
-			new DeveloperHandlers(this).Register();
-=======
->>>>>>> world3
 			new ItemHandlers(this).Register();
 			new TradeHandlers(this).Register();
 			new MailHandlers(this).Register();

@@ -87,25 +87,135 @@ namespace Game.Tests
                 Assert.True(run.Until(() => hero.m_lastEmote >= 0, 5), "the emote did not reach the server");
             }
         }
-<<<<<<< HEAD
-
-        // --- world2: targets in the 3D world, attack, inspect, pick up, zone points, joystick, god camera ---
-
-        [Fact]
-        public void TappingAMobInTheWorldMakesItTheTarget()
-=======
     
 
         // --- world3: hot bar, skills, stats, abilities, map, death, leaving ---
 
         [Fact]
         public void AndroidBackTwiceAsksToLeaveAndOkGoesBackToCharacterSelect()
->>>>>>> world3
         {
             using (var run = new GameRun())
             {
                 run.EnterWorld();
-<<<<<<< HEAD
+                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
+                try
+                {
+                    GameHost.Key("Escape");                                      // the game's options
+                    Assert.True(run.Until(() => CGame.Instance.m_activeScreen == CGame.GameScreen.Options, 5), "back did not open the options");
+                    GameHost.Key("Escape");                                      // the leave popup
+                    Assert.True(run.Until(() => WorldSteps.ChatShows("Leave the game?"), 5), "no leave popup:\n" + GameHost.Show());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+                }
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => GameHost.Find("UICharacterSelect/btnPlay") != null && GameHost.Find("UICharacterSelect/lblName").GetComponent<UILabel>().text == "Hero", 20),
+                    "character select did not come back:\n" + GameHost.Show());
+                Assert.Null(GameHost.Find("Hud"));
+            }
+        }
+    
+        // Opens one of the character's pages from the HUD's options menu.
+        static void OpenPage(GameRun run, string button, string page)
+        {
+            run.Click("btnOptions");
+            run.Click(button);
+            Assert.True(run.Until(() => GameHost.Find(page) != null, 5), page + " did not open:\n" + GameHost.Show());
+            GameHost.Frames(5);
+        }
+
+        [Fact]
+        public void SpendingAttributePointsOnTheStatsPageIsCommittedToTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_attributePoints = 3);
+                OpenPage(run, "btnStats", "StatsPage");
+                Assert.Equal("3", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
+
+                run.Click("StatsPage/btnStrPlus");
+                run.Click("StatsPage/btnStrPlus");
+                run.Click("StatsPage/btnVitPlus");
+                Assert.Equal("0", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
+                run.Click("StatsPage/btnCommit");
+
+                Assert.True(run.Until(() => GameHost.Find("StatsPage/lblStrVal").GetComponent<UILabel>().text == "12", 5), "strength did not come back:\n" + GameHost.Show());
+                Assert.Equal("11", GameHost.Find("StatsPage/lblVitVal").GetComponent<UILabel>().text);
+                Assert.Equal(12, hero.m_strength);
+                Assert.Equal(0, hero.m_attributePoints);
+            }
+        }
+    
+        [Fact]
+        public void ADeadPlayerRisesAtTheWaystoneFromTheRespawnPopup()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_health = 0; c.m_dead = true; });
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") != null, 5), "no respawn popup:\n" + GameHost.Show());
+                GameHost.Frames(2);
+
+                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone");
+
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") == null, 5), "the popup stayed");
+                Assert.False(hero.m_dead);
+                Assert.Equal(5f, hero.m_x);                                     // the zone's Start Stone
+                Assert.Equal(hero.MaxHealth / 2, hero.m_health);
+                Assert.NotEqual(Assets.Engine.Enums.CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_DEAD, CGame.ThePlayer.GetBehaviourState());
+            }
+        }
+
+        [Fact]
+        public void ADeadPlayerWithATotemRisesWhereTheyFellAndTheTotemIsSpent()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c =>
+                {
+                    c.m_health = 0;
+                    c.m_dead = true;
+                    c.m_carried.Add(new server::GameServer.Item { m_serverID = 900, m_templateID = 8 });
+                });
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") != null, 5), "no respawn popup:\n" + GameHost.Show());
+                GameHost.Frames(2);
+
+                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol");
+
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") == null, 5), "the popup stayed");
+                Assert.Equal(hero.MaxHealth, hero.m_health);
+                Assert.Empty(hero.m_carried);
+                Assert.Equal(0f, hero.m_x);
+            }
+        }
+    
+        [Fact]
+        public void AKnownWaystoneOnTheMapTeleportsThePlayerThere()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_teleportPoints.Add(1); c.m_x = -20f; });
+                OpenPage(run, "mapButton", "MapScreen");
+                Assert.True(WorldSteps.ChatShows("Start Stone"), "the waystone is not on the map:\n" + GameHost.Show());
+
+                run.Click("MapScreen/ScrollingArea/btnWaypointT(Clone)");
+                Assert.True(run.Until(() => GameHost.Find("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk") != null, 5), "no teleport popup:\n" + GameHost.Show());
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => hero.m_x == 5f && hero.m_z == 5f, 5), "the server did not move the player: x=" + hero.m_x);
+                Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 5f, 10), "the player did not arrive: " + CGame.ThePlayer.GetPos());
+            }
+        }
+
+        // --- world2: targets in the 3D world, attack, inspect, pick up, zone points, joystick, god camera ---
+
+        [Fact]
+        public void TappingAMobInTheWorldMakesItTheTarget()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
                 Assert.True(run.Until(() => GameHost.Find("mob 100") != null, 5), "the wolf did not arrive");
                 GameHost.Tap("mob 100");
 
@@ -209,86 +319,18 @@ namespace Game.Tests
                 try
                 {
                     GameHost.Finger(centre.x, centre.y, 0f, 60f, 30);               // pushed forward, held for a second
-=======
-                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
-                try
-                {
-                    GameHost.Key("Escape");                                      // the game's options
-                    Assert.True(run.Until(() => CGame.Instance.m_activeScreen == CGame.GameScreen.Options, 5), "back did not open the options");
-                    GameHost.Key("Escape");                                      // the leave popup
-                    Assert.True(run.Until(() => WorldSteps.ChatShows("Leave the game?"), 5), "no leave popup:\n" + GameHost.Show());
->>>>>>> world3
                 }
                 finally
                 {
                     Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
                 }
-<<<<<<< HEAD
 
                 Assert.True(run.Until(() => hero.m_z > 1f, 5), "the move did not reach the server: z=" + hero.m_z);
                 Assert.True(CGame.ThePlayer.GetPos().z > 1f);
-=======
-                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
-
-                Assert.True(run.Until(() => GameHost.Find("UICharacterSelect/btnPlay") != null && GameHost.Find("UICharacterSelect/lblName").GetComponent<UILabel>().text == "Hero", 20),
-                    "character select did not come back:\n" + GameHost.Show());
-                Assert.Null(GameHost.Find("Hud"));
-            }
-        }
-    
-        // Opens one of the character's pages from the HUD's options menu.
-        static void OpenPage(GameRun run, string button, string page)
-        {
-            run.Click("btnOptions");
-            run.Click(button);
-            Assert.True(run.Until(() => GameHost.Find(page) != null, 5), page + " did not open:\n" + GameHost.Show());
-            GameHost.Frames(5);
-        }
-
-        [Fact]
-        public void SpendingAttributePointsOnTheStatsPageIsCommittedToTheServer()
-        {
-            using (var run = new GameRun())
-            {
-                var hero = run.EnterWorld(c => c.m_attributePoints = 3);
-                OpenPage(run, "btnStats", "StatsPage");
-                Assert.Equal("3", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
-
-                run.Click("StatsPage/btnStrPlus");
-                run.Click("StatsPage/btnStrPlus");
-                run.Click("StatsPage/btnVitPlus");
-                Assert.Equal("0", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
-                run.Click("StatsPage/btnCommit");
-
-                Assert.True(run.Until(() => GameHost.Find("StatsPage/lblStrVal").GetComponent<UILabel>().text == "12", 5), "strength did not come back:\n" + GameHost.Show());
-                Assert.Equal("11", GameHost.Find("StatsPage/lblVitVal").GetComponent<UILabel>().text);
-                Assert.Equal(12, hero.m_strength);
-                Assert.Equal(0, hero.m_attributePoints);
-            }
-        }
-    
-        [Fact]
-        public void ADeadPlayerRisesAtTheWaystoneFromTheRespawnPopup()
-        {
-            using (var run = new GameRun())
-            {
-                var hero = run.EnterWorld(c => { c.m_health = 0; c.m_dead = true; });
-                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") != null, 5), "no respawn popup:\n" + GameHost.Show());
-                GameHost.Frames(2);
-
-                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone");
-
-                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") == null, 5), "the popup stayed");
-                Assert.False(hero.m_dead);
-                Assert.Equal(5f, hero.m_x);                                     // the zone's Start Stone
-                Assert.Equal(hero.MaxHealth / 2, hero.m_health);
-                Assert.NotEqual(Assets.Engine.Enums.CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_DEAD, CGame.ThePlayer.GetBehaviourState());
->>>>>>> world3
             }
         }
 
         [Fact]
-<<<<<<< HEAD
         public void TheGodModeKeyTogglesTheFreeCamera()
         {
             using (var run = new GameRun())
@@ -301,45 +343,6 @@ namespace Game.Tests
 
                 Assert.True(run.Until(() => GameHost.Find("GodModeCamera(Clone)") == null, 5), "the god camera stayed");
                 Assert.Empty(EngineHost.Errors.FindAll(e => e.StackTrace != null && e.StackTrace.Contains("GodMode")));
-=======
-        public void ADeadPlayerWithATotemRisesWhereTheyFellAndTheTotemIsSpent()
-        {
-            using (var run = new GameRun())
-            {
-                var hero = run.EnterWorld(c =>
-                {
-                    c.m_health = 0;
-                    c.m_dead = true;
-                    c.m_carried.Add(new server::GameServer.Item { m_serverID = 900, m_templateID = 8 });
-                });
-                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") != null, 5), "no respawn popup:\n" + GameHost.Show());
-                GameHost.Frames(2);
-
-                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol");
-
-                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") == null, 5), "the popup stayed");
-                Assert.Equal(hero.MaxHealth, hero.m_health);
-                Assert.Empty(hero.m_carried);
-                Assert.Equal(0f, hero.m_x);
-            }
-        }
-    
-        [Fact]
-        public void AKnownWaystoneOnTheMapTeleportsThePlayerThere()
-        {
-            using (var run = new GameRun())
-            {
-                var hero = run.EnterWorld(c => { c.m_teleportPoints.Add(1); c.m_x = -20f; });
-                OpenPage(run, "mapButton", "MapScreen");
-                Assert.True(WorldSteps.ChatShows("Start Stone"), "the waystone is not on the map:\n" + GameHost.Show());
-
-                run.Click("MapScreen/ScrollingArea/btnWaypointT(Clone)");
-                Assert.True(run.Until(() => GameHost.Find("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk") != null, 5), "no teleport popup:\n" + GameHost.Show());
-                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
-
-                Assert.True(run.Until(() => hero.m_x == 5f && hero.m_z == 5f, 5), "the server did not move the player: x=" + hero.m_x);
-                Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 5f, 10), "the player did not arrive: " + CGame.ThePlayer.GetPos());
->>>>>>> world3
             }
         }
     }
