@@ -26,12 +26,17 @@ namespace Host
         internal static readonly Dictionary<string, string[]> s_children = new Dictionary<string, string[]>();
         internal static readonly Dictionary<string, List<ButtonMessage.Entry>> s_buttonMessages = new Dictionary<string, List<ButtonMessage.Entry>>();
         internal static readonly Dictionary<string, Type[]> s_childScripts = new Dictionary<string, Type[]>();
+        internal static readonly Dictionary<string, string> s_tags = new Dictionary<string, string>();
+
+        // The layer behind the HUD that takes the touches on the 3D world (Host's tap lands there).
+        public const string WorldTouchLayer = "Hud/m_clickableLayer";
 
         public static void Register()
         {
             s_children.Clear();
             s_buttonMessages.Clear();
             s_childScripts.Clear();
+            s_tags.Clear();
 
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
@@ -101,7 +106,17 @@ namespace Host
                 "btnJump=JumpPressed", "btnSalute=SalutePressed", "btnNo=NoPressed", "btnRollDice=RollDicePressed", "btnTapDance=TapDancePressed");
             Presses("Hud", "Hud/pnlHud/pnlChatMenu", "btnSay=SayPressed", "btnShout=ShoutPressed", "replyButton=ReplyPressed", "groupButton=GroupPressed", "clanButton=ClanPressed");
 
-            // The zones of the zone list ("id;name;title" lines): each has its ZoneRoot and its light.
+            // The world under the HUD: a tap on the HUD's clickable layer picks what is under the
+            // pointer (GameHUD.ScreenPressed). The game's camera rig: the holder carries the camera
+            // controller that keeps it behind the player, and the main camera below it.
+            Presses("Hud", null, "m_clickableLayer=ScreenPressed");
+            EngineHost.RegisterReference("GameController", "m_cameraController", "m_gameCameraHolder");
+            EngineHost.RegisterReference("GameController", "m_gameCamera", "m_gameCameraHolder/Main Camera");
+            Tag("GameController/m_gameCameraHolder/Main Camera", "MainCamera");
+
+            // The zones of the zone list ("id;name;title" lines): each has its ZoneRoot with its ground
+            // (the level the server's positions stand on) and its light.
+            ChildScripts("ZoneRoot/Ground", "ZoneGround");
             TextAsset zones = Resources.Load<TextAsset>("zone_names");
             if (zones != null)
                 using (var reader = new StringReader(zones.text))
@@ -109,9 +124,11 @@ namespace Host
                     {
                         string id = line.Split(';')[0].Trim();
                         if (id.Length == 0) continue;
-                        Root("Zone" + id, "ZoneRoot", new[] { "ZonePoints" });
+                        Root("Zone" + id, "ZoneRoot", new[] { "ZonePoints", "Ground" });
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
+
+            WorldPages();
 
             // The social pages (CGame.setNextScreen instantiates them by path): each script finds its
             // widgets by name, some scene-wide; the social list's rows and page-number box are
@@ -149,6 +166,38 @@ namespace Host
             Root("memtest", "memtest", null, "memtest");
             Root("testscript", "testscript", null, "testscript");
             Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
+            // The content pages (issue 17). The quest log finds its panels and labels under itself; the
+            // help page finds its body and line by name anywhere; the in-game options page finds its back
+            // and help buttons under itself, activates its panel and then finds every group, slider,
+            // check box and button by name.
+            Prefab("prefabGUIs/UI Root - Quests", new[] { "QuestCamera", "btnBack", "pnlLeft", "left Scrollbar", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/lineBreak1", "pnlRight/lineBreak2", "right Scrollbar" }, "CUI_QuestPage");
+            Prefab("prefabs/pages/HelpPage", new[] { "HelpCamera", "btnBack", "pnlLeft", "scrollLeft", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/line break", "scrollRight" }, "CUI_HelpPage");
+            var options = new List<string> { "GamesOptionsCamera", "btnBack", "btnHelp", "scrollbar", "GameOptionsPanel/MainBackground", "GameOptionsPanel/lblBuildVersion", "GameOptionsPanel/lblServerTime" };
+            foreach (string button in new[] { "btnMainMenu", "btnApply", "cbAudio", "cbGameplay", "cbGraphics", "cbNotify", "cbChat" })
+                options.Add("GameOptionsPanel/MainButtons/" + button);
+            foreach (string widget in new[] { "sbDrawDistance", "sbDetailDistance", "cbLowMemory", "cbPlayerImpostors", "cbGraphicImpostor", "scrollGraphics" })
+                options.Add("GameOptionsPanel/MenuGraphics/" + widget);
+            foreach (string widget in new[] { "sbCameraSense", "cbAutoAttack", "cbInvertX", "cbInvertY", "cbPreventCancelAttacks", "cbFilterOtherPlayers", "cbShowNames", "cbShowSymbols", "cbTutorialOn", "cbGuidenceArrowOn", "cbFastLoginTransitions", "sbNameSize" })
+                options.Add("GameOptionsPanel/MenuGameplay/" + widget);
+            foreach (string widget in new[] { "sbMusicVolume", "cbMusicOn", "cbPlayFootsteps", "cbSoundOn" })
+                options.Add("GameOptionsPanel/MenuAudio/" + widget);
+            foreach (string widget in new[] { "cbDeviceNotify", "cbEmailNotify" })
+                options.Add("GameOptionsPanel/MenuNotify/" + widget);
+            foreach (string widget in new[] { "scrollChat", "sbChatTextScale", "cbProfanityFilter", "cbShowShouts", "cbShowGeneral", "cbShowClan", "cbShowGroup", "cbShowSystem", "cbShowWhispers", "btnRestoreAllToDefault" })
+                options.Add("GameOptionsPanel/MenuChat/" + widget);
+            foreach (string channel in new[] { "General", "Group", "Clan", "Shout", "WhisperOutgoing", "WhisperIncoming", "System" })
+                options.Add("GameOptionsPanel/MenuChat/btn" + channel + "/lbl" + channel);
+            foreach (string widget in new[] { "sbRed", "sbGreen", "sbBlue", "lblDisplayColor", "btnApplyColorChange", "btnRevertChanges", "btnCloseColorMenu" })
+                options.Add("GameOptionsPanel/MenuColor/" + widget);
+            Prefab("prefabs/pages/GameOptionsPage", options.ToArray(), "CUI_GameOptionsPage");
+            // Its check boxes carry their toggles ahead of the click handlers the page adds, so a
+            // handler reads the value the click has just set.
+            var optionsTemplate = (GameObject)Resources.Load("prefabs/pages/GameOptionsPage");
+            foreach (string widget in options)
+                if (widget.Substring(widget.LastIndexOf('/') + 1).StartsWith("cb"))
+                    optionsTemplate.transform.Find(widget).gameObject.AddComponent<UIToggle>();
+            // The HUD's action button (attack, talk, inspect, pick up the selection).
+            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
 
             ItemPages();
         }
@@ -182,6 +231,33 @@ namespace Host
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 
+        // The character's pages opened from the HUD's options menu (CGame.gotoNextScreen instantiates
+        // them by path), the map and the respawn popup (issue 14). The skills and stats pages hook up
+        // the buttons under them as they wake (SetUpButtonManager), so those are made in the prefab;
+        // the map and abilities pages and the respawn popup get their buttons' messages.
+        static void WorldPages()
+        {
+            Prefab("prefabs/pages/SkillsPage", new[] { "SkillsCamera", "pnlMain", "pnlLeft", "pnlScrolling", "Scroll Bar", "btnBack", "btnLeftArrow", "btnRightArrow",
+                "btnSkills", "btnItems", "btnEquipment", "objSkillPoints", "lblSkillPoints" }, "CUI_SkillsPage");
+            Prefab("prefabs/pages/StatsPage", new[] { "StatsCamera", "pnlMain", "LeftPanel", "RightPanel", "XPBarRoot", "MainXPBar", "SegmentXPBar", "btnBack", "btnCommit", "lblCommit",
+                "Strength", "btnStrPlus", "btnStrNum", "btnStrMinus", "lblStrVal", "lblStrExt", "Dexterity", "btnDexPlus", "btnDexNum", "btnDexMinus", "lblDexVal", "lblDexExt",
+                "Focus", "btnFocPlus", "btnFocNum", "btnFocMinus", "lblFocVal", "lblFocExt", "Vitality", "btnVitPlus", "btnVitNum", "btnVitMinus", "lblVitVal", "lblVitExt",
+                "lblName", "lblLevel", "lblAttributePoints", "lblHealth", "lblEnergy", "lblArmour", "lblAttack", "lblDamage", "lblDefence", "lblGold", "lblPlat",
+                "lblCarriedItems", "lblEquipedWeight", "lblSigilHealth", "lblSigilEnergy" }, "CUI_Character");
+            Prefab("prefabs/pages/AbilityPage", new[] { "AbilityPageCamera", "btnBack", "DragScrollObj", "pnlScrolling", "Scroll Bar", "imgScrollBar", "scrollbarAnchor" }, "CUI_Abilities");
+            ButtonMessages("AbilityPage", "buttonPressed", null, "btnBack");
+            // The map finds its picture, scrolling area and area button scene-wide; the waypoint and
+            // zone link buttons it lays on the map report to it as the map's other buttons do.
+            Prefab("prefabs/pages/MapScreen", new[] { "MapCamera", "pnlClipped", "imgMap", "ScrollingArea", "pnlLeft", "leftBackground", "btnOpenAreaPanel", "btnBack" }, "CUI_Map");
+            ButtonMessages("MapScreen", "buttonPressed", null, "btnBack", "btnOpenAreaPanel");
+            foreach (string button in new[] { "btnZoneLinkT", "btnZoneLinkB", "btnWaypointTL", "btnWaypointT", "btnWaypointTR", "btnWaypointBL", "btnWaypointB", "btnWaypointBR" })
+                Prefab("Maps/" + button, new[] { "Background", "Background/Label" }, "ButtonMessageUpwards");
+            // The respawn popup is the HUD's template, copied while the player is dead.
+            s_children["Hud"] = s_children["Hud"].Union(new[] { "m_resPopupTemplate" }).ToArray();
+            ChildScripts("Hud/m_resPopupTemplate", "ButtonMessage");
+            Presses("m_resPopupTemplate", null, "btnResurrectWithIdol=ResurrectWithIdolPressed", "btnResurrectAtLeystone=ResurrectAtLeystonePressed");
+        }
+
         // The prefab's or root's button-message components (named by the object's name): a click on one
         // of the named objects below it calls the function on the target (the object itself when null).
         static void ButtonMessages(string objectName, string function, string target, params string[] buttons)
@@ -199,6 +275,15 @@ namespace Host
                 string[] parts = pair.Split('=');
                 ButtonMessages(objectName, parts[1], target, parts[0]);
             }
+        }
+
+        // The tag of the object at the path ("root/child/...") under a scene root.
+        static void Tag(string path, string tag)
+        {
+            s_tags[path] = tag;
+            int cut = path.IndexOf('/');
+            string root = path.Substring(0, cut), child = path.Substring(cut + 1);
+            s_children[root] = s_children.TryGetValue(root, out string[] known) ? known.Union(new[] { child }).ToArray() : new[] { child };
         }
 
         static void Root(string scene, string rootName, string[] children, params string[] scripts)
@@ -243,11 +328,12 @@ namespace Host
             }
         }
 
-        // The component class of the name: the game's own (its scripts are mostly internal), or one of
-        // the stand-ins for the engine and the libraries.
+        // The component class of the name: the game's own (its scripts are mostly internal), one of
+        // the stand-ins for the engine and the libraries, or the host's own scene content and stand-ins
+        // for editor parts.
         static Type Script(string name)
         {
-            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly })
+            foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly, typeof(Scenes).Assembly })
                 foreach (Type t in a.GetTypes())
                     if (t.Name == name && typeof(Component).IsAssignableFrom(t)) return t;
             return null;
@@ -277,7 +363,8 @@ namespace Host
                     Entry e = entry;
                     bool below = e.Target != null && e.Target.StartsWith(name + "/");
                     GameObject target = below ? transform.Find(e.Target.Substring(name.Length + 1))?.gameObject : null;
-                    GameObject go = FindBelow(target != null ? target.transform : transform, button) ?? (target != null ? target.transform : transform).Find(button)?.gameObject;
+                    GameObject go = target != null && target.name == button ? target :
+                        FindBelow(target != null ? target.transform : transform, button) ?? (target != null ? target.transform : transform).Find(button)?.gameObject;
                     if (go == null) continue;
                     UIEventListener.Get(go).onClick += clicked =>
                     {
@@ -297,6 +384,17 @@ namespace Host
                 if (found != null) return found;
             }
             return null;
+        }
+    }
+
+    // A button-message component whose target is the page holding the button: a click sends
+    // buttonPressed, with the button, to the scripts above it (the map's waypoints and zone links).
+    sealed class ButtonMessageUpwards : MonoBehaviour
+    {
+        void OnClick()
+        {
+            for (Transform t = transform.parent; t != null; t = t.parent)
+                t.gameObject.SendMessage("buttonPressed", gameObject, SendMessageOptions.DontRequireReceiver);
         }
     }
 
@@ -330,9 +428,21 @@ namespace Host
                 foreach (string path in paths)
                 {
                     Transform child = transform.Find(path);
+                    if (Scenes.s_tags.TryGetValue(name + "/" + path, out string tag)) child.gameObject.tag = tag;
                     if (Scenes.s_childScripts.TryGetValue(name + "/" + path, out Type[] scripts))
                         foreach (Type t in scripts) child.gameObject.AddComponent(t);
                 }
+        }
+    }
+
+    // A zone's ground: the level its objects stand on (y = 0, where the server puts them), a wide flat
+    // mesh collider as the zone's terrain would have.
+    sealed class ZoneGround : MonoBehaviour
+    {
+        void Awake()
+        {
+            var mesh = new Mesh { name = "ground", bounds = new Bounds(new Vector3(0f, -0.5f, 0f), new Vector3(4000f, 1f, 4000f)) };
+            gameObject.AddComponent<MeshCollider>().sharedMesh = mesh;
         }
     }
 }

@@ -51,6 +51,11 @@ namespace GameServer
 			new AccountHandlers(this).Register();
 			new CharacterHandlers(this).Register();
 			new SessionHandlers(this).Register();
+			new ItemHandlers(this).Register();
+			new TradeHandlers(this).Register();
+			new MailHandlers(this).Register();
+			new PremiumHandlers(this).Register();
+			new ContentHandlers(this).Register();
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
 			Social = new SocialHandlers(this);
@@ -58,10 +63,6 @@ namespace GameServer
 			Support = new SupportHandlers(this);
 			Support.Register();
 			new DeveloperHandlers(this).Register();
-			new ItemHandlers(this).Register();
-			new TradeHandlers(this).Register();
-			new MailHandlers(this).Register();
-			new PremiumHandlers(this).Register();
 		}
 
 		/// <summary>The social and server-driven replies; tests and the companion's moves go through them.</summary>
@@ -151,6 +152,12 @@ namespace GameServer
 					return session;
 			}
 			return null;
+		}
+
+		/// <summary>The live session playing the character; null when nobody plays it.</summary>
+		internal Session SessionPlaying(Character character)
+		{
+			return SessionOf(character);
 		}
 
 		void Run()

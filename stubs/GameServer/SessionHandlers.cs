@@ -48,7 +48,9 @@ namespace GameServer
 			if (session.m_character == null)
 				return;
 			session.m_zoneLoaded = true;
+			ContentHandlers.SendEnteringZone(m_protocol, session);
 			m_protocol.WorldHandlers.SendZoneState(session);
+			ContentHandlers.SendCompletedTutorials(m_protocol, session);
 			m_protocol.Social.ZoneEntered(session);
 			m_protocol.Send(session, m_protocol.CreateMessage(NetworkCommandType.AllZoningMessagesSent));
 		}

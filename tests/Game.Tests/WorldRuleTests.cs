@@ -27,5 +27,87 @@ namespace Game.Tests
                 Assert.Equal(new[] { "2|Hero|anyone here?" }, run.Server.World.m_chatLog);
             }
         }
+    
+
+        // --- world3: skills, attributes ---
+
+        [Fact]
+        public void AHotBarSkillIsRefusedWithoutEnergyOrWithoutATargetAndNothingIsSent()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                int energy = hero.m_energy;
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_skillButtons/icon_heavy_blow/ImageObject") != null, 5), "the hot bar has no icons:\n" + GameHost.Show());
+
+                run.Click("Hud/m_skillButtons/icon_heavy_blow/ImageObject");     // costs 150
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Not enough energy to cast this skill"), 5), "no energy message:\n" + GameHost.Show());
+                run.Click("Hud/m_skillButtons/icon_strike/ImageObject");         // nothing targeted
+                Assert.True(run.Until(() => WorldSteps.ChatShows("No target selected"), 5), "no target message:\n" + GameHost.Show());
+
+                GameHost.Frames(10);
+                Assert.Equal(energy, hero.m_energy);
+                Assert.All(run.Server.World.m_mobs, m => Assert.Equal(m.m_maxHealth, m.m_health));
+            }
+        }
+    
+        [Fact]
+        public void APlusAddsAPointOnlyWhilePointsRemain()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_attributePoints = 1);
+                run.Click("btnOptions");
+                run.Click("btnStats");
+                Assert.True(run.Until(() => GameHost.Find("StatsPage") != null, 5), "no stats page");
+                GameHost.Frames(5);
+
+                run.Click("StatsPage/btnDexPlus");
+                run.Click("StatsPage/btnDexPlus");                                // no point left
+                run.Click("StatsPage/btnCommit");
+
+                Assert.True(run.Until(() => hero.m_dexterity == 11, 5), "the point was not committed");
+                Assert.Equal("11", GameHost.Find("StatsPage/lblDexVal").GetComponent<UILabel>().text);
+                Assert.Equal(0, hero.m_attributePoints);
+            }
+        }
+
+        // --- world2: zone points, attack cancelling ---
+
+        [Fact]
+        public void AZonePointTakesACharacterOfTheLinksLevelToTheNextZone()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_z = 16f; c.m_level = 5; });
+                for (int i = 0; i < 90 && !WorldSteps.ChatShows("Travel to Far Fields?"); i++)
+                {
+                    GameHost.Key("W");
+                    GameHost.Frame();
+                }
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => hero.m_zoneID == 1, 5), "the server did not move the character");
+                Assert.True(run.Until(() => CGame.Instance != null && CGame.Instance.m_zone == 1 && WorldSteps.InWorld(), 20), "the next zone did not load");
+            }
+        }
+
+        [Fact]
+        public void ASecondPressKeepsAttackingWhileTheOptionPreventsCancelling()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
+                GameHost.Tap("mob 101");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.m_attackTargetID == 101, 10), "the attack did not start");
+                run.Click("m_actionButton");
+                GameHost.Frames(10);
+
+                Assert.Equal(101, hero.m_attackTargetID);
+                Assert.True(CGame.ThePlayer.GetAttackState());
+            }
+        }
     }
 }
