@@ -41,6 +41,15 @@ internal class CNonPlayerCharacter : CCharacter
         return CHARACTER_TYPE.CHARACTER_TYPE_MOB;
     }
 
+    /// <summary>
+    /// The model is selected as an NPC: its actor decides what the action button does with it.
+    /// </summary>
+    internal override void LoadModel(GameObject parent, CResourceManager resourceManager, CHARACTER_TYPE characterType, CBGLoadingTask.Priority priority)
+    {
+        base.LoadModel(parent, resourceManager, characterType, priority);
+        m_modelController.SetEntityType(C3DEntity.ENTITY_TYPE.ENTITY_NPC);
+    }
+
     internal int getMonsterID()
     {
         return m_monsterID;

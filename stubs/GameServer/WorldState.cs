@@ -19,7 +19,7 @@ namespace GameServer
 		internal int m_level;
 		internal int m_health, m_maxHealth;
 		internal int m_energy;
-		// Below 50 hostile (attack), 50 or more friendly (talk).
+		// Below 50 hostile (attack), 50 friendly (talk), -5 to be inspected.
 		internal int m_opinion;
 		internal int m_conversationID = -1;
 
@@ -130,8 +130,8 @@ namespace GameServer
 
 		/// <summary>
 		/// The zones' maps and zone points and the skills from the data folder, then what stands in
-		/// the zones: in the start zone a wolf, a bear, the druid who teaches, an item on the ground,
-		/// the farmer and the bounty board; in the next zone a wolf.
+		/// the zones: in the start zone a wolf, a bear, the druid who teaches, an item and two wolf pelts
+		/// on the ground, the farmer and the bounty board; in the next zone a wolf.
 		/// </summary>
 		internal void LoadZoneData(string dataDir)
 		{
@@ -144,11 +144,12 @@ namespace GameServer
 			}
 			AddMob(0, 1, 1, 30, 6, 0, 6, 0, -1);
 			AddMob(0, 2, 3, 80, -6, 0, 6, 0, -1);
-			AddMob(0, 3, 10, 500, 0, 0, 8, 100, 1);
+			AddMob(0, 3, 10, 500, 0, 0, 8, -5, 1);
 			AddMob(1, 1, 2, 40, 5, 0, -5, 0, -1);
-			AddMob(0, 101, 5, 200, 3, 0, 3, 100, 1);
-			AddMob(0, 110, 1, 100, -3, 0, 3, 100, 440);
+			AddMob(0, 101, 5, 200, 3, 0, 3, 50, 1);
+			AddMob(0, 110, 1, 100, -3, 0, 3, 50, 440);
 			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID, m_templateID = 100, m_count = 1, m_zoneID = 0, m_x = 2, m_y = 0, m_z = 2 });
+			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID + 1, m_templateID = 500, m_count = 2, m_zoneID = 0, m_x = -2, m_y = 0, m_z = -2 });
 		}
 
 		void AddMob(int zone, int template, int level, int health, float x, float y, float z, int opinion, int conversation)
@@ -156,7 +157,7 @@ namespace GameServer
 			m_mobs.Add(new Mob
 			{
 				m_id = FIRST_MOB_ID + m_mobs.Count, m_templateID = template, m_zoneID = zone, m_level = level, m_health = health, m_maxHealth = health,
-				m_energy = 0, m_x = x, m_y = y, m_z = z, m_opinion = opinion < 0 ? 0 : opinion, m_conversationID = conversation
+				m_energy = 0, m_x = x, m_y = y, m_z = z, m_opinion = opinion, m_conversationID = conversation
 			});
 		}
 
