@@ -226,6 +226,17 @@ namespace Host
                 "btnOtherPlayerGold", "btnSort", "objConfirm/btnCancelTrade", "objConfirm/btnConfirmTrade" }, "CUI_Trade");
             PrefabChild("prefabs/pages/TradePage", "chkReady", typeof(UIToggle));
             PrefabChild("prefabs/pages/TradePage", "chkTradeReady", typeof(UIToggle));
+            // The merchant's pages (NPC conversation actions SHOP, BANK, MAIL, TOKENVENDOR).
+            Prefab("prefabs/pages/ShopPage", new[] { "shopAnchor" }, "ShopPage");
+            Prefab("prefabs/pages/BankPage", new[] { "bankAnchor", "btnSortFilterBank", "btnSortFilterInventory" }, "BankPage");
+            Prefab("prefabs/pages/TokenVendorPage", new[] { "pnlMain", "pnlRecentlyPurchasedInventory", "pnlShop", "btnBack" }, "TokenVendorPage");
+            Prefab("Prefabs/objTokenVendorItem", null, "TokenVendorItem");
+            Prefab("prefabs/pages/UI_MailInbox", new[] { "btnWriteMail", "btnBack" }, "UI_MailInbox");
+            Prefab("Prefabs/objMailStub", null, "UI_MailStub");
+            Prefab("prefabs/pages/UI_OpenMail", null, "UI_MailOpen");
+            Prefab("prefabs/pages/UI_MailCompose", new[] { "UI_MailComposePanel", "btnLeftArrow", "btnRightArrow", "btnSendMessage", "imgStamps", "inptBody", "inptSendTo", "inptSubject",
+                "lblGoldAttached", "lblNoOfStampsCost", "lblTitle", "lblTotalStampsAvail", "pnlInput", "pnlSocial", "btnBack", "btnSocial", "chkGoldAttached", "chkItemsAttached" }, "UI_MailCompose");
+            Prefab("prefabs/pages/UI_MailConfirm", new[] { "btnOk", "btnCancel" }, "UI_MailConfirm");
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 
