@@ -1339,7 +1339,8 @@ public partial class NetworkManager
 	}
 
 	/// <summary>
-	/// B status (S reason if refused), VI bank coins, the bank's items, then the player's INV.
+	/// B status (S reason if refused), VI bank coins, the bank's items, then the player's INV;
+	/// an open bank page shows both sides again.
 	/// </summary>
 	private void processBankMessageReply(NetIncomingMessage msg)
 	{
@@ -1362,7 +1363,7 @@ public partial class NetworkManager
 		m_currentCommandStatus = status;
 		if (bank != null)
 		{
-			bank.RefreshBankItems();
+			bank.layout();
 		}
 	}
 

@@ -243,6 +243,54 @@ namespace Game.Tests
                 Assert.Equal(75, CGame.Instance.m_playersInvent.getCoins());
             }
         }
+
+        [Fact]
+        public void TheMerchantsShopSellsAndBuysBack()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => c.m_coins = 100);
+                ItemSteps.TalkToMerchant(run);
+                run.Click("Show me your wares.");
+                Assert.True(run.Until(() => ItemSteps.LabelShows("lblItemName", "Short Sword"), 5), "the shop did not open:\n" + ItemSteps.Screen());
+
+                ItemSteps.ClickUnderLabel(run, "Short Sword", "chkItemBack");
+                run.Click("btnBuy");
+                run.Answer("Buy Short Sword?", true);
+                Assert.True(run.Until(() => run.Server(() => hero.CountCarried(100)) == 1, 5), "the sword was not bought:\n" + ItemSteps.Screen());
+                Assert.Equal(60, run.Server(() => hero.m_coins));
+
+                run.Click("chkWeapons");
+                Assert.True(run.Until(() => GameHost.Find("ShopPage/pnlInventory/sword") != null, 5), "the sword is not in the bag:\n" + ItemSteps.Screen());
+                ItemSteps.TapIcon(run, "ShopPage/pnlInventory/sword");
+                run.Click("btnSell");
+                run.Answer("Sell Short Sword?", true);
+
+                Assert.True(run.Until(() => run.Server(() => hero.CountCarried(100)) == 0, 5), "the sword was not sold:\n" + ItemSteps.Screen());
+                Assert.Equal(70, run.Server(() => hero.m_coins));
+                Assert.True(run.Until(() => CGame.Instance.m_playersInvent.getCoins() == 70, 5));
+            }
+        }
+
+        [Fact]
+        public void TheBankTakesAndGivesBackItems()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c => { ItemSteps.Give(run, c, 101, 1); c.m_bank.Add(run.Server.World.NewItem(102, 1)); });
+                ItemSteps.TalkToMerchant(run);
+                run.Click("Open my bank.");
+                Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "iron_helm") && ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "leather_cap"), 5), "the bank did not open:\n" + ItemSteps.Screen());
+
+                ItemSteps.DragIconIntoPanel(run, "BankPage/pnlInventoryItems/leather_cap", "BankPage/pnlBankItems");
+                Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "leather_cap"), 5), "the cap is not in the bank:\n" + ItemSteps.Screen());
+                ItemSteps.DragIconIntoPanel(run, "BankPage/pnlBankItems/iron_helm", "BankPage/pnlInventoryItems");
+                Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "iron_helm"), 5), "the helm is not in the bag:\n" + ItemSteps.Screen());
+
+                Assert.Equal(101, run.Server(() => hero.m_bank.Single().m_templateID));
+                Assert.Equal(102, run.Server(() => hero.m_carried.Single().m_templateID));
+            }
+        }
     }
 
     // What a player's finger does on the item pages.
@@ -396,6 +444,16 @@ namespace Game.Tests
                 if (found != null) return found;
             }
             return null;
+        }
+
+        // An icon of the name shows under the page's panel.
+        internal static bool ShowsIcon(string panelPath, string icon)
+        {
+            GameObject panel = GameHost.Find(panelPath);
+            if (panel == null) return false;
+            foreach (Transform child in panel.transform)
+                if (child.name == icon && child.gameObject.activeInHierarchy) return true;
+            return false;
         }
 
         internal static bool LabelShows(string name, string text)
