@@ -13,13 +13,14 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                var hero = run.EnterWorld(c => { c.m_coins = 100; ItemSteps.Give(run, c, 101, 1); c.m_bank.Add(run.Server.World.NewItem(102, 1)); });
+                var hero = run.EnterWorld(c => { var m = run.Server.World.NewMail(run.Server.World.Companion, "Your share", "As promised."); m.m_gold = 40; m.m_items.Add(run.Server.World.NewItem(102, 1)); c.m_mailbox.Add(m); });
                 var log = new StringWriter();
                 ItemSteps.TalkToMerchant(run);
-                log.WriteLine(run.Click("Open my bank."));
+                log.WriteLine(run.Click("Any post for me?"));
                 GameHost.Frames(30);
+                ItemSteps.ClickUnderLabel(run, "Your share", "chkItemBack");
+                GameHost.Frames(20);
                 log.WriteLine(GameHost.Show());
-                foreach (var p in UnityEngine.Object.FindObjectsOfType<UIPanel>()) log.WriteLine("PANEL " + p.name + " " + p.finalClipRegion + " at " + p.transform.localPosition);
                 foreach (var e in UnityEngine.EngineHost.Errors) log.WriteLine("ERR " + e);
                 File.WriteAllText("/tmp/items-run/explore.txt", log.ToString());
             }

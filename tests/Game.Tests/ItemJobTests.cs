@@ -291,6 +291,43 @@ namespace Game.Tests
                 Assert.Equal(102, run.Server(() => hero.m_carried.Single().m_templateID));
             }
         }
+
+        [Fact]
+        public void MailIsReadItsAttachmentsTakenAndAnswered()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c =>
+                {
+                    var mail = run.Server.World.NewMail(run.Server.World.Companion, "Your share", "As promised.");
+                    mail.m_gold = 40;
+                    mail.m_items.Add(run.Server.World.NewItem(102, 1));
+                    c.m_mailbox.Add(mail);
+                    ItemSteps.Give(run, c, 21948, 3);
+                });
+                Hero cadoc = run.Server(() => run.Server.World.Companion);
+                ItemSteps.TalkToMerchant(run);
+                run.Click("Any post for me?");
+                Assert.True(run.Until(() => ItemSteps.LabelShows("lblSubject", "Your share"), 5), "the inbox does not show the mail:\n" + ItemSteps.Screen());
+
+                ItemSteps.ClickUnderLabel(run, "Your share", "chkItemBack");
+                Assert.True(run.Until(() => ItemSteps.LabelShows("lblMessage", "As promised.") && ItemSteps.LabelShows("lblGoldAmount", "40"), 5), "the mail did not open:\n" + ItemSteps.Screen());
+                run.Click("btnTake");
+                Assert.True(run.Until(() => CGame.Instance.m_playersInvent.getCoins() == 40 && CGame.Instance.m_playersInvent.getInventoryCount(102) == 1, 5), "the attachments were not taken:\n" + ItemSteps.Screen());
+                Assert.True(run.Server(() => hero.m_mailbox[0].m_read && hero.m_mailbox[0].m_items.Count == 0));
+
+                run.Click("btnReply");
+                Assert.True(run.Until(() => CGame.Instance.m_UI_MailCompose != null && GameHost.Find("inptBody") != null, 5), "no reply page:\n" + ItemSteps.Screen());
+                GameHost.Type("inptBody", "Thank you.");
+                run.Click("btnSendMessage");
+                Assert.True(run.Until(() => GameHost.Find("UI_MailConfirm/btnOk") != null, 5), "no confirm page:\n" + ItemSteps.Screen());
+                run.Click("UI_MailConfirm/btnOk");
+
+                Assert.True(run.Until(() => run.Server(() => cadoc.m_mailbox.Count) == 1, 5), "the reply did not arrive:\n" + ItemSteps.Screen());
+                Assert.Equal("Re: Your share", run.Server(() => cadoc.m_mailbox[0].m_subject));
+                Assert.Equal(2, run.Server(() => hero.CountCarried(21948)));
+            }
+        }
     }
 
     // What a player's finger does on the item pages.
