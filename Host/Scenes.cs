@@ -231,6 +231,7 @@ namespace Host
             Prefab("prefabs/pages/BankPage", new[] { "bankAnchor", "btnSortFilterBank", "btnSortFilterInventory" }, "BankPage");
             Prefab("prefabs/pages/TokenVendorPage", new[] { "pnlMain", "pnlRecentlyPurchasedInventory", "pnlShop", "btnBack" }, "TokenVendorPage");
             Prefab("Prefabs/objTokenVendorItem", null, "TokenVendorItem");
+            Prefab("Prefabs/pnlTokenVendorItemPopup", new[] { "btnBuy" });
             Prefab("prefabs/pages/UI_MailInbox", new[] { "btnWriteMail", "btnBack" }, "UI_MailInbox");
             Prefab("Prefabs/objMailStub", null, "UI_MailStub");
             Prefab("prefabs/pages/UI_OpenMail", null, "UI_MailOpen");
