@@ -62,7 +62,7 @@ namespace Game.Tests
             }
         }
 
-        [Fact(Skip = "breaks with the world pages merged (CItemPopup.ResizePopup); being fixed on the items branch")]
+        [Fact]
         public void DestroyingAnImportantItemAsksTwice()
         {
             using (var run = new GameRun())
