@@ -73,9 +73,9 @@ namespace Game.Tests
 
                 ItemSteps.TapIcon(run, "InventoryPage/DragScrollObj/ring_gold");
                 run.Click("btnDrop");
-                Assert.True(run.Until(() => GameHost.Find("btnYes") != null, 5), "no delete popup:\n" + ItemSteps.Screen());
-                run.Click("btnYes");
-                Assert.True(run.Until(() => ItemSteps.LabelShows(null, "Destroy an important item?"), 5), "no second question:\n" + ItemSteps.Screen());
+                Assert.True(run.Until(() => ItemSteps.Under("pnlItemDeletePopup(Clone)", "btnYes") != null, 5), "no delete popup:\n" + ItemSteps.Screen());
+                ItemSteps.ClickUnder(run, "pnlItemDeletePopup(Clone)", "btnYes");
+                Assert.True(run.Until(() => ItemSteps.LabelShows(null, "Destroy an important item?") && ItemSteps.Under("objImportantItemPopup(Clone)", "btnYes") != null, 5), "no second question:\n" + ItemSteps.Screen());
                 Assert.Equal(1, hero.CountCarried(120));
                 ItemSteps.ConfirmImportant(run);
 
@@ -456,17 +456,21 @@ namespace Game.Tests
             ClickUnder(run, "objImportantItemPopup(Clone)", "btnYes");
         }
 
+        // The named object directly under an object of the other name.
+        internal static GameObject Under(string parentName, string name)
+        {
+            foreach (Transform t in Object.FindObjectsOfType<Transform>())
+                if (t.name == name && t.parent != null && t.parent.name == parentName) return t.gameObject;
+            return null;
+        }
+
         // A tap on the named object that sits directly under an object of the other name.
         internal static void ClickUnder(GameRun run, string parentName, string name)
         {
-            foreach (Transform t in Object.FindObjectsOfType<Transform>())
-                if (t.name == name && t.parent != null && t.parent.name == parentName)
-                {
-                    Assert.True(UICamera.Tap(t.gameObject), name + " under " + parentName + " takes no touches");
-                    GameHost.Frames(2);
-                    return;
-                }
-            Assert.True(false, "no " + name + " under " + parentName + ":\n" + Screen());
+            GameObject target = Under(parentName, name);
+            Assert.True(target != null, "no " + name + " under " + parentName + ":\n" + Screen());
+            Assert.True(UICamera.Tap(target), name + " under " + parentName + " takes no touches");
+            GameHost.Frames(2);
         }
 
         // The screen and the scripts' exceptions, for a failing check.
