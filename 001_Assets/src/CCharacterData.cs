@@ -84,6 +84,9 @@ public class CCharacterData
 
         m_characterDetails.SetAttackRange(basicPC.m_attackRange);
         m_characterDetails.SetAttackSpeed(basicPC.m_attackSpeed);
+        // Another player's health is known only as a percentage of its maximum.
+        m_characterDetails.SetMaxHealth(100);
+        m_characterDetails.SetHealthByPercent(basicPC.m_currentPercentHealth);
     }
 
     internal CCharacterDetails CharacterDetails

@@ -53,6 +53,7 @@ namespace GameServer
 			ContentHandlers.SendCompletedTutorials(m_protocol, session);
 			m_protocol.Social.ZoneEntered(session);
 			m_protocol.Send(session, m_protocol.CreateMessage(NetworkCommandType.AllZoningMessagesSent));
+			m_protocol.Social.CompanionInView(session);
 		}
 	}
 }

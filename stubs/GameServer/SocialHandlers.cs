@@ -507,14 +507,20 @@ namespace GameServer
 			}
 			if (!target.m_clanInvitesFrom.Contains(clan))
 				target.m_clanInvitesFrom.Add(clan);
-			// Clan 8: VI clan id, S clan name, VI inviter id, S inviter name.
-			SendTo(target, NetworkCommandType.ClanMessage, msg =>
+			SendClanInvite(target, me);
+		}
+
+		/// <summary>Clan 8: VI clan id, S clan name, VI inviter id, S inviter name.</summary>
+		void SendClanInvite(Character to, Character inviter)
+		{
+			Clan clan = inviter.m_clan;
+			SendTo(to, NetworkCommandType.ClanMessage, msg =>
 			{
 				msg.WriteVariableInt32(CLAN_INVITE_SERVER_REQUEST);
 				msg.WriteVariableInt32(clan.m_id);
 				msg.Write(clan.m_name);
-				msg.WriteVariableInt32((int)me.m_id);
-				msg.Write(me.m_name);
+				msg.WriteVariableInt32((int)inviter.m_id);
+				msg.Write(inviter.m_name);
 			});
 		}
 
@@ -756,6 +762,29 @@ namespace GameServer
 		}
 
 		/// <summary>
+		/// The zone's messages have all come: the companion's place, as the zone's position updates
+		/// give it (BatchZonePositionUpdate: D server time, VI n × (VU id, F x, y, z, F y angle, B
+		/// flying)), so the client builds his model near the player.
+		/// </summary>
+		internal void CompanionInView(Session session)
+		{
+			Character companion = World.Companion;
+			if (companion.m_zoneID != session.m_character.m_zoneID)
+				return;
+			SendTo(session.m_character, NetworkCommandType.BatchZonePositionUpdate, msg =>
+			{
+				msg.Write(NetTime.Now);
+				msg.WriteVariableInt32(1);
+				msg.WriteVariableUInt32(companion.m_id);
+				msg.Write(companion.m_x);
+				msg.Write(companion.m_y);
+				msg.Write(companion.m_z);
+				msg.Write(companion.m_direction);
+				msg.Write((byte)0);
+			});
+		}
+
+		/// <summary>
 		/// BPC (CBasicPC): VU id, S name, S clan, VI race, face, skin, skin colour, hair, hair colour,
 		/// face accessory, its colour, F scale, B gender, B show helmet, B show fashion, 20 × VI
 		/// equipped template, VI zone, level, class, F attack range, VI attack speed, pvp level, pvp
@@ -817,6 +846,17 @@ namespace GameServer
 				msg.WriteVariableInt32(PARTY_REQUEST_FROM_SERVER);
 				msg.WriteVariableInt32((int)companion.m_id);
 			});
+		}
+
+		/// <summary>The companion invites a player to his clan; the answer comes as a clan invite reply.</summary>
+		internal void CompanionInvitesToClan(Character player)
+		{
+			Character companion = World.Companion;
+			if (companion.m_clan == null)
+				return;
+			if (!player.m_clanInvitesFrom.Contains(companion.m_clan))
+				player.m_clanInvitesFrom.Add(companion.m_clan);
+			SendClanInvite(player, companion);
 		}
 
 		/// <summary>The companion challenges a player to a duel; the answer comes as a duel reply.</summary>
