@@ -149,6 +149,13 @@ namespace Host
                 "pnlMenuFacebook", "chkPostFacebook", "LoggedInFacebook", "btnPost", "btnLike", "btnViewFacebook", "pnlMenuTwitter", "chkTweetTwitter", "LoggedInTwitter",
                 "btnFollow", "btnTweet" }, "CUI_SocialNetwork");
             Prefab("Prefabs/OfferwallPopup", new[] { "btnExit", "btnNativeXOfferwall", "btnSupersonicOfferwall" }, "OfferwallPopup");
+            // The examine page (another player selected, then the action button): ExamineHUD finds its
+            // cameras, panels, labels and the social buttons by name, the character camera under itself,
+            // and hooks up the buttons under it as it wakes.
+            Prefab("prefabs/pages/ExamineHUD", new[] { "BackgroundCamera", "ForegroundCamera", "ForegroundAnchor", "Character Camera", "btnBack", "pnlLeft",
+                "chkEquipment", "chkFashion", "chkJewellery", "btnZoomIn", "btnZoomOut", "imgEquipmentOverlay", "objZoom", "imgBackgroundOverlay", "pnlRight",
+                "btnAddFriend", "btnBlock", "btnDemote", "btnDuel", "btnGroup", "btnInviteClan", "btnLeaveGroup", "btnRemoveFriend", "btnTrade", "btnUnblock",
+                "btnWhisper", "lblName", "lblRank", "lblLevel" }, "ExamineHUD");
 
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.

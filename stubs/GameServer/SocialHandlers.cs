@@ -681,8 +681,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// PvP 4 to both: D start, D end (server NetTime), VU opponent id. The duel ends in a time-out
-		/// at its end time unless it ended before.
+		/// PvP 4 to both: D start, D end (server NetTime), VU opponent id. At the start each duelist's
+		/// hostile players (PlayerHateList) hold the opponent, which begins the fight on the client; the
+		/// duel ends in a time-out at its end time unless it ended before.
 		/// </summary>
 		void BeginDuel(Character challenger, Character target)
 		{
@@ -708,9 +709,30 @@ namespace GameServer
 			{
 				lock (World.Lock)
 				{
-					EndDuel(duel, DUEL_TIME_OUT, "Time ran out");
+					if (duel.m_challenger.m_duel != duel)
+						return;
+					if (duel.m_begun)
+					{
+						EndDuel(duel, DUEL_TIME_OUT, "Time ran out");
+						return;
+					}
+					duel.m_begun = true;
+					SendHateList(duel.m_challenger, duel.m_target);
+					SendHateList(duel.m_target, duel.m_challenger);
+					duel.m_timer.Change(TimeSpan.FromSeconds(Math.Max(0, duel.m_end - NetTime.Now)), System.Threading.Timeout.InfiniteTimeSpan);
 				}
-			}, null, TimeSpan.FromSeconds(duel.m_end - NetTime.Now), System.Threading.Timeout.InfiniteTimeSpan);
+			}, null, TimeSpan.FromSeconds(duel.m_start - NetTime.Now), System.Threading.Timeout.InfiniteTimeSpan);
+		}
+
+		/// <summary>PlayerHateList: VI n × VU id of a player hostile to the character (none: n = 0).</summary>
+		void SendHateList(Character to, Character hostile)
+		{
+			SendTo(to, NetworkCommandType.PlayerHateList, msg =>
+			{
+				msg.WriteVariableInt32(hostile != null ? 1 : 0);
+				if (hostile != null)
+					msg.WriteVariableUInt32(hostile.m_id);
+			});
 		}
 
 		/// <summary>PvP 5 to both: VU opponent id, VI end condition (CDuelTarget.DUEL_END_CONDITIONS), S message.</summary>
@@ -731,6 +753,8 @@ namespace GameServer
 					msg.WriteVariableInt32(endCondition);
 					msg.Write(message);
 				});
+				if (duel.m_begun)
+					SendHateList(c, null);
 			}
 		}
 

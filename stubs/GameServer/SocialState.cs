@@ -65,6 +65,8 @@ namespace GameServer
 		/// <summary>Server NetTime seconds.</summary>
 		internal double m_start;
 		internal double m_end;
+		/// <summary>The countdown is over and the duelists are hostile to each other.</summary>
+		internal bool m_begun;
 		internal System.Threading.Timer m_timer;
 
 		internal Character OpponentOf(Character c)
