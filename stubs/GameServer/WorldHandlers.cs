@@ -187,16 +187,17 @@ namespace GameServer
 			}
 			else if (text.StartsWith("g ", StringComparison.OrdinalIgnoreCase))
 			{
-				SendChat(session, CHANNEL_SYSTEM, string.Empty, "You are not in a group.");
+				if (c.m_party == null)
+					SendChat(session, CHANNEL_SYSTEM, string.Empty, "You are not in a group.");
+				else
+					ToMembers(c, c.m_party.m_members, CHANNEL_TEAM, text.Substring(2));
 			}
 			else if (text.StartsWith("c ", StringComparison.OrdinalIgnoreCase))
 			{
-				if (c.m_clanName.Length == 0)
+				if (c.m_clan == null)
 					SendChat(session, CHANNEL_SYSTEM, string.Empty, "You are not in a clan.");
 				else
-					foreach (Session other in m_protocol.Playing())
-						if (other.m_character.m_clanName == c.m_clanName)
-							SendChat(other, CHANNEL_GUILD, c.m_name, text.Substring(2));
+					ToMembers(c, c.m_clan.m_members, CHANNEL_GUILD, text.Substring(2));
 			}
 			else
 			{
@@ -209,6 +210,17 @@ namespace GameServer
 			foreach (Session other in m_protocol.Playing())
 			{
 				if (other.m_character.m_zoneID == from.m_zoneID)
+					SendChat(other, channel, from.m_name, text);
+			}
+		}
+
+		/// <summary>The party's or clan's members who are playing hear the line (the companion is played by the server).</summary>
+		void ToMembers(Character from, List<Character> members, int channel, string text)
+		{
+			foreach (Character member in members)
+			{
+				Session other = m_protocol.SessionOf(member);
+				if (other != null)
 					SendChat(other, channel, from.m_name, text);
 			}
 		}
