@@ -248,6 +248,81 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void ADuelIsChallengedFromTheExamineScreenBegunAndEnded()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                Character cadoc = run.Server(() => run.Server.World.Companion);
+                run.Server(() => run.Server.World.m_duelSeconds = 2);
+                string model = "opc " + cadoc.m_id;
+                Assert.True(run.Until(() => GameHost.Find(model) != null, 5), "Cadoc's model did not arrive:\n" + GameHost.Show());
+
+                GameHost.Tap(model);
+                run.See("\"Cadoc (5)\"");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => SocialSteps.Label("ExamineHUD/lblName") == SocialSteps.Companion, 5), "the examine screen did not open:\n" + GameHost.Show());
+                run.Click("ExamineHUD/btnDuel");
+                Assert.True(run.ServerHolds(() => me.m_duel != null && me.m_duel.m_target == cadoc));
+                Assert.True(run.Until(() => GameHost.Find("ExamineHUD") == null, 5), GameHost.Show());
+                run.See("lblCountdownToStart \"Preparing To Duel\"");
+                // Begun: the time left runs on the HUD.
+                run.See("lblTimer \"0:0", 8);
+                run.See("lblCountdownToStart \"Duel Ended\"", 5);
+                Assert.Null(run.Server(() => me.m_duel));
+            }
+        }
+
+        [Fact]
+        public void AClanInviteIsAcceptedThroughThePopup()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld();
+                Character cadoc = run.Server(() => run.Server.World.Companion);
+                run.Server(() =>
+                {
+                    run.Server.World.CreateClan("Ravens of the Dun", cadoc);
+                    run.Server.Game.Social.CompanionInvitesToClan(me);
+                });
+
+                run.Answer("You are invited to join the clan Ravens of the Dun. Accept?", true);
+                Assert.True(run.ServerHolds(() => me.m_clan == cadoc.m_clan && me.m_clanRank == 0 && me.m_clanInvitesFrom.Count == 0));
+                run.OpenSocialList("btnClan", "Clan");
+                run.See("Clan Ravens of the Dun");
+                run.See(SocialSteps.CompanionRow);
+            }
+        }
+
+        [Fact]
+        public void GroupAndClanChatReachTheMembers()
+        {
+            using (var run = new GameRun())
+            {
+                Character me = run.EnterWorld(c =>
+                {
+                    var world = run.Server.World;
+                    var party = new server::GameServer.Party();
+                    party.m_members.AddRange(new[] { c, world.Companion });
+                    c.m_party = world.Companion.m_party = party;
+                    world.JoinClan(world.CreateClan("Ravens of the Dun", world.Companion), c, 0);
+                });
+
+                run.Click("btnChat");
+                run.Click("groupButton");
+                GameHost.Type("chatInput", "g Regroup at the well");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Regroup at the well"), 5), "the group line did not come back:\n" + GameHost.Show());
+                Assert.Contains("5|Hero|Regroup at the well", run.Server(() => run.Server.World.m_chatLog.ToList()));
+
+                run.Click("btnChat");
+                run.Click("clanButton");
+                GameHost.Type("chatInput", "c The raid starts at dusk");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("The raid starts at dusk"), 5), "the clan line did not come back:\n" + GameHost.Show());
+                Assert.Contains("4|Hero|The raid starts at dusk", run.Server(() => run.Server.World.m_chatLog.ToList()));
+            }
+        }
+
+        [Fact]
         public void ASupportRequestIsSent()
         {
             using (var run = new GameRun())
