@@ -507,14 +507,20 @@ namespace GameServer
 			}
 			if (!target.m_clanInvitesFrom.Contains(clan))
 				target.m_clanInvitesFrom.Add(clan);
-			// Clan 8: VI clan id, S clan name, VI inviter id, S inviter name.
-			SendTo(target, NetworkCommandType.ClanMessage, msg =>
+			SendClanInvite(target, me);
+		}
+
+		/// <summary>Clan 8: VI clan id, S clan name, VI inviter id, S inviter name.</summary>
+		void SendClanInvite(Character to, Character inviter)
+		{
+			Clan clan = inviter.m_clan;
+			SendTo(to, NetworkCommandType.ClanMessage, msg =>
 			{
 				msg.WriteVariableInt32(CLAN_INVITE_SERVER_REQUEST);
 				msg.WriteVariableInt32(clan.m_id);
 				msg.Write(clan.m_name);
-				msg.WriteVariableInt32((int)me.m_id);
-				msg.Write(me.m_name);
+				msg.WriteVariableInt32((int)inviter.m_id);
+				msg.Write(inviter.m_name);
 			});
 		}
 
@@ -675,8 +681,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// PvP 4 to both: D start, D end (server NetTime), VU opponent id. The duel ends in a time-out
-		/// at its end time unless it ended before.
+		/// PvP 4 to both: D start, D end (server NetTime), VU opponent id. At the start each duelist's
+		/// hostile players (PlayerHateList) hold the opponent, which begins the fight on the client; the
+		/// duel ends in a time-out at its end time unless it ended before.
 		/// </summary>
 		void BeginDuel(Character challenger, Character target)
 		{
@@ -702,9 +709,30 @@ namespace GameServer
 			{
 				lock (World.Lock)
 				{
-					EndDuel(duel, DUEL_TIME_OUT, "Time ran out");
+					if (duel.m_challenger.m_duel != duel)
+						return;
+					if (duel.m_begun)
+					{
+						EndDuel(duel, DUEL_TIME_OUT, "Time ran out");
+						return;
+					}
+					duel.m_begun = true;
+					SendHateList(duel.m_challenger, duel.m_target);
+					SendHateList(duel.m_target, duel.m_challenger);
+					duel.m_timer.Change(TimeSpan.FromSeconds(Math.Max(0, duel.m_end - NetTime.Now)), System.Threading.Timeout.InfiniteTimeSpan);
 				}
-			}, null, TimeSpan.FromSeconds(duel.m_end - NetTime.Now), System.Threading.Timeout.InfiniteTimeSpan);
+			}, null, TimeSpan.FromSeconds(duel.m_start - NetTime.Now), System.Threading.Timeout.InfiniteTimeSpan);
+		}
+
+		/// <summary>PlayerHateList: VI n × VU id of a player hostile to the character (none: n = 0).</summary>
+		void SendHateList(Character to, Character hostile)
+		{
+			SendTo(to, NetworkCommandType.PlayerHateList, msg =>
+			{
+				msg.WriteVariableInt32(hostile != null ? 1 : 0);
+				if (hostile != null)
+					msg.WriteVariableUInt32(hostile.m_id);
+			});
 		}
 
 		/// <summary>PvP 5 to both: VU opponent id, VI end condition (CDuelTarget.DUEL_END_CONDITIONS), S message.</summary>
@@ -725,6 +753,8 @@ namespace GameServer
 					msg.WriteVariableInt32(endCondition);
 					msg.Write(message);
 				});
+				if (duel.m_begun)
+					SendHateList(c, null);
 			}
 		}
 
@@ -753,6 +783,29 @@ namespace GameServer
 			SendBlockedList(me);
 			if (me.m_party != null)
 				SendPartyConfiguration(me);
+		}
+
+		/// <summary>
+		/// The zone's messages have all come: the companion's place, as the zone's position updates
+		/// give it (BatchZonePositionUpdate: D server time, VI n × (VU id, F x, y, z, F y angle, B
+		/// flying)), so the client builds his model near the player.
+		/// </summary>
+		internal void CompanionInView(Session session)
+		{
+			Character companion = World.Companion;
+			if (companion.m_zoneID != session.m_character.m_zoneID)
+				return;
+			SendTo(session.m_character, NetworkCommandType.BatchZonePositionUpdate, msg =>
+			{
+				msg.Write(NetTime.Now);
+				msg.WriteVariableInt32(1);
+				msg.WriteVariableUInt32(companion.m_id);
+				msg.Write(companion.m_x);
+				msg.Write(companion.m_y);
+				msg.Write(companion.m_z);
+				msg.Write(companion.m_direction);
+				msg.Write((byte)0);
+			});
 		}
 
 		/// <summary>
@@ -817,6 +870,17 @@ namespace GameServer
 				msg.WriteVariableInt32(PARTY_REQUEST_FROM_SERVER);
 				msg.WriteVariableInt32((int)companion.m_id);
 			});
+		}
+
+		/// <summary>The companion invites a player to his clan; the answer comes as a clan invite reply.</summary>
+		internal void CompanionInvitesToClan(Character player)
+		{
+			Character companion = World.Companion;
+			if (companion.m_clan == null)
+				return;
+			if (!player.m_clanInvitesFrom.Contains(companion.m_clan))
+				player.m_clanInvitesFrom.Add(companion.m_clan);
+			SendClanInvite(player, companion);
 		}
 
 		/// <summary>The companion challenges a player to a duel; the answer comes as a duel reply.</summary>
