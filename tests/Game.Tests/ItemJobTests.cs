@@ -367,19 +367,15 @@ namespace Game.Tests
             GameHost.Frames(2);
         }
 
-        // Taps the merchant (he becomes the target) and opens his conversation as the game does
-        // once the player stands by him (CGame.StartConversation: the actor's conversation, then
-        // the talk window); walking up on the talk button is the content jobs' part.
+        // Taps the merchant, presses the action button (talk) and waits for his greeting.
         internal static void TalkToMerchant(GameRun run)
         {
             Assert.True(run.Until(() => GameHost.Find(Merchant) != null, 5), "the merchant is not in the zone");
             GameHost.Frames(30);
             GameHost.Tap(Merchant);
-            Assert.True(run.Until(() => CGame.ThePlayer.GetCharacterTarget() is CNonPlayerCharacter, 5), "the merchant is not the target");
-            CNonPlayerCharacter npc = (CNonPlayerCharacter)CGame.ThePlayer.GetCharacterTarget();
-            CGame.ConversationHUD.LoadConversation(npc.GetActor().m_conversation_id);
-            CGame.ConversationHUD.startConversation(npc);
-            Assert.True(run.Until(() => LabelShows("m_ConversationText", "Welcome, Hero."), 5), "the merchant does not talk:\n" + Screen());
+            Assert.True(run.Until(() => CGame.GameHUD.m_actionButton.currentMode == Assets.Main.HUD.HUDActionButton.Mode.Talk, 5), "no talk action for the merchant");
+            run.Click("m_actionButton");
+            Assert.True(run.Until(() => LabelShows("m_ConversationText", "Welcome, Hero."), 10), "the merchant does not talk:\n" + Screen());
         }
 
         internal const string Merchant = "mob 106";
