@@ -151,7 +151,9 @@ namespace Host
             // and help buttons under itself, activates its panel and then finds every group, slider,
             // check box and button by name.
             Prefab("prefabGUIs/UI Root - Quests", new[] { "QuestCamera", "btnBack", "pnlLeft", "left Scrollbar", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/lineBreak1", "pnlRight/lineBreak2", "right Scrollbar" }, "CUI_QuestPage");
+            Presses("QuestPage", null, "btnBack=buttonPressed");
             Prefab("prefabs/pages/HelpPage", new[] { "HelpCamera", "btnBack", "pnlLeft", "scrollLeft", "pnlRight/lblTitle", "pnlRight/lblBody", "pnlRight/line break", "scrollRight" }, "CUI_HelpPage");
+            Presses("HelpPage", null, "btnBack=buttonPressed");
             var options = new List<string> { "GamesOptionsCamera", "btnBack", "btnHelp", "scrollbar", "GameOptionsPanel/MainBackground", "GameOptionsPanel/lblBuildVersion", "GameOptionsPanel/lblServerTime" };
             foreach (string button in new[] { "btnMainMenu", "btnApply", "cbAudio", "cbGameplay", "cbGraphics", "cbNotify", "cbChat" })
                 options.Add("GameOptionsPanel/MainButtons/" + button);

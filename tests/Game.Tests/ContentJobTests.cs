@@ -24,6 +24,8 @@ namespace Game.Tests
                 });
 
                 Talk(run, Farmer, "Greetings, Hero. Wolves have been taking my sheep from the east field.");
+                // The quest on offer shows what it gives, as the server previews it.
+                Assert.True(run.Until(() => Shows("xpText", "120 XP") && Shows("coinText", "25") && Shows("itemText", "Shepherd's Crook"), 5), "no reward preview:\n" + GameHost.Show());
                 run.Click("Any news from the village?");
                 Assert.True(run.Until(() => Says("They say the elder wants a word with you.") && hero.m_serverMessages.Contains("FARM-NEWS"), 5), "no news:\n" + GameHost.Show());
                 run.Click("Goodbye.");
@@ -44,6 +46,40 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TheQuestLogShowsTheQuestAndItsLastStageGivesTheRewards()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c =>
+                {
+                    var pelts = new server::GameServer.QuestProgress(server::GameServer.QuestBook.Find(4));
+                    pelts.m_done[0] = true;
+                    pelts.m_active[0] = false;
+                    pelts.m_active[1] = true;
+                    c.m_currentQuests.Add(pelts);
+                });
+                int coins = hero.m_coins;
+
+                run.Click("btnOptions");
+                run.Click("questsButton");
+                Assert.True(run.Until(() => Shows("lblTitle", "Wolf Pelts") && Shows("lblStage", "Bring two wolf pelts to the farmer.") && Shows("lblStage", "Collect your reward from the farmer."), 5),
+                    "the quest log does not show the quest:\n" + GameHost.Show());
+                Assert.True(Shows("lblBody", "The farmer at the gate wants wolf pelts to mend the fences of his fold."));
+                GameHost.Frame();
+                run.Click("QuestPage/btnBack");
+                Assert.True(run.Until(() => GameHost.Find("QuestPage") == null, 5), "the quest log did not close:\n" + GameHost.Show());
+
+                Talk(run, Farmer, "My flock is safe. Here is what I promised you.");
+                run.Click("Thank you.");
+
+                Assert.True(run.Until(() => Shows("detailsLabel", "Completed: 120 XP  25 gold") && Shows("lootItemPrefab(Clone)", "Shepherd's Crook") && CGame.Instance.m_playersInvent.GetItemOfInventoryIDType(502) != null, 5),
+                    "the rewards did not arrive:\n" + GameHost.Show());
+                Assert.Contains(4, hero.m_completedQuests);
+                Assert.Equal(coins + 25, hero.m_coins);
+            }
+        }
+
         // Taps the NPC, presses the action button (talk) and waits for the conversation's line.
         static void Talk(GameRun run, string npc, string line)
         {
@@ -53,6 +89,12 @@ namespace Game.Tests
             Assert.True(run.Until(() => CGame.GameHUD.m_actionButton.currentMode == Assets.Main.HUD.HUDActionButton.Mode.Talk, 5), "no talk action for " + npc);
             run.Click("m_actionButton");
             Assert.True(run.Until(() => Says(line), 10), "the conversation did not open with \"" + line + "\":\n" + GameHost.Show());
+        }
+
+        // An object of the name shows the text in its label.
+        static bool Shows(string name, string text)
+        {
+            return UnityEngine.Object.FindObjectsOfType<UILabel>().Any(l => l.gameObject.name == name && l.text == text);
         }
 
         static bool Says(string line)
