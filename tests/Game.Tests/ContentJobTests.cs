@@ -80,6 +80,30 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TheBountyBoardOffersTheServersBountyAndATakenBountyIsDropped()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+
+                Talk(run, BountyBoard, "Bounties are posted here each day. Which will you take on?");
+                Assert.True(run.Until(() => Shows("btnConversationOptionLabel", "Boar Hunt"), 5), "the server's bounty is not offered:\n" + GameHost.Show());
+                run.Click("Boar Hunt");
+                Assert.True(run.Until(() => Says("Take on the bounty Boar Hunt"), 5), "no offer:\n" + GameHost.Show());
+                run.Click("Yes!");
+                Assert.True(run.Until(() => hero.FindQuest(5) != null && hero.FindBounty(5).m_status == server::GameServer.Bounty.STARTED, 5), "the bounty was not taken");
+
+                Talk(run, BountyBoard, "You may hold only 1 bounties at once.");
+                run.Click("Abandon Bounty");
+                Assert.True(run.Until(() => Says("Abandon the bounty Boar Hunt"), 5), "no drop offer:\n" + GameHost.Show());
+                run.Click("Yes");
+
+                Assert.True(run.Until(() => hero.FindBounty(5).m_status == server::GameServer.Bounty.DROPPED && hero.FindQuest(5) == null, 5), "the bounty was not dropped");
+                Assert.True(run.Until(() => !CGame.Instance.GetQuestHolder().m_currentQuests.Any(q => q.m_quest_id == 5), 5), "the quest is still in the player's log");
+            }
+        }
+
         // Taps the NPC, presses the action button (talk) and waits for the conversation's line.
         static void Talk(GameRun run, string npc, string line)
         {
