@@ -104,6 +104,30 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void TheTutorialAdvancesByMovingAndTargetingAndItsEndReachesTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                // Stage 0 (near the start) points at the compass.
+                Assert.True(run.Until(() => GameHost.Find("helpobj") != null, 5), "no tutorial pointer:\n" + GameHost.Show());
+
+                for (int i = 0; i < 90 && CGame.ThePlayer.GetPos().magnitude < 4f; i++)
+                {
+                    GameHost.Key("S");
+                    GameHost.Frame();
+                }
+                // Stage 1 (away from the start, nothing targeted) points at the farmer.
+                Assert.True(run.Until(() => CGame.ThePlayer.GetHelpInfo(HelpInfo.ActionType.FloatyLabelPointer, HelpInfo.TargetType.ClosestMobTemplate, 101).Count > 0, 5),
+                    "no pointer at the farmer after walking away");
+                Assert.DoesNotContain(1, hero.m_completedTutorials);
+
+                GameHost.Tap(Farmer);
+                Assert.True(run.Until(() => hero.m_completedTutorials.Contains(1), 5), "the finished tutorial did not reach the server");
+            }
+        }
+
         // Taps the NPC, presses the action button (talk) and waits for the conversation's line.
         static void Talk(GameRun run, string npc, string line)
         {
