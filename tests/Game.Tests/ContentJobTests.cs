@@ -128,6 +128,97 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void InGameOptionsAreKeptTheNotificationsGoToTheServerAndMainMenuLeavesTheGame()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                bool autoAttack = PlayerPrefs.GetInt("AUTO_ATTACK") == 1;
+                bool email = CController.instance.m_settings.GetEmailNotifications();
+                run.Click("btnOptions");
+                run.Click("btnGameOptions");
+                Assert.True(run.Until(() => GameHost.Find("GameOptionsPage") != null, 5), "the options page did not open");
+                GameHost.Frame();
+
+                run.Click("cbGameplay");
+                run.Click("cbAutoAttack");
+                Assert.Equal(autoAttack ? 0 : 1, PlayerPrefs.GetInt("AUTO_ATTACK"));
+
+                run.Click("cbNotify");
+                run.Click("cbEmailNotify");
+                var account = run.Server.World.FindAccount(WorldSteps.User);
+                Assert.True(run.Until(() => account.m_settings.TryGetValue((int)Assets.Engine.Enums.SettingTypes.ST_EmailNotifications, out bool sent) && sent == !email, 5),
+                    "the e-mail notification setting did not reach the server");
+
+                run.Click("btnMainMenu");
+                Assert.True(run.Until(() => GameHost.Find("btnPlay") != null && Shows("lblName", WorldSteps.CharacterName), 30), "not back at character select:\n" + GameHost.Show());
+            }
+        }
+
+        [Fact]
+        public void AWeakDeviceKeepsLowMemoryAndAGraphicsChangeRestartsTheGame()
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_DEVICE_MODEL", "LowMemoryPhone");
+            try
+            {
+                using (var run = new GameRun())
+                {
+                    run.EnterWorld();
+                    bool impostors = PlayerPrefs.GetInt("PLAYER_IMPOSTORS") == 1;
+                    run.Click("btnOptions");
+                    run.Click("btnGameOptions");
+                    Assert.True(run.Until(() => GameHost.Find("GameOptionsPage") != null, 5), "the options page did not open");
+                    GameHost.Frame();
+
+                    run.Click("cbLowMemory");
+                    run.Click("btnApply");
+                    Assert.True(run.Until(() => Shows("lblPopupText", "The selected settings exceed the resource limits of your device."), 5), "no refusal:\n" + GameHost.Show());
+                    run.Click("btnClose");
+                    run.Click("cbLowMemory");
+
+                    run.Click("cbPlayerImpostors");
+                    run.Click("btnApply");
+                    Assert.True(run.Until(() => Shows("lblPopupText", "The game must restart to use the new graphics settings. Restart now?"), 5), "no restart popup:\n" + GameHost.Show());
+                    run.Click("btnOk");
+
+                    Assert.True(run.Until(() => EngineHost.QuitRequested, 5), "the game did not quit to restart");
+                    Assert.Equal(impostors ? 0 : 1, PlayerPrefs.GetInt("PLAYER_IMPOSTORS"));
+                    Assert.Equal(1, PlayerPrefs.GetInt("LOW_MEMORY"));
+                }
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("UNITY_DEVICE_MODEL", null);
+            }
+        }
+
+        [Fact]
+        public void TheHelpPageListsTheTopicsOfItsFileAndShowsTheChosenOne()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                run.Click("btnOptions");
+                run.Click("btnGameOptions");
+                Assert.True(run.Until(() => GameHost.Find("GameOptionsPage") != null, 5), "the options page did not open");
+                GameHost.Frame();
+                run.Click("GameOptionsPage/btnHelp");
+
+                Assert.True(run.Until(() => GameHost.Find("HelpPage") != null && Shows("lblTitle", "Moving"), 5), "the help page did not open:\n" + GameHost.Show());
+                Assert.Equal(new[] { "Moving", "Talking to people", "Quests", "Bounties" },
+                    GameHost.Find("HelpPage/pnlLeft").GetComponentsInChildren<UILabel>().Select(l => l.text).ToArray());
+                Assert.StartsWith("Drag the joypad at the bottom left of the screen to walk.", GameHost.Find("lblBody").GetComponent<UILabel>().text);
+
+                run.Click("HelpPage/pnlLeft/Bounties");
+                Assert.True(run.Until(() => Shows("lblTitle", "Bounties") && Shows("lblBody", "Bounty boards post a few bounties each day. Take one, finish it, and hand it in at the board for your reward."), 5),
+                    "the chosen topic is not shown:\n" + GameHost.Show());
+                GameHost.Frame();
+                run.Click("HelpPage/btnBack");
+                Assert.True(run.Until(() => GameHost.Find("HelpPage") == null, 5), "the help page did not close");
+            }
+        }
+
         // Taps the NPC, presses the action button (talk) and waits for the conversation's line.
         static void Talk(GameRun run, string npc, string line)
         {
