@@ -110,8 +110,6 @@ namespace Host
             // pointer (GameHUD.ScreenPressed). The game's camera rig: the holder carries the camera
             // controller that keeps it behind the player, and the main camera below it.
             Presses("Hud", null, "m_clickableLayer=ScreenPressed");
-            // The action button (attack, talk, inspect or pick up the target) reports to its own script.
-            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
             EngineHost.RegisterReference("GameController", "m_cameraController", "m_gameCameraHolder");
             EngineHost.RegisterReference("GameController", "m_gameCamera", "m_gameCameraHolder/Main Camera");
             Tag("GameController/m_gameCameraHolder/Main Camera", "MainCamera");
@@ -129,6 +127,28 @@ namespace Host
                         Root("Zone" + id, "ZoneRoot", new[] { "ZonePoints", "Ground" });
                         Root("Zone" + id, "Directional light", null, "Light");
                     }
+
+            WorldPages();
+
+            // The social pages (CGame.setNextScreen instantiates them by path): each script finds its
+            // widgets by name, some scene-wide; the social list's rows and page-number box are
+            // prefabs of their own; the offer-wall popup comes from the server (NetworkManager).
+            Prefab("prefabs/pages/SocialPage", new[] { "SocialCamera", "pnlMain", "lblBanner", "ButtonHolder", "imgScrollBack", "pnlScrolling", "objScrollBar", "scrollSocial",
+                "btnAddFriend", "btnRemoveFriend", "btnBlock", "btnUnblock", "btnInviteGroup", "btnLeaveGroup", "btnCreateClan", "btnInviteClan", "btnLeaveClan", "btnPromote", "btnDemote",
+                "btnTrade", "btnWhisper", "btnBack", "btnClanMessage", "lblClanName", "lblClanOnline", "pnlCreateClanInput", "lblInsertClan", "inputInsertClan",
+                "pnlClanMessage", "btnConfirm", "btnWriteMessage", "inputMessage", "lblMessage", "lblEmpty" }, "CUI_Social");
+            // The clan-name label is the text the name input shows (the page reads the label).
+            InputLabel.Register("prefabs/pages/SocialPage", "SocialPage", "inputInsertClan", "lblInsertClan");
+            Prefab("prefabs/tmpSocialItem", null, "tmpSocialItem");
+            Prefab("prefabs/pnlNumBox", null, "UI_NumBox");
+            Prefab("prefabs/pages/SupportRequest", new[] { "SupportRequestCamera", "btnBack", "btnSend", "lblSubject", "lblMain", "imgTitle" }, "CUI_SupportRequest");
+            // The subject and body are text fields (the page reads their inputs' values when sending).
+            foreach (string field in new[] { "lblSubject", "lblMain" })
+                ((GameObject)Resources.Load("prefabs/pages/SupportRequest")).transform.Find(field).gameObject.AddComponent<UIInput>();
+            Prefab("prefabs/pages/SocialNetworkPage", new[] { "SocialNetworkCamera", "btnBack", "btnLogin", "btnLogout", "chkFacebook", "chkTwitter", "txtTwitterInput",
+                "pnlMenuFacebook", "chkPostFacebook", "LoggedInFacebook", "btnPost", "btnLike", "btnViewFacebook", "pnlMenuTwitter", "chkTweetTwitter", "LoggedInTwitter",
+                "btnFollow", "btnTweet" }, "CUI_SocialNetwork");
+            Prefab("Prefabs/OfferwallPopup", new[] { "btnExit", "btnNativeXOfferwall", "btnSupersonicOfferwall" }, "OfferwallPopup");
 
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.
@@ -190,6 +210,33 @@ namespace Host
             Prefab("prefabs/pnlItemDeletePopup", null, "ItemDeletePopup");
             Prefab("prefabs/objImportantItemPopup", null, "ImportantItemPopup");
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
+        }
+
+        // The character's pages opened from the HUD's options menu (CGame.gotoNextScreen instantiates
+        // them by path), the map and the respawn popup (issue 14). The skills and stats pages hook up
+        // the buttons under them as they wake (SetUpButtonManager), so those are made in the prefab;
+        // the map and abilities pages and the respawn popup get their buttons' messages.
+        static void WorldPages()
+        {
+            Prefab("prefabs/pages/SkillsPage", new[] { "SkillsCamera", "pnlMain", "pnlLeft", "pnlScrolling", "Scroll Bar", "btnBack", "btnLeftArrow", "btnRightArrow",
+                "btnSkills", "btnItems", "btnEquipment", "objSkillPoints", "lblSkillPoints" }, "CUI_SkillsPage");
+            Prefab("prefabs/pages/StatsPage", new[] { "StatsCamera", "pnlMain", "LeftPanel", "RightPanel", "XPBarRoot", "MainXPBar", "SegmentXPBar", "btnBack", "btnCommit", "lblCommit",
+                "Strength", "btnStrPlus", "btnStrNum", "btnStrMinus", "lblStrVal", "lblStrExt", "Dexterity", "btnDexPlus", "btnDexNum", "btnDexMinus", "lblDexVal", "lblDexExt",
+                "Focus", "btnFocPlus", "btnFocNum", "btnFocMinus", "lblFocVal", "lblFocExt", "Vitality", "btnVitPlus", "btnVitNum", "btnVitMinus", "lblVitVal", "lblVitExt",
+                "lblName", "lblLevel", "lblAttributePoints", "lblHealth", "lblEnergy", "lblArmour", "lblAttack", "lblDamage", "lblDefence", "lblGold", "lblPlat",
+                "lblCarriedItems", "lblEquipedWeight", "lblSigilHealth", "lblSigilEnergy" }, "CUI_Character");
+            Prefab("prefabs/pages/AbilityPage", new[] { "AbilityPageCamera", "btnBack", "DragScrollObj", "pnlScrolling", "Scroll Bar", "imgScrollBar", "scrollbarAnchor" }, "CUI_Abilities");
+            ButtonMessages("AbilityPage", "buttonPressed", null, "btnBack");
+            // The map finds its picture, scrolling area and area button scene-wide; the waypoint and
+            // zone link buttons it lays on the map report to it as the map's other buttons do.
+            Prefab("prefabs/pages/MapScreen", new[] { "MapCamera", "pnlClipped", "imgMap", "ScrollingArea", "pnlLeft", "leftBackground", "btnOpenAreaPanel", "btnBack" }, "CUI_Map");
+            ButtonMessages("MapScreen", "buttonPressed", null, "btnBack", "btnOpenAreaPanel");
+            foreach (string button in new[] { "btnZoneLinkT", "btnZoneLinkB", "btnWaypointTL", "btnWaypointT", "btnWaypointTR", "btnWaypointBL", "btnWaypointB", "btnWaypointBR" })
+                Prefab("Maps/" + button, new[] { "Background", "Background/Label" }, "ButtonMessageUpwards");
+            // The respawn popup is the HUD's template, copied while the player is dead.
+            s_children["Hud"] = s_children["Hud"].Union(new[] { "m_resPopupTemplate" }).ToArray();
+            ChildScripts("Hud/m_resPopupTemplate", "ButtonMessage");
+            Presses("m_resPopupTemplate", null, "btnResurrectWithIdol=ResurrectWithIdolPressed", "btnResurrectAtLeystone=ResurrectAtLeystonePressed");
         }
 
         // The prefab's or root's button-message components (named by the object's name): a click on one
@@ -263,7 +310,8 @@ namespace Host
         }
 
         // The component class of the name: the game's own (its scripts are mostly internal), one of
-        // the stand-ins for the engine and the libraries, or the host's own scene content.
+        // the stand-ins for the engine and the libraries, or the host's own scene content and stand-ins
+        // for editor parts.
         static Type Script(string name)
         {
             foreach (Assembly a in new[] { Assembly.Load("Game"), typeof(GameObject).Assembly, typeof(Scenes).Assembly })
@@ -317,6 +365,37 @@ namespace Host
                 if (found != null) return found;
             }
             return null;
+        }
+    }
+
+    // A button-message component whose target is the page holding the button: a click sends
+    // buttonPressed, with the button, to the scripts above it (the map's waypoints and zone links).
+    sealed class ButtonMessageUpwards : MonoBehaviour
+    {
+        void OnClick()
+        {
+            for (Transform t = transform.parent; t != null; t = t.parent)
+                t.gameObject.SendMessage("buttonPressed", gameObject, SendMessageOptions.DontRequireReceiver);
+        }
+    }
+
+    // An input whose label the page finds by name beside it: at the page's first frame the label is
+    // put under the input, so the input shows its text there, as the prefab has it.
+    sealed class InputLabel : MonoBehaviour
+    {
+        static readonly Dictionary<string, string[]> s_pairs = new Dictionary<string, string[]>();
+
+        internal static void Register(string path, string objectName, string input, string label)
+        {
+            s_pairs[objectName] = new[] { input, label };
+            ((GameObject)Resources.Load(path)).AddComponent<InputLabel>();
+        }
+
+        void Start()
+        {
+            if (!s_pairs.TryGetValue(name.Replace("(Clone)", ""), out string[] pair)) return;
+            Transform input = transform.Find(pair[0]), label = transform.Find(pair[1]);
+            label.parent = input;
         }
     }
 

@@ -1,4 +1,5 @@
 extern alias server;
+using System;
 using System.Linq;
 using Host;
 using UnityEngine;
@@ -84,6 +85,287 @@ namespace Game.Tests
                 run.Click("btnWave");
 
                 Assert.True(run.Until(() => hero.m_lastEmote >= 0, 5), "the emote did not reach the server");
+            }
+        }
+    
+
+        // --- world3: hot bar, skills, stats, abilities, map, death, leaving ---
+
+        [Fact]
+        public void AndroidBackTwiceAsksToLeaveAndOkGoesBackToCharacterSelect()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
+                try
+                {
+                    GameHost.Key("Escape");                                      // the game's options
+                    Assert.True(run.Until(() => CGame.Instance.m_activeScreen == CGame.GameScreen.Options, 5), "back did not open the options");
+                    GameHost.Key("Escape");                                      // the leave popup
+                    Assert.True(run.Until(() => WorldSteps.ChatShows("Leave the game?"), 5), "no leave popup:\n" + GameHost.Show());
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+                }
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => GameHost.Find("UICharacterSelect/btnPlay") != null && GameHost.Find("UICharacterSelect/lblName").GetComponent<UILabel>().text == "Hero", 20),
+                    "character select did not come back:\n" + GameHost.Show());
+                Assert.Null(GameHost.Find("Hud"));
+            }
+        }
+    
+        // Opens one of the character's pages from the HUD's options menu.
+        static void OpenPage(GameRun run, string button, string page)
+        {
+            run.Click("btnOptions");
+            run.Click(button);
+            Assert.True(run.Until(() => GameHost.Find(page) != null, 5), page + " did not open:\n" + GameHost.Show());
+            GameHost.Frames(5);
+        }
+
+        [Fact]
+        public void SpendingAttributePointsOnTheStatsPageIsCommittedToTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_attributePoints = 3);
+                OpenPage(run, "btnStats", "StatsPage");
+                Assert.Equal("3", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
+
+                run.Click("StatsPage/btnStrPlus");
+                run.Click("StatsPage/btnStrPlus");
+                run.Click("StatsPage/btnVitPlus");
+                Assert.Equal("0", GameHost.Find("StatsPage/lblAttributePoints").GetComponent<UILabel>().text);
+                run.Click("StatsPage/btnCommit");
+
+                Assert.True(run.Until(() => GameHost.Find("StatsPage/lblStrVal").GetComponent<UILabel>().text == "12", 5), "strength did not come back:\n" + GameHost.Show());
+                Assert.Equal("11", GameHost.Find("StatsPage/lblVitVal").GetComponent<UILabel>().text);
+                Assert.Equal(12, hero.m_strength);
+                Assert.Equal(0, hero.m_attributePoints);
+            }
+        }
+    
+        [Fact]
+        public void ADeadPlayerRisesAtTheWaystoneFromTheRespawnPopup()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_health = 0; c.m_dead = true; });
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") != null, 5), "no respawn popup:\n" + GameHost.Show());
+                GameHost.Frames(2);
+
+                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone");
+
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectAtLeystone") == null, 5), "the popup stayed");
+                Assert.False(hero.m_dead);
+                Assert.Equal(5f, hero.m_x);                                     // the zone's Start Stone
+                Assert.Equal(hero.MaxHealth / 2, hero.m_health);
+                Assert.NotEqual(Assets.Engine.Enums.CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_DEAD, CGame.ThePlayer.GetBehaviourState());
+            }
+        }
+
+        [Fact]
+        public void ADeadPlayerWithATotemRisesWhereTheyFellAndTheTotemIsSpent()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c =>
+                {
+                    c.m_health = 0;
+                    c.m_dead = true;
+                    c.m_carried.Add(new server::GameServer.Item { m_serverID = 900, m_templateID = 8 });
+                });
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") != null, 5), "no respawn popup:\n" + GameHost.Show());
+                GameHost.Frames(2);
+
+                run.Click("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol");
+
+                Assert.True(run.Until(() => GameHost.Find("Hud/pnlHud/m_resPopupTemplate(Clone)/btnResurrectWithIdol") == null, 5), "the popup stayed");
+                Assert.Equal(hero.MaxHealth, hero.m_health);
+                Assert.Empty(hero.m_carried);
+                Assert.Equal(0f, hero.m_x);
+            }
+        }
+    
+        [Fact]
+        public void AKnownWaystoneOnTheMapTeleportsThePlayerThere()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_teleportPoints.Add(1); c.m_x = -20f; });
+                OpenPage(run, "mapButton", "MapScreen");
+                Assert.True(WorldSteps.ChatShows("Start Stone"), "the waystone is not on the map:\n" + GameHost.Show());
+
+                run.Click("MapScreen/ScrollingArea/btnWaypointT(Clone)");
+                Assert.True(run.Until(() => GameHost.Find("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk") != null, 5), "no teleport popup:\n" + GameHost.Show());
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => hero.m_x == 5f && hero.m_z == 5f, 5), "the server did not move the player: x=" + hero.m_x);
+                Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 5f, 10), "the player did not arrive: " + CGame.ThePlayer.GetPos());
+            }
+        }
+    
+        [Fact]
+        public void BuyingASkillLevelOnTheSkillsPageSpendsTheSkillPoint()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_skillPoints = 1; c.m_skills[0].m_level = 0; });     // Strike at its first level (the client counts from 0)
+                OpenPage(run, "skillsButton", "SkillsPage");
+                Assert.Equal("Skill Points : 1", GameHost.Find("SkillsPage/lblSkillPoints").GetComponent<UILabel>().text);
+
+                // A tap on the skill in the list opens its popup; upgrade, type the level, confirm.
+                GameHost.Press("SkillsPage/pnlScrolling/skill_Strike/icon_strike/ImageObject", true);
+                GameHost.Press("SkillsPage/pnlScrolling/skill_Strike/icon_strike/ImageObject", false);
+                Assert.True(run.Until(() => GameHost.Find("SkillsPage/pnlMain/pnlSkillPopup") != null, 5), "no skill popup:\n" + GameHost.Show());
+                run.Click("SkillsPage/pnlMain/pnlSkillPopup/objOptions/btnUpgrade");
+                GameHost.Type("SkillsPage/pnlMain/pnlSkillPopup/objUpgrade/btnUpgradeSkill", "2");
+                run.Click("SkillsPage/pnlMain/pnlSkillPopup/objUpgrade/btnConfirm");
+
+                Assert.True(run.Until(() => hero.m_skills.Find(k => k.m_skillID == 1).m_level == 1, 5), "the level was not bought");
+                Assert.Equal(0, hero.m_skillPoints);
+                Assert.True(run.Until(() => GameHost.Find("SkillsPage/pnlMain/pnlSkillPopup/lblCurrentSkillLevel").GetComponent<UILabel>().text == "2", 5), "the popup did not show the new level:\n" + GameHost.Show());
+            }
+        }
+
+        // --- world2: targets in the 3D world, attack, inspect, pick up, zone points, joystick, god camera ---
+
+        [Fact]
+        public void TappingAMobInTheWorldMakesItTheTarget()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 100") != null, 5), "the wolf did not arrive");
+                GameHost.Tap("mob 100");
+
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Wolf (1)") && GameHost.Find("Hud/m_actionButton/attackImage") != null, 5),
+                    "the target display and the attack action do not show the wolf:\n" + GameHost.Show());
+            }
+        }
+
+        [Fact]
+        public void TheActionButtonAttacksTheTargetedMob()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
+                GameHost.Tap("mob 101");
+                run.Click("m_actionButton");
+
+                Assert.True(run.Until(() => run.Server.World.FindMob(101).m_health < 80, 10), "the bear was not hit");
+            }
+        }
+
+        [Fact]
+        public void TheActionButtonPressedAgainStopsTheAttack()
+        {
+            using (var run = new GameRun())
+            {
+                PlayerPrefs.SetInt("PREVENT_COMBAT_ATTACKS", 0);     // the player's option: a second press may cancel
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
+                GameHost.Tap("mob 101");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.m_attackTargetID == 101, 10), "the attack did not start");
+                run.Click("m_actionButton");
+
+                Assert.True(run.Until(() => hero.m_attackTargetID == -1 && !CGame.ThePlayer.GetAttackState(), 5), "the attack did not stop");
+                Assert.NotNull(GameHost.Find("Hud/m_actionButton/background"));
+            }
+        }
+
+        [Fact]
+        public void AFriendlyTargetIsInspectedNotAttacked()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 102") != null, 5), "the druid did not arrive");
+                GameHost.Tap("mob 102");
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_actionButton/inspectImage") != null, 5), "no inspect action:\n" + GameHost.Show());
+                run.Click("m_actionButton");
+                GameHost.Frames(15);
+
+                Assert.Equal(-1, hero.m_attackTargetID);
+                Assert.False(CGame.ThePlayer.GetAttackState());
+            }
+        }
+
+        [Fact]
+        public void AnItemOnTheGroundIsPickedUp()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("obj 200") != null, 5), "the item is not on the ground:\n" + GameHost.Show());
+                GameHost.Tap("obj 200");
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_actionButton/pickupImage") != null, 5), "no pick up action");
+                run.Click("m_actionButton");
+
+                Assert.True(run.Until(() => hero.m_carried.Exists(i => i.m_templateID == 100), 10), "the item did not reach the bag");
+                Assert.True(run.Until(() => GameHost.Find("obj 200") == null, 5), "the item is still on the ground");
+            }
+        }
+
+        [Fact]
+        public void WalkingIntoAZonePointAsksToTravelAndTooLowALevelIsRefused()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => c.m_z = 16f);
+                for (int i = 0; i < 90 && !WorldSteps.ChatShows("Travel to Far Fields?"); i++)
+                {
+                    GameHost.Key("W");
+                    GameHost.Frame();
+                }
+                Assert.True(WorldSteps.ChatShows("Travel to Far Fields?"), "no travel popup at z=" + CGame.ThePlayer.GetPos().z + ":\n" + GameHost.Show());
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => WorldSteps.ChatShows("You must be level 5 to go there."), 5), "no refusal:\n" + GameHost.Show());
+                Assert.Equal(0, hero.m_zoneID);
+            }
+        }
+
+        [Fact]
+        public void TheJoystickMovesThePlayer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Vector3 centre = CGame.GameHUD.m_compass.GetCenterPoint();
+                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");     // a phone: no keyboard polling
+                try
+                {
+                    GameHost.Finger(centre.x, centre.y, 0f, 60f, 30);               // pushed forward, held for a second
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+                }
+
+                Assert.True(run.Until(() => hero.m_z > 1f, 5), "the move did not reach the server: z=" + hero.m_z);
+                Assert.True(CGame.ThePlayer.GetPos().z > 1f);
+            }
+        }
+
+        [Fact]
+        public void TheGodModeKeyTogglesTheFreeCamera()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld();
+                GameHost.Key("G");
+                Assert.True(run.Until(() => GameHost.Find("GodModeCamera(Clone)") != null, 5), "no god camera");
+                GameHost.Frames(5);
+                GameHost.Key("G");
+
+                Assert.True(run.Until(() => GameHost.Find("GodModeCamera(Clone)") == null, 5), "the god camera stayed");
+                Assert.Empty(EngineHost.Errors.FindAll(e => e.StackTrace != null && e.StackTrace.Contains("GodMode")));
             }
         }
     }
