@@ -110,6 +110,8 @@ namespace Host
             // pointer (GameHUD.ScreenPressed). The game's camera rig: the holder carries the camera
             // controller that keeps it behind the player, and the main camera below it.
             Presses("Hud", null, "m_clickableLayer=ScreenPressed");
+            // The action button (attack, talk, inspect or pick up the target) reports to its own script.
+            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
             EngineHost.RegisterReference("GameController", "m_cameraController", "m_gameCameraHolder");
             EngineHost.RegisterReference("GameController", "m_gameCamera", "m_gameCameraHolder/Main Camera");
             Tag("GameController/m_gameCameraHolder/Main Camera", "MainCamera");
