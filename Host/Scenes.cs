@@ -151,6 +151,13 @@ namespace Host
                 "pnlMenuFacebook", "chkPostFacebook", "LoggedInFacebook", "btnPost", "btnLike", "btnViewFacebook", "pnlMenuTwitter", "chkTweetTwitter", "LoggedInTwitter",
                 "btnFollow", "btnTweet" }, "CUI_SocialNetwork");
             Prefab("Prefabs/OfferwallPopup", new[] { "btnExit", "btnNativeXOfferwall", "btnSupersonicOfferwall" }, "OfferwallPopup");
+            // The examine page (another player selected, then the action button): ExamineHUD finds its
+            // cameras, panels, labels and the social buttons by name, the character camera under itself,
+            // and hooks up the buttons under it as it wakes.
+            Prefab("prefabs/pages/ExamineHUD", new[] { "BackgroundCamera", "ForegroundCamera", "ForegroundAnchor", "Character Camera", "btnBack", "pnlLeft",
+                "chkEquipment", "chkFashion", "chkJewellery", "btnZoomIn", "btnZoomOut", "imgEquipmentOverlay", "objZoom", "imgBackgroundOverlay", "pnlRight",
+                "btnAddFriend", "btnBlock", "btnDemote", "btnDuel", "btnGroup", "btnInviteClan", "btnLeaveGroup", "btnRemoveFriend", "btnTrade", "btnUnblock",
+                "btnWhisper", "lblName", "lblRank", "lblLevel" }, "ExamineHUD");
 
             // The model viewer: DressUp finds its cameras, light, character root, and its template
             // with the labels and slider; its buttons are among its own children.
@@ -204,6 +211,13 @@ namespace Host
             ItemPages();
         }
 
+        // A component a prefab's child carries as the prefab is saved.
+        static void PrefabChild(string path, string child, Type component)
+        {
+            var template = (GameObject)Resources.Load(path);
+            template.transform.Find(child).gameObject.AddComponent(component);
+        }
+
         // The item pages (issue 15), each prefab with the script its loader looks for and the
         // objects the script finds scene-wide by name.
         static void ItemPages()
@@ -211,6 +225,30 @@ namespace Host
             Prefab("prefabs/pages/InventoryPage", new[] { "EquipmentAnchor", "Inventory Anchor", "anchorCharBack", "btnSort", "scrollbarAnchorInventory" }, "CUI_Inventory");
             Prefab("prefabs/pnlItemDeletePopup", null, "ItemDeletePopup");
             Prefab("prefabs/objImportantItemPopup", null, "ImportantItemPopup");
+            // The item popup's favourite check box is a toggle in the prefab (so it flips before the
+            // popup's click handler reads it).
+            PrefabChild("Prefabs/pnlPopup", "chkFavourite", typeof(UIToggle));
+            Prefab("prefabs/pages/UIItemShopPage", new[] { "UIItemShopPanel", "buttonContainer", "chkElixirs", "chkGold", "chkItemsUpgrades", "chkPlatinum", "chkPotionsScrolls",
+                "lblGold", "lblPlat", "objGold", "objPlat", "pnlShop", "btnBack", "platContainer", "btnHandful", "btnPile", "btnBag", "btnSack",
+                "btnBox", "btnChest" }, "CUI_ItemShop");
+            Prefab("Prefabs/pnlNumBox", null, "UI_NumBox");
+            // The trade page wires its buttons before it looks them up, so they are the prefab's.
+            Prefab("prefabs/pages/TradePage", new[] { "tradeAnchor", "btnBack", "chkArmour", "chkWeapons", "chkOther", "chkReady", "chkTradeReady", "btnAddGold",
+                "btnOtherPlayerGold", "btnSort", "objConfirm/btnCancelTrade", "objConfirm/btnConfirmTrade" }, "CUI_Trade");
+            PrefabChild("prefabs/pages/TradePage", "chkReady", typeof(UIToggle));
+            PrefabChild("prefabs/pages/TradePage", "chkTradeReady", typeof(UIToggle));
+            // The merchant's pages (NPC conversation actions SHOP, BANK, MAIL, TOKENVENDOR).
+            Prefab("prefabs/pages/ShopPage", new[] { "shopAnchor" }, "ShopPage");
+            Prefab("prefabs/pages/BankPage", new[] { "bankAnchor", "btnSortFilterBank", "btnSortFilterInventory" }, "BankPage");
+            Prefab("prefabs/pages/TokenVendorPage", new[] { "pnlMain", "pnlRecentlyPurchasedInventory", "pnlShop", "btnBack" }, "TokenVendorPage");
+            Prefab("Prefabs/objTokenVendorItem", null, "TokenVendorItem");
+            Prefab("Prefabs/pnlTokenVendorItemPopup", new[] { "btnBuy" });
+            Prefab("prefabs/pages/UI_MailInbox", new[] { "btnWriteMail", "btnBack" }, "UI_MailInbox");
+            Prefab("Prefabs/objMailStub", null, "UI_MailStub");
+            Prefab("prefabs/pages/UI_OpenMail", null, "UI_MailOpen");
+            Prefab("prefabs/pages/UI_MailCompose", new[] { "UI_MailComposePanel", "btnLeftArrow", "btnRightArrow", "btnSendMessage", "imgStamps", "inptBody", "inptSendTo", "inptSubject",
+                "lblGoldAttached", "lblNoOfStampsCost", "lblTitle", "lblTotalStampsAvail", "pnlInput", "pnlSocial", "btnBack", "btnSocial", "chkGoldAttached", "chkItemsAttached" }, "UI_MailCompose");
+            Prefab("prefabs/pages/UI_MailConfirm", new[] { "btnOk", "btnCancel" }, "UI_MailConfirm");
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 

@@ -214,7 +214,7 @@ namespace GameServer
 			{
 				reply.Write(recipient.m_name);
 				reply.WriteVariableInt32((int)recipient.m_id);
-				reply.Write((byte)(m_protocol.SessionPlaying(recipient) != null ? 1 : 0));
+				reply.Write((byte)(m_protocol.SessionOf(recipient) != null ? 1 : 0));
 				reply.WriteVariableInt32(recipient.m_zoneID);
 				reply.WriteVariableInt32(recipient.m_level);
 				reply.WriteVariableInt32(recipient.m_class);
@@ -274,7 +274,7 @@ namespace GameServer
 		void Deliver(Character recipient, Mail mail)
 		{
 			recipient.m_mailbox.Add(mail);
-			Session other = m_protocol.SessionPlaying(recipient);
+			Session other = m_protocol.SessionOf(recipient);
 			if (other == null)
 				return;
 			if (recipient.m_mailboxOpen)

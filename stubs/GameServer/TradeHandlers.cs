@@ -61,7 +61,7 @@ namespace GameServer
 
 		Session SessionOf(Character character)
 		{
-			return m_protocol.SessionPlaying(character);
+			return m_protocol.SessionOf(character);
 		}
 
 		void Send(Character character, NetOutgoingMessage msg)
@@ -104,6 +104,21 @@ namespace GameServer
 			request.WriteVariableInt32((int)c.m_id);
 			request.Write((byte)0);
 			Send(other, request);
+		}
+
+		/// <summary>
+		/// A character the server plays asks a player to trade (1: VI from, B 0); the player's
+		/// accepting reply opens the trade.
+		/// </summary>
+		internal void Asks(Character from, Character player)
+		{
+			if (from.m_trade != null || player.m_trade != null)
+				return;
+			player.m_tradeRequestsFrom.Add(from.m_id);
+			NetOutgoingMessage request = Message(OTHER_INITIATE);
+			request.WriteVariableInt32((int)from.m_id);
+			request.Write((byte)0);
+			Send(player, request);
 		}
 
 		void Open(Character a, Character b)
