@@ -151,7 +151,7 @@ namespace GameServer
 			AddMob(0, 110, 1, 100, -3, 0, 3, 50, 440);
 			AddMob(0, 120, 5, 200, -1.5f, 0, 2, 50, 2);
 			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID, m_templateID = 100, m_count = 1, m_zoneID = 0, m_x = 2, m_y = 0, m_z = 2 });
-			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID + 1, m_templateID = 500, m_count = 2, m_zoneID = 0, m_x = -1, m_y = 0, m_z = 2 });
+			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID + 1, m_templateID = 500, m_count = 2, m_zoneID = 0, m_x = 1, m_y = 0, m_z = 4 });
 		}
 
 		void AddMob(int zone, int template, int level, int health, float x, float y, float z, int opinion, int conversation)
