@@ -207,8 +207,6 @@ namespace Host
             foreach (string widget in options)
                 if (widget.Substring(widget.LastIndexOf('/') + 1).StartsWith("cb"))
                     optionsTemplate.transform.Find(widget).gameObject.AddComponent<UIToggle>();
-            // The HUD's action button (attack, talk, inspect, pick up the selection).
-            Presses("Hud", "Hud/m_actionButton", "m_actionButton=Pressed");
 
             ItemPages();
         }
