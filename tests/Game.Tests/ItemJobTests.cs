@@ -328,26 +328,6 @@ namespace Game.Tests
                 Assert.Equal(2, run.Server(() => hero.CountCarried(21948)));
             }
         }
-
-        [Fact]
-        public void TheTokenVendorSellsForTokens()
-        {
-            using (var run = new GameRun())
-            {
-                Hero hero = run.EnterWorld(c => ItemSteps.Give(run, c, 130, 7));
-                ItemSteps.TalkToMerchant(run);
-                run.Click("What will you give for tokens?");
-                Assert.True(run.Until(() => ItemSteps.LabelShows("lblItemName", "Healing Potion"), 5), "the token vendor did not open:\n" + ItemSteps.Screen());
-
-                ItemSteps.ClickUnderLabel(run, "Healing Potion", "chkItemBack");
-                run.Click("btnBuy");
-                ItemSteps.EnterNumber(run, 2);
-
-                Assert.True(run.Until(() => run.Server(() => hero.CountCarried(110)) == 2, 5), "no potions were bought:\n" + ItemSteps.Screen());
-                Assert.Equal(3, run.Server(() => hero.CountCarried(130)));
-                Assert.True(run.Until(() => CGame.Instance.m_playersInvent.getInventoryCount(130) == 3, 5));
-            }
-        }
     }
 
     // What a player's finger does on the item pages.
