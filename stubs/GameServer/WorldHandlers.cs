@@ -542,7 +542,7 @@ namespace GameServer
 			if (c == null)
 				return;
 			Skill skill = c.m_skills.Find(s => s.m_skillID == skillID);
-			int current = skill != null ? skill.m_level : 0;
+			int current = skill != null ? skill.m_level : -1;
 			int cost = newLevel - current;
 			SkillLevel level = World.FindSkillLevel(skillID, newLevel);
 			bool learned = false;

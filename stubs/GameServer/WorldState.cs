@@ -121,8 +121,8 @@ namespace GameServer
 				character.m_race = 1;
 				character.m_gender = 1;
 				character.m_class = 1;
-				character.m_skills.Add(new Skill { m_skillID = 1, m_level = 1, m_maxLevel = 2, m_weaponDelay = 1f });
-				character.m_skills.Add(new Skill { m_skillID = 2, m_level = 1, m_maxLevel = 1, m_weaponDelay = 1f });
+				character.m_skills.Add(new Skill { m_skillID = 1, m_level = 0, m_maxLevel = 1, m_weaponDelay = 1f });
+				character.m_skills.Add(new Skill { m_skillID = 2, m_level = 0, m_maxLevel = 0, m_weaponDelay = 1f });
 				account.m_lastSelectedCharacterID = (int)character.m_id;
 				return character;
 			}

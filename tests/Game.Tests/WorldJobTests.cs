@@ -368,5 +368,25 @@ namespace Game.Tests
                 Assert.Empty(EngineHost.Errors.FindAll(e => e.StackTrace != null && e.StackTrace.Contains("GodMode")));
             }
         }
+
+        // --- world4: a skill from the hot bar, the abilities page and learning from the druid ---
+
+        [Fact]
+        public void AHotBarSkillOnTheTargetedMobDealsTheSkillsDamage()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                int energy = hero.m_energy;
+                Assert.True(run.Until(() => GameHost.Find("mob 100") != null && GameHost.Find("Hud/m_skillButtons/icon_strike/ImageObject") != null, 5), "no wolf or no hot bar:\n" + GameHost.Show());
+                GameHost.Tap("mob 100");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Wolf (1)"), 5), "the wolf is not the target:\n" + GameHost.Show());
+                run.Click("Hud/m_skillButtons/icon_strike/ImageObject");
+
+                Assert.True(run.Until(() => run.Server.World.FindMob(100).m_health < 30, 10), "the wolf was not struck:\n" + GameHost.Show());
+                Assert.Equal(30 - 15, run.Server.World.FindMob(100).m_health);     // Strike at its first level: 10 + 5
+                Assert.Equal(energy - 10, hero.m_energy);
+            }
+        }
     }
 }
