@@ -130,9 +130,9 @@ namespace GameServer
 
 		/// <summary>
 		/// The zones' maps and zone points and the skills from the data folder, then what stands in
-		/// the zones: in the start zone a wolf, a bear, the druid who teaches, an item and two wolf pelts
-		/// on the ground, the farmer, the bounty board and the merchant (shop, bank, post, token
-		/// vendor); in the next zone a wolf.
+		/// the zones: in the start zone a wolf, a bear, the druid who teaches an ability, an item and two
+		/// wolf pelts on the ground, the farmer, the bounty board, the merchant (shop, bank, post, token
+		/// vendor) and a standing stone to inspect; in the next zone a wolf.
 		/// </summary>
 		internal void LoadZoneData(string dataDir)
 		{
@@ -145,11 +145,12 @@ namespace GameServer
 			}
 			AddMob(0, 1, 1, 30, 6, 0, 6, 0, -1);
 			AddMob(0, 2, 3, 80, -6, 0, 6, 0, -1);
-			AddMob(0, 3, 10, 500, 0, 0, 8, -5, 1);
+			AddMob(0, 3, 10, 500, 0, 0, 3.5f, 50, 3);
 			AddMob(1, 1, 2, 40, 5, 0, -5, 0, -1);
 			AddMob(0, 101, 5, 200, 3, 0, 3, 50, 1);
 			AddMob(0, 110, 1, 100, -3, 0, 3, 50, 440);
 			AddMob(0, 120, 5, 200, -1.5f, 0, 2, 50, 2);
+			AddMob(0, 4, 1, 100, 1.5f, 0, 6, -5, -1);
 			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID, m_templateID = 100, m_count = 1, m_zoneID = 0, m_x = 2, m_y = 0, m_z = 2 });
 			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID + 1, m_templateID = 500, m_count = 2, m_zoneID = 0, m_x = 1, m_y = 0, m_z = 4 });
 		}

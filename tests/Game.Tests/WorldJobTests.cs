@@ -285,8 +285,8 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var hero = run.EnterWorld();
-                Assert.True(run.Until(() => GameHost.Find("mob 102") != null, 5), "the druid did not arrive");
-                GameHost.Tap("mob 102");
+                Assert.True(run.Until(() => GameHost.Find("mob 107") != null, 5), "the standing stone did not arrive");
+                GameHost.Tap("mob 107");
                 Assert.True(run.Until(() => GameHost.Find("Hud/m_actionButton/inspectImage") != null, 5), "no inspect action:\n" + GameHost.Show());
                 run.Click("m_actionButton");
                 GameHost.Frames(15);
@@ -386,6 +386,31 @@ namespace Game.Tests
                 Assert.True(run.Until(() => run.Server.World.FindMob(100).m_health < 30, 10), "the wolf was not struck:\n" + GameHost.Show());
                 Assert.Equal(30 - 15, run.Server.World.FindMob(100).m_health);     // Strike at its first level: 10 + 5
                 Assert.Equal(energy - 10, hero.m_energy);
+            }
+        }
+
+        [Fact]
+        public void TheDruidTeachesAnAbilityAndTheAbilitiesPageListsIt()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 102") != null, 5), "the druid did not arrive");
+                GameHost.Frames(30);
+                GameHost.Tap("mob 102");
+                Assert.True(run.Until(() => CGame.GameHUD.m_actionButton.currentMode == Assets.Main.HUD.HUDActionButton.Mode.Talk, 5), "no talk action for the druid");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Shall I teach you herb lore?"), 10), "the druid did not speak:\n" + GameHost.Show());
+                run.Click("Teach me herb lore.");
+                Assert.True(run.Until(() => hero.m_abilities.ContainsKey(1), 5), "the ability was not learned");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Heed the leaf and the root."), 5), "the druid did not go on:\n" + GameHost.Show());
+                run.Click("Goodbye.");
+                Assert.True(run.Until(() => !CGame.ConversationHUD.bShowWindow, 5), "the conversation did not end");
+
+                OpenPage(run, "abilitiesButton", "AbilityPage");
+                GameObject row = GameHost.Find("AbilityPage/DragScrollObj/ability Herb Lore");
+                Assert.True(row != null, "the page does not list the ability:\n" + GameHost.Show());
+                Assert.Equal("1/10", row.transform.FindChild("lblRight").GetComponent<UILabel>().text);
             }
         }
     }
