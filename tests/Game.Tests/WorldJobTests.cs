@@ -413,5 +413,30 @@ namespace Game.Tests
                 Assert.Equal("1/10", row.transform.FindChild("lblRight").GetComponent<UILabel>().text);
             }
         }
+
+        [Fact]
+        public void ASkillDraggedOntoTheHotBarIsKeptByTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                OpenPage(run, "skillsButton", "SkillsPage");
+
+                // The finger goes down on Strike in the list and is lifted over the bar's last slot.
+                Assets.Main.SkillsPage.CUI_SkillsPage page = GameRun.Find<Assets.Main.SkillsPage.CUI_SkillsPage>();
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                int startX = (int)typeof(Assets.Main.SkillsPage.CUI_SkillsPage).GetField("START_X", flags).GetValue(page);
+                int startY = (int)typeof(Assets.Main.SkillsPage.CUI_SkillsPage).GetField("START_Y", flags).GetValue(page);
+                int cell = (int)typeof(Assets.Main.SkillsPage.CUI_SkillsPage).GetField("box_scale", flags).GetValue(page) + 3;
+                Vector3 panel = GameHost.Find("SkillsPage/pnlLeft").transform.localPosition;
+                EngineHost.SetMousePosition(new Vector3(startX - cell + panel.x, Screen.height - (3 * cell + startY - panel.y), 0f));
+                Assert.True(UICamera.Drag(GameHost.Find("SkillsPage/pnlScrolling/skill_Strike/icon_strike/ImageObject"), new Vector2(-200f, -100f)), "the skill icon takes no touches");
+                run.Click("SkillsPage/btnBack");
+
+                Assert.True(run.Until(() => hero.m_hudSlots.ContainsKey(0) && hero.m_hudSlots[0].Count == 8 && hero.m_hudSlots[0][7].Value == 1, 5),
+                    "the bar did not reach the server: " + (hero.m_hudSlots.ContainsKey(0) ? string.Join(" ", hero.m_hudSlots[0]) : "none"));
+                Assert.Equal(new System.Collections.Generic.KeyValuePair<int, int>(0, -1), hero.m_hudSlots[0][0]);
+            }
+        }
     }
 }
