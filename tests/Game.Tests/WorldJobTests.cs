@@ -285,8 +285,8 @@ namespace Game.Tests
             using (var run = new GameRun())
             {
                 var hero = run.EnterWorld();
-                Assert.True(run.Until(() => GameHost.Find("mob 102") != null, 5), "the druid did not arrive");
-                GameHost.Tap("mob 102");
+                Assert.True(run.Until(() => GameHost.Find("mob 107") != null, 5), "the standing stone did not arrive");
+                GameHost.Tap("mob 107");
                 Assert.True(run.Until(() => GameHost.Find("Hud/m_actionButton/inspectImage") != null, 5), "no inspect action:\n" + GameHost.Show());
                 run.Click("m_actionButton");
                 GameHost.Frames(15);
@@ -366,6 +366,76 @@ namespace Game.Tests
 
                 Assert.True(run.Until(() => GameHost.Find("GodModeCamera(Clone)") == null, 5), "the god camera stayed");
                 Assert.Empty(EngineHost.Errors.FindAll(e => e.StackTrace != null && e.StackTrace.Contains("GodMode")));
+            }
+        }
+
+        // --- world4: a skill from the hot bar, the abilities page and learning from the druid ---
+
+        [Fact]
+        public void AHotBarSkillOnTheTargetedMobDealsTheSkillsDamage()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                int energy = hero.m_energy;
+                Assert.True(run.Until(() => GameHost.Find("mob 100") != null && GameHost.Find("Hud/m_skillButtons/icon_strike/ImageObject") != null, 5), "no wolf or no hot bar:\n" + GameHost.Show());
+                GameHost.Tap("mob 100");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Wolf (1)"), 5), "the wolf is not the target:\n" + GameHost.Show());
+                run.Click("Hud/m_skillButtons/icon_strike/ImageObject");
+
+                Assert.True(run.Until(() => run.Server.World.FindMob(100).m_health < 30, 10), "the wolf was not struck:\n" + GameHost.Show());
+                Assert.Equal(30 - 15, run.Server.World.FindMob(100).m_health);     // Strike at its first level: 10 + 5
+                Assert.Equal(energy - 10, hero.m_energy);
+            }
+        }
+
+        [Fact]
+        public void TheDruidTeachesAnAbilityAndTheAbilitiesPageListsIt()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 102") != null, 5), "the druid did not arrive");
+                GameHost.Frames(30);
+                GameHost.Tap("mob 102");
+                Assert.True(run.Until(() => CGame.GameHUD.m_actionButton.currentMode == Assets.Main.HUD.HUDActionButton.Mode.Talk, 5), "no talk action for the druid");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Shall I teach you herb lore?"), 10), "the druid did not speak:\n" + GameHost.Show());
+                run.Click("Teach me herb lore.");
+                Assert.True(run.Until(() => hero.m_abilities.ContainsKey(1), 5), "the ability was not learned");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Heed the leaf and the root."), 5), "the druid did not go on:\n" + GameHost.Show());
+                run.Click("Goodbye.");
+                Assert.True(run.Until(() => !CGame.ConversationHUD.bShowWindow, 5), "the conversation did not end");
+
+                OpenPage(run, "abilitiesButton", "AbilityPage");
+                GameObject row = GameHost.Find("AbilityPage/DragScrollObj/ability Herb Lore");
+                Assert.True(row != null, "the page does not list the ability:\n" + GameHost.Show());
+                Assert.Equal("1/10", row.transform.FindChild("lblRight").GetComponent<UILabel>().text);
+            }
+        }
+
+        [Fact]
+        public void ASkillDraggedOntoTheHotBarIsKeptByTheServer()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld();
+                OpenPage(run, "skillsButton", "SkillsPage");
+
+                // The finger goes down on Strike in the list and is lifted over the bar's last slot.
+                Assets.Main.SkillsPage.CUI_SkillsPage page = GameRun.Find<Assets.Main.SkillsPage.CUI_SkillsPage>();
+                var flags = System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance;
+                int startX = (int)typeof(Assets.Main.SkillsPage.CUI_SkillsPage).GetField("START_X", flags).GetValue(page);
+                int startY = (int)typeof(Assets.Main.SkillsPage.CUI_SkillsPage).GetField("START_Y", flags).GetValue(page);
+                int cell = (int)typeof(Assets.Main.SkillsPage.CUI_SkillsPage).GetField("box_scale", flags).GetValue(page) + 3;
+                Vector3 panel = GameHost.Find("SkillsPage/pnlLeft").transform.localPosition;
+                EngineHost.SetMousePosition(new Vector3(startX - cell + panel.x, Screen.height - (3 * cell + startY - panel.y), 0f));
+                Assert.True(UICamera.Drag(GameHost.Find("SkillsPage/pnlScrolling/skill_Strike/icon_strike/ImageObject"), new Vector2(-200f, -100f)), "the skill icon takes no touches");
+                run.Click("SkillsPage/btnBack");
+
+                Assert.True(run.Until(() => hero.m_hudSlots.ContainsKey(0) && hero.m_hudSlots[0].Count == 8 && hero.m_hudSlots[0][7].Value == 1, 5),
+                    "the bar did not reach the server: " + (hero.m_hudSlots.ContainsKey(0) ? string.Join(" ", hero.m_hudSlots[0]) : "none"));
+                Assert.Equal(new System.Collections.Generic.KeyValuePair<int, int>(0, -1), hero.m_hudSlots[0][0]);
             }
         }
     }
