@@ -8,14 +8,13 @@ using System.Text;
 namespace UnityEngine
 {
     // The running application: its folders and platform come from settings (environment variables
-    // UNITY_PERSISTENT_DATA_PATH, UNITY_DATA_PATH, UNITY_TEMP_CACHE_PATH, UNITY_PLATFORM).
+    // UNITY_PERSISTENT_DATA_PATH, UNITY_DATA_PATH, UNITY_PLATFORM).
     public static class Application
     {
         internal static string s_loadedLevelName = "";
 
         public static string persistentDataPath => Folder("UNITY_PERSISTENT_DATA_PATH", "persistent");
         public static string dataPath => Environment.GetEnvironmentVariable("UNITY_DATA_PATH") is string s && s.Length > 0 ? s : Folder(null, "data");
-        public static string temporaryCachePath => Folder("UNITY_TEMP_CACHE_PATH", "cache");
 
         public static RuntimePlatform platform
         {

@@ -43,11 +43,6 @@ namespace UnityEngine
         // OnGUI, end-of-frame coroutines, destruction, level loads.
         public static void RunFrame() => Engine.RunFrame();
 
-        public static void RunFrames(int count)
-        {
-            for (int i = 0; i < count; i++) RunFrame();
-        }
-
         // Destroys every object and clears the engine's state, for a clean start.
         public static void Reset()
         {
@@ -69,7 +64,6 @@ namespace UnityEngine
         // --- input for the next frame ---
 
         public static void PressKey(KeyCode key) => Input.s_keys.Add(key);
-        public static void PressMouseButton(int button) => Input.s_buttons.Add(button);
         public static void SetMousePosition(Vector3 position) => Input.s_mousePosition = position;
         public static void SetTouches(params Touch[] touches) => Input.s_touches = touches;
         public static void ClickGUI(string caption) => GUI.s_clicks.Add(caption);

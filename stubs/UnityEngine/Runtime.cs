@@ -148,7 +148,6 @@ namespace UnityEngine
     public sealed class LightmapData
     {
         public Texture2D lightmapNear;
-        public Texture2D lightmapFar;
     }
 
     public static class LightmapSettings
