@@ -52,11 +52,17 @@ namespace Lidgren.Network
 				Array.Resize(ref m_data, Math.Max(needed, m_data.Length * 2));
 		}
 
+		Span<byte> Reserve(int count)
+		{
+			EnsureSpace(count);
+			Span<byte> span = m_data.AsSpan(m_lengthBytes, count);
+			m_lengthBytes += count;
+			return span;
+		}
+
 		void WriteBytes(ReadOnlySpan<byte> bytes)
 		{
-			EnsureSpace(bytes.Length);
-			bytes.CopyTo(m_data.AsSpan(m_lengthBytes));
-			m_lengthBytes += bytes.Length;
+			bytes.CopyTo(Reserve(bytes.Length));
 		}
 
 		public void Write(bool value)
@@ -72,30 +78,22 @@ namespace Lidgren.Network
 
 		public void Write(int value)
 		{
-			Span<byte> b = stackalloc byte[4];
-			BinaryPrimitives.WriteInt32LittleEndian(b, value);
-			WriteBytes(b);
+			BinaryPrimitives.WriteInt32LittleEndian(Reserve(4), value);
 		}
 
 		public void Write(uint value)
 		{
-			Span<byte> b = stackalloc byte[4];
-			BinaryPrimitives.WriteUInt32LittleEndian(b, value);
-			WriteBytes(b);
+			BinaryPrimitives.WriteUInt32LittleEndian(Reserve(4), value);
 		}
 
 		public void Write(float value)
 		{
-			Span<byte> b = stackalloc byte[4];
-			BinaryPrimitives.WriteSingleLittleEndian(b, value);
-			WriteBytes(b);
+			BinaryPrimitives.WriteSingleLittleEndian(Reserve(4), value);
 		}
 
 		public void Write(double value)
 		{
-			Span<byte> b = stackalloc byte[8];
-			BinaryPrimitives.WriteDoubleLittleEndian(b, value);
-			WriteBytes(b);
+			BinaryPrimitives.WriteDoubleLittleEndian(Reserve(8), value);
 		}
 
 		/// <summary>A null string is written as an empty one.</summary>

@@ -15,25 +15,6 @@ namespace Lidgren.Network
 		{
 		}
 
-		/// <summary>The connection to the server while it is connected, else null.</summary>
-		public NetConnection ServerConnection
-		{
-			get
-			{
-				NetConnection connection = m_serverConnection;
-				return connection != null && connection.Status == NetConnectionStatus.Connected ? connection : null;
-			}
-		}
-
-		public NetConnectionStatus ConnectionStatus
-		{
-			get
-			{
-				NetConnection connection = m_serverConnection;
-				return connection != null ? connection.Status : NetConnectionStatus.Disconnected;
-			}
-		}
-
 		/// <summary>
 		/// Starts connecting in the background and returns the connection at once; a StatusChanged message
 		/// tells when it is Connected, or Disconnected with the reason when it cannot be made.

@@ -46,11 +46,6 @@ namespace Lidgren.Network
 			Volatile.Write(ref m_lastHeard, NetTime.Now);
 		}
 
-		public NetPeer Peer
-		{
-			get { return m_peer; }
-		}
-
 		public NetConnectionStatus Status
 		{
 			get { return m_status; }

@@ -37,22 +37,6 @@ namespace Lidgren.Network
 		/// <summary>The local port listened on (servers), 0 when not listening.</summary>
 		public int Port { get; protected set; }
 
-		/// <summary>The connected connections (a copy).</summary>
-		public List<NetConnection> Connections
-		{
-			get
-			{
-				List<NetConnection> connected = new List<NetConnection>();
-				lock (m_lock)
-				{
-					foreach (NetConnection connection in m_connections)
-						if (connection.Status == NetConnectionStatus.Connected)
-							connected.Add(connection);
-				}
-				return connected;
-			}
-		}
-
 		internal bool IsRunning
 		{
 			get { return m_running; }

@@ -18,12 +18,6 @@ namespace Lidgren.Network
 		{
 		}
 
-		public void SendToAll(NetOutgoingMessage msg, NetDeliveryMethod method)
-		{
-			foreach (NetConnection connection in Connections)
-				SendMessage(msg, connection, method);
-		}
-
 		protected override void OnStart()
 		{
 			TcpListener listener = new TcpListener(IPAddress.Loopback, Configuration.Port);

@@ -13,9 +13,7 @@ public enum StoreKitTransactionState
 {
 	Purchasing,
 	Purchased,
-	Failed,
-	Restored,
-	Deferred
+	Failed
 }
 
 public class StoreKitTransaction

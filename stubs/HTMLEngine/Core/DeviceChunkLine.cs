@@ -27,11 +27,6 @@ namespace HTMLEngine.Core
 			get { return m_width; }
 		}
 
-		public int AvailableWidth
-		{
-			get { return m_availWidth; }
-		}
-
 		public List<DeviceChunk> Chunks
 		{
 			get { return m_chunks; }
