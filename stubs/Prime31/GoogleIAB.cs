@@ -2,8 +2,7 @@
 // GoogleIABManager's events, GooglePurchase, GoogleSkuInfo. No store is reached and no purchase
 // completes: billing answers as supported, an inventory query answers with no purchases and no
 // products, a purchase request is answered with purchaseFailedEvent and a consume request with
-// consumePurchaseFailedEvent. Only a test's own call to GoogleIAB.TestCompletePurchase raises
-// purchaseSucceededEvent.
+// consumePurchaseFailedEvent; purchaseSucceededEvent is never raised.
 using System;
 using System.Collections.Generic;
 
@@ -62,14 +61,6 @@ public static class GoogleIABManager
 		}
 	}
 
-	internal static void RaisePurchaseSucceeded(GooglePurchase purchase)
-	{
-		if (purchaseSucceededEvent != null)
-		{
-			purchaseSucceededEvent(purchase);
-		}
-	}
-
 	internal static void RaisePurchaseFailed(string error)
 	{
 		if (purchaseFailedEvent != null)
@@ -116,15 +107,5 @@ public static class GoogleIAB
 	{
 		SdkCalls.Record("GoogleIAB.consumeProduct", sku);
 		NativeCallbacks.Post(() => GoogleIABManager.RaiseConsumePurchaseFailed("No purchase of " + sku + " to consume"));
-	}
-
-	// For tests only: the store reports a completed purchase of the product, now.
-	public static void TestCompletePurchase(string productId, string purchaseToken)
-	{
-		GooglePurchase purchase = new GooglePurchase();
-		purchase.productId = productId;
-		purchase.purchaseToken = purchaseToken;
-		purchase.purchaseTime = DateTimeOffset.UtcNow.ToUnixTimeMilliseconds();
-		GoogleIABManager.RaisePurchaseSucceeded(purchase);
 	}
 }

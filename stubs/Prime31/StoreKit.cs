@@ -1,8 +1,7 @@
 // Stand-in for the Prime31 StoreKit plugin (iOS in-app purchases): StoreKitBinding, StoreKitManager's
 // events, StoreKitProduct, StoreKitTransaction, StoreKitDownload. No store is reached and no
 // purchase completes: a purchase request is answered with purchaseFailedEvent and a product request
-// with an empty product list. Only a test's own call to StoreKitBinding.TestCompletePurchase raises
-// purchaseSuccessfulEvent.
+// with an empty product list; purchaseSuccessfulEvent is never raised.
 using System;
 using System.Collections.Generic;
 
@@ -12,7 +11,6 @@ using System.Collections.Generic;
 public enum StoreKitTransactionState
 {
 	Purchasing,
-	Purchased,
 	Failed
 }
 
@@ -79,18 +77,6 @@ public static class StoreKitManager
 			productListReceivedEvent(products);
 		}
 	}
-
-	internal static void RaisePurchaseSuccessful(StoreKitTransaction transaction)
-	{
-		if (transactionUpdatedEvent != null)
-		{
-			transactionUpdatedEvent(transaction);
-		}
-		if (purchaseSuccessfulEvent != null)
-		{
-			purchaseSuccessfulEvent(transaction);
-		}
-	}
 }
 
 public static class StoreKitBinding
@@ -110,16 +96,5 @@ public static class StoreKitBinding
 	public static void finishPendingTransactions()
 	{
 		SdkCalls.Record("StoreKitBinding.finishPendingTransactions");
-	}
-
-	// For tests only: the store reports a completed purchase of the product, now.
-	public static void TestCompletePurchase(string productIdentifier, string transactionIdentifier, string receipt)
-	{
-		StoreKitTransaction transaction = new StoreKitTransaction();
-		transaction.productIdentifier = productIdentifier;
-		transaction.transactionIdentifier = transactionIdentifier;
-		transaction.base64EncodedTransactionReceipt = receipt;
-		transaction.transactionState = StoreKitTransactionState.Purchased;
-		StoreKitManager.RaisePurchaseSuccessful(transaction);
 	}
 }

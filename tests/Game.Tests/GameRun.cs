@@ -19,7 +19,6 @@ namespace Game.Tests
         {
             string dir = Path.Combine(Path.GetTempPath(), "game-run-" + Guid.NewGuid().ToString("N"));
             Environment.SetEnvironmentVariable("UNITY_PERSISTENT_DATA_PATH", Path.Combine(dir, "persistent"));
-            Environment.SetEnvironmentVariable("UNITY_TEMP_CACHE_PATH", Path.Combine(dir, "cache"));
             int webPort = UnusedPort();
             if (withServer)
                 Server = server::GameServer.Program.Start(webPort, 0, null, null);
