@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -14,23 +13,18 @@ internal class AtlasSetManager
 
 	internal AtlasSetManager()
 	{
-		TextAsset asset = ResourceLocator.LoadTextAssetImmediately(ATLAS_SETS_FILE);
-		if (asset == null)
+		List<string[]> lines = ResourceLocator.LoadCommaSeparatedLines(ATLAS_SETS_FILE);
+		if (lines == null)
 		{
 			return;
 		}
-		using (StringReader reader = new StringReader(asset.text))
+		foreach (string[] fields in lines)
 		{
-			string line;
-			while ((line = reader.ReadLine()) != null)
+			if (fields.Length < 3)
 			{
-				string[] fields = line.Split(',');
-				if (fields.Length < 3)
-				{
-					continue;
-				}
-				m_atlasSets.Add(new AtlasSet(int.Parse(fields[0]), fields[1].Trim(), fields[2].Trim()));
+				continue;
 			}
+			m_atlasSets.Add(new AtlasSet(int.Parse(fields[0]), fields[1].Trim(), fields[2].Trim()));
 		}
 	}
 

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -24,30 +23,25 @@ internal class CPVPTitlesManager
 
 	internal CPVPTitlesManager()
 	{
-		TextAsset asset = ResourceLocator.LoadTextAssetImmediately(TITLES_FILE);
-		if (asset == null)
+		List<string[]> lines = ResourceLocator.LoadCommaSeparatedLines(TITLES_FILE);
+		if (lines == null)
 		{
 			return;
 		}
-		using (StringReader reader = new StringReader(asset.text))
+		foreach (string[] fields in lines)
 		{
-			string line;
-			while ((line = reader.ReadLine()) != null)
+			if (fields[0] == "rating" && fields.Length >= 3)
 			{
-				string[] fields = line.Split(',');
-				if (fields[0] == "rating" && fields.Length >= 3)
-				{
-					m_ratingTitles[int.Parse(fields[1])] = fields[2];
-				}
-				else if (fields[0] == "rank" && fields.Length >= 5)
-				{
-					RankingTitle title = new RankingTitle();
-					title.m_level = int.Parse(fields[1]);
-					title.m_class = int.Parse(fields[2]);
-					title.m_gender = int.Parse(fields[3]);
-					title.m_title = fields[4];
-					m_rankingTitles.Add(title);
-				}
+				m_ratingTitles[int.Parse(fields[1])] = fields[2];
+			}
+			else if (fields[0] == "rank" && fields.Length >= 5)
+			{
+				RankingTitle title = new RankingTitle();
+				title.m_level = int.Parse(fields[1]);
+				title.m_class = int.Parse(fields[2]);
+				title.m_gender = int.Parse(fields[3]);
+				title.m_title = fields[4];
+				m_rankingTitles.Add(title);
 			}
 		}
 	}

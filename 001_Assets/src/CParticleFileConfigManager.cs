@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using System.Globalization;
-using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -18,25 +17,20 @@ internal class CParticleFileConfigManager
 	internal CParticleFileConfigManager(CController controller)
 	{
 		m_controller = controller;
-		TextAsset asset = ResourceLocator.LoadTextAssetImmediately(CONFIG_FILE);
-		if (asset == null)
+		List<string[]> lines = ResourceLocator.LoadCommaSeparatedLines(CONFIG_FILE);
+		if (lines == null)
 		{
 			return;
 		}
-		using (StringReader reader = new StringReader(asset.text))
+		foreach (string[] fields in lines)
 		{
-			string line;
-			while ((line = reader.ReadLine()) != null)
+			if (fields.Length < 3)
 			{
-				string[] fields = line.Split(',');
-				if (fields.Length < 3)
-				{
-					continue;
-				}
-				int id = int.Parse(fields[0]);
-				float range = float.Parse(fields[2], CultureInfo.InvariantCulture);
-				m_entries[id] = new KeyValuePair<string, float>(fields[1], range);
+				continue;
 			}
+			int id = int.Parse(fields[0]);
+			float range = float.Parse(fields[2], CultureInfo.InvariantCulture);
+			m_entries[id] = new KeyValuePair<string, float>(fields[1], range);
 		}
 	}
 

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
 
@@ -65,6 +66,28 @@ internal static class ResourceLocator
 			return new TextAsset(patchedText);
 		}
 		return Resources.Load(StripExtension(fileName), typeof(TextAsset)) as TextAsset;
+	}
+
+	/// <summary>
+	/// The lines of a text file by name, each split on ','; null when there is no such file.
+	/// </summary>
+	internal static List<string[]> LoadCommaSeparatedLines(string fileName)
+	{
+		TextAsset asset = LoadTextAssetImmediately(fileName);
+		if (asset == null)
+		{
+			return null;
+		}
+		List<string[]> lines = new List<string[]>();
+		using (StringReader reader = new StringReader(asset.text))
+		{
+			string line;
+			while ((line = reader.ReadLine()) != null)
+			{
+				lines.Add(line.Split(','));
+			}
+		}
+		return lines;
 	}
 
 	internal static UnityEngine.Object LoadResourceImmediate(Type type, string path)

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using System.IO;
 using UnityEngine;
 
 /// <summary>
@@ -16,37 +15,32 @@ internal class ShaderManager
 
 	internal ShaderManager()
 	{
-		TextAsset asset = ResourceLocator.LoadTextAssetImmediately(SPECIFICATIONS_FILE);
-		if (asset == null)
+		List<string[]> lines = ResourceLocator.LoadCommaSeparatedLines(SPECIFICATIONS_FILE);
+		if (lines == null)
 		{
 			CUtilities.logDebug("no shader specifications");
 			return;
 		}
-		using (StringReader reader = new StringReader(asset.text))
+		foreach (string[] fields in lines)
 		{
-			string line;
-			while ((line = reader.ReadLine()) != null)
+			if (fields.Length < 11)
 			{
-				string[] fields = line.Split(',');
-				if (fields.Length < 11)
-				{
-					continue;
-				}
-				ShaderSpecification spec = new ShaderSpecification();
-				spec.m_id = int.Parse(fields[0]);
-				spec.m_name = fields[1];
-				spec.m_shader = Shader.Find(fields[1]);
-				spec.m_shaderTransparent = FindVariant(fields[2], spec.m_shader);
-				spec.m_deferredShader = FindVariant(fields[3], spec.m_shader);
-				spec.m_deferredShaderTransparent = FindVariant(fields[4], spec.m_shaderTransparent);
-				spec.m_hasPrimary = fields[5] == "Y";
-				spec.m_hasMaskPrimary = fields[6] == "Y";
-				spec.m_hasDetail = fields[7] == "Y";
-				spec.m_hasMaskDetail = fields[8] == "Y";
-				spec.m_hasColour = fields[9] == "Y";
-				spec.m_hasAlphaCutoff = fields[10] == "Y";
-				m_specifications.Add(spec);
+				continue;
 			}
+			ShaderSpecification spec = new ShaderSpecification();
+			spec.m_id = int.Parse(fields[0]);
+			spec.m_name = fields[1];
+			spec.m_shader = Shader.Find(fields[1]);
+			spec.m_shaderTransparent = FindVariant(fields[2], spec.m_shader);
+			spec.m_deferredShader = FindVariant(fields[3], spec.m_shader);
+			spec.m_deferredShaderTransparent = FindVariant(fields[4], spec.m_shaderTransparent);
+			spec.m_hasPrimary = fields[5] == "Y";
+			spec.m_hasMaskPrimary = fields[6] == "Y";
+			spec.m_hasDetail = fields[7] == "Y";
+			spec.m_hasMaskDetail = fields[8] == "Y";
+			spec.m_hasColour = fields[9] == "Y";
+			spec.m_hasAlphaCutoff = fields[10] == "Y";
+			m_specifications.Add(spec);
 		}
 	}
 

@@ -82,19 +82,23 @@ namespace GameServer
 			});
 		}
 
+		/// <summary>S name, VI id, B online, VI zone, VI level, VI class.</summary>
+		void WriteListedCharacter(NetOutgoingMessage msg, Character c)
+		{
+			msg.Write(c.m_name);
+			msg.WriteVariableInt32((int)c.m_id);
+			msg.Write((byte)(IsOnline(c) ? 1 : 0));
+			msg.WriteVariableInt32(c.m_zoneID);
+			msg.WriteVariableInt32(c.m_level);
+			msg.WriteVariableInt32(c.m_class);
+		}
+
 		/// <summary>FRL: VI n × (S name, VI id, B online, VI zone, VI level, VI class).</summary>
 		internal void WriteFriendList(NetOutgoingMessage msg, Character c)
 		{
 			msg.WriteVariableInt32(c.m_friends.Count);
 			foreach (Character friend in c.m_friends)
-			{
-				msg.Write(friend.m_name);
-				msg.WriteVariableInt32((int)friend.m_id);
-				msg.Write((byte)(IsOnline(friend) ? 1 : 0));
-				msg.WriteVariableInt32(friend.m_zoneID);
-				msg.WriteVariableInt32(friend.m_level);
-				msg.WriteVariableInt32(friend.m_class);
-			}
+				WriteListedCharacter(msg, friend);
 		}
 
 		/// <summary>
@@ -114,12 +118,7 @@ namespace GameServer
 			msg.WriteVariableInt32(clan.m_members.Count);
 			foreach (Character member in clan.m_members)
 			{
-				msg.Write(member.m_name);
-				msg.WriteVariableInt32((int)member.m_id);
-				msg.Write((byte)(IsOnline(member) ? 1 : 0));
-				msg.WriteVariableInt32(member.m_zoneID);
-				msg.WriteVariableInt32(member.m_level);
-				msg.WriteVariableInt32(member.m_class);
+				WriteListedCharacter(msg, member);
 				msg.WriteVariableInt32(member.m_race);
 				msg.WriteVariableInt32(member.m_clanRank);
 			}
