@@ -5,9 +5,9 @@ using Lidgren.Network;
 using UnityEngine;
 
 /// <summary>
-/// The world select page: one button per world of the world list, showing its state and the
-/// account's characters there. Choosing a world remembers it and, when the connection waits for a
-/// world, goes on connecting to it.
+/// The world select page: one button per world of the world list, showing its state (as its server
+/// answers discovery) and the account's characters there. Choosing a world remembers it and, when
+/// the connection waits for a world, signs in to it with the pending post-connect action.
 /// </summary>
 internal class CUI_WorldSelect : MonoBehaviour, UIMainMenuSubPage, IButtonHandler
 {
@@ -26,6 +26,7 @@ internal class CUI_WorldSelect : MonoBehaviour, UIMainMenuSubPage, IButtonHandle
 		{
 			m_controller = GameObject.Find("ControllerObject").GetComponent<CController>();
 			m_controller.m_worldSelect = this;
+			m_controller.m_networkManager.DiscoverWorlds();
 			m_mainMenu = GameObject.Find("UIMainMenu").GetComponent<UIMainMenu>();
 			if (m_mainMenu != null)
 			{
@@ -127,8 +128,8 @@ internal class CUI_WorldSelect : MonoBehaviour, UIMainMenuSubPage, IButtonHandle
 		network.m_currentWorld = world;
 		if (network.m_connectionstage == NetworkConnectionStatus.CS_NeedWorldSelect)
 		{
+			network.PrepareConnection(network.m_PostConnectAction);
 			network.SetConnectionState(NetworkConnectionStatus.CS_OpeningPorts);
-			network.startWaitingForServerReply();
 		}
 		m_mainMenu.SetNextPage(SIGNIN_PAGES.MainMenu);
 	}

@@ -123,6 +123,23 @@ public partial class NetworkManager
 	}
 
 	/// <summary>
+	/// Asks each listed world's server for its state; the answers come back as DiscoveryResponse
+	/// messages for the world select page.
+	/// </summary>
+	internal void DiscoverWorlds()
+	{
+		if (m_client == null)
+		{
+			m_client = new NetClient(config);
+			m_client.Start();
+		}
+		for (int i = 0; i < m_worldList.Count; i++)
+		{
+			m_client.DiscoverKnownPeer(m_worldList[i].GetIP(), m_worldList[i].GetPortNo());
+		}
+	}
+
+	/// <summary>
 	/// Ends the session: the connection is closed and the next PrepareConnection starts again.
 	/// </summary>
 	internal void logout()

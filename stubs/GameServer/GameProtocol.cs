@@ -208,6 +208,9 @@ namespace GameServer
 						}
 						break;
 					}
+				case NetIncomingMessageType.DiscoveryRequest:
+					FrontEndHandlers.AnswerDiscovery(m_world, m_server, msg.SenderEndPoint);
+					break;
 				case NetIncomingMessageType.Data:
 					{
 						Session session;

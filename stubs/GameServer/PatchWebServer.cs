@@ -13,9 +13,6 @@ namespace GameServer
 {
 	internal class PatchWebServer
 	{
-		const string WORLD_NAME = "Local";
-		// CUI_WorldSelect / NetworkManager.setSelectedWorld pick a world on their own only when its id is above 1.
-		const int WORLD_ID = 2;
 		const string DEVICE_SPEC_FILE = "device_specifications.txt";
 		const string NAMES_FILE = "random_names.txt";
 		const string STATUS_FILE = "ServerStatus.txt";
@@ -276,13 +273,14 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// id;name;host;port;blocked;loginAvailable;statusCode;numCharacters;maxCharacters for the one
+		/// id;name;host;port;blocked;loginAvailable;statusCode;numCharacters;maxCharacters for each
 		/// world, whose game port is this server's; host is the address the client reached us at.
 		/// </summary>
 		string WorldList(string user, string host)
 		{
 			int numCharacters = 0;
 			int maxCharacters = World.CHARACTER_SLOTS;
+			StringBuilder list = new StringBuilder();
 			lock (m_world.Lock)
 			{
 				Account account = m_world.FindAccount(user);
@@ -291,8 +289,10 @@ namespace GameServer
 					numCharacters = account.NumCharacters;
 					maxCharacters = account.m_numSlots;
 				}
+				foreach (WorldEntry world in m_world.m_worldList)
+					list.Append(world.m_id + ";" + world.m_name + ";" + host + ";" + m_gamePort + ";0;" + (world.m_loginAvailable ? 1 : 0) + ";" + world.m_status + ";" + numCharacters + ";" + maxCharacters + "\n");
 			}
-			return WORLD_ID + ";" + WORLD_NAME + ";" + host + ";" + m_gamePort + ";0;1;0;" + numCharacters + ";" + maxCharacters + "\n";
+			return list.ToString();
 		}
 
 		IEnumerable<string> DataLines(string fileName)

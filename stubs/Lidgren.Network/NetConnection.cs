@@ -14,6 +14,8 @@ namespace Lidgren.Network
 	/// One TCP link between two peers. Each frame is a 4-byte little-endian length, a kind byte and the body.
 	/// The client opens with its application identifier, the server accepts or says why not; after that each
 	/// side pings the other every second to measure the roundtrip and the remote clock's offset.
+	/// A discovery link opens with a discovery request instead, takes the server's discovery responses and
+	/// never connects; it closes when idle past the timeout.
 	/// A reader thread queues the received messages on the peer in arrival order.
 	/// </summary>
 	public sealed class NetConnection
@@ -24,6 +26,8 @@ namespace Lidgren.Network
 		const byte FrameDisconnect = 3;
 		const byte FramePing = 4;
 		const byte FramePong = 5;
+		const byte FrameDiscoveryRequest = 6;
+		const byte FrameDiscoveryResponse = 7;
 		const int MaxFrameBytes = 64 * 1024 * 1024;
 
 		readonly NetPeer m_peer;
@@ -83,7 +87,17 @@ namespace Lidgren.Network
 		internal void BeginConnect(string host, int port)
 		{
 			m_status = NetConnectionStatus.InitiatedConnect;
-			StartThread("NetConnection connect " + host + ":" + port, () => ConnectAndRead(host, port));
+			StartThread("NetConnection connect " + host + ":" + port, () => ConnectAndRead(host, port, FrameConnect));
+		}
+
+		internal void BeginDiscover(string host, int port)
+		{
+			StartThread("NetConnection discover " + host + ":" + port, () => ConnectAndRead(host, port, FrameDiscoveryRequest));
+		}
+
+		internal void SendDiscoveryResponse(NetOutgoingMessage msg)
+		{
+			SendFrame(FrameDiscoveryResponse, msg.m_data, msg.m_lengthBytes);
 		}
 
 		internal void BeginAccepted(Socket socket)
@@ -162,7 +176,7 @@ namespace Lidgren.Network
 			thread.Start();
 		}
 
-		void ConnectAndRead(string host, int port)
+		void ConnectAndRead(string host, int port, byte opening)
 		{
 			Socket socket = null;
 			string failure = "no response from remote host";
@@ -213,7 +227,7 @@ namespace Lidgren.Network
 				m_socket = socket;
 				m_stream = new NetworkStream(socket, true);
 			}
-			SendFrame(FrameConnect, StringBody(m_peer.Configuration.AppIdentifier));
+			SendFrame(opening, StringBody(m_peer.Configuration.AppIdentifier));
 			ReadLoop();
 		}
 
@@ -285,6 +299,14 @@ namespace Lidgren.Network
 				case FrameAccept:
 					if (m_status == NetConnectionStatus.InitiatedConnect)
 						SetConnected();
+					return true;
+				case FrameDiscoveryRequest:
+					if (m_peer is NetServer && m_status == NetConnectionStatus.None)
+						m_peer.Deliver(new NetIncomingMessage(NetIncomingMessageType.DiscoveryRequest, this, body, body.Length));
+					return true;
+				case FrameDiscoveryResponse:
+					if (!(m_peer is NetServer) && m_status == NetConnectionStatus.None)
+						m_peer.Deliver(new NetIncomingMessage(NetIncomingMessageType.DiscoveryResponse, this, body, body.Length));
 					return true;
 				case FrameDisconnect:
 					Close(buffer.ReadString(), false);

@@ -1,4 +1,6 @@
 // Part of the stand-in for Lidgren.Network.
+using System.Net;
+
 namespace Lidgren.Network
 {
 	/// <summary>
@@ -25,6 +27,12 @@ namespace Lidgren.Network
 		public NetConnection SenderConnection
 		{
 			get { return m_senderConnection; }
+		}
+
+		/// <summary>The remote end point; a discovery response is sent back to it.</summary>
+		public IPEndPoint SenderEndPoint
+		{
+			get { return m_senderConnection != null ? m_senderConnection.RemoteEndPoint : null; }
 		}
 
 		public override string ToString()

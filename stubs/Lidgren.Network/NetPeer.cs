@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
+using System.Net;
 using System.Threading;
 
 namespace Lidgren.Network
@@ -92,6 +93,29 @@ namespace Lidgren.Network
 			if (recipient == null)
 				throw new ArgumentNullException("recipient");
 			recipient.SendData(msg);
+		}
+
+		/// <summary>
+		/// Asks the server at host:port for its state on a link of its own; each answer it sends comes as a
+		/// DiscoveryResponse message. No answer (no server there) raises nothing.
+		/// </summary>
+		public void DiscoverKnownPeer(string host, int serverPort)
+		{
+			NetConnection connection = new NetConnection(this, null);
+			if (AddConnection(connection))
+				connection.BeginDiscover(host, serverPort);
+		}
+
+		/// <summary>Answers the discovery request that came from the recipient.</summary>
+		public void SendDiscoveryResponse(NetOutgoingMessage msg, IPEndPoint recipient)
+		{
+			NetConnection connection;
+			lock (m_lock)
+			{
+				connection = m_connections.Find(c => recipient.Equals(c.RemoteEndPoint));
+			}
+			if (connection != null)
+				connection.SendDiscoveryResponse(msg);
 		}
 
 		protected virtual void OnStart()

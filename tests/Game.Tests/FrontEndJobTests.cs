@@ -163,21 +163,22 @@ namespace Game.Tests
         }
 
         [Fact]
-        public void WorldSelectListsTheWorldsAndRemembersTheChoice()
+        public void WorldSelectShowsTheServersStatesAndSignsInToTheChosenWorld()
         {
             using (var run = new GameRun())
             {
                 run.Server.World.HoldAccount("ann:annpass1:Aoife");
                 FrontEnd.SignIn(run, "ann", "annpass1");
                 FrontEnd.WaitForShown(run, "lblName \"Aoife\"");
-                PlayerPrefs.SetInt("WORLD_ID", -1);
+                run.Server.World.m_worldList[1].m_status = 1;       // Busy since the list was read: discovery tells
                 run.Click("UICharacterSelect/btnWorldSelect");
-                FrontEnd.WaitForShown(run, "\"Local - Open (1/5)\"");
-                GameObject world = GameHost.Find("UIWorldSelect/pnlWorlds").transform.GetChild(0).gameObject;
-                run.Click("UIWorldSelect/pnlWorlds/" + world.name);
+                FrontEnd.WaitForShown(run, "btnWorld3 \"Second - Busy (1/5)\"");
+                Assert.Contains("btnWorld2 \"Local - Open (1/5)\"", GameHost.Show());
+                run.Click("UIWorldSelect/pnlWorlds/btnWorld3");
 
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
-                Assert.Equal(world.name, "btnWorld" + PlayerPrefs.GetInt("WORLD_ID", -1));
+                FrontEnd.WaitForShown(run, "lblWorld \"Second\"");
+                FrontEnd.WaitForShown(run, "lblName \"Aoife\"");
+                Assert.Equal(3, PlayerPrefs.GetInt("WORLD_ID", -1));
             }
         }
 
