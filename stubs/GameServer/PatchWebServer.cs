@@ -1,9 +1,10 @@
 // Stand-in for the game's server: its web side, the requests the client makes under the patch root
 // (GAME_SERVER_ROOT): patch level, patch file list and files, device specification, account-name
-// check, server notice, random character names and the world list.
+// check, server notice, random character names, the world list and the Android expansion file.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Security.Cryptography;
 using System.Text;
@@ -113,6 +114,11 @@ namespace GameServer
 							ServePatchFile(Uri.UnescapeDataString(path.Substring("/patchfiles/".Length)), response);
 							return;
 						}
+						if (path.StartsWith("/obb/", StringComparison.Ordinal))
+						{
+							ServeExpansionFile(Uri.UnescapeDataString(path.Substring(1)), response);
+							return;
+						}
 						reply = null;
 						break;
 				}
@@ -181,10 +187,32 @@ namespace GameServer
 				response.Close();
 				return;
 			}
-			byte[] body = File.ReadAllBytes(file);
+			SendFile(response, File.ReadAllBytes(file), File.GetLastWriteTimeUtc(file));
+		}
+
+		/// <summary>
+		/// obb/name: that file in the patch folder, else the data folder packed as a zip (the expansion
+		/// file holds the game's data).
+		/// </summary>
+		void ServeExpansionFile(string relative, HttpListenerResponse response)
+		{
+			string file = PatchPath(relative);
+			if ((file != null && File.Exists(file)) || m_dataFolder == null || !Directory.Exists(m_dataFolder))
+			{
+				ServePatchFile(relative, response);
+				return;
+			}
+			Console.WriteLine("http: " + relative + " from the data folder");
+			MemoryStream zip = new MemoryStream();
+			ZipFile.CreateFromDirectory(m_dataFolder, zip);
+			SendFile(response, zip.ToArray(), Directory.GetLastWriteTimeUtc(m_dataFolder));
+		}
+
+		void SendFile(HttpListenerResponse response, byte[] body, DateTime modified)
+		{
 			response.ContentType = "application/octet-stream";
 			response.ContentLength64 = body.Length;
-			response.Headers["Last-Modified"] = File.GetLastWriteTimeUtc(file).ToString("R");
+			response.Headers["Last-Modified"] = modified.ToString("R");
 			response.OutputStream.Write(body, 0, body.Length);
 			response.Close();
 		}

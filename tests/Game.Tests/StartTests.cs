@@ -24,5 +24,20 @@ namespace Game.Tests
                 Assert.NotNull(GameHost.Find("btnTouch"));
             }
         }
+
+        [Fact]
+        public void AndroidFirstStartDownloadsTheExpansionFile()
+        {
+            System.Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
+            try
+            {
+                using (var run = new GameRun())
+                    Assert.True(run.Until(() => GameHost.Show().Contains("Download finished"), 30), GameHost.Show());
+            }
+            finally
+            {
+                System.Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+            }
+        }
     }
 }
