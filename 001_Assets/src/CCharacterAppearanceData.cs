@@ -1,13 +1,14 @@
 /// <summary>
 /// How a character looks, apart from what it wears: race, gender, rig, face, skin, hair and
 /// accessory ids with their colours, scale and whether helmet and fashion items are shown.
-/// CModelIDs.SetAppearance turns it into model ids. An id of -1 means none.
+/// CModelIDs.SetAppearance turns it into model ids. An id of -1 means none; the rig starts at 0,
+/// the model ids' default rig.
 /// </summary>
 public class CCharacterAppearanceData
 {
     private RACE_TYPE m_raceID = RACE_TYPE.RACE_TYPE_HIGHLANDER;
     private GENDER m_gender = GENDER.GENDER_MALE;
-    private int m_rigID = -1;
+    private int m_rigID = 0;
     private int m_faceID = -1;
     private int m_skinID = -1;
     private int m_skinColourID = -1;

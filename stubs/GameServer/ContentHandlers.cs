@@ -341,6 +341,22 @@ namespace GameServer
 			protocol.Send(session, msg);
 		}
 
+		/// <summary>
+		/// The account's settings (S→C SettingsMessage: VI n × (VI SettingTypes, B value)), sent as
+		/// the character enters its zone.
+		/// </summary>
+		internal static void SendSettings(GameProtocol protocol, Session session)
+		{
+			NetOutgoingMessage msg = protocol.CreateMessage(NetworkCommandType.SettingsMessage);
+			msg.WriteVariableInt32(session.m_account.m_settings.Count);
+			foreach (KeyValuePair<int, bool> setting in session.m_account.m_settings)
+			{
+				msg.WriteVariableInt32(setting.Key);
+				msg.Write((byte)(setting.Value ? 1 : 0));
+			}
+			protocol.Send(session, msg);
+		}
+
 		/// <summary>VI n × (VI SettingTypes, B value): kept with the account.</summary>
 		void Settings(Session session, NetIncomingMessage msg)
 		{

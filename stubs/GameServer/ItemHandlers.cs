@@ -83,7 +83,10 @@ namespace GameServer
 				ItemReply(session, NetworkCommandType.InventoryItemSwapReply, refusal);
 		}
 
-		/// <summary>VI server id, VI template, VI slot. What the slot held goes back to the bag.</summary>
+		/// <summary>
+		/// VI server id, VI template, VI slot. What the slot held goes back to the bag. Answered with
+		/// the bag, then StatsUpdate (armour, damage and weight follow the equipped items).
+		/// </summary>
 		void EquipItem(Session session, NetIncomingMessage msg)
 		{
 			Character c = session.m_character;
@@ -108,6 +111,7 @@ namespace GameServer
 				c.m_equipped[slot] = item;
 			}
 			ItemReply(session, NetworkCommandType.EquipItemReply, refusal);
+			SendStats(session);
 		}
 
 		/// <summary>Rings go on either hand; every other item on its own slot.</summary>
@@ -123,7 +127,7 @@ namespace GameServer
 			return template.m_slot == slot;
 		}
 
-		/// <summary>VI server id, VI template, VI slot: the item goes back to the bag.</summary>
+		/// <summary>VI server id, VI template, VI slot: the item goes back to the bag; answered as EquipItem.</summary>
 		void UnequipItem(Session session, NetIncomingMessage msg)
 		{
 			Character c = session.m_character;
@@ -143,6 +147,7 @@ namespace GameServer
 				c.m_equipped[slot] = null;
 			}
 			ItemReply(session, NetworkCommandType.EquipItemReply, refusal);
+			SendStats(session);
 		}
 
 		/// <summary>VI server id, VI template, VI count: that many leave the bag.</summary>
@@ -205,11 +210,14 @@ namespace GameServer
 				m_protocol.Send(session, popup);
 			}
 			else if (refusal == null && item.Template.m_heal > 0)
-			{
-				NetOutgoingMessage stats = m_protocol.CreateMessage(NetworkCommandType.StatsUpdate);
-				MessageBlocks.WriteStats(stats, c);
-				m_protocol.Send(session, stats);
-			}
+				SendStats(session);
+		}
+
+		void SendStats(Session session)
+		{
+			NetOutgoingMessage stats = m_protocol.CreateMessage(NetworkCommandType.StatsUpdate);
+			MessageBlocks.WriteStats(stats, session.m_character);
+			m_protocol.Send(session, stats);
 		}
 
 		/// <summary>VI server id, B favourite. No reply.</summary>

@@ -2,6 +2,7 @@
 // item table, each character's bank, mailbox and trade, the NPC shops' stock and prices, the token
 // vendors and the item shop's platinum stock.
 using System.Collections.Generic;
+using System.IO;
 
 namespace GameServer
 {
@@ -23,6 +24,8 @@ namespace GameServer
 		internal int m_heal;
 		/// <summary>A chest that takes a key from the item shop.</summary>
 		internal bool m_mysteryChest;
+		/// <summary>From item_list.txt: armour, weight, and the sum of the damage types' amounts.</summary>
+		internal int m_armour, m_weight, m_damage;
 	}
 
 	internal partial class Item
@@ -85,6 +88,22 @@ namespace GameServer
 		internal bool m_inShop;
 		internal bool m_mailboxOpen;
 
+		/// <summary>What the equipped items give: armour, weapon damage (1 unarmed) and weight.</summary>
+		internal int Armour { get { return SumEquipped(t => t.m_armour); } }
+		internal int WeaponDamage { get { return System.Math.Max(1, SumEquipped(t => t.m_damage)); } }
+		internal int Encumbrance { get { return SumEquipped(t => t.m_weight); } }
+
+		int SumEquipped(System.Func<ItemTemplate, int> stat)
+		{
+			int sum = 0;
+			foreach (Item item in m_equipped)
+			{
+				if (item != null)
+					sum += stat(item.Template);
+			}
+			return sum;
+		}
+
 		internal Item FindCarried(int serverID)
 		{
 			return m_carried.Find(item => item.m_serverID == serverID);
@@ -135,6 +154,32 @@ namespace GameServer
 			AddTemplate(new ItemTemplate { m_id = 150, m_name = "Mystery Chest", m_mysteryChest = true });
 			AddTemplate(new ItemTemplate { m_id = KEY_TEMPLATE, m_name = "Chest Key" });
 			AddTemplate(new ItemTemplate { m_id = STAMP_TEMPLATE, m_name = "Postage Stamp", m_stackable = true, m_buyPrice = 2, m_sellPrice = 1 });
+		}
+
+		/// <summary>
+		/// The templates' armour, weight and damage from the client's item_list.txt
+		/// ("id|stackable|armour|slot|weight|...", field 12 "type^amount;...").
+		/// </summary>
+		internal void LoadItemStats(string dataDir)
+		{
+			string file = dataDir != null ? Path.Combine(dataDir, "item_list.txt") : null;
+			if (file == null || !File.Exists(file))
+				return;
+			foreach (string line in File.ReadAllLines(file))
+			{
+				string[] args = line.Split('|');
+				ItemTemplate template = args.Length > 12 ? TemplateFor(int.Parse(args[0])) : null;
+				if (template == null)
+					continue;
+				template.m_armour = int.Parse(args[2]);
+				template.m_weight = int.Parse(args[4]);
+				template.m_damage = 0;
+				foreach (string damage in args[12].Split(';'))
+				{
+					if (damage.Length > 0)
+						template.m_damage += int.Parse(damage.Split('^')[1]);
+				}
+			}
 		}
 
 		static void AddTemplate(ItemTemplate template)

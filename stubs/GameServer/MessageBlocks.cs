@@ -1,5 +1,6 @@
 // Stand-in for the game's server: the blocks several replies share, written in the order the
 // client's readers take them (NetworkManager.5.cs, NetworkManager.4.cs; stubs/GameServer/PROTOCOL.md).
+using System.Collections.Generic;
 using Lidgren.Network;
 
 namespace GameServer
@@ -37,8 +38,9 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// STATS (readStats). Attack and defence follow strength and dexterity; the rest are the
-		/// client's own defaults for an unarmed character (CCharacter, CMobTemplate).
+		/// STATS (readStats). Attack and defence follow strength and dexterity; armour, weapon damage
+		/// and encumbrance the equipped items; the rest are the client's own defaults for an unarmed
+		/// character (CCharacter, CMobTemplate).
 		/// </summary>
 		internal static void WriteStats(NetOutgoingMessage msg, Character c)
 		{
@@ -54,14 +56,14 @@ namespace GameServer
 			msg.WriteVariableInt32(c.m_vitality);
 			msg.WriteVariableInt32(c.m_attributePoints);
 			msg.WriteVariableInt32(c.m_skillPoints);
-			msg.WriteVariableInt32(0);
+			msg.WriteVariableInt32(c.Armour);
 			msg.WriteVariableInt32(c.m_strength);
 			msg.WriteVariableInt32(c.m_dexterity);
-			msg.WriteVariableInt32(1);
+			msg.WriteVariableInt32(c.WeaponDamage);
 			msg.Write(0.5f);
 			msg.WriteVariableInt32(1000);
 			msg.Write(5f);
-			msg.WriteVariableInt32(0);
+			msg.WriteVariableInt32(c.Encumbrance);
 			msg.WriteVariableInt32(Character.BAG_SIZE);
 			msg.WriteVariableInt32(Character.BANK_SIZE);
 			msg.WriteVariableInt32(c.m_pvpLevel);
@@ -131,6 +133,20 @@ namespace GameServer
 				msg.WriteVariableInt32(skill.m_level);
 				msg.WriteVariableInt32(skill.m_maxLevel);
 				msg.Write(skill.m_weaponDelay);
+			}
+		}
+
+		/// <summary>
+		/// ABIL (readAbilityList): ability id, level, combined level.
+		/// </summary>
+		internal static void WriteAbilities(NetOutgoingMessage msg, Character c)
+		{
+			msg.WriteVariableInt32(c.m_abilities.Count);
+			foreach (KeyValuePair<int, int> ability in c.m_abilities)
+			{
+				msg.WriteVariableInt32(ability.Key);
+				msg.WriteVariableInt32(ability.Value);
+				msg.WriteVariableInt32(ability.Value);
 			}
 		}
 

@@ -52,6 +52,7 @@ namespace GameServer
 		{
 			World world = new World();
 			world.LoadZoneData(dataDir ?? FindDataFolder());
+			world.LoadItemStats(dataDir ?? FindDataFolder());
 			GameProtocol game = new GameProtocol(world, gamePort);
 			game.Start();
 			PatchWebServer web = new PatchWebServer(world, webPort, patchDir, dataDir ?? FindDataFolder(), game.Port);

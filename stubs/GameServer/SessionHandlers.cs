@@ -51,6 +51,8 @@ namespace GameServer
 			ContentHandlers.SendEnteringZone(m_protocol, session);
 			m_protocol.WorldHandlers.SendZoneState(session);
 			ContentHandlers.SendCompletedTutorials(m_protocol, session);
+			ContentHandlers.SendSettings(m_protocol, session);
+			m_protocol.WorldHandlers.SendAbilities(session);
 			m_protocol.Social.ZoneEntered(session);
 			m_protocol.Send(session, m_protocol.CreateMessage(NetworkCommandType.AllZoningMessagesSent));
 			m_protocol.Social.CompanionInView(session);

@@ -313,8 +313,9 @@ namespace GameServer
 
 		/// <summary>
 		/// D time, VI target kind, VU target, VU skill. The skill's damage at the player's level of
-		/// it (skills_list.txt: base + initial) lands on the mob, its energy cost is paid; too little
-		/// energy or an unknown skill is refused with a system line.
+		/// it (skills_list.txt: base + initial) lands on the mob, its energy cost is paid, and the
+		/// skill recharges (SkillUpdate); too little energy or an unknown skill is refused with a
+		/// system line.
 		/// </summary>
 		void UseSkill(Session session, NetIncomingMessage msg)
 		{
@@ -346,6 +347,17 @@ namespace GameServer
 			c.m_energy -= level.m_energyCost;
 			Hit(session, mob, skillID, level.Damage);
 			SendStats(session);
+			SendSkillUpdate(session, skillID, skill.m_level, level.m_rechargeTime);
+		}
+
+		/// <summary>SkillUpdate: VI skill, VI level, F seconds of recharge left; ends the client's cast.</summary>
+		void SendSkillUpdate(Session session, int skillID, int level, float recharge)
+		{
+			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.SkillUpdate);
+			msg.WriteVariableInt32(skillID);
+			msg.WriteVariableInt32(level);
+			msg.Write(recharge);
+			m_protocol.Send(session, msg);
 		}
 
 		/// <summary>
@@ -532,7 +544,7 @@ namespace GameServer
 		/// <summary>
 		/// VI skill, VI new level. Each level up costs a skill point; a level the skill does not have
 		/// or a character level too low is refused. Reply: VI skill points, VI skill (-1 when none
-		/// was learned), SKILLS.
+		/// was learned), SKILLS; a bought level then comes as a SkillUpdate, which refreshes the page.
 		/// </summary>
 		void BuySkill(Session session, NetIncomingMessage msg)
 		{
@@ -546,7 +558,8 @@ namespace GameServer
 			int cost = newLevel - current;
 			SkillLevel level = World.FindSkillLevel(skillID, newLevel);
 			bool learned = false;
-			if (cost > 0 && cost <= c.m_skillPoints && level != null && level.m_minCharacterLevel <= c.m_level)
+			bool bought = cost > 0 && cost <= c.m_skillPoints && level != null && level.m_minCharacterLevel <= c.m_level;
+			if (bought)
 			{
 				if (skill == null)
 				{
@@ -563,6 +576,8 @@ namespace GameServer
 			reply.WriteVariableInt32(learned ? skillID : -1);
 			MessageBlocks.WriteSkillList(reply, c);
 			m_protocol.Send(session, reply);
+			if (bought)
+				SendSkillUpdate(session, skillID, newLevel, 0f);
 		}
 
 		/// <summary>VI set, VI n × (VI icon type, VI server id): the hot bar as the player laid it out.</summary>
@@ -604,15 +619,17 @@ namespace GameServer
 			{
 				c.m_abilities[abilityID] = level;
 				reply.Write((byte)NetworkCommandStatus.Accepted);
-				reply.WriteVariableInt32(c.m_abilities.Count);
-				foreach (KeyValuePair<int, int> ability in c.m_abilities)
-				{
-					reply.WriteVariableInt32(ability.Key);
-					reply.WriteVariableInt32(ability.Value);
-					reply.WriteVariableInt32(ability.Value);
-				}
+				MessageBlocks.WriteAbilities(reply, c);
 			}
 			m_protocol.Send(session, reply);
+		}
+
+		/// <summary>AbilityUpdate: the character's abilities (ABIL), as it enters the world.</summary>
+		internal void SendAbilities(Session session)
+		{
+			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.AbilityUpdate);
+			MessageBlocks.WriteAbilities(msg, session.m_character);
+			m_protocol.Send(session, msg);
 		}
 
 		/// <summary>

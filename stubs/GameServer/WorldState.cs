@@ -70,6 +70,7 @@ namespace GameServer
 		internal int m_level;
 		internal double m_initialDamage;
 		internal double m_baseDamage;
+		internal float m_rechargeTime;
 		internal int m_energyCost;
 		internal int m_minCharacterLevel;
 
@@ -288,7 +289,7 @@ namespace GameServer
 					string[] v = lines[++i].Split(',');
 					if (v[9] == "1")
 						continue;
-					list.Add(new SkillLevel { m_level = int.Parse(v[0]), m_initialDamage = Double(v[1]), m_energyCost = int.Parse(v[4]), m_minCharacterLevel = int.Parse(v[7]), m_baseDamage = Double(v[8]) });
+					list.Add(new SkillLevel { m_level = int.Parse(v[0]), m_initialDamage = Double(v[1]), m_rechargeTime = Float(v[3]), m_energyCost = int.Parse(v[4]), m_minCharacterLevel = int.Parse(v[7]), m_baseDamage = Double(v[8]) });
 				}
 				m_skillLevels[skillID] = list;
 			}

@@ -133,9 +133,10 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                run.EnterWorld();
+                const int EMAIL = (int)Assets.Engine.Enums.SettingTypes.ST_EmailNotifications;
+                run.EnterWorld(c => run.Server.World.FindAccount(WorldSteps.User).m_settings[EMAIL] = true);     // kept from an earlier session
                 bool autoAttack = PlayerPrefs.GetInt("AUTO_ATTACK") == 1;
-                bool email = CController.instance.m_settings.GetEmailNotifications();
+                Assert.True(CController.instance.m_settings.GetEmailNotifications(), "the account's e-mail setting did not come back");
                 run.Click("btnOptions");
                 run.Click("btnGameOptions");
                 Assert.True(run.Until(() => GameHost.Find("GameOptionsPage") != null, 5), "the options page did not open");
@@ -148,7 +149,7 @@ namespace Game.Tests
                 run.Click("cbNotify");
                 run.Click("cbEmailNotify");
                 var account = run.Server.World.FindAccount(WorldSteps.User);
-                Assert.True(run.Until(() => account.m_settings.TryGetValue((int)Assets.Engine.Enums.SettingTypes.ST_EmailNotifications, out bool sent) && sent == !email, 5),
+                Assert.True(run.Until(() => !account.m_settings[EMAIL], 5),
                     "the e-mail notification setting did not reach the server");
 
                 run.Click("btnMainMenu");

@@ -26,6 +26,7 @@ namespace Game.Tests
 
                 Assert.True(run.Until(() => GameHost.Find("InventoryPage/EquipmentAnchor/leather_cap") != null, 5), "the cap is not worn:\n" + ItemSteps.Screen());
                 Assert.True(hero.m_equipped[1].m_bound);
+                Assert.True(run.Until(() => CGame.ThePlayer.CharacterData.CharacterDetails.GetArmourValue() == 2, 5), "the cap's armour (item_list.txt) did not count");
             }
         }
 

@@ -228,6 +228,7 @@ namespace Game.Tests
                 Assert.True(run.Until(() => hero.m_skills.Find(k => k.m_skillID == 1).m_level == 1, 5), "the level was not bought");
                 Assert.Equal(0, hero.m_skillPoints);
                 Assert.True(run.Until(() => GameHost.Find("SkillsPage/pnlMain/pnlSkillPopup/lblCurrentSkillLevel").GetComponent<UILabel>().text == "2", 5), "the popup did not show the new level:\n" + GameHost.Show());
+                Assert.True(run.Until(() => GameHost.Find("SkillsPage/lblSkillPoints").GetComponent<UILabel>().text == "Skill Points : 0", 5), "the page kept the old points:\n" + GameHost.Show());
             }
         }
 
@@ -258,6 +259,7 @@ namespace Game.Tests
                 run.Click("m_actionButton");
 
                 Assert.True(run.Until(() => run.Server.World.FindMob(101).m_health < 80, 10), "the bear was not hit");
+                Assert.DoesNotContain(EngineHost.Errors, e => e.StackTrace != null && e.StackTrace.Contains("setAttackAnimation"));     // the models have a rig
             }
         }
 
@@ -386,6 +388,12 @@ namespace Game.Tests
                 Assert.True(run.Until(() => run.Server.World.FindMob(100).m_health < 30, 10), "the wolf was not struck:\n" + GameHost.Show());
                 Assert.Equal(30 - 15, run.Server.World.FindMob(100).m_health);     // Strike at its first level: 10 + 5
                 Assert.Equal(energy - 10, hero.m_energy);
+
+                // The cast ends and the skill recharges (skills_list.txt: 2 s); then it strikes again.
+                CSkill strike = CGame.ThePlayer.getSkillForID(1);
+                Assert.True(run.Until(() => !strike.GetIsProcessing() && !strike.isTimingOut(CController.instance.getNonPausingGameTime()), 10), "the skill did not recharge");
+                run.Click("Hud/m_skillButtons/icon_strike/ImageObject");
+                Assert.True(run.Until(() => run.Server.World.FindMob(100).Dead, 10), "the second strike did not land");
             }
         }
 
@@ -407,6 +415,19 @@ namespace Game.Tests
                 run.Click("Goodbye.");
                 Assert.True(run.Until(() => !CGame.ConversationHUD.bShowWindow, 5), "the conversation did not end");
 
+                OpenPage(run, "abilitiesButton", "AbilityPage");
+                GameObject row = GameHost.Find("AbilityPage/DragScrollObj/ability Herb Lore");
+                Assert.True(row != null, "the page does not list the ability:\n" + GameHost.Show());
+                Assert.Equal("1/10", row.transform.FindChild("lblRight").GetComponent<UILabel>().text);
+            }
+        }
+
+        [Fact]
+        public void AbilitiesLearnedEarlierAreListedOnEnteringTheWorld()
+        {
+            using (var run = new GameRun())
+            {
+                run.EnterWorld(c => c.m_abilities[1] = 1);     // Herb Lore, learned in an earlier session
                 OpenPage(run, "abilitiesButton", "AbilityPage");
                 GameObject row = GameHost.Find("AbilityPage/DragScrollObj/ability Herb Lore");
                 Assert.True(row != null, "the page does not list the ability:\n" + GameHost.Show());
