@@ -246,6 +246,7 @@ namespace Host
             sb.Append(' ', depth * 2).Append(go.name);
             foreach (UILabel label in go.GetComponents<UILabel>()) sb.Append(" \"").Append(label.text).Append('"');
             foreach (UIInput input in go.GetComponents<UIInput>()) sb.Append(" [input \"").Append(input.value).Append("\"]");
+            foreach (UIToggle toggle in go.GetComponents<UIToggle>()) sb.Append(toggle.value ? " [on]" : " [off]");
             foreach (GUIText text in go.GetComponents<GUIText>()) sb.Append(" \"").Append(text.text).Append('"');
             sb.AppendLine();
             for (int i = 0; i < t.childCount; i++)
