@@ -403,12 +403,14 @@ updateStatus("Account Created");
 m_controller.m_settings.SetAccountActuallyRegistered(true);
 m_controller.m_settings.SetLastLoginUserName(AccountCreate.Username);
 m_controller.m_settings.SetLastLoginPassword(AccountCreate.Password);
+UIMainMenu.AccountCreated = Assets.Engine.Enums.MainMenu.VERIFY_STATE.VERIFY_STATE_SUCCESS;
 m_controller.ScreenController.StartCharacterSelect();
 }
 else if (networkCommandStatus == NetworkCommandStatus.Rejected)
 {
 m_currentNetworkCommandReplyString = msg.ReadString();
 updateStatus(m_currentNetworkCommandReplyString);
+UIMainMenu.AccountCreated = Assets.Engine.Enums.MainMenu.VERIFY_STATE.VERIFY_STATE_FAILED;
 disconnect();
 m_readyToConnect = false;
 if (m_controller.m_openRegisterEmailAfter)

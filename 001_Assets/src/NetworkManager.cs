@@ -419,7 +419,7 @@ public partial class NetworkManager
 
                 if (m_PostConnectAction == POST_CONNECT_ACTION.PCON_ACT_CREATE_ACCOUNT)
                 {
-                    sendAccountCreate(String.Empty, String.Empty, AccountCreate.Username, AccountCreate.Password);
+                    sendAccountCreate(m_controller.m_settings.GetGuestPass(), GuestPassForUsername(m_controller.m_settings.GetGuestPass()), AccountCreate.Username, AccountCreate.Password);
                 }
                 else if (m_PostConnectAction == POST_CONNECT_ACTION.PCON_ACT_CONTINUE || m_PostConnectAction == POST_CONNECT_ACTION.PCON_ACT_LOGIN)
                 {

@@ -612,7 +612,8 @@ public class UIMainMenu : MonoBehaviour, IButtonHandler, UIMainMenuSubPage
                             AccountCreate.Username = String.Empty;
                             AccountCreate.Password = String.Empty;
 
-                            Login(POST_CONNECT_ACTION.PCON_ACT_LOGIN);
+                            // The create-account reply has signed the new account in already.
+                            m_controller.m_settings.SetLastLoginType(0);
                         }
                         break;
                     case Registration_Type.Guest:
