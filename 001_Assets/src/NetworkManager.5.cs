@@ -302,6 +302,8 @@ public partial class NetworkManager
 		NetworkCommandStatus status = (NetworkCommandStatus)msg.ReadByte();
 		m_currentNetworkCommandReplyString = msg.ReadString();
 		updateStatus(m_currentNetworkCommandReplyString);
+		// The answer ends the wait here, so the controller does not alert it a second time.
+		m_waitingForServer = SERVER_ACKNOWLEDGEMENT.SERVER_ACKNOWLEDGEMENT_NO_REQUEST;
 		if (m_accountAction != null)
 		{
 			m_accountAction.Completed(status == NetworkCommandStatus.Accepted, m_currentNetworkCommandReplyString);
