@@ -77,6 +77,7 @@ namespace Host
                 "txtUsername", "txtPassword", "txtConfirmPassword" }, "AccountCreate");
             Prefab("prefabs/pages/UIResetPassword", new[] { "UIResetPasswordPanel", "btn_back", "btn_password", "txtUsername", "txtEmail" }, "ResetPassword");
             Prefab("prefabs/pages/UIChangePassword", new[] { "Panel", "chkHidePassword", "btn_back", "btn_change", "txtCurrentPass", "txtNewPass", "txtConfirmPass" }, "ChangePassword");
+            Prefab("prefabs/pages/UIRegisterEmail", new[] { "UIRegisterEmailPanel", "btn_back", "btn_email", "txtEmail" }, "RegisterEmail");
             Prefab("prefabs/pages/UIWorldSelect", new[] { "UIWorldSelectPanel", "btnBack", "pnlWorlds" }, "CUI_WorldSelect");
 
             // The game, loaded over the menu: CGame sets CGame.Instance and finds the controller and

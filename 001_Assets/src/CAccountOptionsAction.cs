@@ -1,13 +1,15 @@
 /// <summary>
-/// A change to the account made from the options pages: a password change (old and new password)
-/// or a password reset (user name and e-mail). The network manager sends it once connected.
+/// A change to the account made from the options pages: a password change (old and new password),
+/// a password reset (user name and e-mail) or an e-mail address to register. The network manager
+/// sends it once connected.
 /// </summary>
 internal class CAccountOptionsAction
 {
 	internal enum ACCOUNT_ACTION
 	{
 		AA_CHANGE_PASSWORD,
-		AA_RESET_PASSWORD
+		AA_RESET_PASSWORD,
+		AA_REGISTER_EMAIL
 	}
 
 	private readonly CController m_controller;
@@ -53,10 +55,20 @@ internal class CAccountOptionsAction
 	}
 
 	/// <summary>
-	/// The server's answer, shown to the player.
+	/// The server's answer, shown to the player. An accepted change is kept: the new password (saved
+	/// only where the player saves it), the e-mail address registered.
 	/// </summary>
 	internal void Completed(bool success, string infoString)
 	{
+		if (success && m_action == ACCOUNT_ACTION.AA_CHANGE_PASSWORD)
+		{
+			m_controller.m_settings.SetLastLoginPassword(m_newPassword);
+			m_controller.m_settings.SaveSettings();
+		}
+		else if (success && m_action == ACCOUNT_ACTION.AA_REGISTER_EMAIL)
+		{
+			m_controller.setEmailRegistered(true);
+		}
 		m_controller.OpenAccountOptionsFromAccountAction(this, success, infoString);
 	}
 }

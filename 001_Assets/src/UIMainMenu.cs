@@ -612,8 +612,13 @@ public class UIMainMenu : MonoBehaviour, IButtonHandler, UIMainMenuSubPage
                             AccountCreate.Username = String.Empty;
                             AccountCreate.Password = String.Empty;
 
-                            // The create-account reply has signed the new account in already.
+                            // The create-account reply has signed the new account in already; a
+                            // registration asked for by support goes on to the e-mail page.
                             m_controller.m_settings.SetLastLoginType(0);
+                            if (m_controller.m_openRegisterEmailAfter)
+                            {
+                                SetNextPage(SIGNIN_PAGES.RegisterEmail);
+                            }
                         }
                         break;
                     case Registration_Type.Guest:

@@ -14,6 +14,7 @@ namespace GameServer
 		// CAccountOptionsAction.ACCOUNT_ACTION
 		const int AA_CHANGE_PASSWORD = 0;
 		const int AA_RESET_PASSWORD = 1;
+		const int AA_REGISTER_EMAIL = 2;
 
 		readonly GameProtocol m_protocol;
 
@@ -189,7 +190,8 @@ namespace GameServer
 
 		/// <summary>
 		/// VI action, S user, S old password, S new password, S email. A change of password is for the
-		/// logged-in account; a reset needs the account's e-mail address and makes a new password.
+		/// logged-in account; a reset needs the account's e-mail address and makes a new password; an
+		/// e-mail address is stored on the logged-in (registered) account.
 		/// Reply: B status, S message, under AccountOptionsChangeConnected when logged in.
 		/// </summary>
 		void AccountOptionsChange(Session session, NetIncomingMessage msg)
@@ -233,6 +235,18 @@ namespace GameServer
 					Console.WriteLine("game: mail to " + account.m_email + ": new password for " + account.m_user + " is " + account.m_password);
 					accepted = true;
 					message = "A new password has been sent to " + account.m_email + ".";
+				}
+			}
+			else if (action == AA_REGISTER_EMAIL)
+			{
+				Account account = session.m_account;
+				if (account == null || account.m_guest)
+					message = "Please sign in with a registered account first.";
+				else
+				{
+					account.m_email = email;
+					accepted = true;
+					message = "Your e-mail address has been registered.";
 				}
 			}
 			else
