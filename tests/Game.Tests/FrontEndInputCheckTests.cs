@@ -67,6 +67,9 @@ namespace Game.Tests
                 FrontEnd.Submit(run, "UIResetPassword/btn_password", ("UIResetPassword/txtEmail", "other@example.org"));
 
                 FrontEnd.WaitForAlert(run, "That e-mail address is not registered for this account.");
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnClose");
+                run.Until(() => false, 1);
+                Assert.DoesNotContain("lblPopupText", GameHost.Show());
                 Assert.Equal("annpass1", run.Server.World.FindAccount("ann").m_password);
             }
         }

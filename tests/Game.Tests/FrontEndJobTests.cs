@@ -81,6 +81,8 @@ namespace Game.Tests
                 var newbie = run.Server.World.FindAccount("newbie");
                 Assert.Equal("secret1", newbie.m_password);
                 Assert.False(newbie.m_guest);
+                // Remembered: the next touch-to-play signs in with it (login type 0).
+                Assert.Equal(0, PlayerPrefs.GetInt("LAST_LOGIN_TYPE"));
             }
         }
 
@@ -92,6 +94,7 @@ namespace Game.Tests
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
                 run.Click("UIMainMenu/btnTouch");
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
+                run.Server.World.CreateCharacter(FrontEnd.GuestAccount(run), 0, "Fiadh");
                 run.Click("UICharacterCreate/buttonBack");
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
                 run.Click("UIMainMenu/btnSignIn");
@@ -101,13 +104,13 @@ namespace Game.Tests
                 FrontEnd.FillAccount("brigid", "secret1", "secret1");
                 run.Click("UIAccountCreate/btnCreateAccount");
 
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
-                // Registering goes over a new connection, whose create-account request carries no
-                // guest pass (NetworkManager.cs, PCON_ACT_CREATE_ACCOUNT): a new account, signed in.
+                // The registered account keeps the guest's character.
+                FrontEnd.WaitForShown(run, "lblName \"Fiadh\"");
                 var brigid = run.Server.World.FindAccount("brigid");
                 Assert.False(brigid.m_guest);
-                Assert.Equal("secret1", brigid.m_password);
+                Assert.Equal("Fiadh", brigid.m_slots[0].m_name);
                 Assert.Equal("brigid", PlayerPrefs.GetString("USER"));
+                Assert.Equal("", PlayerPrefs.GetString("GUEST_PASS"));
             }
         }
 
@@ -142,6 +145,36 @@ namespace Game.Tests
                 FrontEnd.WaitForAlert(run, "Your password has been changed.");
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterSelect);
                 Assert.Equal("annpass2", run.Server.World.FindAccount("ann").m_password);
+                Assert.Equal("annpass2", PlayerPrefs.GetString("PASS"));
+            }
+        }
+
+        [Fact]
+        public void RegisterEmailStoresTheAddressAndTheOptionsThenOfferToChangeIt()
+        {
+            using (var run = new GameRun())
+            {
+                run.Server.World.HoldAccount("ann:annpass1:Aoife");
+                FrontEnd.OpenAccountOptions(run);
+                run.Click("AccountOptions/btnRegisterEmail");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.RegisterEmail);
+                FrontEnd.Submit(run, "UIRegisterEmail/btn_email", ("UIRegisterEmail/txtEmail", "ann@example.org"));
+
+                FrontEnd.WaitForAlert(run, "Your e-mail address has been registered.");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.AccountOptions);
+                Assert.Equal("ann@example.org", run.Server.World.FindAccount("ann").m_email);
+                run.Click("AccountOptions/btnChangeEmail");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.ChangeEmail);
+                Environment.SetEnvironmentVariable("UNITY_PLATFORM", "Android");
+                try
+                {
+                    GameHost.Key("Escape");
+                    FrontEnd.WaitForPage(run, SIGNIN_PAGES.AccountOptions);
+                }
+                finally
+                {
+                    Environment.SetEnvironmentVariable("UNITY_PLATFORM", null);
+                }
             }
         }
 
