@@ -173,6 +173,7 @@ namespace GameServer
 			new PremiumStock { m_stockID = 2, m_templateID = 110, m_platinumCost = 10, m_number = 5, m_itemType = SHOP_POTIONS_AND_SCROLLS },
 			new PremiumStock { m_stockID = 3, m_templateID = 150, m_platinumCost = 200, m_itemType = SHOP_ITEMS_AND_UPGRADES },
 			new PremiumStock { m_stockID = 4, m_templateID = KEY_TEMPLATE, m_platinumCost = 30, m_itemType = SHOP_ITEMS_AND_UPGRADES },
+			new PremiumStock { m_stockID = 5, m_templateID = CLAN_TOKEN_TEMPLATE, m_platinumCost = 25, m_itemType = SHOP_ITEMS_AND_UPGRADES },
 		};
 
 		internal Item NewItem(int templateID, int count)

@@ -2,13 +2,15 @@
 // state in memory and answers the client's HTTP requests under the patch root and its game messages.
 //
 //   dotnet run --project stubs/GameServer -- [--http-port N] [--game-port N] [--patch-dir DIR] [--data-dir DIR]
-//       [--account user:password:character]
+//       [--account user:password:character[:email[:gold:platinum:tokens[:template*count,...]]]]
 //
 // Each option may come from an environment variable instead: GAME_SERVER_HTTP_PORT (else the port of
 // GAME_SERVER_ROOT, the client's setting, else 14250), GAME_SERVER_GAME_PORT (14251),
 // GAME_SERVER_PATCH_DIR (none: no patches, no notice), GAME_SERVER_DATA_DIR (the game's
 // 001_Assets/Resources, found above the working or program folder), GAME_SERVER_ACCOUNT (an account
-// with one character, held from the start, so a run can sign in and play without the front end).
+// with one character, held from the start, so a run can sign in and play without the front end; its
+// e-mail, purse and carried items may follow). Lines typed on standard input send what the server
+// sends on its own (OperatorLines); when the input ends the server keeps running.
 using System;
 using System.IO;
 using System.Runtime.InteropServices;
@@ -35,6 +37,14 @@ namespace GameServer
 			string account = Setting(args, "--account", "GAME_SERVER_ACCOUNT");
 			if (account != null)
 				server.World.HoldAccount(account);
+			Thread reader = new Thread(() =>
+			{
+				string line;
+				while ((line = Console.ReadLine()) != null)
+					Console.WriteLine(server.Lines.Run(line));
+			});
+			reader.IsBackground = true;
+			reader.Start();
 
 			ManualResetEvent stop = new ManualResetEvent(false);
 			Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
@@ -63,6 +73,7 @@ namespace GameServer
 		{
 			internal readonly World World;
 			internal readonly GameProtocol Game;
+			internal readonly OperatorLines Lines;
 			readonly PatchWebServer m_web;
 			public readonly int WebPort;
 
@@ -70,6 +81,7 @@ namespace GameServer
 			{
 				World = world;
 				Game = game;
+				Lines = new OperatorLines(game);
 				m_web = web;
 				WebPort = webPort;
 			}

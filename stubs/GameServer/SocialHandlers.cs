@@ -22,8 +22,9 @@ namespace GameServer
 		// CH_PVPNetworkHandler.PVP_MESSAGE_TYPE
 		const int DUEL_CLIENT_REQUEST = 0, DUEL_SERVER_REQUEST = 1, DUEL_CLIENT_REPLY = 2, DUEL_SERVER_REPLY = 3,
 			DUEL_BEGIN = 4, DUEL_END = 5;
-		// HW_CHAT_BOX_CHANNEL_SYSTEM
+		// HW_CHAT_BOX_CHANNEL_SYSTEM; a system line's sender is its SYSTEM_MESSAGE_TYPE (0: none)
 		const int SYSTEM_CHANNEL = 8;
+		internal const string NO_MESSAGE_TYPE = "0";
 		// CDuelTarget.DUEL_END_CONDITIONS
 		const int DUEL_TIME_OUT = 4;
 
@@ -70,13 +71,13 @@ namespace GameServer
 			m_protocol.Send(session, msg);
 		}
 
-		/// <summary>GeneralChat on the system channel: VI channel, S from, S text, VI message id.</summary>
+		/// <summary>GeneralChat on the system channel: VI channel, S message type, S text, VI message id.</summary>
 		internal void SendSystemLine(Character c, string text)
 		{
 			SendTo(c, NetworkCommandType.GeneralChat, msg =>
 			{
 				msg.WriteVariableInt32(SYSTEM_CHANNEL);
-				msg.Write(string.Empty);
+				msg.Write(NO_MESSAGE_TYPE);
 				msg.Write(text);
 				msg.WriteVariableInt32(0);
 			});

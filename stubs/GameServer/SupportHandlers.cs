@@ -95,6 +95,7 @@ namespace GameServer
 			int popupID = msg.ReadVariableInt32();
 			int value = msg.ReadVariableInt32();
 			session.m_popupAnswers.Add(new KeyValuePair<int, int>(popupID, value));
+			Console.WriteLine("game: popup " + popupID + " answered " + value);
 		}
 
 		#region screens the server opens

@@ -177,13 +177,17 @@ namespace GameServer
 				string name = comma > 2 ? text.Substring(2, comma - 2).Trim() : string.Empty;
 				string body = comma > 2 ? text.Substring(comma + 1).Trim() : string.Empty;
 				Session target = SessionPlaying(name);
-				if (target == null)
+				bool toCompanion = string.Equals(name, World.Companion.m_name, StringComparison.OrdinalIgnoreCase);
+				if (target == null && !toCompanion)
 				{
 					SendChat(session, CHANNEL_SYSTEM, string.Empty, name.Length == 0 ? "Whisper to whom? Type w name, message." : name + " is not online.");
 					return;
 				}
-				SendChat(target, CHANNEL_WHISPER_INCOMING, c.m_name, body);
-				SendChat(session, CHANNEL_WHISPER_OUTGOING, target.m_character.m_name, body);
+				if (target != null)
+					SendChat(target, CHANNEL_WHISPER_INCOMING, c.m_name, body);
+				else
+					World.m_chatLog.Add(CHANNEL_WHISPER_INCOMING + "|" + c.m_name + "|" + body);
+				SendChat(session, CHANNEL_WHISPER_OUTGOING, target != null ? target.m_character.m_name : World.Companion.m_name, body);
 			}
 			else if (text.StartsWith("g ", StringComparison.OrdinalIgnoreCase))
 			{
@@ -225,13 +229,13 @@ namespace GameServer
 			}
 		}
 
-		/// <summary>GeneralChat: VI channel, S from, S text, VI server message id.</summary>
+		/// <summary>GeneralChat: VI channel, S from (system lines: the SYSTEM_MESSAGE_TYPE, "0" none), S text, VI server message id.</summary>
 		void SendChat(Session session, int channel, string from, string text)
 		{
 			World.m_chatLog.Add(channel + "|" + from + "|" + text);
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.GeneralChat);
 			msg.WriteVariableInt32(channel);
-			msg.Write(from);
+			msg.Write(channel == CHANNEL_SYSTEM ? SocialHandlers.NO_MESSAGE_TYPE : from);
 			msg.Write(text);
 			msg.WriteVariableInt32(0);
 			m_protocol.Send(session, msg);

@@ -107,16 +107,19 @@ namespace GameServer
 		int m_nextItemServerID = 1000;
 
 		/// <summary>
-		/// "user:password:character": an account with one warrior, as if made through the menu.
+		/// "user:password:character": an account with one warrior, as if made through the menu; then
+		/// optionally ":email", ":gold:platinum:tokens" and ":template*count,..." items carried.
 		/// </summary>
 		internal Character HoldAccount(string spec)
 		{
 			string[] parts = spec.Split(':');
-			if (parts.Length != 3 || parts[0].Length == 0 || parts[2].Length == 0)
-				throw new ArgumentException("account setting is user:password:character, not " + spec);
+			if (parts.Length < 3 || parts.Length == 5 || parts.Length == 6 || parts.Length > 8 || parts[0].Length == 0 || parts[2].Length == 0)
+				throw new ArgumentException("account setting is user:password:character[:email[:gold:platinum:tokens[:template*count,...]]], not " + spec);
 			lock (Lock)
 			{
 				Account account = FindAccount(parts[0]) ?? CreateAccount(parts[0], parts[1], string.Empty, false);
+				if (parts.Length > 3)
+					account.m_email = parts[3];
 				Character character = CreateCharacter(account, 0, parts[2]);
 				character.m_race = 1;
 				character.m_gender = 1;
@@ -124,6 +127,20 @@ namespace GameServer
 				character.m_skills.Add(new Skill { m_skillID = 1, m_level = 0, m_maxLevel = 1, m_weaponDelay = 1f });
 				character.m_skills.Add(new Skill { m_skillID = 2, m_level = 0, m_maxLevel = 0, m_weaponDelay = 1f });
 				account.m_lastSelectedCharacterID = (int)character.m_id;
+				if (parts.Length > 4)
+				{
+					character.m_coins = int.Parse(parts[4]);
+					character.m_platinum = int.Parse(parts[5]);
+					AddItems(character.m_carried, Character.BAG_SIZE, TOKEN_TEMPLATE, int.Parse(parts[6]));
+				}
+				if (parts.Length > 7)
+				{
+					foreach (string entry in parts[7].Split(',', StringSplitOptions.RemoveEmptyEntries))
+					{
+						string[] item = entry.Split('*');
+						AddItems(character.m_carried, Character.BAG_SIZE, int.Parse(item[0]), item.Length > 1 ? int.Parse(item[1]) : 1);
+					}
+				}
 				return character;
 			}
 		}

@@ -200,7 +200,7 @@ namespace Game.Tests
                 CController controller = GameRun.Find<CController>();
                 Assert.Equal(0, controller.ShowDebug[0]);
 
-                Assert.True(server::GameServer.DeveloperHandlers.SendDebugValues(run.Server.Game, account, new Dictionary<string, string> { { "hp", "100" } }));
+                run.Server.Lines.Run("debug " + account.m_user);
 
                 Assert.True(run.Until(() => controller.ShowDebug[0] == 1, 5));
             }

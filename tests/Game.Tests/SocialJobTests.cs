@@ -113,12 +113,12 @@ namespace Game.Tests
                 run.See("You have not added any friends yet.");
                 Assert.False(run.Server(() => me.m_friends.Contains(cadoc)));
 
-                run.Server(() => run.Server.Game.Social.CompanionAsksFriend(me));
+                run.Server.Lines.Run("cadoc friend Hero");
                 run.Answer("Cadoc would like to be your friend. Accept?", false);
                 Assert.True(run.ServerHolds(() => me.m_friendRequestsFrom.Count == 0));
                 Assert.False(run.Server(() => me.m_friends.Contains(cadoc)));
 
-                run.Server(() => run.Server.Game.Social.CompanionAsksFriend(me));
+                run.Server.Lines.Run("cadoc friend Hero");
                 run.Answer("Cadoc would like to be your friend. Accept?", true);
                 Assert.True(run.ServerHolds(() => me.m_friends.Contains(cadoc)));
                 run.See(SocialSteps.CompanionRow);
@@ -179,11 +179,24 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                Character me = run.EnterWorld(c => c.m_carried.Add(new server::GameServer.Item { m_serverID = 900, m_templateID = server::GameServer.World.CLAN_TOKEN_TEMPLATE }));
+                Character me = run.EnterWorld(purse: ":tester@localhost:0:25:0");
                 Character cadoc = run.Server(() => run.Server.World.Companion);
 
+                // The token it takes comes from the item shop, for the held account's platinum.
                 run.OpenSocialList("btnClan", "Clan");
                 run.See("You are not in a clan.");
+                run.Click("btnCreateClan");
+                run.Answer("You need a Clan Token. Visit the item shop?", true);
+                Assert.True(run.Until(() => ItemSteps.LabelShows("lblItemName", "Clan Token"), 5), "the item shop has no clan token:\n" + GameHost.Show());
+                run.Click("chkItemsUpgrades");
+                ItemSteps.ClickUnderLabel(run, "Clan Token", "chkItemBack");
+                run.Click("btnBuy");
+                ItemSteps.EnterNumber(run, 1);
+                Assert.True(run.ServerHolds(() => me.m_platinum == 0 && me.m_carried.Count == 1));
+                run.Click("ItemShop/btnBack");
+                Assert.True(run.Until(() => GameHost.Find("ItemShop") == null, 5), GameHost.Show());
+
+                run.OpenSocialList("btnClan", "Clan");
                 run.Click("btnCreateClan");
                 run.Answer("Creating a clan uses up your clan token. Continue?", true);
                 Assert.True(run.Until(() => GameHost.Find("SocialPage/pnlCreateClanInput") != null, 5), GameHost.Show());
@@ -233,12 +246,12 @@ namespace Game.Tests
                 Character me = run.EnterWorld();
                 run.Server(() => run.Server.World.m_duelSeconds = 2);
 
-                run.Server(() => run.Server.Game.Social.CompanionChallenges(me));
+                run.Server.Lines.Run("cadoc duel Hero");
                 run.See("Cadoc challenges you to a duel");
                 run.Answer("Cadoc (5) challenges you to a duel. Accept?", false);
                 Assert.True(run.ServerHolds(() => me.m_duelRequestsFrom.Count == 0 && me.m_duel == null));
 
-                run.Server(() => run.Server.Game.Social.CompanionChallenges(me));
+                run.Server.Lines.Run("cadoc duel Hero");
                 run.Answer("Cadoc (5) challenges you to a duel. Accept?", true);
                 Assert.True(run.ServerHolds(() => me.m_duel != null));
                 run.See("lblCountdownToStart \"Preparing To Duel\"");
@@ -280,11 +293,7 @@ namespace Game.Tests
             {
                 Character me = run.EnterWorld();
                 Character cadoc = run.Server(() => run.Server.World.Companion);
-                run.Server(() =>
-                {
-                    run.Server.World.CreateClan("Ravens of the Dun", cadoc);
-                    run.Server.Game.Social.CompanionInvitesToClan(me);
-                });
+                run.Server.Lines.Run("cadoc clan Hero Ravens of the Dun");
 
                 run.Answer("You are invited to join the clan Ravens of the Dun. Accept?", true);
                 Assert.True(run.ServerHolds(() => me.m_clan == cadoc.m_clan && me.m_clanRank == 0 && me.m_clanInvitesFrom.Count == 0));
@@ -359,7 +368,7 @@ namespace Game.Tests
                 run.See("Coming soon!");
                 run.Click("btnOk");
 
-                run.Server.Game.Support.SendOpenGuiPage(run.SessionOf(me), 16);
+                run.Server.Lines.Run("guipage Hero 16");
                 Assert.True(run.Until(() => GameHost.Find("SocialNetworkPage") != null, 5), GameHost.Show());
                 // Sign-in with the social networks fails: the page stays signed out, offering sign-in.
                 run.Click("SocialNetworkPage/btnLogin");
@@ -388,9 +397,10 @@ namespace Game.Tests
                 run.Click("Hud/btnOptions");
                 run.Click("btnSpecialOffers");
                 run.See("No offers are available at the moment.");
+                Assert.DoesNotContain(EngineHost.Errors, e => e is FormatException);
                 Assert.Equal(new[] { 2 }, run.Server(() => session.m_offerPagesAsked.ToArray()));
 
-                run.Server.Game.Support.SendOfferwallPopup(session);
+                run.Server.Lines.Run("offerwall Hero");
                 Assert.True(run.Until(() => GameHost.Find("OfferwallPopup(Clone)") != null, 5), GameHost.Show());
                 run.Click("btnSupersonicOfferwall");
                 Assert.True(run.Until(() => GameHost.Find("OfferwallPopup(Clone)") == null, 5), GameHost.Show());
@@ -422,17 +432,17 @@ namespace Game.Tests
                 Character me = run.EnterWorld();
                 var session = run.SessionOf(me);
 
-                run.Server.Game.Support.SendOpenWebPage(session, "http://localhost/news");
+                run.Server.Lines.Run("webpage Hero http://localhost/news");
                 Assert.True(run.Until(() => EngineHost.OpenedUrls.Contains("http://localhost/news"), 5));
 
-                run.Server.Game.Support.SendInGamePopup(session, 7, "<body><p>A festival starts today. Join in?</p><a href=\"CLOSE_AND_SEND;1\"><img src=\"btnYes\"/></a></body>");
+                run.Server.Lines.Run("popup Hero <body><p>A festival starts today. Join in?</p><a href=\"CLOSE_AND_SEND;1\"><img src=\"btnYes\"/></a></body>");
                 run.See("A festival starts today. Join in?");
                 GameObject link = UnityEngine.Object.FindObjectsOfType<Transform>().Select(t => t.gameObject).FirstOrDefault(g => g.name.Contains("btnYes"));
                 Assert.True(link != null, GameHost.Show());
                 UICamera.Tap(link);
-                Assert.True(run.ServerHolds(() => session.m_popupAnswers.Any(a => a.Key == 7 && a.Value == 1)));
+                Assert.True(run.ServerHolds(() => session.m_popupAnswers.Any(a => a.Key == 1 && a.Value == 1)));
 
-                run.Server.Game.Support.SendRateUs(session, "<body><p>Enjoying the game? Rate us!</p></body>");
+                run.Server.Lines.Run("rateus Hero");
                 run.See("Enjoying the game? Rate us!");
             }
         }

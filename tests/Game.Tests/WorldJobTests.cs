@@ -72,6 +72,11 @@ namespace Game.Tests
                 Assert.Equal("w Hero, ", GameHost.Find("chatInput").GetComponent<UIInput>().value);
                 GameHost.Type("chatInput", "w Hero, back at you");
                 Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|back at you"), 5), "the reply was not delivered");
+
+                run.Click("btnChat");
+                run.Click("btnSay");
+                GameHost.Type("chatInput", "w Cadoc, hello");
+                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("7|Cadoc|hello") && WorldSteps.ChatShows("hello"), 5), "the whisper to Cadoc was not delivered");
             }
         }
 

@@ -19,9 +19,9 @@ namespace Game.Tests
         // Call on a fresh run, before any frame: the sign-in is remembered from PlayerPrefs, which
         // the game reads at its start. Returns when the zone is loaded and the HUD is up; the
         // server's copy of the character comes back so a test can arrange or check its state.
-        internal static server::GameServer.Character EnterWorld(this GameRun run, Action<server::GameServer.Character> arrange = null)
+        internal static server::GameServer.Character EnterWorld(this GameRun run, Action<server::GameServer.Character> arrange = null, string purse = "")
         {
-            server::GameServer.Character character = run.Server.World.HoldAccount(User + ":" + Password + ":" + CharacterName);
+            server::GameServer.Character character = run.Server.World.HoldAccount(User + ":" + Password + ":" + CharacterName + purse);
             if (arrange != null)
                 lock (run.Server.World.Lock)
                     arrange(character);
