@@ -259,9 +259,18 @@ namespace Host
             {
                 if (!string.Equals(label.text?.Trim(), caption, StringComparison.OrdinalIgnoreCase)) continue;
                 for (Transform t = label.transform; t != null; t = t.parent)
+                {
                     if (t.GetComponents<UIButton>().Length > 0 || t.GetComponents<UIToggle>().Length > 0 ||
                         t.GetComponents<UIEventListener>().Length > 0 || t.GetComponents<Collider>().Length > 0)
                         return t.gameObject;
+                    // A list row whose label sits beside its one toggle (a shop's entries).
+                    GameObject toggle = null;
+                    int toggles = 0;
+                    for (int i = 0; i < t.childCount; i++)
+                        if (t.GetChild(i).GetComponents<UIToggle>().Length > 0) { toggle = t.GetChild(i).gameObject; toggles++; }
+                    if (toggles == 1)
+                        return toggle;
+                }
                 return label.gameObject;
             }
             return null;

@@ -10,7 +10,7 @@ namespace GameServer
 	{
 		internal const string Lines = "popup <player> <page>, rateus <player> [page], webpage <player> <url>, guipage <player> <screen number>, "
 			+ "offerwall <player>, debug <player or account>, cadoc friend|party|clan|duel <player> [clan name]";
-		const string RATE_US_PAGE = "<body><p>Enjoying the game? Rate us!</p></body>";
+		const string RATE_US_PAGE = "<body><p>Enjoying the game? Rate us!</p><a href=\"CLOSE\"><img src=\"btnOk\"/></a></body>";
 
 		readonly GameProtocol m_protocol;
 		int m_nextPopupID = 1;

@@ -65,7 +65,7 @@ namespace Game.Tests
                 run.Click("btnChat");
                 run.Click("btnSay");
                 GameHost.Type("chatInput", "w Hero, psst");
-                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|psst"), 5), "the whisper was not delivered");
+                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|psst") && WorldSteps.ChatShows("psst"), 5), "the whisper was not delivered");
 
                 run.Click("btnChat");
                 run.Click("replyButton");
