@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Concurrent;
 using System.Diagnostics;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Text;
 using System.Threading;
 using UnityEngine;
@@ -78,8 +80,31 @@ namespace Host
 
         // --- the commands ---
 
-        // The active object at the path ("root/child/...") or with the name.
-        public static GameObject Find(string path) => GameObject.Find(path);
+        // The active object at the path ("root/child/...") or with the name, inactive ones passed
+        // over; "name#k" is the k-th active one of that name (among its siblings on a path), from 1.
+        public static GameObject Find(string path)
+        {
+            string[] parts = path.Trim('/').Split('/');
+            if (parts.Length == 1 && !path.Contains("#")) return GameObject.Find(path);
+            IEnumerable<Transform> roots = EngineHost.RootObjects().Select(r => r.transform);
+            return Walk(parts.Length == 1 ? roots.SelectMany(Below) : roots, parts, 0);
+        }
+
+        static GameObject Walk(IEnumerable<Transform> among, string[] parts, int i)
+        {
+            string name = parts[i];
+            int hash = name.LastIndexOf('#'), k = 0, n = 0;
+            if (hash >= 0 && int.TryParse(name.Substring(hash + 1), out k)) name = name.Substring(0, hash);
+            foreach (Transform t in among)
+            {
+                if (t.name != name || !t.gameObject.activeInHierarchy || (k > 0 && ++n != k)) continue;
+                GameObject found = i + 1 == parts.Length ? t.gameObject : Walk(t.Cast<Transform>(), parts, i + 1);
+                if (found != null || k > 0) return found;
+            }
+            return null;
+        }
+
+        static IEnumerable<Transform> Below(Transform t) => new[] { t }.Concat(t.Cast<Transform>().SelectMany(Below));
 
         // A tap on the object with the path or name, or on the button whose label shows the caption;
         // otherwise the caption goes to the immediate-mode GUI, whose button reports it next frame.
@@ -135,6 +160,42 @@ namespace Host
             Frame();
         }
 
+        // A finger put down on the object with the path or name where it shows (its place under its
+        // root, in pixels from the screen's middle), slid by (dx, dy) pixels (y up) a few pixels a
+        // frame, the pointer going with it, and lifted there.
+        public static string Drag(string target, float dx, float dy)
+        {
+            GameObject go = Find(target);
+            if (go == null) return "no object " + target;
+            Vector3 at = ScreenPointOf(go);
+            EngineHost.SetMousePosition(at);
+            string from = (int)at.x + "," + (int)at.y;
+            int steps = Math.Max(1, (int)Math.Ceiling(Math.Max(Math.Abs(dx), Math.Abs(dy)) / 10f));
+            bool took = UICamera.Drag(go, new Vector2(dx, dy), steps, step =>
+            {
+                at = new Vector3(at.x + step.x, at.y + step.y, 0f);
+                EngineHost.SetMousePosition(at);
+                Frame();
+            });
+            return took ? "dragged " + PathOf(go) + " from " + from + " to " + (int)at.x + "," + (int)at.y : PathOf(go) + " does not take touches";
+        }
+
+        // A drag that ends where the other object shows.
+        public static string DragOnto(string target, string onto)
+        {
+            GameObject go = Find(target), other = Find(onto);
+            if (go == null || other == null) return "no object " + (go == null ? target : onto);
+            Vector3 delta = ScreenPointOf(other) - ScreenPointOf(go);
+            return Drag(target, delta.x, delta.y);
+        }
+
+        // Where a UI object shows: its place under its root in pixels from the screen's middle (y up).
+        static Vector3 ScreenPointOf(GameObject go)
+        {
+            Vector3 at = go.transform.root.InverseTransformPoint(go.transform.position);
+            return new Vector3(at.x + Screen.width / 2f, at.y + Screen.height / 2f, 0f);
+        }
+
         // A finger put down on (pressed) or lifted from the object with the path or name: a held button.
         public static string Press(string target, bool pressed)
         {
@@ -187,8 +248,18 @@ namespace Host
                 case "release":
                     return Press(rest, false);
                 case "type":
+                    // The text as given; in quotes it keeps its spaces and may be empty.
                     int cut = rest.IndexOf(' ');
-                    return cut < 0 ? "usage: type <object path> <text>" : Type(rest.Substring(0, cut), rest.Substring(cut + 1));
+                    string text = cut < 0 ? "" : rest.Substring(cut + 1);
+                    if (text.Length >= 2 && text[0] == '"' && text[text.Length - 1] == '"') text = text.Substring(1, text.Length - 2);
+                    return cut < 0 ? "usage: type <object path> <text>" : Type(rest.Substring(0, cut), text);
+                case "drag":
+                    int onto = rest.IndexOf(" onto ");
+                    if (onto > 0) return DragOnto(rest.Substring(0, onto), rest.Substring(onto + 6));
+                    string[] d = rest.Split(' ');
+                    if (d.Length < 3 || !float.TryParse(d[d.Length - 2], out float ddx) || !float.TryParse(d[d.Length - 1], out float ddy))
+                        return "usage: drag <object path> <dx> <dy>, drag <object path> onto <object path>";
+                    return Drag(string.Join(" ", d, 0, d.Length - 2), ddx, ddy);
                 case "key":
                     return Key(rest);
                 case "tap":
@@ -210,7 +281,7 @@ namespace Host
                     return null;
                 default:
                     return "commands: click <object path or caption>, press <object path>, release <object path>, type <object path> <text>, key <KeyCode>, " +
-                        "tap <3D object path>, finger <x> <y> <dx> <dy> <frames>, frames <n>, show, quit";
+                        "drag <object path> <dx> <dy> (or onto <object path>), tap <3D object path>, finger <x> <y> <dx> <dy> <frames>, frames <n>, show, quit";
             }
         }
 

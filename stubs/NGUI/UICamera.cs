@@ -10,6 +10,7 @@ public class UICamera : MonoBehaviour
 {
 	private static readonly List<UICamera> s_cameras = new List<UICamera>();
 	private static GameObject s_selected;
+	private static GameObject s_hovered;
 
 	/// <summary>The camera that delivered the latest event.</summary>
 	public static Camera currentCamera;
@@ -17,8 +18,15 @@ public class UICamera : MonoBehaviour
 	/// <summary>Gets a copy of every event sent to any object.</summary>
 	public static GameObject genericEventHandler;
 
-	/// <summary>The object last touched.</summary>
-	public static GameObject hoveredObject;
+	/// <summary>
+	/// The object last touched; with none under the pointer, the generic event handler, as NGUI
+	/// falls back to it.
+	/// </summary>
+	public static GameObject hoveredObject
+	{
+		get { return s_hovered != null ? s_hovered : genericEventHandler; }
+		set { s_hovered = value; }
+	}
 
 	/// <summary>Movement of the drag being delivered.</summary>
 	internal static Vector2 currentDelta;
@@ -112,6 +120,15 @@ public class UICamera : MonoBehaviour
 	/// </summary>
 	public static bool Drag(GameObject go, Vector2 delta)
 	{
+		return Drag(go, delta, 1, null);
+	}
+
+	/// <summary>
+	/// Host side: the same drag in equal steps, one OnDrag each; before each, moving gets the
+	/// step (the host moves the pointer and runs a frame, as a finger moves over frames).
+	/// </summary>
+	public static bool Drag(GameObject go, Vector2 delta, int steps, System.Action<Vector2> moving)
+	{
 		if (!CanReceive(go))
 		{
 			return false;
@@ -119,8 +136,16 @@ public class UICamera : MonoBehaviour
 		UICamera cam = Begin(go);
 		Notify(go, "OnPress", true);
 		selectedObject = go;
-		currentDelta = delta;
-		Notify(go, "OnDrag", delta);
+		Vector2 step = new Vector2(delta.x / steps, delta.y / steps);
+		for (int i = 0; i < steps; i++)
+		{
+			if (moving != null)
+			{
+				moving(step);
+			}
+			currentDelta = step;
+			Notify(go, "OnDrag", step);
+		}
 		currentDelta = new Vector2(0f, 0f);
 		Notify(go, "OnPress", false);
 		float threshold = cam != null ? cam.mouseClickThreshold : 10f;

@@ -33,7 +33,12 @@ namespace UnityEngine
             return path;
         }
 
-        public static void OpenURL(string url) => EngineHost.OpenedUrls.Add(url);
+        // No browser: the page is noted and its address goes to the log.
+        public static void OpenURL(string url)
+        {
+            EngineHost.OpenedUrls.Add(url);
+            Debug.Log("Application.OpenURL: " + url);
+        }
 
         // The host sees the request (EngineHost.QuitRequested) and ends the run.
         public static void Quit() => EngineHost.QuitRequested = true;
