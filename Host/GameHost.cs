@@ -169,7 +169,7 @@ namespace Host
             if (go == null) return "no object " + target;
             Vector3 at = ScreenPointOf(go);
             EngineHost.SetMousePosition(at);
-            string from = (int)at.x + "," + (int)at.y;
+            string from = PathOf(go) + " from " + (int)at.x + "," + (int)at.y;
             int steps = Math.Max(1, (int)Math.Ceiling(Math.Max(Math.Abs(dx), Math.Abs(dy)) / 10f));
             bool took = UICamera.Drag(go, new Vector2(dx, dy), steps, step =>
             {
@@ -177,15 +177,18 @@ namespace Host
                 EngineHost.SetMousePosition(at);
                 Frame();
             });
-            return took ? "dragged " + PathOf(go) + " from " + from + " to " + (int)at.x + "," + (int)at.y : PathOf(go) + " does not take touches";
+            return took ? "dragged " + from + " to " + (int)at.x + "," + (int)at.y : PathOf(go) + " does not take touches";
         }
 
-        // A drag that ends where the other object shows.
+        // A drag that ends where the other object shows (a panel: the middle of its shown area).
         public static string DragOnto(string target, string onto)
         {
             GameObject go = Find(target), other = Find(onto);
             if (go == null || other == null) return "no object " + (go == null ? target : onto);
-            Vector3 delta = ScreenPointOf(other) - ScreenPointOf(go);
+            Vector3 to = ScreenPointOf(other);
+            foreach (UIPanel panel in other.GetComponents<UIPanel>())
+                to += new Vector3(panel.finalClipRegion.x, panel.finalClipRegion.y, 0f);
+            Vector3 delta = to - ScreenPointOf(go);
             return Drag(target, delta.x, delta.y);
         }
 
@@ -323,12 +326,16 @@ namespace Host
                 if (t.GetChild(i).gameObject.activeInHierarchy) ShowTree(sb, t.GetChild(i), depth + 1);
         }
 
-        // The nearest object at or above an active label showing the caption that takes a touch.
+        // For an active label showing the caption: the check box beside it (a list row's own
+        // button), else the nearest object at or above it that takes a touch.
         static GameObject ButtonWithCaption(string caption)
         {
             foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
             {
                 if (!string.Equals(label.text?.Trim(), caption, StringComparison.OrdinalIgnoreCase)) continue;
+                if (label.transform.parent != null)
+                    foreach (Transform beside in label.transform.parent)
+                        if (beside.gameObject.activeInHierarchy && beside.GetComponents<UIToggle>().Length > 0) return beside.gameObject;
                 for (Transform t = label.transform; t != null; t = t.parent)
                     if (t.GetComponents<UIButton>().Length > 0 || t.GetComponents<UIToggle>().Length > 0 ||
                         t.GetComponents<UIEventListener>().Length > 0 || t.GetComponents<Collider>().Length > 0)

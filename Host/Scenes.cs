@@ -59,6 +59,9 @@ namespace Host
             for (int i = 0; i < 5; i++)
                 select.AddRange(new[] { "btnChar" + i, "btnChar" + i + "Back", "btnChar" + i + "Camera", "btnDeleteChar" + i });
             Prefab("prefabs/pages/UICharacterSelect", select.ToArray(), "CharacterSelect");
+            // Its class and gender toggles sit on the class page, which it shows and hides.
+            foreach (string toggle in new[] { "m_chkSelectWarrior", "m_chkSelectRogue", "m_chkSelectRanger", "m_chkSelectMage", "m_chkSelectDruid", "m_chkFemale", "m_chkMale" })
+                EngineHost.RegisterReference("UICharacterCreate", toggle, "classSelectPage/" + toggle);
             Prefab("prefabs/pages/UICharacterCreate", null, "CharacterCreate");
             // The select page's buttons report to its buttonPressed through the prefab's button messages.
             var selectButtons = new List<string> { "btnPlay", "btnCreate", "btnBack", "btnLeftArrow", "btnRightArrow", "btnWorldSelect", "btnOptions",
@@ -175,6 +178,8 @@ namespace Host
             Root("memtest", "memtest", null, "memtest");
             Root("testscript", "testscript", null, "testscript");
             Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
+            // The in-game god-mode camera (key g) is the same fly camera.
+            Prefab("prefabs/GodModeCamera", null, "Camera", "FlyCamera");
             // The content pages (issue 17). The quest log finds its panels and labels under itself; the
             // help page finds its body and line by name anywhere; the in-game options page finds its back
             // and help buttons under itself, activates its panel and then finds every group, slider,
@@ -228,10 +233,10 @@ namespace Host
             // The item popup's favourite check box is a toggle in the prefab (so it flips before the
             // popup's click handler reads it).
             PrefabChild("Prefabs/pnlPopup", "chkFavourite", typeof(UIToggle));
+            PrefabChild("Prefabs/pnlPopup", "Scroll Bar", typeof(UIScrollBar));
             Prefab("prefabs/pages/UIItemShopPage", new[] { "UIItemShopPanel", "buttonContainer", "chkElixirs", "chkGold", "chkItemsUpgrades", "chkPlatinum", "chkPotionsScrolls",
                 "lblGold", "lblPlat", "objGold", "objPlat", "pnlShop", "btnBack", "platContainer", "btnHandful", "btnPile", "btnBag", "btnSack",
                 "btnBox", "btnChest" }, "CUI_ItemShop");
-            Prefab("Prefabs/pnlNumBox", null, "UI_NumBox");
             // The trade page wires its buttons before it looks them up, so they are the prefab's.
             Prefab("prefabs/pages/TradePage", new[] { "tradeAnchor", "btnBack", "chkArmour", "chkWeapons", "chkOther", "chkReady", "chkTradeReady", "btnAddGold",
                 "btnOtherPlayerGold", "btnSort", "objConfirm/btnCancelTrade", "objConfirm/btnConfirmTrade" }, "CUI_Trade");
@@ -249,6 +254,9 @@ namespace Host
             Prefab("prefabs/pages/UI_MailCompose", new[] { "UI_MailComposePanel", "btnLeftArrow", "btnRightArrow", "btnSendMessage", "imgStamps", "inptBody", "inptSendTo", "inptSubject",
                 "lblGoldAttached", "lblNoOfStampsCost", "lblTitle", "lblTotalStampsAvail", "pnlInput", "pnlSocial", "btnBack", "btnSocial", "chkGoldAttached", "chkItemsAttached" }, "UI_MailCompose");
             Prefab("prefabs/pages/UI_MailConfirm", new[] { "btnOk", "btnCancel" }, "UI_MailConfirm");
+            // The mail's attachment box finds its widgets scene-wide (its scroll bars under itself).
+            Prefab("prefabs/pnlItemTransferBox", new[] { "img_background", "img_transfer", "chkArmour", "chkOther", "chkWeapons", "btnOk", "btnSort", "pnlInventory",
+                "pnlMailInventory" }, "ItemTransferBox");
             Prefab("prefabs/pnlSortInventoryPopup", new[] { "btnCancelSearch", "btnFilterEquipment", "btnFilterSlot", "inptSearch", "pnlButtons", "pnlFilter", "pnlSort" }, "SortInventoryPopup");
         }
 

@@ -374,8 +374,8 @@ namespace Game.Tests
 
         internal static void ToNameStage(GameRun run)
         {
-            run.Click("UICharacterCreate/m_chkSelectMage");
-            run.Click("UICharacterCreate/m_chkFemale");
+            run.Click("UICharacterCreate/classSelectPage/m_chkSelectMage");
+            run.Click("UICharacterCreate/classSelectPage/m_chkFemale");
             run.Click("UICharacterCreate/buttonNext");
             GameHost.Frames(2);
             run.Click("UICharacterCreate/m_btnAppearanceRandomise");
