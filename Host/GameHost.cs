@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Concurrent;
-using System.Diagnostics;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
@@ -326,8 +326,8 @@ namespace Host
                 if (t.GetChild(i).gameObject.activeInHierarchy) ShowTree(sb, t.GetChild(i), depth + 1);
         }
 
-        // For an active label showing the caption: the check box beside it (a list row's own
-        // button), else the nearest object at or above it that takes a touch.
+        // For an active label showing the caption: a check box or collider beside it (a list row's
+        // own button), else the nearest object at or above it that takes a touch.
         static GameObject ButtonWithCaption(string caption)
         {
             foreach (UILabel label in UnityEngine.Object.FindObjectsOfType<UILabel>())
@@ -335,7 +335,8 @@ namespace Host
                 if (!string.Equals(label.text?.Trim(), caption, StringComparison.OrdinalIgnoreCase)) continue;
                 if (label.transform.parent != null)
                     foreach (Transform beside in label.transform.parent)
-                        if (beside.gameObject.activeInHierarchy && beside.GetComponents<UIToggle>().Length > 0) return beside.gameObject;
+                        if (beside.gameObject.activeInHierarchy && (beside.GetComponents<UIToggle>().Length > 0 || beside.GetComponents<Collider>().Length > 0))
+                            return beside.gameObject;
                 for (Transform t = label.transform; t != null; t = t.parent)
                     if (t.GetComponents<UIButton>().Length > 0 || t.GetComponents<UIToggle>().Length > 0 ||
                         t.GetComponents<UIEventListener>().Length > 0 || t.GetComponents<Collider>().Length > 0)

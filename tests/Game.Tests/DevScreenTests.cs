@@ -105,6 +105,7 @@ namespace Game.Tests
             });
 
             Assert.Contains("DressUp.MessageRecieved: select model 1", log);
+            Assert.DoesNotContain(EngineHost.Errors, e => e.StackTrace.Contains("DressUp.Update"));
         }
 
         [Fact]

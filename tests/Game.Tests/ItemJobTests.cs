@@ -225,7 +225,7 @@ namespace Game.Tests
                 Assert.True(run.Until(() => CGame.Instance.m_UI_Trade != null && GameHost.Find("TradePage/pnlInventory") != null, 5), "the trade did not open:\n" + ItemSteps.Screen());
                 GameHost.Frames(3);
 
-                ItemSteps.DragIconIntoPanel(run, "TradePage/pnlEquipment/iron_helm", "TradePage/pnlTradeInventory");
+                ItemSteps.DragIconOnto(run, "TradePage/pnlEquipment/iron_helm", "TradePage/pnlTradeInventory");
                 Assert.True(run.Until(() => run.Server(() => hero.m_trade != null && hero.m_trade.m_items.Count == 1), 5), "the helm is not offered:\n" + ItemSteps.Screen());
                 run.Click("btnAddGold");
                 ItemSteps.EnterNumber(run, 25);
@@ -282,9 +282,9 @@ namespace Game.Tests
                 run.Click("Open my bank.");
                 Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "iron_helm") && ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "leather_cap"), 5), "the bank did not open:\n" + ItemSteps.Screen());
 
-                ItemSteps.DragIconIntoPanel(run, "BankPage/pnlInventoryItems/leather_cap", "BankPage/pnlBankItems");
+                ItemSteps.DragIconOnto(run, "BankPage/pnlInventoryItems/leather_cap", "BankPage/pnlBankItems");
                 Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "leather_cap"), 5), "the cap is not in the bank:\n" + ItemSteps.Screen());
-                ItemSteps.DragIconIntoPanel(run, "BankPage/pnlBankItems/iron_helm", "BankPage/pnlInventoryItems");
+                ItemSteps.DragIconOnto(run, "BankPage/pnlBankItems/iron_helm", "BankPage/pnlInventoryItems");
                 Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "iron_helm"), 5), "the helm is not in the bag:\n" + ItemSteps.Screen());
 
                 Assert.Equal(101, run.Server(() => hero.m_bank.Single().m_templateID));
@@ -392,14 +392,11 @@ namespace Game.Tests
             GameHost.Frames(2);
         }
 
-        // A finger pressing one bag icon, moving it over another and lifting it there.
-        internal static void DragIconOnto(GameRun run, string iconPath, string otherPath)
+        // A finger pressing the icon and lifting it over another icon or a panel's shown area (Host's drag).
+        internal static void DragIconOnto(GameRun run, string iconPath, string ontoPath)
         {
-            GameObject icon = GameHost.Find(iconPath), other = GameHost.Find(otherPath);
-            Assert.True(icon != null && other != null, "no icons " + iconPath + ", " + otherPath + ":\n" + Screen());
-            Vector3 from = icon.transform.localPosition, to = other.transform.localPosition;
-            EngineHost.SetMousePosition(new Vector3(to.x + UnityEngine.Screen.width / 2, to.y + UnityEngine.Screen.height / 2, 0));
-            Assert.True(UICamera.Drag(GameHost.Find(iconPath + "/ImageObject"), new Vector2(to.x - from.x, to.y - from.y)), "the icon takes no touches");
+            string said = GameHost.Execute("drag " + iconPath + "/ImageObject onto " + ontoPath);
+            Assert.True(said.StartsWith("dragged"), said + ":\n" + Screen());
             GameHost.Frames(2);
         }
 
@@ -411,18 +408,6 @@ namespace Game.Tests
             Transform input = FindBelow(box.transform, "txtNumItems"), ok = FindBelow(box.transform, "btnOK");
             Assert.True(UICamera.Type(input.gameObject, number.ToString(), true), "the number box takes no typing");
             Assert.True(UICamera.Tap(ok.gameObject), "the number box's OK takes no touches");
-            GameHost.Frames(2);
-        }
-
-        // A finger pressing the icon and lifting it over the middle of the panel's shown area.
-        internal static void DragIconIntoPanel(GameRun run, string iconPath, string panelPath)
-        {
-            GameObject icon = GameHost.Find(iconPath), panel = GameHost.Find(panelPath);
-            Assert.True(icon != null && panel != null, "no " + iconPath + " or " + panelPath + ":\n" + Screen());
-            Vector4 region = panel.GetComponent<UIPanel>().finalClipRegion;
-            Vector3 target = new Vector3(region.x, region.y, 0) + panel.transform.localPosition;
-            Vector3 at = icon.transform.localPosition + icon.transform.parent.localPosition;
-            Assert.True(UICamera.Drag(GameHost.Find(iconPath + "/ImageObject"), new Vector2(target.x - at.x, target.y - at.y)), "the icon takes no touches");
             GameHost.Frames(2);
         }
 
@@ -455,20 +440,12 @@ namespace Game.Tests
             return GameHost.Show() + string.Join("\n", EngineHost.Errors.Select(e => e.ToString()));
         }
 
-        // A tap on the named object of the entry (a shop item, a mail) whose label shows the text.
+        // A tap on the named object of the entry (a shop item, a mail) whose label shows the text (Host's caption click).
         internal static void ClickUnderLabel(GameRun run, string text, string name)
         {
-            foreach (UILabel label in Object.FindObjectsOfType<UILabel>())
-                if (label.text == text)
-                    for (Transform entry = label.transform.parent; entry != null; entry = entry.parent)
-                    {
-                        Transform target = FindBelow(entry, name);
-                        if (target == null) continue;
-                        Assert.True(UICamera.Tap(target.gameObject), name + " of " + text + " takes no touches");
-                        GameHost.Frames(2);
-                        return;
-                    }
-            Assert.True(false, "no " + name + " by " + text + ":\n" + Screen());
+            string said = run.Click(text);
+            Assert.True(said.EndsWith("/" + name), said + ":\n" + Screen());
+            GameHost.Frames(2);
         }
 
         static Transform FindBelow(Transform t, string name)

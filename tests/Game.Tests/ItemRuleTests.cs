@@ -95,7 +95,7 @@ namespace Game.Tests
                 run.Click("chkOther");
                 GameHost.Frames(2);
 
-                ItemSteps.DragIconIntoPanel(run, "TradePage/pnlEquipment/ring_gold", "TradePage/pnlTradeInventory");
+                ItemSteps.DragIconOnto(run, "TradePage/pnlEquipment/ring_gold", "TradePage/pnlTradeInventory");
 
                 Assert.True(run.Until(() => ItemSteps.LabelShows(null, "You cannot trade this item"), 5), "no refusal:\n" + ItemSteps.Screen());
                 Assert.Empty(run.Server(() => hero.m_trade.m_items));
@@ -118,7 +118,7 @@ namespace Game.Tests
                 run.Click("Open my bank.");
                 Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "leather_cap") && ItemSteps.LabelShows("lblSlots", "50/50"), 5), "the bank did not open:\n" + ItemSteps.Screen());
 
-                ItemSteps.DragIconIntoPanel(run, "BankPage/pnlInventoryItems/leather_cap", "BankPage/pnlBankItems");
+                ItemSteps.DragIconOnto(run, "BankPage/pnlInventoryItems/leather_cap", "BankPage/pnlBankItems");
 
                 Assert.True(run.Until(() => ItemSteps.LabelShows(null, "Your bank is full."), 5), "no bank full alert:\n" + ItemSteps.Screen());
                 Assert.Equal(1, run.Server(() => hero.CountCarried(101)));
