@@ -112,7 +112,10 @@ namespace Host
         {
             GameObject go = Find(target) ?? ButtonWithCaption(target);
             if (go != null)
+            {
+                EngineHost.SetMousePosition(ScreenPointOf(go));
                 return UICamera.Tap(go) ? "clicked " + PathOf(go) : PathOf(go) + " does not take touches";
+            }
             EngineHost.ClickGUI(target);
             return EngineHost.GUIShown.Contains("[" + target + "]") ? "clicked GUI button " + target : "no object or button named " + target + " (sent to the GUI)";
         }

@@ -371,14 +371,10 @@ namespace Game.Tests
             Assert.True(run.Until(() => LabelShows("lblItemName", "Party Hat"), 5), "the item shop shows no items:\n" + Screen());
         }
 
-        // A finger on the icon (the game reads icon places as screen pixels from the screen's
-        // centre), pressed and lifted.
+        // A finger on the icon where it shows (Host's click), pressed and lifted.
         internal static void TapIcon(GameRun run, string iconPath)
         {
-            GameObject icon = GameHost.Find(iconPath);
-            Assert.True(icon != null, "no icon " + iconPath + ":\n" + ItemSteps.Screen());
-            Vector3 at = icon.transform.localPosition;
-            EngineHost.SetMousePosition(new Vector3(at.x + UnityEngine.Screen.width / 2, at.y + UnityEngine.Screen.height / 2, 0));
+            Assert.True(GameHost.Find(iconPath) != null, "no icon " + iconPath + ":\n" + ItemSteps.Screen());
             run.Click(iconPath + "/ImageObject");
             GameHost.Frames(2);
         }
