@@ -15,6 +15,8 @@ namespace GameServer
 		const int DROP_BOUNTY = 1;
 		const int HOT_BAR_SLOTS = 8;
 		const int ICON_SKILL = 1;
+		// QuestMetricType.KILL_MOB
+		const int METRIC_KILL_MOB = 3;
 
 		readonly GameProtocol m_protocol;
 
@@ -169,6 +171,11 @@ namespace GameServer
 				m_protocol.Send(session, refusal);
 				return;
 			}
+			CompleteStage(session, progress, stage);
+		}
+
+		void CompleteStage(Session session, QuestProgress progress, int stage)
+		{
 			progress.m_done[stage] = true;
 			progress.m_active[stage] = false;
 			int next = progress.NextStage;
@@ -181,11 +188,44 @@ namespace GameServer
 			NetOutgoingMessage reply = m_protocol.CreateMessage(NetworkCommandType.QuestStageProgressReply);
 			reply.Write((byte)NetworkCommandStatus.Accepted);
 			reply.WriteVariableInt32(1);
-			reply.WriteVariableInt32(questID);
+			reply.WriteVariableInt32(progress.m_questID);
 			reply.WriteVariableInt32(stage);
 			reply.WriteVariableInt32(next);
 			reply.Write((byte)0);
 			m_protocol.Send(session, reply);
+		}
+
+		/// <summary>
+		/// A mob of the template was killed: it counts for each current quest whose open stage asks
+		/// for it (QuestBook.KillsNeeded). QuestStageProgressReply B st, VI 0, VI quest, VI stage,
+		/// VI 3 (KILL_MOB), VI template, VI remaining, VI -1, B 0; the last kill completes the stage.
+		/// </summary>
+		internal void Killed(Session session, int mobTemplate)
+		{
+			foreach (QuestProgress progress in session.m_character.m_currentQuests.ToArray())
+			{
+				int stage = progress.NextStage;
+				int needed = stage >= 0 && progress.m_active[stage] ? QuestBook.KillsNeeded(progress.m_questID, stage, mobTemplate) : 0;
+				if (needed == 0)
+					continue;
+				int remaining = needed - ++progress.m_kills[stage];
+				if (remaining <= 0)
+				{
+					CompleteStage(session, progress, stage);
+					continue;
+				}
+				NetOutgoingMessage reply = m_protocol.CreateMessage(NetworkCommandType.QuestStageProgressReply);
+				reply.Write((byte)NetworkCommandStatus.Accepted);
+				reply.WriteVariableInt32(0);
+				reply.WriteVariableInt32(progress.m_questID);
+				reply.WriteVariableInt32(stage);
+				reply.WriteVariableInt32(METRIC_KILL_MOB);
+				reply.WriteVariableInt32(mobTemplate);
+				reply.WriteVariableInt32(remaining);
+				reply.WriteVariableInt32(-1);
+				reply.Write((byte)0);
+				m_protocol.Send(session, reply);
+			}
 		}
 
 		/// <summary>

@@ -6,18 +6,20 @@ using System.Text;
 
 namespace GameServer
 {
-	/// <summary>A quest the character is on: per stage, done and reached (active).</summary>
+	/// <summary>A quest the character is on: per stage, done, reached (active) and mobs killed for it.</summary>
 	internal partial class QuestProgress
 	{
 		internal int m_questID;
 		internal bool[] m_done;
 		internal bool[] m_active;
+		internal int[] m_kills;
 
 		internal QuestProgress(QuestInfo quest)
 		{
 			m_questID = quest.m_questID;
 			m_done = new bool[quest.m_stages];
 			m_active = new bool[quest.m_stages];
+			m_kills = new int[quest.m_stages];
 			m_active[0] = true;
 		}
 
@@ -189,6 +191,20 @@ namespace GameServer
 
 		/// <summary>Bounty quest id and the tokens it costs (0 = free).</summary>
 		static readonly int[,] s_bounties = { { 5, 0 }, { 6, 0 }, { 7, 1 } };
+
+		/// <summary>The kill stages (quest_list.txt's stages of NPC -1): quest, stage, mob template, kills.</summary>
+		static readonly int[,] s_killStages = { { 1, 0, 1, 2 }, { 5, 0, 5, 5 }, { 6, 0, 6, 3 }, { 7, 0, 1, 4 } };
+
+		/// <summary>How many mobs of the template the quest's stage asks to be killed, 0 when none.</summary>
+		internal static int KillsNeeded(int questID, int stage, int mobTemplate)
+		{
+			for (int i = 0; i < s_killStages.GetLength(0); i++)
+			{
+				if (s_killStages[i, 0] == questID && s_killStages[i, 1] == stage && s_killStages[i, 2] == mobTemplate)
+					return s_killStages[i, 3];
+			}
+			return 0;
+		}
 
 		internal static QuestInfo Find(int questID)
 		{

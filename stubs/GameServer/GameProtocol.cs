@@ -55,7 +55,8 @@ namespace GameServer
 			new TradeHandlers(this).Register();
 			new MailHandlers(this).Register();
 			new PremiumHandlers(this).Register();
-			new ContentHandlers(this).Register();
+			Content = new ContentHandlers(this);
+			Content.Register();
 			m_worldHandlers = new WorldHandlers(this);
 			m_worldHandlers.Register();
 			Social = new SocialHandlers(this);
@@ -67,6 +68,7 @@ namespace GameServer
 
 		/// <summary>The social and server-driven replies; tests and the companion's moves go through them.</summary>
 		internal readonly SocialHandlers Social;
+		internal readonly ContentHandlers Content;
 		internal readonly SupportHandlers Support;
 
 		internal World World

@@ -25,7 +25,7 @@ namespace GameServer
 		// HW_CHAT_BOX_CHANNEL_SYSTEM
 		const int SYSTEM_CHANNEL = 8;
 		// CDuelTarget.DUEL_END_CONDITIONS
-		const int DUEL_TIME_OUT = 4;
+		const int DUEL_VICTORY = 2, DUEL_DEFEAT = 3, DUEL_TIME_OUT = 4;
 
 		readonly GameProtocol m_protocol;
 
@@ -734,8 +734,18 @@ namespace GameServer
 			});
 		}
 
-		/// <summary>PvP 5 to both: VU opponent id, VI end condition (CDuelTarget.DUEL_END_CONDITIONS), S message.</summary>
-		void EndDuel(Duel duel, int endCondition, string message)
+		/// <summary>The duelist's health ran out: his opponent wins.</summary>
+		internal void DuelLost(Character loser)
+		{
+			if (loser.m_duel != null)
+				EndDuel(loser.m_duel, DUEL_DEFEAT, loser.m_name + " is defeated", loser);
+		}
+
+		/// <summary>
+		/// PvP 5 to both: VU opponent id, VI end condition (CDuelTarget.DUEL_END_CONDITIONS; with a
+		/// loser, defeat for him and victory for the other), S message. The companion is healed.
+		/// </summary>
+		void EndDuel(Duel duel, int endCondition, string message, Character loser = null)
 		{
 			if (duel.m_challenger.m_duel != duel)
 				return;
@@ -749,9 +759,11 @@ namespace GameServer
 				{
 					msg.WriteVariableInt32(DUEL_END);
 					msg.WriteVariableUInt32(opponent.m_id);
-					msg.WriteVariableInt32(endCondition);
+					msg.WriteVariableInt32(loser == null ? endCondition : c == loser ? DUEL_DEFEAT : DUEL_VICTORY);
 					msg.Write(message);
 				});
+				if (c == World.Companion)
+					c.m_health = c.MaxHealth;
 				if (duel.m_begun)
 					SendHateList(c, null);
 			}

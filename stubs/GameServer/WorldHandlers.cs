@@ -16,6 +16,10 @@ namespace GameServer
 			CHANNEL_WHISPER_OUTGOING = 7, CHANNEL_SYSTEM = 8, CHANNEL_COMMAND = 10;
 		// The health records of a combat message name players 0 and mobs 1.
 		const int KIND_PLAYER = 0, KIND_MOB = 1;
+		// A damage record's first field (CGame.DealDamage's message type): player to player.
+		const int PLAYER_TO_PLAYER = 3;
+		// CHARACTER_TYPE of an attack's or skill's target.
+		const int TARGET_OTHER_PLAYER = 1;
 
 		readonly GameProtocol m_protocol;
 
@@ -69,22 +73,7 @@ namespace GameServer
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.BatchZoneMonsterUpdate);
 			msg.WriteVariableUInt32((uint)mobs.Count);
 			foreach (Mob mob in mobs)
-			{
-				msg.WriteVariableUInt32((uint)mob.m_id);
-				msg.WriteVariableUInt32((uint)mob.m_templateID);
-				msg.Write(mob.m_x);
-				msg.Write(mob.m_y);
-				msg.Write(mob.m_z);
-				msg.Write(0f);
-				msg.Write(1f);
-				msg.WriteVariableInt32(mob.m_opinion);
-				msg.WriteVariableInt32(mob.m_health);
-				msg.WriteVariableInt32(mob.m_energy);
-				msg.WriteVariableInt32(mob.m_conversationID);
-				msg.WriteVariableInt32(mob.m_level);
-				msg.Write(5f);
-				msg.Write(1f);
-			}
+				WriteMob(msg, mob);
 			m_protocol.Send(session, msg);
 
 			List<GroundItem> items = new List<GroundItem>();
@@ -106,9 +95,28 @@ namespace GameServer
 			m_protocol.Send(session, msg);
 		}
 
+		static void WriteMob(NetOutgoingMessage msg, Mob mob)
+		{
+			msg.WriteVariableUInt32((uint)mob.m_id);
+			msg.WriteVariableUInt32((uint)mob.m_templateID);
+			msg.Write(mob.m_x);
+			msg.Write(mob.m_y);
+			msg.Write(mob.m_z);
+			msg.Write(0f);
+			msg.Write(1f);
+			msg.WriteVariableInt32(mob.m_opinion);
+			msg.WriteVariableInt32(mob.m_health);
+			msg.WriteVariableInt32(mob.m_energy);
+			msg.WriteVariableInt32(mob.m_conversationID);
+			msg.WriteVariableInt32(mob.m_level);
+			msg.Write(5f);
+			msg.Write(1f);
+		}
+
 		/// <summary>
 		/// D server time, F x, F y, F z, F facing, F speed. A position outside the zone's map is put
-		/// back inside it and the client is told (CorrectPlayerPosition).
+		/// back inside it and the client is told (CorrectPlayerPosition). A waypoint stone of the map
+		/// within WAYPOINT_RANGE is found and kept (PlayerSpawnPointDiscovered: VI teleport id).
 		/// </summary>
 		void PlayerMove(Session session, NetIncomingMessage msg)
 		{
@@ -130,6 +138,17 @@ namespace GameServer
 			c.m_z = cz;
 			if (cx != x || cz != z)
 				SendCorrection(session);
+			if (map == null)
+				return;
+			foreach (Stone stone in map.m_stones)
+			{
+				if (c.m_teleportPoints.Contains(stone.m_teleportID) || Math.Sqrt((stone.m_x - cx) * (stone.m_x - cx) + (stone.m_z - cz) * (stone.m_z - cz)) > World.WAYPOINT_RANGE)
+					continue;
+				c.m_teleportPoints.Add(stone.m_teleportID);
+				NetOutgoingMessage found = m_protocol.CreateMessage(NetworkCommandType.PlayerSpawnPointDiscovered);
+				found.WriteVariableInt32(stone.m_teleportID);
+				m_protocol.Send(session, found);
+			}
 		}
 
 		/// <summary>
@@ -267,26 +286,39 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// VU target, VI its kind. The player starts attacking a mob of the zone (AttackState) and
-		/// lands a blow of its weapon damage (strength / 2).
+		/// VU target, VI its kind. The player starts attacking a mob of the zone or the opponent of a
+		/// begun duel (AttackState) and lands a blow of its weapon damage (strength / 2).
 		/// </summary>
 		void StartAttacking(Session session, NetIncomingMessage msg)
 		{
 			Character c = session.m_character;
 			int targetID = (int)msg.ReadVariableUInt32();
-			msg.ReadVariableInt32();
+			int kind = msg.ReadVariableInt32();
+			if (c == null || c.m_dead)
+				return;
+			Character opponent = kind == TARGET_OTHER_PLAYER ? DuelOpponent(c, targetID) : null;
 			Mob mob = World.FindMob(targetID);
-			if (c == null || c.m_dead || mob == null || mob.Dead || mob.m_zoneID != c.m_zoneID || mob.m_opinion >= 50)
+			if (opponent == null && (kind == TARGET_OTHER_PLAYER || mob == null || mob.Dead || mob.m_zoneID != c.m_zoneID || mob.m_opinion >= 50))
 				return;
 			c.m_attackTargetID = targetID;
 			NetOutgoingMessage reply = m_protocol.CreateMessage(NetworkCommandType.AttackState);
 			reply.Write((byte)1);
 			reply.Write((byte)0);
 			reply.WriteVariableInt32((int)c.m_id);
-			reply.Write((byte)1);
+			reply.Write((byte)(opponent == null ? 1 : 0));
 			reply.WriteVariableInt32(targetID);
 			m_protocol.Send(session, reply);
-			Hit(session, mob, 0, Math.Max(1, c.m_strength / 2));
+			if (opponent != null)
+				DuelHit(session, opponent, Math.Max(1, c.m_strength / 2));
+			else
+				Hit(session, mob, 0, Math.Max(1, c.m_strength / 2));
+		}
+
+		/// <summary>The character's duel opponent when the duel has begun and the id names him.</summary>
+		static Character DuelOpponent(Character c, int id)
+		{
+			Character opponent = c.m_duel != null && c.m_duel.m_begun ? c.m_duel.OpponentOf(c) : null;
+			return opponent != null && (int)opponent.m_id == id ? opponent : null;
 		}
 
 		/// <summary>The attack ends (AttackState not attacking, naming the old target).</summary>
@@ -306,21 +338,21 @@ namespace GameServer
 			reply.Write((byte)0);
 			reply.Write((byte)0);
 			reply.WriteVariableInt32((int)c.m_id);
-			reply.Write((byte)1);
+			reply.Write((byte)(DuelOpponent(c, targetID) == null ? 1 : 0));
 			reply.WriteVariableInt32(targetID);
 			m_protocol.Send(session, reply);
 		}
 
 		/// <summary>
 		/// D time, VI target kind, VU target, VU skill. The skill's damage at the player's level of
-		/// it (skills_list.txt: base + initial) lands on the mob, its energy cost is paid; too little
-		/// energy or an unknown skill is refused with a system line.
+		/// it (skills_list.txt: base + initial) lands on the mob (or duel opponent), its energy cost is
+		/// paid; too little energy or an unknown skill is refused with a system line.
 		/// </summary>
 		void UseSkill(Session session, NetIncomingMessage msg)
 		{
 			Character c = session.m_character;
 			msg.ReadDouble();
-			msg.ReadVariableInt32();
+			int kind = msg.ReadVariableInt32();
 			int targetID = (int)msg.ReadVariableUInt32();
 			int skillID = (int)msg.ReadVariableUInt32();
 			if (c == null || c.m_dead)
@@ -328,12 +360,13 @@ namespace GameServer
 			Skill skill = c.m_skills.Find(s => s.m_skillID == skillID);
 			SkillLevel level = skill != null ? World.FindSkillLevel(skillID, skill.m_level) : null;
 			Mob mob = World.FindMob(targetID);
+			Character opponent = kind == TARGET_OTHER_PLAYER ? DuelOpponent(c, targetID) : null;
 			if (level == null)
 			{
 				SendChat(session, CHANNEL_SYSTEM, string.Empty, "You do not know that skill.");
 				return;
 			}
-			if (mob == null || mob.Dead || mob.m_zoneID != c.m_zoneID || mob.m_opinion >= 50)
+			if (opponent == null && (kind == TARGET_OTHER_PLAYER || mob == null || mob.Dead || mob.m_zoneID != c.m_zoneID || mob.m_opinion >= 50))
 			{
 				SendChat(session, CHANNEL_SYSTEM, string.Empty, "Invalid target.");
 				return;
@@ -344,7 +377,10 @@ namespace GameServer
 				return;
 			}
 			c.m_energy -= level.m_energyCost;
-			Hit(session, mob, skillID, level.Damage);
+			if (opponent != null)
+				DuelHit(session, opponent, level.Damage);
+			else
+				Hit(session, mob, skillID, level.Damage);
 			SendStats(session);
 		}
 
@@ -398,11 +434,18 @@ namespace GameServer
 			msg.WriteVariableInt32(0);
 		}
 
+		/// <summary>
+		/// The kill: WonCombat names the mob's drop (World.DropOf) as its reward, the drop lies where
+		/// the mob fell (ItemSpawns) and the mob is gone from the zone (ZoneMonsterDisappeared) until it
+		/// comes back after MOB_RESPAWN_SECONDS (ZoneMonsterAppeared, a BatchZoneMonsterUpdate record);
+		/// the kill counts for the player's quests.
+		/// </summary>
 		void Won(Session session, Mob mob, int skillID, int damage)
 		{
 			Character c = session.m_character;
 			c.m_attackTargetID = -1;
 			c.m_experience += mob.Experience;
+			int drop = World.DropOf(mob.m_templateID);
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.WonCombat);
 			msg.WriteVariableInt32(mob.m_templateID);
 			msg.WriteVariableInt32(mob.m_id);
@@ -410,10 +453,18 @@ namespace GameServer
 			msg.WriteVariableInt32(damage);
 			msg.Write(c.m_experience);
 			msg.WriteVariableInt32(0);
-			msg.WriteVariableInt32(0);
+			msg.WriteVariableInt32(drop > 0 ? 1 : 0);
+			if (drop > 0)
+			{
+				msg.WriteVariableInt32(drop);
+				msg.WriteVariableInt32(1);
+			}
 			MessageBlocks.WriteInventoryWithMoney(msg, c);
 			m_protocol.Send(session, msg);
 
+			GroundItem loot = new GroundItem { m_spawnID = World.NextSpawnID(), m_templateID = drop, m_zoneID = mob.m_zoneID, m_x = mob.m_x, m_y = mob.m_y, m_z = mob.m_z };
+			if (drop > 0)
+				World.m_groundItems.Add(loot);
 			foreach (Session other in m_protocol.Playing())
 			{
 				if (other.m_character.m_zoneID != mob.m_zoneID)
@@ -421,7 +472,19 @@ namespace GameServer
 				NetOutgoingMessage gone = m_protocol.CreateMessage(NetworkCommandType.ZoneMonsterDisappeared);
 				gone.WriteVariableUInt32((uint)mob.m_id);
 				m_protocol.Send(other, gone);
+				if (drop == 0)
+					continue;
+				NetOutgoingMessage spawn = m_protocol.CreateMessage(NetworkCommandType.ItemSpawns);
+				spawn.WriteVariableInt32(1);
+				spawn.WriteVariableInt32(loot.m_spawnID);
+				spawn.WriteVariableInt32(loot.m_templateID);
+				spawn.Write(loot.m_x);
+				spawn.Write(loot.m_y);
+				spawn.Write(loot.m_z);
+				m_protocol.Send(other, spawn);
 			}
+			mob.m_respawn = new System.Threading.Timer(state => Respawn(mob), null, TimeSpan.FromSeconds(World.MOB_RESPAWN_SECONDS), System.Threading.Timeout.InfiniteTimeSpan);
+			m_protocol.Content.Killed(session, mob.m_templateID);
 
 			bool levelled = false;
 			while (c.m_experience >= c.ExperienceToLevel)
@@ -443,6 +506,61 @@ namespace GameServer
 				m_protocol.Send(session, up);
 			}
 			SendStats(session);
+		}
+
+		void Respawn(Mob mob)
+		{
+			lock (World.Lock)
+			{
+				mob.m_health = mob.m_maxHealth;
+				foreach (Session other in m_protocol.Playing())
+				{
+					if (other.m_character.m_zoneID != mob.m_zoneID)
+						continue;
+					NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.ZoneMonsterAppeared);
+					WriteMob(msg, mob);
+					m_protocol.Send(other, msg);
+				}
+			}
+		}
+
+		/// <summary>
+		/// One blow on the duel opponent (CombatDamageMessage, player to player, to each duelist
+		/// playing: his own health, the other's in percent); the companion hits back with his weapon
+		/// damage. A blow that would take the last health defeats: the loser keeps 1 and the duel ends
+		/// (victory for one, defeat for the other).
+		/// </summary>
+		void DuelHit(Session session, Character opponent, int damage)
+		{
+			Character c = session.m_character;
+			Character loser = damage >= opponent.m_health ? opponent : null;
+			opponent.m_health = loser != null ? 1 : opponent.m_health - damage;
+			int taken = loser == null && opponent == World.Companion ? Math.Max(1, opponent.m_strength / 2) : 0;
+			if (taken > 0 && taken >= c.m_health)
+				loser = c;
+			c.m_health = loser == c ? 1 : c.m_health - taken;
+			foreach (Character to in new[] { c, opponent })
+			{
+				Session s = m_protocol.SessionOf(to);
+				if (s == null)
+					continue;
+				Character other = to == c ? opponent : c;
+				NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.CombatDamageMessage);
+				msg.WriteVariableInt32(taken > 0 ? 2 : 1);
+				WriteDamage(msg, PLAYER_TO_PLAYER, (int)c.m_id, (int)opponent.m_id, damage);
+				if (taken > 0)
+					WriteDamage(msg, PLAYER_TO_PLAYER, (int)opponent.m_id, (int)c.m_id, taken);
+				msg.WriteVariableInt32(0);
+				msg.WriteVariableInt32(KIND_PLAYER);
+				msg.WriteVariableInt32((int)to.m_id);
+				msg.WriteVariableInt32(to.m_health);
+				msg.WriteVariableInt32(KIND_PLAYER);
+				msg.WriteVariableInt32((int)other.m_id);
+				msg.WriteVariableInt32(other.m_health * 100 / Math.Max(1, other.MaxHealth));
+				m_protocol.Send(s, msg);
+			}
+			if (loser != null)
+				m_protocol.Social.DuelLost(loser);
 		}
 
 		void CancelSkill(Session session, NetIncomingMessage msg)

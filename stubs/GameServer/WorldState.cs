@@ -22,6 +22,8 @@ namespace GameServer
 		// Below 50 hostile (attack), 50 friendly (talk), -5 to be inspected.
 		internal int m_opinion;
 		internal int m_conversationID = -1;
+		/// <summary>Brings a killed mob back (World.MOB_RESPAWN_SECONDS).</summary>
+		internal System.Threading.Timer m_respawn;
 
 		internal bool Dead { get { return m_health <= 0; } }
 		internal float Experience { get { return m_level * 10f; } }
@@ -95,6 +97,9 @@ namespace GameServer
 		internal const int FIRST_SPAWN_ID = 200;
 		internal const int ATTRIBUTE_POINTS_PER_LEVEL = 5;
 		internal const int SKILL_POINTS_PER_LEVEL = 1;
+		internal const int MOB_RESPAWN_SECONDS = 10;
+		/// <summary>How near (x, z) a move must come to a waypoint stone to find it.</summary>
+		internal const float WAYPOINT_RANGE = 3f;
 		internal static readonly int[] TotemTemplates = { 7, 8 };
 
 		/// <summary>What was said, as delivered: channel, from, text.</summary>
@@ -105,6 +110,9 @@ namespace GameServer
 		internal readonly List<ZonePoint> m_zonePoints = new List<ZonePoint>();
 		internal readonly Dictionary<int, List<SkillLevel>> m_skillLevels = new Dictionary<int, List<SkillLevel>>();
 		int m_nextItemServerID = 1000;
+		int m_nextSpawnID = FIRST_SPAWN_ID;
+		/// <summary>What a mob drops when killed: mob template, item template (wolf: pelt, bear and boar: potion, bandit: sword).</summary>
+		static readonly int[,] s_drops = { { 1, 500 }, { 2, 110 }, { 5, 110 }, { 6, 100 } };
 
 		/// <summary>
 		/// "user:password:character": an account with one warrior, as if made through the menu.
@@ -132,7 +140,8 @@ namespace GameServer
 		/// The zones' maps and zone points and the skills from the data folder, then what stands in
 		/// the zones: in the start zone a wolf, a bear, the druid who teaches an ability, an item and two
 		/// wolf pelts on the ground, the farmer, the bounty board, the merchant (shop, bank, post, token
-		/// vendor) and a standing stone to inspect; in the next zone a wolf.
+		/// vendor), a standing stone to inspect and a boar; in the next zone a wolf and a bandit. Each
+		/// stands where a player can walk to it from the zone's start.
 		/// </summary>
 		internal void LoadZoneData(string dataDir)
 		{
@@ -145,14 +154,16 @@ namespace GameServer
 			}
 			AddMob(0, 1, 1, 30, 6, 0, 6, 0, -1);
 			AddMob(0, 2, 3, 80, -6, 0, 6, 0, -1);
-			AddMob(0, 3, 10, 500, 0, 0, 3.5f, 50, 3);
+			AddMob(0, 3, 10, 500, -4.5f, 0, 8, 50, 3);
 			AddMob(1, 1, 2, 40, 5, 0, -5, 0, -1);
 			AddMob(0, 101, 5, 200, 3, 0, 3, 50, 1);
 			AddMob(0, 110, 1, 100, -3, 0, 3, 50, 440);
 			AddMob(0, 120, 5, 200, -1.5f, 0, 2, 50, 2);
 			AddMob(0, 4, 1, 100, 1.5f, 0, 6, -5, -1);
-			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID, m_templateID = 100, m_count = 1, m_zoneID = 0, m_x = 2, m_y = 0, m_z = 2 });
-			m_groundItems.Add(new GroundItem { m_spawnID = FIRST_SPAWN_ID + 1, m_templateID = 500, m_count = 2, m_zoneID = 0, m_x = 1, m_y = 0, m_z = 4 });
+			AddMob(0, 5, 1, 30, 4.5f, 0, 9.5f, 0, -1);
+			AddMob(1, 6, 2, 40, -3, 0, -11, 0, -1);
+			m_groundItems.Add(new GroundItem { m_spawnID = NextSpawnID(), m_templateID = 100, m_count = 1, m_zoneID = 0, m_x = 2, m_y = 0, m_z = 2 });
+			m_groundItems.Add(new GroundItem { m_spawnID = NextSpawnID(), m_templateID = 500, m_count = 2, m_zoneID = 0, m_x = 1, m_y = 0, m_z = 4 });
 		}
 
 		void AddMob(int zone, int template, int level, int health, float x, float y, float z, int opinion, int conversation)
@@ -197,6 +208,22 @@ namespace GameServer
 		internal int NextItemServerID()
 		{
 			return m_nextItemServerID++;
+		}
+
+		internal int NextSpawnID()
+		{
+			return m_nextSpawnID++;
+		}
+
+		/// <summary>The item a mob of the template drops, 0 for none.</summary>
+		internal static int DropOf(int mobTemplate)
+		{
+			for (int i = 0; i < s_drops.GetLength(0); i++)
+			{
+				if (s_drops[i, 0] == mobTemplate)
+					return s_drops[i, 1];
+			}
+			return 0;
 		}
 
 		internal ZoneMap MapOf(int zoneID)

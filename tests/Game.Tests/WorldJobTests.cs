@@ -326,7 +326,7 @@ namespace Game.Tests
                 Assert.True(WorldSteps.ChatShows("Travel to Far Fields?"), "no travel popup at z=" + CGame.ThePlayer.GetPos().z + ":\n" + GameHost.Show());
                 run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
 
-                Assert.True(run.Until(() => WorldSteps.ChatShows("You must be level 5 to go there."), 5), "no refusal:\n" + GameHost.Show());
+                Assert.True(run.Until(() => WorldSteps.ChatShows("You must be level 2 to go there."), 5), "no refusal:\n" + GameHost.Show());
                 Assert.Equal(0, hero.m_zoneID);
             }
         }

@@ -79,7 +79,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                var hero = run.EnterWorld(c => { c.m_z = 16f; c.m_level = 5; });
+                var hero = run.EnterWorld(c => { c.m_z = 16f; c.m_level = 2; });
                 for (int i = 0; i < 90 && !WorldSteps.ChatShows("Travel to Far Fields?"); i++)
                 {
                     GameHost.Key("W");
