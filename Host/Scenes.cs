@@ -38,6 +38,11 @@ namespace Host
             s_childScripts.Clear();
             s_tags.Clear();
 
+            // The project's physics settings: the player's collision layer (17) passes through the tap
+            // targets' boxes (layer 11: items on the ground, mobs, other players), as a pick up needs
+            // the player within 1 of the item's middle, closer than the boxes would let him come.
+            Physics.IgnoreLayerCollision(17, 11);
+
             // CController runs the start; the ad handler is found by name (its own children are made
             // when the controller looks them up).
             // The frame-rate readout is one of the controller's overlays, so it lasts the whole run; it

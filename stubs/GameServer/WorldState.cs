@@ -140,8 +140,7 @@ namespace GameServer
 		/// The zones' maps and zone points and the skills from the data folder, then what stands in
 		/// the zones: in the start zone a wolf, a bear, the druid who teaches an ability, an item and two
 		/// wolf pelts on the ground, the farmer, the bounty board, the merchant (shop, bank, post, token
-		/// vendor), a standing stone to inspect and a boar; in the next zone a wolf and a bandit. Each
-		/// stands where a player can walk to it from the zone's start.
+		/// vendor), a standing stone to inspect and a boar; in the next zone a wolf and a bandit.
 		/// </summary>
 		internal void LoadZoneData(string dataDir)
 		{
@@ -154,7 +153,7 @@ namespace GameServer
 			}
 			AddMob(0, 1, 1, 30, 6, 0, 6, 0, -1);
 			AddMob(0, 2, 3, 80, -6, 0, 6, 0, -1);
-			AddMob(0, 3, 10, 500, -4.5f, 0, 8, 50, 3);
+			AddMob(0, 3, 10, 500, 0, 0, 3.5f, 50, 3);
 			AddMob(1, 1, 2, 40, 5, 0, -5, 0, -1);
 			AddMob(0, 101, 5, 200, 3, 0, 3, 50, 1);
 			AddMob(0, 110, 1, 100, -3, 0, 3, 50, 440);

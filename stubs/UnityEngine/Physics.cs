@@ -6,7 +6,7 @@ namespace UnityEngine
 {
     // Physics over the colliders of the scene, each taken as a box placed by its object's transform
     // (Collider.LocalBox). Rays hit the boxes, nearest first; character controllers are stopped by
-    // solid (non-trigger) colliders; each frame after FixedUpdate a moving body (a character
+    // solid (non-trigger) colliders of layers that collide with theirs; each frame after FixedUpdate a moving body (a character
     // controller, or a collider with a rigidbody on it or above it) that came into or went out of a
     // trigger makes both objects' scripts hear OnTriggerEnter or OnTriggerExit with the other collider.
     // Nothing falls or bounces.
@@ -16,6 +16,7 @@ namespace UnityEngine
         const float Skin = 0.001f;
 
         static readonly HashSet<(Collider, Collider)> s_ignored = new HashSet<(Collider, Collider)>();
+        static readonly HashSet<(int, int)> s_ignoredLayers = new HashSet<(int, int)>();
         static readonly HashSet<(Collider body, Collider trigger)> s_inside = new HashSet<(Collider, Collider)>();
 
         // A collider's box in world space: center, rotation and half size.
@@ -117,6 +118,21 @@ namespace UnityEngine
             s_ignored.Add((collider2, collider1));
         }
 
+        // The project's layer collision matrix: all layers collide unless set otherwise.
+        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        {
+            if (ignore)
+            {
+                s_ignoredLayers.Add((layer1, layer2));
+                s_ignoredLayers.Add((layer2, layer1));
+            }
+            else
+            {
+                s_ignoredLayers.Remove((layer1, layer2));
+                s_ignoredLayers.Remove((layer2, layer1));
+            }
+        }
+
         static bool Below(Transform t, Transform root)
         {
             for (; t != null; t = t.parent)
@@ -126,7 +142,7 @@ namespace UnityEngine
 
         // How far (up to the asked distance, signed) the controller's box can go along the axis before
         // it meets a solid collider, and that collider. Colliders of the controller's own object or
-        // below it, ignored ones, and those it already overlaps do not stop it.
+        // below it, ignored ones (or of a layer ignored by its own), and those it already overlaps do not stop it.
         internal static Collider Sweep(CharacterController controller, int axis, ref float distance)
         {
             if (!WorldBox(controller, out Box me)) return null;
@@ -135,7 +151,8 @@ namespace UnityEngine
             Collider hit = null;
             foreach (Collider c in Colliders())
             {
-                if (c == controller || c.isTrigger || Below(c.transform, controller.transform) || s_ignored.Contains((controller, c))) continue;
+                if (c == controller || c.isTrigger || Below(c.transform, controller.transform) || s_ignored.Contains((controller, c))
+                    || s_ignoredLayers.Contains((controller.gameObject.layer, c.gameObject.layer))) continue;
                 if (!WorldBox(c, out Box box)) continue;
                 box.Aabb(out Vector3 omin, out Vector3 omax);
                 bool across = true;
@@ -204,6 +221,7 @@ namespace UnityEngine
         internal static void Reset()
         {
             s_ignored.Clear();
+            s_ignoredLayers.Clear();
             s_inside.Clear();
         }
 

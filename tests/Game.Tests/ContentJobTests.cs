@@ -105,6 +105,35 @@ namespace Game.Tests
         }
 
         [Fact]
+        public void TheLastKillOfABountyIsCountedAndTheBoardHandsItIn()
+        {
+            using (var run = new GameRun())
+            {
+                run.Server.World.FindMob(108).m_health = 1;                      // the boar
+                var hero = run.EnterWorld(c =>
+                {
+                    c.m_bounties = server::GameServer.QuestBook.PostBounties();
+                    c.FindBounty(5).m_status = server::GameServer.Bounty.STARTED;
+                    var hunt = new server::GameServer.QuestProgress(server::GameServer.QuestBook.Find(5));
+                    hunt.m_kills[0] = 4;                                          // four of five boars
+                    c.m_currentQuests.Add(hunt);
+                });
+                Assert.True(run.Until(() => GameHost.Find("mob 108") != null, 5), "the boar did not arrive");
+                GameHost.Tap("mob 108");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.FindQuest(5).m_done[0], 10), "the kill did not finish the stage");
+
+                Talk(run, BountyBoard, "Your bounty is done. Hand it in for your reward.");
+                run.Click("Boar Hunt");
+                Assert.True(run.Until(() => Says("Hand in the bounty Boar Hunt?"), 5), "no hand-in:\n" + GameHost.Show());
+                run.Click("Yes!");
+
+                Assert.True(run.Until(() => Shows("detailsLabel", "Completed: 200 XP  30 gold"), 5), "the rewards did not arrive:\n" + GameHost.Show());
+                Assert.Equal(server::GameServer.Bounty.HANDED_IN, hero.FindBounty(5).m_status);
+            }
+        }
+
+        [Fact]
         public void TheTutorialAdvancesByMovingAndTargetingAndItsEndReachesTheServer()
         {
             using (var run = new GameRun())

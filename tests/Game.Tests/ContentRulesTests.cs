@@ -45,21 +45,21 @@ namespace Game.Tests
 
             Assert.True(conversation.LoadFromFile("farmer", "Warrior"));
 
-            Assert.Equal(4, conversation.StartPoints.Count);
-            Assert.Equal("STAGE_AVAILABLE 4 0", conversation.StartPoints[2].startConditions[0]);
-            Assert.Empty(conversation.StartPoints[3].startConditions);
-            ConvoLine hello = conversation.GetLineFromTag(conversation.StartPoints[3].startGoto);
-            Assert.Equal(3, hello.options.Count);
-            Assert.Equal("QUEST_AVAILABLE 4", hello.options[0].choiceConditions[0]);
-            Assert.Equal("QUEST_ADD 4", hello.options[0].choiceActions[0]);
+            Assert.Equal(5, conversation.StartPoints.Count);
+            Assert.Equal("STAGE_AVAILABLE 4 0", conversation.StartPoints[3].startConditions[0]);
+            Assert.Empty(conversation.StartPoints[4].startConditions);
+            ConvoLine hello = conversation.GetLineFromTag(conversation.StartPoints[4].startGoto);
+            Assert.Equal(4, hello.options.Count);
+            Assert.Equal("QUEST_AVAILABLE 4", hello.options[1].choiceConditions[0]);
+            Assert.Equal("QUEST_ADD 4", hello.options[1].choiceActions[0]);
             ConvoLine pelts = conversation.GetLineFromTag("PELTS");
             Assert.Equal(new[] { "DELETE_ITEM 500 2", "STAGE_COMPLETE 4 0" }, pelts.options[0].choiceActions.ToArray());
 
             // A choice leads to the line its goto names; "-1" ends the conversation.
             conversation.Line = hello;
-            Assert.Equal("NEWS", conversation.Respond(1).lineTag);
+            Assert.Equal("NEWS", conversation.Respond(2).lineTag);
             conversation.Line = hello;
-            Assert.Null(conversation.Respond(2));
+            Assert.Null(conversation.Respond(3));
         }
 
         [Fact]

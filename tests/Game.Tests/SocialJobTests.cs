@@ -254,7 +254,7 @@ namespace Game.Tests
             {
                 Character me = run.EnterWorld();
                 Character cadoc = run.Server(() => run.Server.World.Companion);
-                run.Server(() => run.Server.World.m_duelSeconds = 2);
+                run.Server(() => cadoc.m_health = 3);
                 string model = "opc " + cadoc.m_id;
                 Assert.True(run.Until(() => GameHost.Find(model) != null, 5), "Cadoc's model did not arrive:\n" + GameHost.Show());
 
@@ -266,9 +266,11 @@ namespace Game.Tests
                 Assert.True(run.ServerHolds(() => me.m_duel != null && me.m_duel.m_target == cadoc));
                 Assert.True(run.Until(() => GameHost.Find("ExamineHUD") == null, 5), GameHost.Show());
                 run.See("lblCountdownToStart \"Preparing To Duel\"");
-                // Begun: the time left runs on the HUD.
-                run.See("lblTimer \"0:0", 8);
-                run.See("lblCountdownToStart \"Duel Ended\"", 5);
+                // Begun: the time left runs on the HUD; a blow on Cadoc at his last health wins.
+                run.See("lblTimer \"1:5", 8);
+                GameHost.Tap(model);
+                run.Click("m_actionButton");
+                run.See("lblCountdownToStart \"Victory!\"", 5);
                 Assert.Null(run.Server(() => me.m_duel));
             }
         }

@@ -191,11 +191,12 @@ namespace Game.Tests
         }
     
         [Fact]
-        public void AKnownWaystoneOnTheMapTeleportsThePlayerThere()
+        public void AWaystoneFoundNearbyIsOnTheMapAndTeleportsThePlayerThere()
         {
             using (var run = new GameRun())
             {
-                var hero = run.EnterWorld(c => { c.m_teleportPoints.Add(1); c.m_x = -20f; });
+                var hero = run.EnterWorld(c => { c.m_x = 3f; c.m_z = 3f; });     // near the Start Stone (5, 5)
+                Assert.True(run.Until(() => WorldSteps.ChatShows("Start Stone discovered") && hero.m_teleportPoints.Contains(1), 5), "the waystone was not found:\n" + GameHost.Show());
                 OpenPage(run, "mapButton", "MapScreen");
                 Assert.True(WorldSteps.ChatShows("Start Stone"), "the waystone is not on the map:\n" + GameHost.Show());
 
@@ -309,6 +310,28 @@ namespace Game.Tests
 
                 Assert.True(run.Until(() => hero.m_carried.Exists(i => i.m_templateID == 100), 10), "the item did not reach the bag");
                 Assert.True(run.Until(() => GameHost.Find("obj 200") == null, 5), "the item is still on the ground");
+
+                GameHost.Tap("obj 201");                                        // the pelts, behind the druid
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.m_carried.Exists(i => i.m_templateID == 500), 10), "the pelts did not reach the bag");
+            }
+        }
+
+        [Fact]
+        public void AKilledWolfDropsItsPeltForThePlayerToPickUp()
+        {
+            using (var run = new GameRun())
+            {
+                run.Server.World.FindMob(100).m_health = 1;
+                var hero = run.EnterWorld();
+                Assert.True(run.Until(() => GameHost.Find("mob 100") != null, 5), "the wolf did not arrive");
+                GameHost.Tap("mob 100");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => GameHost.Find("obj 202") != null, 10), "the wolf dropped nothing:\n" + GameHost.Show());
+
+                GameHost.Tap("obj 202");
+                run.Click("m_actionButton");
+                Assert.True(run.Until(() => hero.m_carried.Exists(i => i.m_templateID == 500), 10), "the pelt did not reach the bag");
             }
         }
 
