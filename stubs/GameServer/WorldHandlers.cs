@@ -462,8 +462,8 @@ namespace GameServer
 			MessageBlocks.WriteInventoryWithMoney(msg, c);
 			m_protocol.Send(session, msg);
 
-			GroundItem loot = new GroundItem { m_spawnID = World.NextSpawnID(), m_templateID = drop, m_zoneID = mob.m_zoneID, m_x = mob.m_x, m_y = mob.m_y, m_z = mob.m_z };
-			if (drop > 0)
+			GroundItem loot = drop > 0 ? new GroundItem { m_spawnID = World.NextSpawnID(), m_templateID = drop, m_zoneID = mob.m_zoneID, m_x = mob.m_x, m_y = mob.m_y, m_z = mob.m_z } : null;
+			if (loot != null)
 				World.m_groundItems.Add(loot);
 			foreach (Session other in m_protocol.Playing())
 			{
@@ -472,7 +472,7 @@ namespace GameServer
 				NetOutgoingMessage gone = m_protocol.CreateMessage(NetworkCommandType.ZoneMonsterDisappeared);
 				gone.WriteVariableUInt32((uint)mob.m_id);
 				m_protocol.Send(other, gone);
-				if (drop == 0)
+				if (loot == null)
 					continue;
 				NetOutgoingMessage spawn = m_protocol.CreateMessage(NetworkCommandType.ItemSpawns);
 				spawn.WriteVariableInt32(1);

@@ -6,9 +6,10 @@ namespace UnityEngine
 {
     // Physics over the colliders of the scene, each taken as a box placed by its object's transform
     // (Collider.LocalBox). Rays hit the boxes, nearest first; character controllers are stopped by
-    // solid (non-trigger) colliders of layers that collide with theirs; each frame after FixedUpdate a moving body (a character
-    // controller, or a collider with a rigidbody on it or above it) that came into or went out of a
-    // trigger makes both objects' scripts hear OnTriggerEnter or OnTriggerExit with the other collider.
+    // solid (non-trigger) colliders of layers that collide with theirs; each frame after FixedUpdate a
+    // moving body (a character controller, or a collider with a rigidbody on it or above it) that came
+    // into or went out of a trigger makes both objects' scripts hear OnTriggerEnter or OnTriggerExit
+    // with the other collider.
     // Nothing falls or bounces.
     public static class Physics
     {
@@ -119,18 +120,10 @@ namespace UnityEngine
         }
 
         // The project's layer collision matrix: all layers collide unless set otherwise.
-        public static void IgnoreLayerCollision(int layer1, int layer2, bool ignore = true)
+        public static void IgnoreLayerCollision(int layer1, int layer2)
         {
-            if (ignore)
-            {
-                s_ignoredLayers.Add((layer1, layer2));
-                s_ignoredLayers.Add((layer2, layer1));
-            }
-            else
-            {
-                s_ignoredLayers.Remove((layer1, layer2));
-                s_ignoredLayers.Remove((layer2, layer1));
-            }
+            s_ignoredLayers.Add((layer1, layer2));
+            s_ignoredLayers.Add((layer2, layer1));
         }
 
         static bool Below(Transform t, Transform root)
@@ -142,7 +135,8 @@ namespace UnityEngine
 
         // How far (up to the asked distance, signed) the controller's box can go along the axis before
         // it meets a solid collider, and that collider. Colliders of the controller's own object or
-        // below it, ignored ones (or of a layer ignored by its own), and those it already overlaps do not stop it.
+        // below it, ignored ones or ones of a layer its own ignores, and those it already overlaps do
+        // not stop it.
         internal static Collider Sweep(CharacterController controller, int axis, ref float distance)
         {
             if (!WorldBox(controller, out Box me)) return null;
