@@ -113,8 +113,11 @@ namespace Host
             GameObject go = Find(target) ?? ButtonWithCaption(target);
             if (go != null)
             {
+                Vector3 pointer = Input.mousePosition;
                 EngineHost.SetMousePosition(ScreenPointOf(go));
-                return UICamera.Tap(go) ? "clicked " + PathOf(go) : PathOf(go) + " does not take touches";
+                bool took = UICamera.Tap(go);
+                EngineHost.SetMousePosition(pointer);
+                return took ? "clicked " + PathOf(go) : PathOf(go) + " does not take touches";
             }
             EngineHost.ClickGUI(target);
             return EngineHost.GUIShown.Contains("[" + target + "]") ? "clicked GUI button " + target : "no object or button named " + target + " (sent to the GUI)";
