@@ -111,7 +111,7 @@ namespace GameServer
 				c.m_equipped[slot] = item;
 			}
 			ItemReply(session, NetworkCommandType.EquipItemReply, refusal);
-			SendStats(session);
+			m_protocol.WorldHandlers.SendStats(session);
 		}
 
 		/// <summary>Rings go on either hand; every other item on its own slot.</summary>
@@ -147,7 +147,7 @@ namespace GameServer
 				c.m_equipped[slot] = null;
 			}
 			ItemReply(session, NetworkCommandType.EquipItemReply, refusal);
-			SendStats(session);
+			m_protocol.WorldHandlers.SendStats(session);
 		}
 
 		/// <summary>VI server id, VI template, VI count: that many leave the bag.</summary>
@@ -210,14 +210,7 @@ namespace GameServer
 				m_protocol.Send(session, popup);
 			}
 			else if (refusal == null && item.Template.m_heal > 0)
-				SendStats(session);
-		}
-
-		void SendStats(Session session)
-		{
-			NetOutgoingMessage stats = m_protocol.CreateMessage(NetworkCommandType.StatsUpdate);
-			MessageBlocks.WriteStats(stats, session.m_character);
-			m_protocol.Send(session, stats);
+				m_protocol.WorldHandlers.SendStats(session);
 		}
 
 		/// <summary>VI server id, B favourite. No reply.</summary>

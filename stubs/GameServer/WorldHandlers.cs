@@ -82,7 +82,13 @@ namespace GameServer
 				if (item.m_zoneID == c.m_zoneID)
 					items.Add(item);
 			}
-			msg = m_protocol.CreateMessage(NetworkCommandType.ItemSpawns);
+			m_protocol.Send(session, ItemSpawns(items));
+		}
+
+		/// <summary>ItemSpawns: VI n × (VI spawn id, VI item template, F x, F y, F z).</summary>
+		NetOutgoingMessage ItemSpawns(List<GroundItem> items)
+		{
+			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.ItemSpawns);
 			msg.WriteVariableInt32(items.Count);
 			foreach (GroundItem item in items)
 			{
@@ -92,7 +98,7 @@ namespace GameServer
 				msg.Write(item.m_y);
 				msg.Write(item.m_z);
 			}
-			m_protocol.Send(session, msg);
+			return msg;
 		}
 
 		static void WriteMob(NetOutgoingMessage msg, Mob mob)
@@ -490,14 +496,7 @@ namespace GameServer
 				m_protocol.Send(other, gone);
 				if (loot == null)
 					continue;
-				NetOutgoingMessage spawn = m_protocol.CreateMessage(NetworkCommandType.ItemSpawns);
-				spawn.WriteVariableInt32(1);
-				spawn.WriteVariableInt32(loot.m_spawnID);
-				spawn.WriteVariableInt32(loot.m_templateID);
-				spawn.Write(loot.m_x);
-				spawn.Write(loot.m_y);
-				spawn.Write(loot.m_z);
-				m_protocol.Send(other, spawn);
+				m_protocol.Send(other, ItemSpawns(new List<GroundItem> { loot }));
 			}
 			mob.m_respawn = new System.Threading.Timer(state => Respawn(mob), null, TimeSpan.FromSeconds(World.MOB_RESPAWN_SECONDS), System.Threading.Timeout.InfiniteTimeSpan);
 			m_protocol.Content.Killed(session, mob.m_templateID);
@@ -584,7 +583,7 @@ namespace GameServer
 			msg.ReadVariableUInt32();
 		}
 
-		void SendStats(Session session)
+		internal void SendStats(Session session)
 		{
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.StatsUpdate);
 			MessageBlocks.WriteStats(msg, session.m_character);
