@@ -16,8 +16,9 @@ namespace GameServer
 			CHANNEL_WHISPER_OUTGOING = 7, CHANNEL_SYSTEM = 8, CHANNEL_COMMAND = 10;
 		// The health records of a combat message name players 0 and mobs 1.
 		const int KIND_PLAYER = 0, KIND_MOB = 1;
-		// A damage record's first field (CGame.DealDamage's message type): player to player.
-		const int PLAYER_TO_PLAYER = 3;
+		// A damage record's message type (CGame.DealDamage) and attack type (ATTACK_TYPE; skill 0 is the weapon's blow).
+		const int PLAYER_TO_MOB = 0, MOB_TO_PLAYER = 1, PLAYER_TO_PLAYER = 3;
+		const int ATTACK_TYPE_ATTACK = 0, ATTACK_TYPE_SKILL = 1;
 		// CHARACTER_TYPE of an attack's or skill's target.
 		const int TARGET_OTHER_PLAYER = 1;
 
@@ -319,7 +320,7 @@ namespace GameServer
 			reply.WriteVariableInt32(targetID);
 			m_protocol.Send(session, reply);
 			if (opponent != null)
-				DuelHit(session, opponent, Math.Max(1, c.m_strength / 2));
+				DuelHit(session, opponent, 0, Math.Max(1, c.m_strength / 2));
 			else
 				Hit(session, mob, 0, Math.Max(1, c.m_strength / 2));
 		}
@@ -389,7 +390,7 @@ namespace GameServer
 			}
 			c.m_energy -= level.m_energyCost;
 			if (opponent != null)
-				DuelHit(session, opponent, level.Damage);
+				DuelHit(session, opponent, skillID, level.Damage);
 			else
 				Hit(session, mob, skillID, level.Damage);
 			SendStats(session);
@@ -424,9 +425,9 @@ namespace GameServer
 			}
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.CombatDamageMessage);
 			msg.WriteVariableInt32(taken > 0 ? 2 : 1);
-			WriteDamage(msg, skillID, (int)c.m_id, mob.m_id, damage);
+			WriteDamage(msg, PLAYER_TO_MOB, skillID > 0 ? ATTACK_TYPE_SKILL : ATTACK_TYPE_ATTACK, (int)c.m_id, mob.m_id, skillID, damage, mob.m_health);
 			if (taken > 0)
-				WriteDamage(msg, 0, mob.m_id, (int)c.m_id, taken);
+				WriteDamage(msg, MOB_TO_PLAYER, ATTACK_TYPE_ATTACK, mob.m_id, (int)c.m_id, 0, taken, c.m_health);
 			msg.WriteVariableInt32(0);
 			// Health records: the reader's first field is taken as the kind, the second as the id.
 			msg.WriteVariableInt32(KIND_MOB);
@@ -443,15 +444,16 @@ namespace GameServer
 				SendAttackStopped(session, mob.m_id);
 		}
 
-		static void WriteDamage(NetOutgoingMessage msg, int attackID, int attackerID, int targetID, int damage)
+		/// <summary>A damage record: message type, caster, target, attack type, skill, damage, the target's health after it, reaction (none), damage id.</summary>
+		static void WriteDamage(NetOutgoingMessage msg, int messageType, int attackType, int casterID, int targetID, int skillID, int damage, int targetHealth)
 		{
-			msg.WriteVariableInt32(attackID);
-			msg.WriteVariableInt32(attackerID);
+			msg.WriteVariableInt32(messageType);
+			msg.WriteVariableInt32(casterID);
 			msg.WriteVariableInt32(targetID);
-			msg.WriteVariableInt32(0);
+			msg.WriteVariableInt32(attackType);
+			msg.WriteVariableInt32(skillID);
 			msg.WriteVariableInt32(damage);
-			msg.WriteVariableInt32(damage);
-			msg.WriteVariableInt32(0);
+			msg.WriteVariableInt32(targetHealth);
 			msg.WriteVariableInt32(0);
 			msg.WriteVariableInt32(0);
 		}
@@ -545,7 +547,7 @@ namespace GameServer
 		/// damage. A blow that would take the last health defeats: the loser keeps 1 and the duel ends
 		/// (victory for one, defeat for the other).
 		/// </summary>
-		void DuelHit(Session session, Character opponent, int damage)
+		void DuelHit(Session session, Character opponent, int skillID, int damage)
 		{
 			Character c = session.m_character;
 			Character loser = damage >= opponent.m_health ? opponent : null;
@@ -562,9 +564,9 @@ namespace GameServer
 				Character other = to == c ? opponent : c;
 				NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.CombatDamageMessage);
 				msg.WriteVariableInt32(taken > 0 ? 2 : 1);
-				WriteDamage(msg, PLAYER_TO_PLAYER, (int)c.m_id, (int)opponent.m_id, damage);
+				WriteDamage(msg, PLAYER_TO_PLAYER, skillID > 0 ? ATTACK_TYPE_SKILL : ATTACK_TYPE_ATTACK, (int)c.m_id, (int)opponent.m_id, skillID, damage, opponent.m_health);
 				if (taken > 0)
-					WriteDamage(msg, PLAYER_TO_PLAYER, (int)opponent.m_id, (int)c.m_id, taken);
+					WriteDamage(msg, PLAYER_TO_PLAYER, ATTACK_TYPE_ATTACK, (int)opponent.m_id, (int)c.m_id, 0, taken, c.m_health);
 				msg.WriteVariableInt32(0);
 				msg.WriteVariableInt32(KIND_PLAYER);
 				msg.WriteVariableInt32((int)to.m_id);

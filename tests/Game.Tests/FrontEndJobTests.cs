@@ -43,6 +43,27 @@ namespace Game.Tests
             }
         }
 
+        [Fact]
+        public void AGuestOpeningTheOptionsIsAskedToRegister()
+        {
+            using (var run = new GameRun())
+            {
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
+                run.Click("UIMainMenu/btnTouch");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
+                run.Server.World.CreateCharacter(FrontEnd.GuestAccount(run), 0, "Fiadh");
+                run.Click("UICharacterCreate/buttonBack");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
+                run.Click("UIMainMenu/btnTouch");
+                FrontEnd.WaitForShown(run, "lblName \"Fiadh\"");
+                run.Click("UICharacterSelect/btnOptions");
+
+                FrontEnd.WaitForShown(run, "lblRegister \"Register your account to open the account options.\"");
+                run.Click("UICharacterSelect/EngagedPlayerPopup/btnRegisterNow");
+                FrontEnd.WaitForPage(run, SIGNIN_PAGES.RegisterAccount);
+            }
+        }
+
         // Also issue 4: a first-commit page's button handler (UISignIn.ButtonPressed) runs from a tap.
         [Fact]
         public void SignInWithNameAndPasswordOpensCharacterSelect()

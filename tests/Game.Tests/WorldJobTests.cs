@@ -259,12 +259,14 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                run.EnterWorld();
+                var hero = run.EnterWorld();
                 Assert.True(run.Until(() => GameHost.Find("mob 101") != null, 5), "the bear did not arrive");
                 GameHost.Tap("mob 101");
                 run.Click("m_actionButton");
 
                 Assert.True(run.Until(() => run.Server.World.FindMob(101).m_health < 80, 10), "the bear was not hit");
+                run.See("damage_label \"" + hero.m_strength / 2 + "\"", 10);       // the blow's number
+                run.See("damage_label \"15\"", 10);                                   // the bear's bite: level 3 × 5
                 Assert.DoesNotContain(EngineHost.Errors, e => e.StackTrace != null && e.StackTrace.Contains("setAttackAnimation"));     // the models have a rig
             }
         }
@@ -406,6 +408,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
+                PlayerPrefs.SetInt("AUTO_ATTACK", 0);     // the player's option: the wolf's bite starts no blows of the player's own
                 var hero = run.EnterWorld();
                 int energy = hero.m_energy;
                 Assert.True(run.Until(() => GameHost.Find("mob 100") != null && GameHost.Find("Hud/m_skillButtons/icon_strike/ImageObject") != null, 5), "no wolf or no hot bar:\n" + GameHost.Show());
