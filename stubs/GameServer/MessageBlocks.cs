@@ -64,7 +64,7 @@ namespace GameServer
 			msg.WriteVariableInt32(1000);
 			msg.Write(5f);
 			msg.WriteVariableInt32(c.Encumbrance);
-			msg.WriteVariableInt32(Character.BAG_SIZE);
+			msg.WriteVariableInt32(Character.FAST_TRAVEL_LIMIT);
 			msg.WriteVariableInt32(Character.BANK_SIZE);
 			msg.WriteVariableInt32(c.m_pvpLevel);
 			msg.WriteVariableInt32(c.m_pvpRating);

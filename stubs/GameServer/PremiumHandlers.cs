@@ -78,7 +78,7 @@ namespace GameServer
 			m_protocol.Send(session, reply);
 		}
 
-		/// <summary>4: B ok; refused: S reason; else VI stock id, INV.</summary>
+		/// <summary>4: B ok; refused: S reason; else VI server id of the bought item's stack, INV.</summary>
 		void VendorPurchase(Session session, int vendorID, int stockID, int quantity)
 		{
 			Character c = session.m_character;
@@ -100,7 +100,7 @@ namespace GameServer
 				reply.Write(refusal);
 			else
 			{
-				reply.WriteVariableInt32(stockID);
+				reply.WriteVariableInt32(c.m_carried.FindLast(i => i.m_templateID == entry.m_templateID).m_serverID);
 				MessageBlocks.WriteInventoryWithMoney(reply, c);
 			}
 			m_protocol.Send(session, reply);

@@ -53,6 +53,8 @@ namespace GameServer
 		internal const int EQUIPMENT_SLOTS = 20;
 		internal const int BAG_SIZE = 30;
 		internal const int BANK_SIZE = 50;
+		/// <summary>Carried entries beyond which fast travel takes a teleport token.</summary>
+		internal const int FAST_TRAVEL_LIMIT = 20;
 
 		internal uint m_id;
 		internal string m_name;

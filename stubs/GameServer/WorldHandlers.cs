@@ -797,6 +797,8 @@ namespace GameServer
 		/// <summary>
 		/// VI waypoint, VI zone of the map it was picked on (the map's teleport popup sends the
 		/// waypoint as its sender and the zone as its data): to a stone the character has found.
+		/// Carrying more entries than the fast-travel limit, to a stone not free to travel to, spends
+		/// a teleport token (the bag is sent), else is refused (CUI_Map's rule).
 		/// </summary>
 		void TeleportRequest(Session session, NetIncomingMessage msg)
 		{
@@ -809,6 +811,15 @@ namespace GameServer
 				foreach (Stone stone in map.m_stones)
 					if (stone.m_teleportID == teleportID && stone.m_zoneID == zoneID && c.m_teleportPoints.Contains(teleportID))
 					{
+						if (!stone.m_freeTravel && c.m_carried.Count > Character.FAST_TRAVEL_LIMIT)
+						{
+							if (!World.TakeItems(c.m_carried, World.TELEPORT_TOKEN_TEMPLATE, 1))
+							{
+								SendChat(session, CHANNEL_SYSTEM, string.Empty, "You carry too many items to fast-travel.");
+								return;
+							}
+							SendInventory(session);
+						}
 						MoveTo(session, stone.m_zoneID, stone.m_x, stone.m_y, stone.m_z);
 						return;
 					}
@@ -841,7 +852,7 @@ namespace GameServer
 		}
 
 		/// <summary>
-		/// B use item, VI item. With an idol or totem from the bag (spent) the
+		/// B use item, VI item. With an idol or totem from the bag (spent, the bag sent) the
 		/// player rises where they fell with full health; without one at the zone's waypoint with
 		/// half. RespawnPlayer: VI character, F x, F y, F z, VI health.
 		/// </summary>
@@ -884,6 +895,15 @@ namespace GameServer
 			reply.WriteVariableInt32(c.m_health);
 			m_protocol.Send(session, reply);
 			SendStats(session);
+			if (useItem)
+				SendInventory(session);
+		}
+
+		void SendInventory(Session session)
+		{
+			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.InventoryUpdate);
+			MessageBlocks.WriteInventoryWithMoney(msg, session.m_character);
+			m_protocol.Send(session, msg);
 		}
 
 		/// <summary>The idol and the totem (the client's EInventoryIDType template ids).</summary>

@@ -55,6 +55,7 @@ namespace GameServer
 		internal string m_name;
 		internal int m_zoneID;
 		internal float m_x, m_y, m_z;
+		internal bool m_freeTravel;
 	}
 
 	internal partial class ZonePoint
@@ -102,6 +103,7 @@ namespace GameServer
 		/// <summary>How near (x, z) a move must come to a waypoint stone to find it.</summary>
 		internal const float WAYPOINT_RANGE = 3f;
 		internal static readonly int[] TotemTemplates = { 7, 8 };
+		internal const int TELEPORT_TOKEN_TEMPLATE = 5;
 
 		/// <summary>What was said, as delivered: channel, from, text.</summary>
 		internal readonly List<string> m_chatLog = new List<string>();
@@ -289,7 +291,7 @@ namespace GameServer
 				for (int s = 0; s < stones; s++)
 				{
 					string[] stone = lines[++i].Split(';');
-					map.m_stones.Add(new Stone { m_teleportID = int.Parse(stone[0]), m_name = stone[1], m_zoneID = map.m_zoneID, m_x = Float(stone[2]), m_y = Float(stone[3]), m_z = Float(stone[4]) });
+					map.m_stones.Add(new Stone { m_teleportID = int.Parse(stone[0]), m_name = stone[1], m_zoneID = map.m_zoneID, m_x = Float(stone[2]), m_y = Float(stone[3]), m_z = Float(stone[4]), m_freeTravel = stone[5] == "1" });
 				}
 				m_maps[map.m_zoneID] = map;
 			}

@@ -45,6 +45,7 @@ namespace Game.Tests
 
                 Assert.True(run.Until(() => run.Server(() => hero.CountCarried(110)) == 3, 5), "not three potions:\n" + ItemSteps.Screen());
                 Assert.Equal(1, run.Server(() => hero.CountCarried(130)));
+                Assert.True(run.Until(() => GameHost.Find("TokenVendorPage/pnlRecentlyPurchasedInventory/potion_red/NumberObject")?.GetComponent<UILabel>().text == "3", 5), "the recent purchases lack the potions:\n" + ItemSteps.Screen());
             }
         }
 

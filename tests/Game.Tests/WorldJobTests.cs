@@ -192,6 +192,7 @@ namespace Game.Tests
                 Assert.Equal(hero.MaxHealth, hero.m_health);
                 Assert.Empty(hero.m_carried);
                 Assert.Equal(0f, hero.m_x);
+                Assert.True(run.Until(() => CGame.Instance.m_playersInvent.GetItemOfInventoryIDType(8) == null, 5), "the bag still shows the totem");
             }
         }
     
