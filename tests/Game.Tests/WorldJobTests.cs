@@ -214,6 +214,25 @@ namespace Game.Tests
                 Assert.True(run.Until(() => CGame.ThePlayer.GetPos().x == 5f, 10), "the player did not arrive: " + CGame.ThePlayer.GetPos());
             }
         }
+
+        [Fact]
+        public void APlayerOverTheFastTravelLimitSpendsATeleportTokenAtTheWaystone()
+        {
+            using (var run = new GameRun())
+            {
+                var hero = run.EnterWorld(c => { c.m_x = 3f; c.m_z = 3f; }, ":tester@localhost:0:0:0:100*20,5");     // 21 entries, the limit 20
+                Assert.True(run.Until(() => hero.m_teleportPoints.Contains(1), 5), "the waystone was not found:\n" + GameHost.Show());
+                OpenPage(run, "mapButton", "MapScreen");
+
+                run.Click("MapScreen/ScrollingArea/btnWaypointT(Clone)");
+                Assert.True(run.Until(() => WorldSteps.ChatShows("to fast-travel to Start Stone?"), 5), "no teleport token offer:\n" + GameHost.Show());
+                run.Click("ControllerObject/ControllerOverlaysAnchor/pnlBasePopup/btnOk");
+
+                Assert.True(run.Until(() => hero.m_x == 5f && hero.m_z == 5f, 5), "the server did not move the player: x=" + hero.m_x);
+                Assert.Equal(0, hero.CountCarried(5));
+                Assert.True(run.Until(() => CGame.Instance.m_playersInvent.GetItemOfInventoryIDType(5) == null, 5), "the bag still shows the token");
+            }
+        }
     
         [Fact]
         public void BuyingASkillLevelOnTheSkillsPageSpendsTheSkillPoint()
