@@ -48,12 +48,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
-                run.Click("UIMainMenu/btnTouch");
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
-                run.Server.World.CreateCharacter(FrontEnd.GuestAccount(run), 0, "Fiadh");
-                run.Click("UICharacterCreate/buttonBack");
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
+                FrontEnd.GuestWithCharacter(run, "Fiadh");
                 run.Click("UIMainMenu/btnTouch");
                 FrontEnd.WaitForShown(run, "lblName \"Fiadh\"");
                 run.Click("UICharacterSelect/btnOptions");
@@ -112,12 +107,7 @@ namespace Game.Tests
         {
             using (var run = new GameRun())
             {
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
-                run.Click("UIMainMenu/btnTouch");
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
-                run.Server.World.CreateCharacter(FrontEnd.GuestAccount(run), 0, "Fiadh");
-                run.Click("UICharacterCreate/buttonBack");
-                FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenu);
+                FrontEnd.GuestWithCharacter(run, "Fiadh");
                 run.Click("UIMainMenu/btnSignIn");
                 FrontEnd.WaitForPage(run, SIGNIN_PAGES.MainMenuOptions);
                 run.Click("MainMenuOptions/btnRegisterAccount");
@@ -436,6 +426,17 @@ namespace Game.Tests
             run.Click("UICharacterCreate/m_btnAppearanceRandomise");
             run.Click("UICharacterCreate/buttonNext");
             GameHost.Frames(2);
+        }
+
+        // Played as a guest, given a character by the server, back on the main menu.
+        internal static void GuestWithCharacter(GameRun run, string name)
+        {
+            WaitForPage(run, SIGNIN_PAGES.MainMenu);
+            run.Click("UIMainMenu/btnTouch");
+            WaitForPage(run, SIGNIN_PAGES.CharacterCreate);
+            run.Server.World.CreateCharacter(GuestAccount(run), 0, name);
+            run.Click("UICharacterCreate/buttonBack");
+            WaitForPage(run, SIGNIN_PAGES.MainMenu);
         }
 
         // The server's account for the guest pass the game keeps.
