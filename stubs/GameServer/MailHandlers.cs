@@ -133,13 +133,6 @@ namespace GameServer
 			m_protocol.Send(session, update);
 		}
 
-		void SendInventory(Session session)
-		{
-			NetOutgoingMessage inventory = m_protocol.CreateMessage(NetworkCommandType.InventoryUpdate);
-			MessageBlocks.WriteInventoryWithMoney(inventory, session.m_character);
-			m_protocol.Send(session, inventory);
-		}
-
 		/// <summary>The mail is read from now on.</summary>
 		void Open(Session session, int mailID)
 		{
@@ -185,7 +178,7 @@ namespace GameServer
 					World.PutItem(c.m_carried, item);
 				mail.m_items.Clear();
 			}
-			SendInventory(session);
+			m_protocol.WorldHandlers.SendInventory(session);
 			SendUpdate(session, mail, mailID);
 		}
 
@@ -267,7 +260,7 @@ namespace GameServer
 				mail.m_gold = gold;
 				Deliver(recipient, mail);
 			}
-			SendInventory(session);
+			m_protocol.WorldHandlers.SendInventory(session);
 		}
 
 		/// <summary>Into the recipient's box; a recipient in the game sees the list, or the unread mark (2).</summary>

@@ -425,9 +425,9 @@ namespace GameServer
 			}
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.CombatDamageMessage);
 			msg.WriteVariableInt32(taken > 0 ? 2 : 1);
-			WriteDamage(msg, PLAYER_TO_MOB, skillID > 0 ? ATTACK_TYPE_SKILL : ATTACK_TYPE_ATTACK, (int)c.m_id, mob.m_id, skillID, damage, mob.m_health);
+			WriteDamage(msg, PLAYER_TO_MOB, (int)c.m_id, mob.m_id, skillID, damage, mob.m_health);
 			if (taken > 0)
-				WriteDamage(msg, MOB_TO_PLAYER, ATTACK_TYPE_ATTACK, mob.m_id, (int)c.m_id, 0, taken, c.m_health);
+				WriteDamage(msg, MOB_TO_PLAYER, mob.m_id, (int)c.m_id, 0, taken, c.m_health);
 			msg.WriteVariableInt32(0);
 			// Health records: the reader's first field is taken as the kind, the second as the id.
 			msg.WriteVariableInt32(KIND_MOB);
@@ -445,12 +445,12 @@ namespace GameServer
 		}
 
 		/// <summary>A damage record: message type, caster, target, attack type, skill, damage, the target's health after it, reaction (none), damage id.</summary>
-		static void WriteDamage(NetOutgoingMessage msg, int messageType, int attackType, int casterID, int targetID, int skillID, int damage, int targetHealth)
+		static void WriteDamage(NetOutgoingMessage msg, int messageType, int casterID, int targetID, int skillID, int damage, int targetHealth)
 		{
 			msg.WriteVariableInt32(messageType);
 			msg.WriteVariableInt32(casterID);
 			msg.WriteVariableInt32(targetID);
-			msg.WriteVariableInt32(attackType);
+			msg.WriteVariableInt32(skillID > 0 ? ATTACK_TYPE_SKILL : ATTACK_TYPE_ATTACK);
 			msg.WriteVariableInt32(skillID);
 			msg.WriteVariableInt32(damage);
 			msg.WriteVariableInt32(targetHealth);
@@ -564,9 +564,9 @@ namespace GameServer
 				Character other = to == c ? opponent : c;
 				NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.CombatDamageMessage);
 				msg.WriteVariableInt32(taken > 0 ? 2 : 1);
-				WriteDamage(msg, PLAYER_TO_PLAYER, skillID > 0 ? ATTACK_TYPE_SKILL : ATTACK_TYPE_ATTACK, (int)c.m_id, (int)opponent.m_id, skillID, damage, opponent.m_health);
+				WriteDamage(msg, PLAYER_TO_PLAYER, (int)c.m_id, (int)opponent.m_id, skillID, damage, opponent.m_health);
 				if (taken > 0)
-					WriteDamage(msg, PLAYER_TO_PLAYER, ATTACK_TYPE_ATTACK, (int)opponent.m_id, (int)c.m_id, 0, taken, c.m_health);
+					WriteDamage(msg, PLAYER_TO_PLAYER, (int)opponent.m_id, (int)c.m_id, 0, taken, c.m_health);
 				msg.WriteVariableInt32(0);
 				msg.WriteVariableInt32(KIND_PLAYER);
 				msg.WriteVariableInt32((int)to.m_id);
@@ -901,7 +901,7 @@ namespace GameServer
 				SendInventory(session);
 		}
 
-		void SendInventory(Session session)
+		internal void SendInventory(Session session)
 		{
 			NetOutgoingMessage msg = m_protocol.CreateMessage(NetworkCommandType.InventoryUpdate);
 			MessageBlocks.WriteInventoryWithMoney(msg, session.m_character);
