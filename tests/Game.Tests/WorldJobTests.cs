@@ -71,7 +71,7 @@ namespace Game.Tests
                 run.Click("replyButton");
                 Assert.Equal("w Hero, ", GameHost.Find("chatInput").GetComponent<UIInput>().value);
                 GameHost.Type("chatInput", "w Hero, back at you");
-                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|back at you"), 5), "the reply was not delivered");
+                Assert.True(run.Until(() => run.Server.World.m_chatLog.Contains("6|Hero|back at you") && WorldSteps.ChatShows("Hero whispers to you: back at you"), 5), "the reply was not delivered");
 
                 run.Click("btnChat");
                 run.Click("btnSay");
