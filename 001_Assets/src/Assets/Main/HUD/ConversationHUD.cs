@@ -62,7 +62,9 @@ namespace Assets.Main.HUD
 			if (m_convoTarget != null)
 			{
 				m_convoTarget.StopBehaviorState(Assets.Engine.Enums.CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_TALKING);
-				m_convoTarget.GetModelController().resetAngle();
+				CMD5_ModelController mc = m_convoTarget.GetModelController();
+				if (mc != null)
+					mc.resetAngle();
 				m_convoTarget.SetConvoHud(null);
 			}
 			m_convoTarget = null;
