@@ -788,6 +788,9 @@ namespace Assets.Main.HUD
             }
             currentIcon.m_iconType = iconType;
             currentIcon.SetIconImageTo(iconImage);
+            RemoveMobFromOuterIcons(basicNPC.m_serverID, true);
+            if (iconType == SII_TYPE.SII_QUEST_ADVANCER)
+                CreateNewOuterIcon(opinion < 50 ? "quest_track_mob" : "quest_track_quest", null, basicNPC, iconType);
         }
         /// <summary>
         /// A disabled joystick is shown at half alpha along with the compass, and the flag is
