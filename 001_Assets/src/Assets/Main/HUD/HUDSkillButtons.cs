@@ -291,9 +291,6 @@ namespace Assets.Main.HUD
       double timePassedFraction = 1.0 - (((currentTime - m_lastRechargeTime) + 1.0) / CGame.Instance.m_itemCooldownManager.GetCooldownForItemId(item.m_itemTemplate.GetID()));
 
       icon.setFilledSprite(CGame.Instance.m_atlas, "grey_wipe", timePassedFraction);
-
-      // Keeps the wipe fraction in the same field IconClicked reads as a time stamp.
-      m_itemRechargeTime = timePassedFraction;
     }
 
     private void updateSkillIcon(CIcon icon, double currentTime)
