@@ -96,6 +96,7 @@ namespace Assets.Main.Tutorial
 
 					info = new TutorialPositionInfo(positionID, parentSearchName, imagePivot, new Vector3(offsetX, offsetY, offsetZ), doScaleImage, doScalePosition, pageID, parentIsWidget, parentPivot);
 				}
+				query.Release();
 				// Close is skipped when an exception is thrown, so the connection stays open on
 				// that path.
 				db.Close();
