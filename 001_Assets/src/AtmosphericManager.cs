@@ -300,7 +300,7 @@ public class AtmosphericManager : MonoBehaviour
             m_buildingsFadeStart = (m_drawDistance * CController.m_SelectedDeviceSpecification.LandscapeLOD);
             m_buildingsFadeStart = Mathf.Max(m_buildingsFadeStart, DETAILS_MIN_RANGE);
 
-            m_detailFadeStart = m_buildingsFadeStart * Mathf.Lerp(0.5f, 1f, drawDistancePercentage);
+            m_detailFadeStart = m_buildingsFadeStart * Mathf.Lerp(0.5f, 1f, detailDistancePercentage);
             m_detailFadeStart = Mathf.Max(m_detailFadeStart, DETAILS_MIN_RANGE);
         }
 
