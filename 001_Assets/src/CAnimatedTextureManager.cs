@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections.Generic;
 using System.IO;
+using System.Globalization;
 
 public class CAnimatedTextureConfig
 {
@@ -36,15 +37,15 @@ class CAnimatedTextureManager
             while ((line = reader.ReadLine()) != null)
             {
                 // Each line is base name, frame count, frame rate, u scroll and v scroll. Parsing
-                // uses the current culture's number format.
+                // uses the invariant number format for decimal values.
                 string[] fields = line.Split(',');
                 string baseName = fields[0];
                 int numFrames = int.Parse(fields[1]);
-                double frameRate = double.Parse(fields[2]);
-                float uAnim = float.Parse(fields[3]);
+                double frameRate = double.Parse(fields[2], CultureInfo.InvariantCulture);
+                float uAnim = float.Parse(fields[3], CultureInfo.InvariantCulture);
                 // The v scroll speed is negated on load, so configs store the opposite sign of the
                 // file value.
-                float vAnim = -float.Parse(fields[4]);
+                float vAnim = -float.Parse(fields[4], CultureInfo.InvariantCulture);
                 CAnimatedTextureConfig config = new CAnimatedTextureConfig(baseName, numFrames, frameRate, uAnim, vAnim);
                 m_configs.Add(config);
             }
