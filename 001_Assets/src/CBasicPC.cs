@@ -286,7 +286,13 @@ using Assets.Engine.Enums;
 					case (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SKIN:
 					case (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SKIN_COLOUR:
 						int newFaceVal = buffer.ReadVariableInt32();
-						m_faceID = newFaceVal;
+						if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_FACE) m_faceID = newFaceVal;
+						else if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_HAIR) m_hairID = newFaceVal;
+						else if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_HAIR_COLOUR) m_hairColourID = newFaceVal;
+						else if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_FACE_ACCESSORY) m_faceAccessoryID = newFaceVal;
+						else if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_FACE_ACCESSORY_COLOUR) m_faceAccessoryColour = newFaceVal;
+						else if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SKIN) m_skinID = newFaceVal;
+						else if(slot == (int) HW_CHARACTER_SLOT_IDS.HW_SLOT_IDS_SKIN_COLOUR) m_skinColourID = newFaceVal;
 						if(
 							character != null &&
 							character.CharacterData != null &&
