@@ -81,7 +81,7 @@ internal class CCombatManager
 				currentCharacter.CharacterData.CharacterDetails.GetHealth () > 0) { // check char isnt dead
 			// check if action is pending
 			if (currentCharacter.GetPendingAction () <= 0) {
-				if (currentCharacter.GetNextSkill () > 0 && currentCharacter.GetNextSkillTarget () != null) {
+				if (currentCharacter.GetNextSkill () >= 0 && currentCharacter.GetNextSkillTarget () != null) {
 					StartNextSkill (currentCharacter);
 				} else if (currentCharacter.GetFinishingBlowTarget () != null) {
 					if (currentCharacter.IsEnemyOf (currentCharacter.GetFinishingBlowTarget ())) {
