@@ -119,6 +119,7 @@ class CCombatSplash
             // directly as the local position.
             m_damageContainer.transform.localPosition = iconpos;
             m_damageContainer.transform.localScale = new Vector3((scale), (scale), 1);
+            if (m_iconObject != null) m_iconObject.color = m_colour;
             // Faces the container against the game's forward vector so the icon faces the camera.
             m_damageContainer.transform.forward = -game.GetForwardVector();
         }
