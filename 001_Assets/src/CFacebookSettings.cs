@@ -365,7 +365,7 @@ public class CFacebookSettings
 	internal void SendLikedOnFacebookIfTrue()
 	{
 		// Reports a like once per login; the liked-once flag is cleared only by Login and Logout.
-		if((m_likesOnFacebook) == true && (m_sentLikedThisLogin == false) && (m_userID != null && m_name != null))
+		if((m_likesOnFacebook) == true && (m_sentLikedThisLogin == false) && (!string.IsNullOrEmpty(m_userID) && m_name != null))
         {
             m_controller.m_networkManager.SendLikedOnSocialNetwork(m_userID, SOCIAL_NETWORKING_TYPE.SNT_FACEBOOK);
             
@@ -425,16 +425,18 @@ public class CFacebookSettings
 		}
 		else
 		{			
-			// Expects the reply to hold name, id and username keys; a missing key throws before
-			// m_updated is set.
+			// Expects the reply to hold name and id keys; a missing one throws before
+			// m_updated is set. The username key is optional.
 			Dictionary<string, object> dict = (Dictionary<string,object>) result;
 			string name = (string)dict["name"];
 			string userID = (string)dict["id"];
 			
-			m_username = (string)dict["username"];
+			m_username = dict.ContainsKey("username") ? (string)dict["username"] : string.Empty;
 			
 			SetName(name);
 			SetUserID(userID);
+			
+			SendLikedOnFacebookIfTrue();
 		}
 		
 		m_updated = true;
