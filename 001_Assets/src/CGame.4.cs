@@ -81,6 +81,7 @@ partial class CGame : MonoBehaviour, IGameEventListener
 			// Combine batches it.
 			obj.isStatic = true;
 			UnityEngine.Object gameObjectCopy = UnityEngine.Object.Instantiate(obj);
+			obj.transform.Rotate(Vector3.up,-180);
 			StaticBatchingUtility.Combine(gameObjectCopy as GameObject);
 		}
 	}
