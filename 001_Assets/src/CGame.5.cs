@@ -458,9 +458,9 @@ partial class CGame : MonoBehaviour, IGameEventListener
 	            selectedMob = GetMobForID(Int32.Parse(theHit.collider.name.Substring(4)));
 	
 	
-	            // GetMobForID may return null for a mob that has already left, and the result is
-	            // dereferenced without a check.
-	            SelectEntityWithIndex(selectedMob.GetModelController(), true);
+	            // GetMobForID may return null for a mob that has already left, and then the
+	            // selection is cleared.
+	            SelectEntityWithIndex(selectedMob != null ? selectedMob.GetModelController() : null, true);
 	        }
 	        else if(theHit.collider.name.StartsWith("obj"))
 	        {
@@ -487,7 +487,7 @@ partial class CGame : MonoBehaviour, IGameEventListener
 	
 	            selectedMob = GetCharacterForID(Int32.Parse(theHit.collider.name.Substring(4)), false);
 	
-	            SelectEntityWithIndex(selectedMob.GetModelController(), true);
+	            SelectEntityWithIndex(selectedMob != null ? selectedMob.GetModelController() : null, true);
 	        }
 	        //sometimes events start on a clickable object but end on something not clickable
 	        else
@@ -1069,8 +1069,8 @@ partial class CGame : MonoBehaviour, IGameEventListener
 	    }
 	
 	    List<CItemReward> itemRewards = theReport.GetItemRewards();
-	    // myMobTemplate is dereferenced for the notification title without a null check, though
-	    // the chat line above allows it to be null.
+	    // The notification title is empty when myMobTemplate is null, as the chat line above
+	    // allows it to be null.
 	    if(itemRewards != null)
 	    {
 	        int itemRewardCount = itemRewards.Count;
@@ -1146,7 +1146,7 @@ partial class CGame : MonoBehaviour, IGameEventListener
 	            }
 	        }
 	        GameHUD.m_notifications.CreateNotification(Assets.Main.HUD.HUDNotificationType.Inventory,
-	            CommonValues.getNameNoPrefixes(myMobTemplate.Name), notificationString, nameList, imageList);
+	            myMobTemplate != null ? CommonValues.getNameNoPrefixes(myMobTemplate.Name) : string.Empty, notificationString, nameList, imageList);
 	    }
 	
 	    screenString = lineBuilder.ToString();
