@@ -258,6 +258,10 @@ partial class CGame : MonoBehaviour, IGameEventListener
         }
 
         CNonPlayerCharacter mobDataCharacter = GetNpcCharacterFromMobTemplate((int) mobId);
+        if (mobDataCharacter == null)
+        {
+            return characterData;
+        }
 
         CItem[] mobEquippedItems = mobDataCharacter.CharacterData.GetInventory().m_EquipedItems;
 
