@@ -438,6 +438,11 @@ public class CInGameTextBox {
 		
 		m_lblFloatingText.text = text;
 		
+		if(m_historyPending && lastUpdated != Time.time)
+		{
+			setChatHistory();
+		}
+		
 		// The static flag lets editing finish on the main update pass rather than inside the
 		// caller that set it.
 		if(readyToFinish){
@@ -629,6 +634,7 @@ public class CInGameTextBox {
 	}
 	
 	float lastUpdated;
+	bool m_historyPending;
 	/// <summary>
 	/// Rebuilds the whole history label at most once per frame, using Time.time equality. It does
 	/// nothing while the window is hidden, so any change made then appears only on the next show.
@@ -642,10 +648,12 @@ public class CInGameTextBox {
 		
 		if(lastUpdated == Time.time)
 		{
+			m_historyPending = true;
 			return;
 		}
 		
 		lastUpdated = Time.time;
+		m_historyPending = false;
 		
 		bool profanity = m_controller.GetSettings().GetProfanityFilter();
 		
@@ -785,9 +793,9 @@ public class CInGameTextBox {
 			nextChar = '\0';
 		}
 		
-		// Typing a space after a leading "r" expands the reply shortcut into "w <last whisperer>,
+		// Typing a space after a lone "r" expands the reply shortcut into "w <last whisperer>,
 		// ", provided someone has whispered before.
-		if (currentText.ToLower().StartsWith("r") && nextChar == ' ' && m_lastWhisper.Length > 0) {
+		if (currentText.ToLower() == "r" && nextChar == ' ' && m_lastWhisper.Length > 0) {
 			SetWhisperTarget (m_lastWhisper);
 			m_ChatInput.value = "w " + m_lastWhisper + ", ";
 		}
