@@ -997,8 +997,7 @@ public class CMD5_ModelController : C3DEntity {
 
 			else {
 
-				// The loop breaks after the first match on either bone, so when both bones are
-				// listed only the one reached first gets a dummy.
+				// Every key bone is checked, so when both bones are listed each gets a dummy.
 				for (int j = 0; j < m_keyBones.Count; j++) {
 
 					if (m_keyBones[j].m_bone_id == (int)(template.m_attachBone1)) {
@@ -1021,7 +1020,7 @@ public class CMD5_ModelController : C3DEntity {
 
 
 
-						break;
+						continue;
 
 
 
@@ -1047,7 +1046,7 @@ public class CMD5_ModelController : C3DEntity {
 
 
 
-						break;
+						continue;
 
 
 
