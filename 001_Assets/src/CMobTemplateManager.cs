@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -60,17 +61,17 @@ public class CMobTemplateManager
 
                 mob_id = int.Parse(items[0]);
                 mob_template_id = int.Parse(items[1]);
-                mob_range = float.Parse(items[2]);
+                mob_range = float.Parse(items[2], CultureInfo.InvariantCulture);
                 mob_name = items[3];
                 attack_speed = int.Parse(items[4]);
                 weapon_subtype = int.Parse(items[5]);
-                attack_range = float.Parse(items[6]);
+                attack_range = float.Parse(items[6], CultureInfo.InvariantCulture);
                 missile_id = int.Parse(items[7]);
                 race_id = int.Parse(items[8]);
-                missile_speed = double.Parse(items[9]);
+                missile_speed = double.Parse(items[9], CultureInfo.InvariantCulture);
 
-                selectRadius = float.Parse(items[10]);
-                selectHeight = float.Parse(items[11]);
+                selectRadius = float.Parse(items[10], CultureInfo.InvariantCulture);
+                selectHeight = float.Parse(items[11], CultureInfo.InvariantCulture);
 
                 float offset = 0f;
                 CCharacterData.DISPLAY_NAME_TYPE nameType = CCharacterData.DISPLAY_NAME_TYPE.DNT_ALWAYS_ON;
@@ -79,7 +80,7 @@ public class CMobTemplateManager
                 // with a vertical offset of zero and the name always shown.
                 if (items.Length > 12)
                 {
-                    offset = float.Parse(items[12]);
+                    offset = float.Parse(items[12], CultureInfo.InvariantCulture);
                 }
 
                 if (items.Length > 13)
