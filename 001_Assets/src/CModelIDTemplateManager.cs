@@ -358,10 +358,10 @@ internal class CModelIDTemplateManager
                     int b = int.Parse(splitLine[3]);
                     bool npcOnly = splitLine[4] == "1";
 
-                    // Unlike skin colours, the npcOnly flag is not passed to the template here; it
-                    // only decides membership of the PC list, so getHairColourIsValidForPlayer
-                    // reads whatever m_npcOnly the four-argument constructor gives.
-                    var colourtemplate = new CColourTemplate(colour_id, r, g, b);
+                    // As with skin colours, the npcOnly flag is stored on the template, where
+                    // getHairColourIsValidForPlayer reads it, and also decides membership of the
+                    // PC list.
+                    var colourtemplate = new CColourTemplate(colour_id, r, g, b, npcOnly);
 
                     m_HairAndBeardColourTemplates.Add(colourtemplate);
                     if (!npcOnly)
