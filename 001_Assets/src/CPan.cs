@@ -22,6 +22,10 @@ internal class CPan
         {
             startPanXAngle -= 360f;
         }
+        else if (endPanXAngle - startPanXAngle > 180f)
+        {
+            startPanXAngle += 360f;
+        }
 
         m_StartPanXAngle = startPanXAngle;
         m_StartPanYAngle = startPanYAngle;
@@ -66,6 +70,7 @@ internal class CPan
         if (m_EndTime - m_StartTime == 0.0)
         {
             m_progress = 1f;
+            m_isfinished = true;
         }
         else
         {
