@@ -505,6 +505,7 @@ internal class CPlayableCharacter : CCharacter {
                 SetAttackTarget(null);
             }
             m_objectToPickUp = null;
+            m_pickupStart = 0;
             if (m_behaviourState == CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_TALKING) {
                 StopTalking();
             }
@@ -596,6 +597,7 @@ internal class CPlayableCharacter : CCharacter {
 
     internal void WalkTowardsObject(CClickableObjectLoc objectToPickUp) {
         m_objectToPickUp = objectToPickUp;
+        m_pickupStart = 0;
     }
 
     private void UpdateWalkTowardsObject() {
@@ -603,6 +605,7 @@ internal class CPlayableCharacter : CCharacter {
         // Casting a skill cancels the pickup walk.
         if (m_currentSkillTarget != null) {
             m_objectToPickUp = null;
+            m_pickupStart = 0;
             return;
         }
         float distanceToStopWalkingToItem = 1f;
