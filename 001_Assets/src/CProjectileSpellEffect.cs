@@ -59,6 +59,7 @@ internal class CProjectileSpellEffect : CBasicSpellEffect
          CCharacter destinationCharacter, ATTACK_TYPE actionType, int actionID, CCharacter caster, float speed)
     {
         // - The spellObjects
+        m_pc_length = component.m_pc_length;
         if (component.m_3dsFile != null)
         {
             // Instantiate copies the component's prefab, so each effect owns its own object and
@@ -153,6 +154,7 @@ internal class CProjectileSpellEffect : CBasicSpellEffect
     {
 
         // - The spellObjects
+        m_pc_length = missileComponent.m_pc_length;
         if (missileComponent.m_3dsFile != null)
         {
             m_spellObject = (GameObject)UnityEngine.Object.Instantiate(missileComponent.m_3dsFile);
