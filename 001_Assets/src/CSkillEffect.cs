@@ -46,10 +46,9 @@ class CSkillEffect
 		m_reportedBack = false;
 		// Stage times are measured from this point, and each stage setup resets the value.
 		m_stageStart = m_Game.m_controller.SystemcurrentTimeSeconds();
-		if (skillEffectConfig.m_caster_animation_id != BASIC_ANIMATIONS.BA_NONE)
+		if (skillEffectConfig.m_caster_animation_id != BASIC_ANIMATIONS.BA_NONE && m_caster != null)
 		{
-			// This is called before the null check on m_caster below, so a caster animation in the
-			// config needs a non-null caster.
+			// A missing caster skips the caster animation.
 			m_caster.startUninteruptableAnimation(skillEffectConfig.m_caster_animation_id);
 		}
 		// A zero casting duration or a missing caster skips the start stage and goes straight to
