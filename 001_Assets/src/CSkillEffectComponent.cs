@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -63,14 +64,14 @@ class CSkillEffectComponent
 		m_particleEffect = game.m_controller.m_ParticleFileConfigManager.getConfig(int.Parse(array[4]));
 		// A splash id below zero means no splash, because getSplash returns null for it.
 		m_splash = int.Parse(array[5]);
-		m_scale = float.Parse(array[6]);
+		m_scale = float.Parse(array[6], CultureInfo.InvariantCulture);
 		m_attachBone1 = (BONE_POSITION)(int.Parse(array[7]));
-		m_attachBone1Offset = new Vector3(float.Parse(array[8]), float.Parse(array[9]), float.Parse(array[10]));
+		m_attachBone1Offset = new Vector3(float.Parse(array[8], CultureInfo.InvariantCulture), float.Parse(array[9], CultureInfo.InvariantCulture), float.Parse(array[10], CultureInfo.InvariantCulture));
 		m_attachBone2 = (BONE_POSITION)(int.Parse(array[11]));
-		m_attachBone2Offset = new Vector3(float.Parse(array[12]), float.Parse(array[13]), float.Parse(array[14]));
-		m_startTime = double.Parse(array[15]);
-		m_duration = double.Parse(array[16]);
-		m_pc_length = float.Parse(array[17]);
+		m_attachBone2Offset = new Vector3(float.Parse(array[12], CultureInfo.InvariantCulture), float.Parse(array[13], CultureInfo.InvariantCulture), float.Parse(array[14], CultureInfo.InvariantCulture));
+		m_startTime = double.Parse(array[15], CultureInfo.InvariantCulture);
+		m_duration = double.Parse(array[16], CultureInfo.InvariantCulture);
+		m_pc_length = float.Parse(array[17], CultureInfo.InvariantCulture);
 		m_orientateToBones = (array[18] == "1");
 	}
 };
