@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 class CSkillTemplateLevelComponent
 {
@@ -12,13 +13,13 @@ class CSkillTemplateLevelComponent
 
 	public CSkillTemplateLevelComponent(string[] array)
 	{
-		m_initialDamage = double.Parse(array[1]);
-		m_castingTime = double.Parse(array[2]);
-		m_rechargeTime = double.Parse(array[3]);
+		m_initialDamage = double.Parse(array[1], CultureInfo.InvariantCulture);
+		m_castingTime = double.Parse(array[2], CultureInfo.InvariantCulture);
+		m_rechargeTime = double.Parse(array[3], CultureInfo.InvariantCulture);
 		m_energyCost = int.Parse(array[4]);
 		m_chanceOfSuccess = int.Parse(array[5]);
 		m_chargingProtection = int.Parse(array[6]);
-		m_baseDamage = double.Parse(array[8]);
+		m_baseDamage = double.Parse(array[8], CultureInfo.InvariantCulture);
 	}
 
 	public int getUnModifiedDamage()
