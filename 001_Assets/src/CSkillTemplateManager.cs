@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -70,7 +71,7 @@ internal class CSkillTemplateManager
                 int alpha_comp = int.Parse(values[14]);
                 int status_id = int.Parse(values[15]);
                 int primary_stat_mod = int.Parse(values[16]);
-                float primary_stat_div = float.Parse(values[17]);
+                float primary_stat_div = float.Parse(values[17], CultureInfo.InvariantCulture);
                 bool use_weapon_damage = (values[18] == "True");
                 int avoidanceType = int.Parse(values[19]);
 
