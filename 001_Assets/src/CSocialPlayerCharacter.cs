@@ -355,7 +355,7 @@ public class CSocialPlayerCharacter
         }
 
         // A blocked player should be shown as offline
-        if (m_flags != (int) Flags.Blocked)
+        if (!Blocked)
         {
             if (!oldVersion)
             {
