@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 internal class CStatusEffectManager
@@ -52,11 +53,11 @@ internal class CStatusEffectManager
                         string[] splitString = line.Split(',');
 
                         templateLevel = int.Parse(splitString[0]);
-                        // double.Parse follows the current culture, so decimal separators in the
-                        // file must match it.
-                        amount = double.Parse(splitString[1]);
-                        durationTime = double.Parse(splitString[2]);
-                        baseAmount = double.Parse(splitString[3]);
+                        // Values are parsed with the invariant culture, so the file uses dots as
+                        // decimal separators.
+                        amount = double.Parse(splitString[1], CultureInfo.InvariantCulture);
+                        durationTime = double.Parse(splitString[2], CultureInfo.InvariantCulture);
+                        baseAmount = double.Parse(splitString[3], CultureInfo.InvariantCulture);
                         pvp = splitString[4] == "1" ? true : false;
                     }
 
