@@ -284,7 +284,10 @@ class CUI_Inventory : MonoBehaviour, IItemDeletePopupHandler, iItemPopupHandler,
 			m_btnOther.gameObject.GetComponent<UIToggle>().value = true;
 		}
 		
-		m_characterCam.enabled = true;
+		if (m_characterCam != null)
+		{
+			m_characterCam.enabled = true;
+		}
 	}
 
 	private void EnableCameras()
