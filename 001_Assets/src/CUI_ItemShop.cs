@@ -396,9 +396,9 @@ public class CUI_ItemShop : MonoBehaviour, iItemPopupHandler, iPremiumItemPopupH
         scrollBackHeight = (int)(height - backgroundSpriteOffset);
         m_scrollInventory.backgroundWidget.height = scrollBackHeight;
         m_scrollInventory.foregroundWidget.height = scrollBackHeight;
-        // Unlike the check above, this line assumes the background sprite exists and throws when
-        // it is missing.
-        m_imgInventoryScrollBack.height = m_scrollInventory.backgroundWidget.height + 30;
+        // Like the check above, this line applies only when the background sprite exists.
+        if (m_imgInventoryScrollBack != null)
+            m_imgInventoryScrollBack.height = m_scrollInventory.backgroundWidget.height + 30;
     }
 
     void Update()
