@@ -596,9 +596,8 @@ internal class CUI_Map : MonoBehaviour
 				if(currentPartyMember.m_basicPCLink == null)
 				{
 					RemoveFromIcons(currentPartyMember.m_serverID, false);
-					// Returns at the first member with no PC link, so members after it in the list
-					// are not updated this frame.
-					return;
+					// Skips a member with no PC link and goes on with the rest of the list.
+					continue;
 				}
 				if(currentPartyMember.m_basicPCLink.m_visible && !m_allParty.Contains(currentPartyMember.m_basicPCLink))
 				{
