@@ -261,8 +261,8 @@ class CUI_QuestPage : MonoBehaviour {
 					
 					bool scrollChanged = false;
 					
-					if (m_objPnlRight.GetComponent<UIScrollView>().shouldMoveVertically)
-					{	// scrolling the right panel is available, move the scroll bar
+					if (m_objPnlLeft.GetComponent<UIScrollView>().shouldMoveVertically)
+					{	// scrolling the left panel is available, move the scroll bar
 					   // update the scroll position
 					   if (quest >= m_questList.Count - 3)
 					   {
@@ -280,7 +280,7 @@ class CUI_QuestPage : MonoBehaviour {
 					   }
 					}
 					else
-					{	// scrolling the left panel is available, move the panel
+					{	// scrolling the left panel is not available, reset the panel
 						m_objPnlLeft.GetComponent<UIScrollView>().ResetPosition();
 					}
 				}
