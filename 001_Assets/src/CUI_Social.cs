@@ -513,12 +513,11 @@ class CUI_Social : MonoBehaviour, INumBoxOwner, IButtonHandler
             m_bFirstUpdate = false;            
         }
 
-        // Set by the row creation coroutine. The page is redrawn from the full list with the
-        // searching flag false even while a search is active.
+        // Set by the row creation coroutine. The page is redrawn with the current search state.
         if (m_bRequiresUpdate)
         {            
             m_bRequiresUpdate = false;
-            updateForPage(m_currentPage, false);
+            updateForPage(m_currentPage, m_bSearching);
         }
 
         // The flag is raised from outside through GlobalListChanged and consumed here on the main
@@ -1735,9 +1734,8 @@ class CUI_Social : MonoBehaviour, INumBoxOwner, IButtonHandler
                 }
             }
         }
-        // This is a separate if, not part of the else-if chain, so it is also tested after the
-        // branches above. Only the invite button matches it, so no other action runs twice.
-        if (button == m_btnInviteClan)
+        // Part of the same else-if chain as the branches above, so only one action runs per press.
+        else if (button == m_btnInviteClan)
         {
             //send an invite to join the clan
             if (m_game != null)
