@@ -807,7 +807,14 @@ public class CUI_Trade : MonoBehaviour, IImportantItemPopupHandler, iItemPopupHa
 			texturesToAdd.Add(theItem.m_itemTemplate.getIconImage(m_currentGender));
 		}
 		
-		CInventory remoteInvent = m_localTrade;
+		for(int i=0; i<m_localTrade.m_InventoryItems.Count; ++i) {
+			CItemTemplate  itemT = m_localTrade.m_InventoryItems[i].m_itemTemplate;
+			if(itemT == null)
+				continue;
+			texturesToAdd.Add(itemT.getIconImage(m_currentGender));
+		}
+		
+		CInventory remoteInvent = m_remoteTrade;
 		
 		for(int i=0; i<remoteInvent.m_InventoryItems.Count; ++i) {
 			CItem theItem = remoteInvent.m_InventoryItems[i];
