@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using UnityEngine;
 using System.IO;
+using System.Globalization;
 
 /// <summary>
 /// Holds the zone-change trigger volumes built from a level's CSV file, so a collider hit by the
@@ -45,17 +46,17 @@ class CZonePointManager
                 if (collisionType.Equals("CYLINDER"))
                 {
                     float characterRadius = CMD5_Model.PLAYER_COLLISION_RAD;
-                    float x = float.Parse(fields[4]);
-                    float y = float.Parse(fields[5]);
-                    float z = float.Parse(fields[6]);
+                    float x = float.Parse(fields[4], CultureInfo.InvariantCulture);
+                    float y = float.Parse(fields[5], CultureInfo.InvariantCulture);
+                    float z = float.Parse(fields[6], CultureInfo.InvariantCulture);
                     // The trigger is shrunk by the player's collision radius so it fires when the
                     // player's centre, not the edge of the player's capsule, enters the authored
                     // cylinder. For example, an authored radius of 2 and a player radius of 0.5
                     // give a trigger radius of 1.5.
-                    float radius = float.Parse(fields[7]) - characterRadius;
+                    float radius = float.Parse(fields[7], CultureInfo.InvariantCulture) - characterRadius;
                     // The height includes the shrunk radius, so it is based on the value after the
                     // player radius is taken off, not the authored one.
-                    float height = float.Parse(fields[8]) + radius;
+                    float height = float.Parse(fields[8], CultureInfo.InvariantCulture) + radius;
                     int satisfactionType = int.Parse(fields[9]);
 
                     GameObject zonePointObject = new GameObject();
@@ -88,13 +89,13 @@ class CZonePointManager
                     // The min corner moves in and the max corner moves out by the player radius on
                     // x and z only; y is left as authored. A box narrower than twice the radius
                     // ends up with a negative size.
-                    vMin.x = float.Parse(fields[4]) + characterRadius;
-                    vMin.y = float.Parse(fields[5]);
-                    vMin.z = float.Parse(fields[6]) + characterRadius;
+                    vMin.x = float.Parse(fields[4], CultureInfo.InvariantCulture) + characterRadius;
+                    vMin.y = float.Parse(fields[5], CultureInfo.InvariantCulture);
+                    vMin.z = float.Parse(fields[6], CultureInfo.InvariantCulture) + characterRadius;
                     Vector3 vMax;
-                    vMax.x = float.Parse(fields[7]) - characterRadius;
-                    vMax.y = float.Parse(fields[8]);
-                    vMax.z = float.Parse(fields[9]) - characterRadius;
+                    vMax.x = float.Parse(fields[7], CultureInfo.InvariantCulture) - characterRadius;
+                    vMax.y = float.Parse(fields[8], CultureInfo.InvariantCulture);
+                    vMax.z = float.Parse(fields[9], CultureInfo.InvariantCulture) - characterRadius;
                     // A BoxCollider is centred on its transform, so the object is placed at the
                     // box midpoint and sized from the corner difference.
                     Vector3 vCenter = (vMin + vMax) / 2f;
