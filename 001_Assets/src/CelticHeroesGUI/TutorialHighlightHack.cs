@@ -179,7 +179,7 @@ namespace CelticHeroesGUI
          for (int i = 0; i < mobs.Count; i++)
          {
             CCharacter mob = mobs[i];
-            if (mob.GetBehaviourState() == CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_DEAD)
+            if (mob != null && mob.GetBehaviourState() == CHARACTER_BEHAVIOUR_STATE.CHARACTER_BEHAVIOUR_STATE_DEAD)
             {
                if (hasHighlight(mobObjects[i]))
                {
@@ -275,13 +275,14 @@ namespace CelticHeroesGUI
          foreach (GameObject mob in mobObjects)
          {
             int id = getMobId(mob);
-            // Only mobs with a "mob N" child get a CCharacter entry, so mobs can end up shorter
-            // than mobObjects and the indices can drift.
+            // Only mobs with a "mob N" child get a CCharacter; the others get a null entry so
+            // mobs and mobObjects keep the same indices.
+            CCharacter newMob = null;
             if (id > 0)
             {
-               CCharacter newMob = CGame.Instance.GetMobForID(id);
-               mobs.Add(newMob);
+               newMob = CGame.Instance.GetMobForID(id);
             }
+            mobs.Add(newMob);
             if (!hasHighlight(mob))
             {
                GameObject pointer = (GameObject)Instantiate(highlightMob);
