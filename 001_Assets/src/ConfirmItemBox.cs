@@ -52,7 +52,7 @@ public class ConfirmItemBox : MonoBehaviour, iItemPopupHandler, IButtonHandler, 
         m_mailConfirm.m_confirmItemBox = this;
 
         // Only the atlas, gender and attached inventory depend on m_game being set; the container
-        // setup below still reads m_game and m_mailInventory.
+        // setup below also reads m_game and m_mailInventory, so it runs only when m_game is set.
         m_game = m_mailConfirm.m_game;
         if (m_game != null)
         {
@@ -75,10 +75,13 @@ public class ConfirmItemBox : MonoBehaviour, iItemPopupHandler, IButtonHandler, 
             m_imgMailInventoryScrollBack = mailScrollBar2.GetComponent<UISprite>();
         }
 
-        m_mailInventoryItemContainer.SetUp(m_pnlMailInventory, m_pnlMailInventory.GetComponent<UIPanel>(), this, m_currentGender, m_game.m_NumberFont);
-        // The container is placed using fractions of the panel: 0.33, 0.18, 0.37 and 0.55.
-        m_mailInventoryItemContainer.Resize(0.33f, 0.18f, 0.37f, 0.55f);
-        m_mailInventoryItemContainer.RefreshInventory(m_mailInventory.m_InventoryItems);
+        if (m_game != null)
+        {
+            m_mailInventoryItemContainer.SetUp(m_pnlMailInventory, m_pnlMailInventory.GetComponent<UIPanel>(), this, m_currentGender, m_game.m_NumberFont);
+            // The container is placed using fractions of the panel: 0.33, 0.18, 0.37 and 0.55.
+            m_mailInventoryItemContainer.Resize(0.33f, 0.18f, 0.37f, 0.55f);
+            m_mailInventoryItemContainer.RefreshInventory(m_mailInventory.m_InventoryItems);
+        }
 
         resize();
     }
