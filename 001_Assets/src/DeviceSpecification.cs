@@ -1,5 +1,6 @@
 using UnityEngine;
 using System;
+using System.Globalization;
 
 /// <summary>
 /// One row of the device table, or a server reply in the same format: 27 semicolon-separated fields
@@ -58,22 +59,22 @@ internal class DeviceSpecification
 		m_isTablet = (fields[3] == "1");
 		int.TryParse(fields[4], out m_horizontalRes);
 		int.TryParse(fields[5], out m_verticalRes);
-		float.TryParse(fields[6], out m_minOSVersion);
+		float.TryParse(fields[6], NumberStyles.Float, CultureInfo.InvariantCulture, out m_minOSVersion);
 		int.TryParse(fields[7], out m_gen);
 		int.TryParse(fields[8], out m_minGraphicsMem);
 		int.TryParse(fields[9], out m_minSystemMem);
 		// The number is cast without a range check, so values past 2 give an unnamed ShadowLevels
 		// value.
 		m_shadowLevel = (ShadowLevels)int.Parse(fields[10]);
-		float.TryParse(fields[11], out m_scale);	
+		float.TryParse(fields[11], NumberStyles.Float, CultureInfo.InvariantCulture, out m_scale);	
 		int.TryParse(fields[12], out m_qualitySetting);
 		int.TryParse(fields[13], out m_atlasSet);
-		float.TryParse(fields[14], out m_drawDistance);
-		float.TryParse(fields[15], out m_detailDistance);			
+		float.TryParse(fields[14], NumberStyles.Float, CultureInfo.InvariantCulture, out m_drawDistance);
+		float.TryParse(fields[15], NumberStyles.Float, CultureInfo.InvariantCulture, out m_detailDistance);			
 		int.TryParse(fields[16], out m_animationCache);
 		m_use_deferred = (fields[17] == "1");
-		float.TryParse(fields[18],out m_landscapeFar);
-		float.TryParse(fields[19],out m_landscapeLOD);
+		float.TryParse(fields[18], NumberStyles.Float, CultureInfo.InvariantCulture, out m_landscapeFar);
+		float.TryParse(fields[19], NumberStyles.Float, CultureInfo.InvariantCulture, out m_landscapeLOD);
 		m_realtimeLighting = (fields[20] == "1");
 		int.TryParse(fields[21], out m_rank);
 		m_alwaysOcclude = (fields[22] == "1");
