@@ -179,6 +179,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
                 break;
             case SelectionType.Item:
                 {
+                    if (modelBase == null) break;
                     CItemTemplate itemTemplate = controller.m_masterItemsManager.GetItemTemplateForID(int.Parse(selection));
                     characterData.ChangeInventory(itemTemplate.m_EquipSlot, itemTemplate.GetModelID());
                     // The model is rebuilt at once so the skinned mesh flags below apply to the
@@ -190,6 +191,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
                 break;
             case SelectionType.Equipment:
                 {
+                    if (modelBase == null) break;
                     string[] components = selection.Split(new char[] { ',' });
                     int modelId = int.Parse(components[0]);
                     int slot = int.Parse(components[1]);
@@ -499,6 +501,9 @@ internal class DressUp : MonoBehaviour, IButtonHandler
         {
             modelBase.DestroyGameObjects(true);
             modelBase = null;
+            currentAnim = null;
+            animationPaused = false;
+            lblPauseAnimation.text = "pause";
         }
         
         CMobTemplate template = mobTemplateManager.GetTemplateForID(monster_id);
@@ -809,8 +814,8 @@ internal class DressUp : MonoBehaviour, IButtonHandler
             else
             {
                 
-                // The loop leaves at the first matching bone, so dummy2 is set only when bone 2
-                // comes before bone 1 in keyBones.
+                // The loop checks every key bone, so dummy1 and dummy2 are each set when their
+                // bone is found in keyBones.
                 for (int j = 0; j < keyBones.Count; j++)
                 {
                     if (keyBones[j].m_bone_id == (int)particleInfo.m_attachBone1)
@@ -827,7 +832,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
                         {
                             Debug.Log("failed to find " + keyBones[j].m_bone_name + " in " + modelBase.m_rootObject.name + "\n" + e.Message + "\n" + e.StackTrace);
                         }
-                        break;
+                        continue;
                     }
 
 
@@ -845,7 +850,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
                         {
                             Debug.Log("failed to find " + keyBones[j].m_bone_name + " in " + modelBase.m_rootObject.name + "\n" + e.Message + "\n" + e.StackTrace);
                         }
-                        break;
+                        continue;
                     }
                 }
                 
@@ -869,6 +874,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
     private void ClearParticleAttachments()
     {
         particleAttachments.Clear();
+        keyBones.Clear();
     }
     #region UI
     public GameObject ButtonContainingObject
@@ -898,6 +904,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
                 break;
             case "btnPlayAgain":
                 {
+                    if (modelBase == null || currentAnim == null) break;
                     modelBase.setAnimation(currentAnim);
 
                 }
@@ -905,6 +912,7 @@ internal class DressUp : MonoBehaviour, IButtonHandler
             case "btnPauseAnim":
                 {
 
+                    if (modelBase == null || currentAnim == null) break;
                     // Pausing reads the clip length once; Update then uses it to scrub.
                     animationPaused = !animationPaused;
                     if (animationPaused)
