@@ -61,8 +61,12 @@ public class EditorListener : MonoBehaviour
             {
                 requestCount++;
                 NetworkStream networkStream = clientSocket.GetStream();
+                if (!networkStream.DataAvailable)
+                {
+                    return;
+                }
                 byte[] bytesFrom = new byte[clientSocket.ReceiveBufferSize];
-                // A blocking read on the main thread; with a client connected, each frame reads at
+                // A read on the main thread only once data is waiting; each such frame reads at
                 // most one buffer and then closes the stream.
                 int numBytesRead = networkStream.Read(bytesFrom, 0, (int)clientSocket.ReceiveBufferSize);
                 if (numBytesRead > 0)
