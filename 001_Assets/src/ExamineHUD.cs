@@ -398,8 +398,7 @@ internal class ExamineHUD : MonoBehaviour, iItemPopupHandler, IButtonHandler, II
         m_lblRank.text = m_controller.m_PVPTitlesManager.getRatingTitle(m_basicPC.m_pvpRating) + " " +
                          m_controller.m_PVPTitlesManager.getRankingTitle(m_basicPC.m_pvpLevel, m_basicPC.m_classType, m_basicPC.m_gender);
 
-        // Item templates are requested only for the current page. Other pages depend on templates
-        // already being loaded; otherwise their slots show as empty.
+        // Item templates are requested for every page, so each tab can show its equipped items.
         loadPlayerItemTemplates(m_basicPC);
         resize();
         SetEquipmentPage(m_currentEquipmentPage);
@@ -411,7 +410,10 @@ internal class ExamineHUD : MonoBehaviour, iItemPopupHandler, IButtonHandler, II
     {
         m_backgroundCam.enabled = true;
         m_foregroundCam.enabled = true;
-        m_characterCam.enabled = true;
+        if (m_characterCam != null)
+        {
+            m_characterCam.enabled = true;
+        }
     }
 
     private void Update()
@@ -839,7 +841,7 @@ internal class ExamineHUD : MonoBehaviour, iItemPopupHandler, IButtonHandler, II
     private void loadPlayerItemTemplates(CBasicPC basicPc)
     {
         List<int> templates = new List<int>();
-        for (int i = GetStartOfSection(m_currentEquipmentPage); i < GetEndOfSection(m_currentEquipmentPage); i++)
+        for (int i = GetStartOfSection(EQUIPMENT_PAGE.EQUIPMENT); i < GetEndOfSection(EQUIPMENT_PAGE.FASHION); i++)
         {
             templates.Add(basicPc.m_equipment[i]);
         }
