@@ -115,7 +115,12 @@ public class FileDownloader
         catch (Exception ex)
         {
             if (fs != null)
+            {
                 fs.Close();
+                File.Delete(m_strFilename);
+            }
+            fs = null;
+            m_complete = true;
             CUtilities.logDebug("Error occured during downloading" + ex.Message);
             Console.Write(ex.StackTrace);
         }
@@ -165,6 +170,10 @@ public class FileDownloader
                 {
                 fs.Close(); //cleanup
                 fs = null;
+                if (ns != null)
+                    ns.Close();
+                ns = null;
+                File.Delete(m_strFilename);
                 m_complete = true;
                 }
             }
