@@ -173,6 +173,13 @@ internal class GamePatcher
 
         GetPatchFileList();
 
+        if (filesToPatch == null)
+        {
+            CompletePatching();
+            CurrentPatchState = PatchState.Complete;
+            return;
+        }
+
         CurrentPatchState = PatchState.Downloading;
     }
 
