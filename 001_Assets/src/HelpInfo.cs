@@ -301,6 +301,11 @@ internal class HelpInfo
 				Add3DArrowToPlayer(currentTime, controller, player);
 				arrowActive = true;
 			}
+			else if(!arrowActive)
+			{
+				m_helpModel.SetActive(true);
+				arrowActive = true;
+			}
 			
 			if(m_helpModel != null)
 			{
