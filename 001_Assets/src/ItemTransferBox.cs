@@ -1071,7 +1071,7 @@ internal class ItemTransferBox : MonoBehaviour, IImportantItemPopupHandler, iIte
 		int index = icon.m_index;
 		
 		//find out which container the icon belongs to;
-		if(m_playerInventory.getItemFromServerID(serverID) != null)
+		if(m_startingPanel != m_pnlMailInventory && m_playerInventory.getItemFromServerID(serverID) != null)
 		{
 			m_playerInventoryItemContainer.ReplaceIconAtIndex(icon,index);
 		}		
