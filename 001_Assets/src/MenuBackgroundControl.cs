@@ -132,9 +132,8 @@ public class MenuBackgroundControl : MonoBehaviour
 		switch (m_currentLocation)
 		{
 			case SIGNIN_PAGES.MainMenu:
-				// From the main menu, create uses the main-to-select spline, and the camera ends
-				// where select begins.
-				moveSpline = mainToSelectSpline;
+				// From the main menu, create uses the menu-to-create spline.
+				moveSpline = menuToCreateSpline;
 				break;
 
 			case SIGNIN_PAGES.CharacterSelect:
