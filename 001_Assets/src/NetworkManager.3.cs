@@ -76,7 +76,7 @@ public partial class NetworkManager{
 			     }
 				int availableQuests = buffer.ReadVariableInt32();
 				//ack an uncomplete
-				if(progressType < 0)
+				if(progressType < 0 && CGame.Instance != null)
 				{
 					CGame.Instance.m_quests.MakeQuestStageUnavailable(questID,availableQuests);
 					CGame.Instance.m_quests.ActuallyUncompleteStage(questID,stageIndex);
@@ -547,7 +547,8 @@ public partial class NetworkManager{
 		}
 		readFriendListFromMessage(buffer);
 		
-		CGame.GameHUD.m_skillButtons.buildCurrentHudPage();	
+		if(CGame.Instance != null && CGame.GameHUD != null)
+			CGame.GameHUD.m_skillButtons.buildCurrentHudPage();	
  	}
 	
 	private void getAvailableQuests(NetIncomingMessage buffer){
