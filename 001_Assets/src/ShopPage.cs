@@ -639,8 +639,8 @@ internal class ShopPage : MonoBehaviour, IImportantItemPopupHandler, iItemPopupH
             }
         }
 
-        // DisplayShopStock activates the first ShopItems.Count objects by index. The list
-        // therefore has to hold at least that many entries when the loop ends.
+        // DisplayShopStock activates the objects by index, up to ShopItems.Count or the list
+        // length, whichever is smaller.
         DisplayShopStock();
     }
 
@@ -650,7 +650,7 @@ internal class ShopPage : MonoBehaviour, IImportantItemPopupHandler, iItemPopupH
         m_objLoading.SetActive(false);
 
         //Activate all items that we need
-        for (int i = 0; i < m_game.CurrentShopData.ShopItems.Count; i++)
+        for (int i = 0; i < m_game.CurrentShopData.ShopItems.Count && i < m_shopItemObjects.Count; i++)
             m_shopItemObjects[i].active = true;
 
         //Reset the shop scroll bar
@@ -888,14 +888,17 @@ internal class ShopPage : MonoBehaviour, IImportantItemPopupHandler, iItemPopupH
         m_totalDrag.x += Math.Abs(delta.x);
         m_totalDrag.y += Math.Abs(delta.y);
         // if no shop item is being dragged, then move the shop
-        if (beltContView != null && m_dragShopIcon == null && m_dragEnabled)
+        if (beltContView != null && m_dragShopIcon == null)
         {
             // restrict drag to just y direction
             Vector2 moveTo = delta;
             moveTo.x = 0;
             // Only the vertical part of the drag scrolls the list. It is divided by the screen
             // height before being passed to ManualDrag.
-            CUtilities.ManualDrag(beltContView, moveTo / m_screenSize.y);
+            if (m_dragEnabled)
+            {
+                CUtilities.ManualDrag(beltContView, moveTo / m_screenSize.y);
+            }
 
             // only allow shop item to be dragged if they haven't moved much in the other direction and it haven't been dragged
             // previously the stop has moved,  once a drag has started ignore this check and just let it drag
@@ -1173,7 +1176,9 @@ internal class ShopPage : MonoBehaviour, IImportantItemPopupHandler, iItemPopupH
                 }
                 else
                 {
-                    ShowImportantItemPopup(true, item);
+                    CItem pendingImportantItem = new CItem(item);
+                    pendingImportantItem.m_number = 1;
+                    ShowImportantItemPopup(true, pendingImportantItem);
                 }
             }
         }
@@ -1213,7 +1218,7 @@ internal class ShopPage : MonoBehaviour, IImportantItemPopupHandler, iItemPopupH
                 m_inventoryIcons[icon.m_index].ResetIcon();
                 m_inventoryIcons[icon.m_index] = m_draggingIcon;
                 m_draggingIcon.deSelect(m_pnlInventory.gameObject);
-                m_draggingIcon.setPosition(new Vector3(INVENTORY_DRAW_STARTX + (newIconIndex % m_numColumns) * SCALED_BOX_SEPARATION, INVENTORY_DRAW_STARTY + (newIconIndex / m_numColumns) * SCALED_BOX_SEPARATION, m_iconDepth));
+                m_draggingIcon.setPosition(new Vector3(INVENTORY_DRAW_STARTX + (icon.m_index % m_numColumns) * SCALED_BOX_SEPARATION, INVENTORY_DRAW_STARTY + (icon.m_index / m_numColumns) * SCALED_BOX_SEPARATION, m_iconDepth));
                 if (newIconIndex == icon.m_index && m_game != null)
                 {
                     CInventory inventory = m_game.m_playersInvent;
