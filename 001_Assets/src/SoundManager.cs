@@ -552,7 +552,7 @@ public class CSoundManager : IEventListener
             }
 
             // If the audiosource doesn't already have this clip
-            if((m_musicSource != null && m_musicSource.clip == null) || m_musicSource.clip.name != filename)
+            if(m_musicSource != null && (m_musicSource.clip == null || m_musicSource.clip.name != filename))
             {
                 AudioClip newClip = (AudioClip) Resources.Load("audio/new_music/" + filename);
                 m_musicSource.clip = newClip;
