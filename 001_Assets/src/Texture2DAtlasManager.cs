@@ -137,10 +137,9 @@ public class Texture2DAtlasManager
 					m_atlasList.Add(atlas);
 					textureArray.Clear();
 					textureArray.Add(texture);
-					// The cell size restarts from 0 for the new atlas. The texture that overflowed
-					// is not measured again, so the next atlas's cell size comes only from the
-					// textures that follow it.
-					totalTextureWidthPlusPadding = 0;
+					// The cell size restarts for the new atlas from the texture that overflowed
+					// into it, and grows with the textures that follow it.
+					totalTextureWidthPlusPadding = dimensionSize;
 				}
 			}
 		}
