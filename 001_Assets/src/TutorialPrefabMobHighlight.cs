@@ -29,7 +29,7 @@ public class TutorialPrefabMobHighlight : TutorialPrefab
 			// The second message entry names a scene object to follow; GameObject.Find returns
 			// null when nothing matches.
 			GameObject obj = GameObject.Find(_messages[1]);
-			objectToFollow = obj.transform;
+			objectToFollow = obj != null ? obj.transform : null;
 		}
 	}
 	
