@@ -401,7 +401,7 @@ public class UIOptions : MonoBehaviour, UIMainMenuSubPage, IButtonHandler {
 
             return Assets.Engine.Enums.MainMenu.SIGNIN_PAGES.AccountOptions;
 
-        } else if (m_mainMenu.m_previousOptionsPage == Assets.Engine.Enums.MainMenu.SIGNIN_PAGES.SignInOptions) {
+        } else if (m_mainMenu.m_previousOptionsPage == Assets.Engine.Enums.MainMenu.SIGNIN_PAGES.AccountOptions) {
 
             return Assets.Engine.Enums.MainMenu.SIGNIN_PAGES.SignInOptions;
 
