@@ -127,9 +127,10 @@ public class UI_MailInbox : MonoBehaviour, IButtonHandler {
 
         Resize();
 
-        // Needs stringManager from the try block above; if that block failed, this call has no
-        // manager to use.
-        m_strings = stringManager.ReadStringIDsIntoVector("ui_mailbox_strings");
+        // Needs stringManager from the try block above; if that block failed, the strings are not
+        // read.
+        if (stringManager != null)
+            m_strings = stringManager.ReadStringIDsIntoVector("ui_mailbox_strings");
 
         SetUpStubsForMail();
     }
