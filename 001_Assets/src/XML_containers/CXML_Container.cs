@@ -271,7 +271,6 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 	/// </summary>
 	internal void CleanUp(){
 		if( m_atlas != null ){
-			UnityEngine.Object.DestroyImmediate(m_atlas, true);
 			m_atlas = null;
 		}
 		
@@ -326,10 +325,10 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 		return returnVal;
 	}
 	/// <summary>
-	/// Index 0 is never returned here, so the first font added is unreachable through this method.
+	/// Returns the font at the given index, or null when the index is out of range.
 	/// </summary>
 	internal HtFont GetFontForIndex( int index ){
-		if( index > 0 && index < m_fonts.Count ){
+		if( index >= 0 && index < m_fonts.Count ){
 			return m_fonts[index];
 		}
 		return null;
@@ -547,8 +546,7 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 	/// <summary>
 	/// Runs a '|' separated list of actions, each given as "TYPE;arg;arg". For example
 	/// "SEND;3|CLOSE" sends option 3, then closes. int.Parse throws on a non-numeric option, which
-	/// stops any later actions. closePopup is never reset, so once any action sets it, the close
-	/// check runs again after every later action.
+	/// stops any later actions. closePopup is reset after the close check, so each close runs once.
 	/// </summary>
 	internal void TakeAction( string actionString ){
 		bool closePopup = false;
@@ -638,11 +636,11 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 				}
 			}
 			// If this container's content is the active popup, that popup object is closed
-			// directly; otherwise the popup is closed by m_popupID. ActivePopup is dereferenced
-			// without a null check.
+			// directly; otherwise the popup is closed by m_popupID.
 			if( closePopup ){
+				closePopup = false;
 				CXML_Popup popup = m_controller.GetXMLPopupContainer().ActivePopup;
-				if( popup.xmlContents == this ){
+				if( popup != null && popup.xmlContents == this ){
 					m_controller.GetXMLPopupContainer().ClosePopup(popup);
 				}else{
 					m_controller.GetXMLPopupContainer().ClosePopup(m_popupID);
@@ -937,8 +935,8 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 		Vector3 localPos = m_contentsPanel.transform.localPosition;
 		Vector2 currentDrag = new Vector2(m_dragStartPos.x - localPos.x, m_dragStartPos.y - localPos.y);
 		if( -currentDrag.y > (m_contentHeight*CController.m_uiScaling) ){
-			currentDrag.y = m_contentHeight*CController.m_uiScaling;
-			localPos.y = m_dragStartPos.y + currentDrag.y;
+			currentDrag.y = -m_contentHeight*CController.m_uiScaling;
+			localPos.y = m_dragStartPos.y - currentDrag.y;
 			m_contentsPanel.transform.localPosition = localPos;
 		}
 		if( m_dragFunctions != null ) {
