@@ -122,6 +122,10 @@ namespace XML_containers
 					floatWidth = -1f;
 				}
 			}
+			else
+			{
+				floatWidth = -1f;
+			}
 
 			// Height is resolved against the screen height, not the line or the container.
 			float floatHeight = Screen.height;
@@ -131,6 +135,10 @@ namespace XML_containers
 				{
 					floatHeight = -1f;
 				}
+			}
+			else
+			{
+				floatHeight = -1f;
 			}
 
 			// Unless a dimension is -1, the float size is cut down to whole pixels.
