@@ -75,7 +75,7 @@ namespace XML_containers
                 if (drawable.TagType() == XML_PageParser.PAGE_PARSER_TAGS.PPT_TABLE_ROW)
                 {
                     CXML_TableRow theCol = (CXML_TableRow)drawable;
-                    theCol.PrepareForDraw(m_containerObject, width, currentLine, lineList);
+                    theCol.PrepareForDraw(m_containerObject, usedWidth, currentLine, lineList);
                     if (lineList.Count > 0)
                     {
                         // Each row adds its own lines, so the next row continues from the last
