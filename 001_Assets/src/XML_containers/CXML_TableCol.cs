@@ -151,14 +151,13 @@ namespace XML_containers
 
                     BoxCollider collider = NGUITools.AddWidgetCollider(bar.backgroundWidget.gameObject);
                     Vector3 cen = collider.center;
-                    // Moves each collider down by half its height so it covers the sprite, which
-                    // is drawn below its origin.
-                    cen.y = -collider.size.y / 2.0f;
+                    // Keeps each collider centred on its sprite, which is pivoted at its centre.
+                    cen.y = 0.0f;
                     cen.z = 0.0f;
                     collider.center = cen;
                     collider = NGUITools.AddWidgetCollider(bar.foregroundWidget.gameObject);
                     cen = collider.center;           
-                    cen.y = -collider.size.y / 2.0f;
+                    cen.y = 0.0f;
                     cen.z = 0.0f;
                     collider.center = cen;
 
