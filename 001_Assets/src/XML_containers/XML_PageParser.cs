@@ -761,9 +761,9 @@ namespace XML_containers
 				            }
 				            if (endPad != null)
 				            {
-				                // float.Parse uses the current culture, so a decimal separator
-				                // that does not suit it will throw.
-				                endPadVal = float.Parse(endPad);
+				                // float.Parse uses the invariant culture, so the decimal separator
+				                // is always a dot whatever the device culture.
+				                endPadVal = float.Parse(endPad, System.Globalization.CultureInfo.InvariantCulture);
 				            }
 				            CXML_ScrollBackground scrollBack = new CXML_ScrollBackground(controller, scrollBackSrc, id, endPadVal);
 							if (combinedAttribute != null)
