@@ -39,7 +39,7 @@ public class PopupHandler : MonoBehaviour
     {
         return new Vector3(
             CGame.getPointerPos().x - gameObject.transform.localPosition.x + transform.localScale.x,
-            -CGame.getPointerPos().y - gameObject.transform.localPosition.x + transform.localScale.x,
+            -CGame.getPointerPos().y - gameObject.transform.localPosition.y + transform.localScale.x,
             0.0f
         );
     }
