@@ -839,15 +839,15 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 
 				BoxCollider collider = NGUITools.AddWidgetCollider(scrollbar.backgroundWidget.gameObject);
 				Vector3 collCenterPos = collider.center;
-				// The sprites are centred, so the colliders are shifted to start at the top edge.
-				collCenterPos.y = -collider.size.y/2.0f;
+				// The sprites are centred, so the colliders stay centred on them.
+				collCenterPos.y = 0.0f;
 				collCenterPos.z = 0.0f;
 				collider.center = collCenterPos;
 
 				UIEventListener.Get(scrollbar.foregroundWidget.gameObject).onDrag += this.panelDragged;
 				collider = NGUITools.AddWidgetCollider(scrollbar.foregroundWidget.gameObject);
 				collCenterPos = collider.center;
-				collCenterPos.y = -collider.size.y/2.0f;
+				collCenterPos.y = 0.0f;
 				collCenterPos.z = 0.0f;
 				collider.center = collCenterPos;
 
