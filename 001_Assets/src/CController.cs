@@ -1533,7 +1533,7 @@ class CController : MonoBehaviour
 				bool option3 = rawData[5].Equals("Y");
 				float value1 = int.Parse(rawData[6]);
 				LOOPING_TYPE looping = (LOOPING_TYPE)int.Parse(rawData[7]);
-				float value2 = float.Parse(rawData[8]);
+				float value2 = float.Parse(rawData[8], System.Globalization.CultureInfo.InvariantCulture);
 				float value3 = 0f;
 				C3DSConfigs config = new C3DSConfigs(id, filename, mipCount, option1, option2, option3, value1, looping, value2, value3);
 				for (int mip = 0; mip < mipCount; mip++) {

@@ -595,7 +595,7 @@ internal partial class CGame : MonoBehaviour, IGameEventListener
                 else if (words[0].Equals("MD5_DEFAULT_SELECT_RAD"))
                 {
                     // This value is parsed but not stored.
-                    float def_rad = float.Parse(words[1]);
+                    float def_rad = float.Parse(words[1], System.Globalization.CultureInfo.InvariantCulture);
                 }
             }
         }

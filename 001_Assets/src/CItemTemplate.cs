@@ -174,12 +174,12 @@ public class CItemTemplate
 		m_range = int.Parse(args[17]);
 		m_skillLinkID = int.Parse(args[18]);
 		m_missileID = int.Parse(args[19]);
-		// double.Parse and float.Parse follow the current culture, so a decimal comma or point
-		// must match it.
-		m_missile_speed = double.Parse(args[20]);
+		// double.Parse and float.Parse use the invariant culture, so the decimal separator is a
+		// point whatever the device culture.
+		m_missile_speed = double.Parse(args[20], System.Globalization.CultureInfo.InvariantCulture);
 		m_procSkillID = int.Parse(args[21]);
 		m_procSkillLevel = int.Parse(args[22]);
-		m_procSkillChance = float.Parse(args[23]);
+		m_procSkillChance = float.Parse(args[23], System.Globalization.CultureInfo.InvariantCulture);
 		m_equipSkillID = int.Parse(args[24]);
 		m_equipSkillLevel = int.Parse(args[25]);
 		m_unique_id = int.Parse(args[26]);

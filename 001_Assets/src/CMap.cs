@@ -2,6 +2,7 @@ using UnityEngine;
 
 using System;
 
+using System.Globalization;
 using System.IO;
 
 
@@ -414,13 +415,13 @@ public class CMapManager
 
 				map.m_mapFile = args[3];
 
-				map.m_left = float.Parse(args[4]);
+				map.m_left = float.Parse(args[4], CultureInfo.InvariantCulture);
 
-				map.m_right = float.Parse(args[5]);
+				map.m_right = float.Parse(args[5], CultureInfo.InvariantCulture);
 
-				map.m_bottom = float.Parse(args[6]);
+				map.m_bottom = float.Parse(args[6], CultureInfo.InvariantCulture);
 
-				map.m_top = float.Parse(args[7]);
+				map.m_top = float.Parse(args[7], CultureInfo.InvariantCulture);
 
 
 
@@ -474,11 +475,11 @@ public class CMapManager
 
 
 
-					float x = float.Parse(args[2]);
+					float x = float.Parse(args[2], CultureInfo.InvariantCulture);
 
-					float y = float.Parse(args[3]);
+					float y = float.Parse(args[3], CultureInfo.InvariantCulture);
 
-					float z = float.Parse(args[4]);
+					float z = float.Parse(args[4], CultureInfo.InvariantCulture);
 
 
 
@@ -512,11 +513,11 @@ public class CMapManager
 
 
 
-					float x = float.Parse(args[2]);
+					float x = float.Parse(args[2], CultureInfo.InvariantCulture);
 
-					float y = float.Parse(args[3]);
+					float y = float.Parse(args[3], CultureInfo.InvariantCulture);
 
-					float z = float.Parse(args[4]);
+					float z = float.Parse(args[4], CultureInfo.InvariantCulture);
 
 					bool mobilityFree = args[5]=="1";
 

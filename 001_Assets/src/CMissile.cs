@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
+using System.Globalization;
 using System;
 
 /// <summary>
@@ -24,7 +25,7 @@ internal class CMissileComponent
 	internal CMissileComponent(CGame game, string detString)
 	{
 		// An int.Parse or float.Parse call throws on a line that is too short or malformed. The
-		// float fields are parsed with the current culture.
+		// float fields are parsed with the invariant culture.
 		String[] tokens = detString.Split(',');
 		m_component_id = int.Parse(tokens[0]);
 		int modelID = int.Parse(tokens[1]);
@@ -57,17 +58,17 @@ internal class CMissileComponent
 		m_3dsFile = obj;
 		m_particleEffect = game.m_controller.m_ParticleFileConfigManager.getConfig(int.Parse(tokens[2]));;
 		m_splash = int.Parse(tokens[3]);
-		m_scale = float.Parse(tokens[4]);
+		m_scale = float.Parse(tokens[4], CultureInfo.InvariantCulture);
 		m_attachBone1 = (BONE_POSITION)int.Parse(tokens[5]);
-		m_attachBone1Offset = new Vector3(float.Parse(tokens[6]), float.Parse(tokens[7]), float.Parse(tokens[8]));
+		m_attachBone1Offset = new Vector3(float.Parse(tokens[6], CultureInfo.InvariantCulture), float.Parse(tokens[7], CultureInfo.InvariantCulture), float.Parse(tokens[8], CultureInfo.InvariantCulture));
 		m_attachBone2 = (BONE_POSITION)int.Parse(tokens[9]);
-		m_attachBone2Offset = new Vector3(float.Parse(tokens[10]), float.Parse(tokens[11]), float.Parse(tokens[12]));
-		m_startTime = double.Parse(tokens[13]);
-		m_pc_length = float.Parse(tokens[14]);
-		float r = float.Parse(tokens[15]);
-		float g = float.Parse(tokens[16]);
-		float b = float.Parse(tokens[17]);
-		float a = float.Parse(tokens[18]);
+		m_attachBone2Offset = new Vector3(float.Parse(tokens[10], CultureInfo.InvariantCulture), float.Parse(tokens[11], CultureInfo.InvariantCulture), float.Parse(tokens[12], CultureInfo.InvariantCulture));
+		m_startTime = double.Parse(tokens[13], CultureInfo.InvariantCulture);
+		m_pc_length = float.Parse(tokens[14], CultureInfo.InvariantCulture);
+		float r = float.Parse(tokens[15], CultureInfo.InvariantCulture);
+		float g = float.Parse(tokens[16], CultureInfo.InvariantCulture);
+		float b = float.Parse(tokens[17], CultureInfo.InvariantCulture);
+		float a = float.Parse(tokens[18], CultureInfo.InvariantCulture);
 		m_colour = new Color(r,g,b,a);
 	}
 }

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Globalization;
 using UnityEngine;
 
 /// <summary>
@@ -700,13 +701,13 @@ public class CModelIDParticleComponent
         m_component_id = int.Parse(detString2[0]);
         int particleID = int.Parse(detString2[1]);
         this.m_particleEffect = controller.m_ParticleFileConfigManager.getConfig(particleID);
-        m_scale = float.Parse(detString2[2]);
+        m_scale = float.Parse(detString2[2], CultureInfo.InvariantCulture);
 
         m_attachBone1 = (BONE_POSITION)int.Parse(detString2[3]);
-        m_attachBone1Offset = new Vector3(float.Parse(detString2[4]), float.Parse(detString2[5]), float.Parse(detString2[6]));
+        m_attachBone1Offset = new Vector3(float.Parse(detString2[4], CultureInfo.InvariantCulture), float.Parse(detString2[5], CultureInfo.InvariantCulture), float.Parse(detString2[6], CultureInfo.InvariantCulture));
 
         m_attachBone2 = (BONE_POSITION)int.Parse(detString2[7]);
-        m_attachBone2Offset = new Vector3(float.Parse(detString2[8]), float.Parse(detString2[9]), float.Parse(detString2[10]));
+        m_attachBone2Offset = new Vector3(float.Parse(detString2[8], CultureInfo.InvariantCulture), float.Parse(detString2[9], CultureInfo.InvariantCulture), float.Parse(detString2[10], CultureInfo.InvariantCulture));
 
         m_orientateToBones = detString2[11] == "1" ? true : false;
         m_slot = (CInventory.EQUIP_SLOT)slot;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 
 internal class CModelIDTemplateManager
@@ -185,7 +186,7 @@ internal class CModelIDTemplateManager
 
                                     int shader_specification_id = int.Parse(splitComponentLine[10]);
                                     ShaderSpecification shaderSpec = m_Controller.m_shaderManager.getShaderSpec(shader_specification_id);
-                                    float section_dmg_multi = float.Parse(splitComponentLine[11]);
+                                    float section_dmg_multi = float.Parse(splitComponentLine[11], CultureInfo.InvariantCulture);
 
                                     CTextureTemplate secondTexture = getTextureTemplate(texture_id_2);
                                     
@@ -238,7 +239,7 @@ internal class CModelIDTemplateManager
 
                                     int shader_specification_id = int.Parse(splitComponentLine[7]);
                                     ShaderSpecification shaderSpec = m_Controller.m_shaderManager.getShaderSpec(shader_specification_id);
-                                    float section_dmg_multi = float.Parse(splitComponentLine[8]);
+                                    float section_dmg_multi = float.Parse(splitComponentLine[8], CultureInfo.InvariantCulture);
                                     
                                     int materialTemplateID = -1;
                                     MaterialAsset materialTemplate = null;
@@ -493,10 +494,10 @@ internal class CModelIDTemplateManager
                             // _CutOff is stored on the asset as alphaCutoff rather than kept among
                             // the properties.
                             if (splitPropertyLine[1] == "_CutOff")
-                                materialasset.alphaCutoff = float.Parse(splitPropertyLine[2]);
+                                materialasset.alphaCutoff = float.Parse(splitPropertyLine[2], CultureInfo.InvariantCulture);
                             else
                             {
-                                var floatProperty = new MaterialAsset.Property(splitPropertyLine[1], float.Parse(splitPropertyLine[2]));
+                                var floatProperty = new MaterialAsset.Property(splitPropertyLine[1], float.Parse(splitPropertyLine[2], CultureInfo.InvariantCulture));
                                 listOfProperties.Add(floatProperty);
                             }
                             break;
@@ -530,11 +531,11 @@ internal class CModelIDTemplateManager
                     template.m_ModelIDTemplate_Ids[i] = int.Parse(splitLine[(i + 1)]);
                 }
 
-                template.m_baseHeight = float.Parse(splitLine[21]);
+                template.m_baseHeight = float.Parse(splitLine[21], CultureInfo.InvariantCulture);
 
                 if(splitLine.Length > 22)
                 {
-                    template.m_deathDropDuration = float.Parse(splitLine[22]);
+                    template.m_deathDropDuration = float.Parse(splitLine[22], CultureInfo.InvariantCulture);
                 }
 
                 m_MobAppearanceTemplates.Add(template);

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using UnityEngine;
 
@@ -27,13 +28,13 @@ class CSkillEffectConfig
 		string[] array = setupStr.Split(',');
 		m_config_id = int.Parse(array[0]);
 		m_caster_animation_id = (BASIC_ANIMATIONS)(int.Parse(array[1]));
-		m_casting_phase_duration = double.Parse(array[2]);
-		m_projectile_speed = double.Parse(array[3]);
+		m_casting_phase_duration = double.Parse(array[2], CultureInfo.InvariantCulture);
+		m_projectile_speed = double.Parse(array[3], CultureInfo.InvariantCulture);
 		m_projectile_use_missile_3ds = (array[4] == "1");
-		m_target_phase_duration = double.Parse(array[5]);
+		m_target_phase_duration = double.Parse(array[5], CultureInfo.InvariantCulture);
 		m_target_animation_id = int.Parse(array[6]);
 		m_report_back_stage = (EFFECT_STAGE)(int.Parse(array[7]));
-		m_report_back_time = double.Parse(array[8]);
+		m_report_back_time = double.Parse(array[8], CultureInfo.InvariantCulture);
 		m_soundActionID = (HW_SOUND_EFFECT_ID)(int.Parse(array[9]));
 		// Field 10 is the number of component lines that follow directly; it must match the file,
 		// or later lines are parsed as the wrong record type.

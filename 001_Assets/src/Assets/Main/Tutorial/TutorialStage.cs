@@ -135,7 +135,7 @@ namespace Assets.Main.Tutorial
 				for(int i = 0; i < paramsStrings.Length; i++)
 				{
 					float ret = 0;
-					if(float.TryParse(paramsStrings[i], out ret))
+					if(float.TryParse(paramsStrings[i], System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out ret))
 					{
 						parametersList.Add(ret);
 					}
@@ -224,7 +224,7 @@ namespace Assets.Main.Tutorial
 				{
 					// float.Parse throws on a bad entry, whereas the condition loader skips it, so
 					// one malformed action row stops the whole load.
-					float ret = float.Parse(paramsStrings[i]);
+					float ret = float.Parse(paramsStrings[i], System.Globalization.CultureInfo.InvariantCulture);
 					parametersList.Add(ret);
 				}
 				
