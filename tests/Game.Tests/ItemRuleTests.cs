@@ -1,4 +1,5 @@
 extern alias server;
+using System.Collections.Generic;
 using Host;
 using UnityEngine;
 using Xunit;
@@ -61,6 +62,30 @@ namespace Game.Tests
 
                 Assert.True(run.Until(() => ItemSteps.LabelShows(null, "You cannot afford this"), 5), "no unaffordable mark:\n" + ItemSteps.Screen());
                 Assert.Null(GameHost.Find("btnBuy"));
+            }
+        }
+
+        [Fact]
+        public void AHotBarPotionIsNotDrunkAgainBeforeItsCooldownEnds()
+        {
+            using (var run = new GameRun())
+            {
+                Hero hero = run.EnterWorld(c =>
+                {
+                    var potions = run.Server.World.NewItem(110, 3);
+                    c.m_carried.Add(potions);
+                    c.m_hudSlots[0] = new List<KeyValuePair<int, int>> { new KeyValuePair<int, int>((int)ICON_TYPE.CONSUMABLE, potions.m_serverID) };
+                });
+                Assert.True(run.Until(() => GameHost.Find("Hud/m_skillButtons/potion_red/ImageObject") != null, 5), "no potion on the hot bar:\n" + GameHost.Show());
+                run.Until(() => CController.instance.SystemcurrentTimeSeconds() > 10, 15);     // the first use, too, waits out the 10 s recharge
+
+                run.Click("Hud/m_skillButtons/potion_red/ImageObject");
+                Assert.True(run.Until(() => run.Server(() => hero.CountCarried(110)) == 2, 5), "no potion was drunk:\n" + ItemSteps.Screen());
+                GameHost.Frames(10);
+                run.Click("Hud/m_skillButtons/potion_red/ImageObject");
+                GameHost.Frames(10);
+
+                Assert.Equal(2, run.Server(() => hero.CountCarried(110)));
             }
         }
 

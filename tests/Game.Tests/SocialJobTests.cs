@@ -102,6 +102,7 @@ namespace Game.Tests
                 run.Click("btnAddFriend");
                 run.See("Cadoc accepted your friend request");
                 Assert.True(run.Server(() => me.m_friends.Contains(cadoc) && cadoc.m_friends.Contains(me)));
+                Assert.True(run.Until(() => GameHost.Find("btnRemoveFriend") != null, 5), "the chosen row lost its buttons:\n" + GameHost.Show());
 
                 run.OpenSocialList("btnFriends", "Friends");
                 run.See(SocialSteps.CompanionRow);

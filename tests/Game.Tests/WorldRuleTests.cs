@@ -1,3 +1,4 @@
+using System.Globalization;
 using Host;
 using Xunit;
 
@@ -107,6 +108,29 @@ namespace Game.Tests
 
                 Assert.Equal(101, hero.m_attackTargetID);
                 Assert.True(CGame.ThePlayer.GetAttackState());
+            }
+        }
+
+        [Fact]
+        public void DataWithDecimalPointsReadsTheSameUnderACommaDecimalCulture()
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture, threads = CultureInfo.DefaultThreadCurrentCulture;
+            CultureInfo.CurrentCulture = CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                using (var run = new GameRun())
+                {
+                    run.EnterWorld();
+                    CMobTemplate bear = CGame.Instance.m_mobTemplateManager.GetTemplateForID(2);     // mob_data.txt: 2.5 and 0.8
+
+                    Assert.Equal(2.5f, bear.GetAttackRange());
+                    Assert.Equal(0.8f, bear.m_selectRadius);
+                }
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+                CultureInfo.DefaultThreadCurrentCulture = threads;
             }
         }
     }
