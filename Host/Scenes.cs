@@ -186,7 +186,7 @@ namespace Host
             Root("FlyCamera", "Main Camera", null, "Camera", "FlyCamera");
             // The in-game god-mode camera (key g) is the same fly camera.
             Prefab("prefabs/GodModeCamera", null, "Camera", "FlyCamera");
-            // The content pages (issue 17). The quest log finds its panels and labels under itself; the
+            // The content pages. The quest log finds its panels and labels under itself; the
             // help page finds its body and line by name anywhere; the in-game options page finds its back
             // and help buttons under itself, activates its panel and then finds every group, slider,
             // check box and button by name.
@@ -229,7 +229,7 @@ namespace Host
             template.transform.Find(child).gameObject.AddComponent(component);
         }
 
-        // The item pages (issue 15), each prefab with the script its loader looks for and the
+        // The item pages, each prefab with the script its loader looks for and the
         // objects the script finds scene-wide by name.
         static void ItemPages()
         {
@@ -267,7 +267,7 @@ namespace Host
         }
 
         // The character's pages opened from the HUD's options menu (CGame.gotoNextScreen instantiates
-        // them by path), the map and the respawn popup (issue 14). The skills and stats pages hook up
+        // them by path), the map and the respawn popup. The skills and stats pages hook up
         // the buttons under them as they wake (SetUpButtonManager), so those are made in the prefab;
         // the map and abilities pages and the respawn popup get their buttons' messages.
         static void WorldPages()

@@ -6,7 +6,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The content jobs (issue 17), each from the start through the program as Host runs it.
+    // The content jobs, each from the start through the program as Host runs it.
     public class ContentJobTests
     {
         const string Farmer = "mob 104";

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The rules the content jobs rest on (issue 17): the bounty board's limits as the server's text
+    // The rules the content jobs rest on: the bounty board's limits as the server's text
     // sets them, a conversation file read into its start points, lines, choices and actions, and the
     // tutorial's stages read from the installed text database.
     public class ContentRulesTests

@@ -12,7 +12,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // Issue 18: the test and developer screens, each from its own start.
+    // The test and developer screens, each from its own start.
     public class DevScreenTests
     {
         // The game's log (Debug.Log) of the run inside the action.

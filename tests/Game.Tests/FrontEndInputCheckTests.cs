@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The input checks of the menu's pages (issue 13), each group in one run: the player's entry,
+    // The input checks of the menu's pages, each group in one run: the player's entry,
     // then the alert the page or the server answers with.
     public class FrontEndInputCheckTests
     {

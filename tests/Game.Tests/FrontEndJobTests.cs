@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The menu's jobs (issue 13) run as a player runs them: the server stand-in on loopback, the
+    // The menu's jobs run as a player runs them: the server stand-in on loopback, the
     // game started as Host starts it, the player's taps and typing sent through UICamera.
     public class FrontEndJobTests
     {
@@ -59,7 +59,7 @@ namespace Game.Tests
             }
         }
 
-        // Also issue 4: a first-commit page's button handler (UISignIn.ButtonPressed) runs from a tap.
+        // A first-commit page's button handler (UISignIn.ButtonPressed) runs from a tap.
         [Fact]
         public void SignInWithNameAndPasswordOpensCharacterSelect()
         {

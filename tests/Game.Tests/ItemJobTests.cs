@@ -7,7 +7,7 @@ using Hero = server::GameServer.Character;
 
 namespace Game.Tests
 {
-    // The item jobs (issue 15), each from the start through the program as Host runs it: the player
+    // The item jobs, each from the start through the program as Host runs it: the player
     // enters the world, opens the page and taps; the server stand-in answers from its state.
     public class ItemJobTests
     {

@@ -7,7 +7,7 @@ using Hero = server::GameServer.Character;
 
 namespace Game.Tests
 {
-    // The checks the item jobs rest on (issue 15): caps on what can be bought, the trade request
+    // The checks the item jobs rest on: caps on what can be bought, the trade request
     // throttle, a full bank, the mail's subject, what cannot be afforded or traded.
     public class ItemRuleTests
     {

@@ -7,7 +7,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The in-world jobs (issue 14), each from the start through the program as Host runs it.
+    // The in-world jobs, each from the start through the program as Host runs it.
     public class WorldJobTests
     {
         [Fact]
@@ -94,7 +94,7 @@ namespace Game.Tests
         }
     
 
-        // --- world3: hot bar, skills, stats, abilities, map, death, leaving ---
+        // --- hot bar, skills, stats, abilities, map, death, leaving ---
 
         [Fact]
         public void AndroidBackTwiceAsksToLeaveAndOkGoesBackToCharacterSelect()
@@ -258,7 +258,7 @@ namespace Game.Tests
             }
         }
 
-        // --- world2: targets in the 3D world, attack, inspect, pick up, zone points, joystick, god camera ---
+        // --- targets in the 3D world, attack, inspect, pick up, zone points, joystick, god camera ---
 
         [Fact]
         public void TappingAMobInTheWorldMakesItTheTarget()
@@ -421,7 +421,7 @@ namespace Game.Tests
             }
         }
 
-        // --- world4: a skill from the hot bar, the abilities page and learning from the druid ---
+        // --- a skill from the hot bar, the abilities page and learning from the druid ---
 
         [Fact]
         public void AHotBarSkillOnTheTargetedMobDealsTheSkillsDamage()

@@ -4,7 +4,7 @@ using Xunit;
 
 namespace Game.Tests
 {
-    // The rules the world jobs rest on (issue 14).
+    // The rules the world jobs rest on.
     public class WorldRuleTests
     {
         [Fact]
@@ -30,7 +30,7 @@ namespace Game.Tests
         }
     
 
-        // --- world3: skills, attributes ---
+        // --- skills, attributes ---
 
         [Fact]
         public void AHotBarSkillIsRefusedWithoutEnergyOrWithoutATargetAndNothingIsSent()
@@ -73,7 +73,7 @@ namespace Game.Tests
             }
         }
 
-        // --- world2: zone points, attack cancelling ---
+        // --- zone points, attack cancelling ---
 
         [Fact]
         public void AZonePointTakesACharacterOfTheLinksLevelToTheNextZone()
