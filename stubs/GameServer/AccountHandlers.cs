@@ -1,5 +1,5 @@
 // Stand-in for the game's server: login, guest login, account creation, guest clearing and account
-// option changes (NetworkManager.5.cs writes the requests; NetworkManager.2/.4/.5 read the replies).
+// option changes (NetworkManager.Session.cs writes the requests; NetworkManager.Dispatch, .Combat and .Session read the replies).
 using System;
 using System.Security.Cryptography;
 using Assets.Engine.Enums;

@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the character list, creating and deleting characters, and starting
-// the game with one (NetworkManager.5.cs writes the requests; NetworkManager.4/.5 read the replies).
+// the game with one (NetworkManager.Session.cs writes the requests; NetworkManager.Combat and .Session read the replies).
 using Assets.Engine.Enums;
 using Lidgren.Network;
 

@@ -1,7 +1,7 @@
 // Stand-in for the game's server: quests (start, stage progress, completion with rewards, reward
 // preview), the bounty board's dynamic data and dropping a bounty, conversations' server messages,
 // finished tutorials and notification settings. Requests: QuestHolder.cs, BountyBoard.cs,
-// NetworkManager.2.cs and .5.cs; replies read by NetworkManager.2-.5.cs (see PROTOCOL.md).
+// NetworkManager.Dispatch.cs and .Session.cs; replies read by NetworkManager's partial files (see PROTOCOL.md).
 using System.Collections.Generic;
 using Assets.Engine.Enums;
 using Lidgren.Network;

@@ -1,6 +1,6 @@
 // Stand-in for the game's server: the player's own items -- swap, equip, unequip, delete, use,
 // favourite, the helmet and fashion options -- the NPC shops (CH_ShopNetworkHandler.cs) and the bank
-// (NetworkManager.5.cs writes the requests and reads the replies).
+// (NetworkManager.Session.cs writes the requests and reads the replies).
 using System.Collections.Generic;
 using Assets.Engine.Enums;
 using Lidgren.Network;

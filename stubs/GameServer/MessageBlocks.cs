@@ -1,5 +1,5 @@
 // Stand-in for the game's server: the blocks several replies share, written in the order the
-// client's readers take them (NetworkManager.5.cs, NetworkManager.4.cs; stubs/GameServer/PROTOCOL.md).
+// client's readers take them (NetworkManager.Session.cs, NetworkManager.Combat.cs; stubs/GameServer/PROTOCOL.md).
 using System.Collections.Generic;
 using Lidgren.Network;
 

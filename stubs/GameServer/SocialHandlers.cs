@@ -1,6 +1,6 @@
 // Stand-in for the game's server: friends, block lists, parties, clans and duels
 // (CH_FriendNetworkHandler, CH_PartyNetworkHandler, CH_ClanNetworkHandler and CH_PVPNetworkHandler
-// write the requests and read the replies; NetworkManager.2/.4 read the lists). A request to the
+// write the requests and read the replies; NetworkManager.Dispatch and .Combat read the lists). A request to the
 // companion, the character the server plays, is answered by the server at once: it accepts.
 using System;
 using System.Collections.Generic;

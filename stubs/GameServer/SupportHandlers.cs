@@ -1,6 +1,6 @@
 // Stand-in for the game's server: support requests, the offer pages, and the screens the server
 // opens on a client (XML popups and their answers, rate-us, web pages, the offer-wall popup).
-// NetworkManager.5.cs writes the requests and reads the replies; NetworkManager.2 reads the offers.
+// NetworkManager.Session.cs writes the requests and reads the replies; NetworkManager.Dispatch reads the offers.
 using System;
 using System.Collections.Generic;
 using Assets.Engine.Enums;

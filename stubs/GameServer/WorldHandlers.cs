@@ -1,7 +1,7 @@
 // Stand-in for the game's server: the in-world requests (moving, zone content, combat and skills,
 // attributes, abilities, chat and emotes, zoning, teleporting, death and resurrection), each
 // answered from the request and the state in WorldState.cs. The client's readers are in
-// NetworkManager.2-.5.cs; stubs/GameServer/PROTOCOL.md lists the layouts this stand-in chooses.
+// NetworkManager's partial files; stubs/GameServer/PROTOCOL.md lists the layouts this stand-in chooses.
 using System;
 using System.Collections.Generic;
 using Assets.Engine.Enums;
