@@ -77,34 +77,34 @@ internal class CPan
             m_progress = (float)((NetTime.Now - m_StartTime) / (m_EndTime - m_StartTime));
             if (m_easeOutTime > 0.0)
             {
-                double num = m_progress;
+                double easedProgress = m_progress;
                 if (m_progress < m_easeInTime)
                 {
-                    double num2 = m_progress / m_easeInTime;
+                    double easeInFraction = m_progress / m_easeInTime;
                     // The ease-in part uses a quarter cosine, and at its end it gives half the
                     // ease-in share, so with 0.2 the progress there is 0.1.
-                    float num3 = 1f + Mathf.Cos((float)(3.1415927410125732 + num2 * 3.1415927410125732 / 2.0));
-                    num = m_easeInTime / 2.0 * (double)num3;
+                    float easeInCurve = 1f + Mathf.Cos((float)(3.1415927410125732 + easeInFraction * 3.1415927410125732 / 2.0));
+                    easedProgress = m_easeInTime / 2.0 * easeInCurve;
                 }
                 else if (m_progress < 1.0 - m_easeOutTime)
                 {
                     // The middle part is linear and joins both eases: with both set to 0.2, raw
                     // progress 0.5 gives 0.1 + 0.8 × 0.5 = 0.5.
-                    double num4 = 1.0 - m_easeInTime - m_easeOutTime;
-                    double num5 = (m_progress - m_easeInTime) / num4;
-                    num = m_easeInTime / 2.0;
-                    double num6 = 1.0 - (m_easeOutTime + m_easeInTime) / 2.0;
-                    num += num6 * num5;
+                    double middleDuration = 1.0 - m_easeInTime - m_easeOutTime;
+                    double middleFraction = (m_progress - m_easeInTime) / middleDuration;
+                    easedProgress = m_easeInTime / 2.0;
+                    double middleEasedSpan = 1.0 - (m_easeOutTime + m_easeInTime) / 2.0;
+                    easedProgress += middleEasedSpan * middleFraction;
                 }
                 else if (m_progress < 1f)
                 {
-                    num = 1.0 - m_easeOutTime / 2.0;
-                    double num7 = (m_progress - (1.0 - m_easeOutTime)) / m_easeOutTime;
-                    float num8 = Mathf.Cos((float)(0.0 - (1.0 - num7) * 3.1415927410125732 / 2.0));
-                    num += m_easeOutTime / 2.0 * (double)num8;
+                    easedProgress = 1.0 - m_easeOutTime / 2.0;
+                    double easeOutFraction = (m_progress - (1.0 - m_easeOutTime)) / m_easeOutTime;
+                    float easeOutCurve = Mathf.Cos((float)(0.0 - (1.0 - easeOutFraction) * 3.1415927410125732 / 2.0));
+                    easedProgress += m_easeOutTime / 2.0 * easeOutCurve;
                 }
 
-                m_progress = (float)num;
+                m_progress = (float)easedProgress;
             }
         }
 
