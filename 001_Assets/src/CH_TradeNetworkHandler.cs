@@ -37,9 +37,9 @@ internal class CH_TradeNetworkHandler
         // The first value of every trade message is its TRADE_MESSAGE ordinal, so the outgoing
         // codes 0, 2, 4, 6 and 9 match SelfInitiateTrade, SelfCancelTrade, SelfUpdateTradeSlot,
         // SelfToggleTradeReadyButton and ClientAcceptTrade.
-        CH_TradeNetworkHandler.TRADE_MESSAGE tRADE_MESSAGE = (TRADE_MESSAGE)buffer.ReadVariableInt32();
+        CH_TradeNetworkHandler.TRADE_MESSAGE messageType = (TRADE_MESSAGE)buffer.ReadVariableInt32();
 
-        switch (tRADE_MESSAGE)
+        switch (messageType)
         {
             case CH_TradeNetworkHandler.TRADE_MESSAGE.OtherInitiateTrade:
                 this.ProcessOtherInitiateTrade(buffer);
@@ -64,42 +64,42 @@ internal class CH_TradeNetworkHandler
                 processOpenTradeWindow(buffer);
                 break;
             default:
-                CUtilities.logDebug("Encountered unhandled trade message " + tRADE_MESSAGE);
+                CUtilities.logDebug("Encountered unhandled trade message " + messageType);
                 break;
         }
     }
 
     internal void ProcessOtherInitiateTrade(NetIncomingMessage buffer)
     {
-        int num = buffer.ReadVariableInt32();
+        int characterID = buffer.ReadVariableInt32();
         // A byte of 1 marks a reply to a request this player made, and in that case no prompt is
         // shown.
-        bool flag = buffer.ReadByte() == 1;
+        bool isReply = buffer.ReadByte() == 1;
         if (CGame.Instance != null)
         {
-            CSocialPlayerCharacter socialPC = CGame.Instance.GetSocialPC(num);
-            string text = string.Empty;
+            CSocialPlayerCharacter socialPC = CGame.Instance.GetSocialPC(characterID);
+            string characterName = string.Empty;
             if (socialPC == null)
             {
                 // The message ends here, so a request from a character unknown to the client is
                 // dropped without telling the sender.
-                CUtilities.logDebug("ProcessOtherInitiateTrade can't find char" + num);
+                CUtilities.logDebug("ProcessOtherInitiateTrade can't find char" + characterID);
                 return;
             }
 
-            text = CUtilities.GetNameNoPrefixes(socialPC.m_name);
-            CUtilities.logDebug("receive initiate trade " + text + " id=" + num);
+            characterName = CUtilities.GetNameNoPrefixes(socialPC.m_name);
+            CUtilities.logDebug("receive initiate trade " + characterName + " id=" + characterID);
 
-            if (flag)
+            if (isReply)
             {
                 return;
             }
 
-            string text2 = text + " wants to trade";
-            CGame.Instance.AddLine(text2, HW_CHAT_BOX_CHANNEL.HW_CHAT_BOX_CHANNEL_SYSTEM, 0);
+            string chatLine = characterName + " wants to trade";
+            CGame.Instance.AddLine(chatLine, HW_CHAT_BOX_CHANNEL.HW_CHAT_BOX_CHANNEL_SYSTEM, 0);
             // The character ID is passed to the popup so that accepting it can send the answer to
             // the right character.
-            m_controller.AddConfirmPopup(text, PopupDataContainer.POPUP_TYPE.POPUP_TRADE, HW_SOUND_EFFECT_ID.HW_SEI_POPUP, num, 30);
+            m_controller.AddConfirmPopup(characterName, PopupDataContainer.POPUP_TYPE.POPUP_TRADE, HW_SOUND_EFFECT_ID.HW_SEI_POPUP, characterID, 30);
         }
     }
 
@@ -110,11 +110,11 @@ internal class CH_TradeNetworkHandler
             return false;
         }
 
-        double num = m_controller.timeSinceAppStarted();
+        double now = m_controller.timeSinceAppStarted();
         // Fresh requests are limited to one every 15 seconds, but replies always go through. The
         // time checked comes from timeSinceAppStarted while the time stored comes from
         // NetTime.Now, so both must keep counting from the same start.
-        if (num < m_lastTradeRequestTime + 15.0 && !isReply)
+        if (now < m_lastTradeRequestTime + 15.0 && !isReply)
         {
             CGame.Instance.AddLine("Too many trade requests, please wait a moment", HW_CHAT_BOX_CHANNEL.HW_CHAT_BOX_CHANNEL_SYSTEM, 0);
             return false;
@@ -162,27 +162,27 @@ internal class CH_TradeNetworkHandler
 
     internal void processOtherCancelTrade(NetIncomingMessage buffer)
     {
-        int num = buffer.ReadVariableInt32();
+        int characterID = buffer.ReadVariableInt32();
 
         if (CGame.Instance != null)
         {
             if (CGame.Instance.GetPlayer() != null)
             {
-                CGame.Instance.GetPlayer().EndPendingRequest(1, num);
+                CGame.Instance.GetPlayer().EndPendingRequest(1, characterID);
             }
 
-            CSocialPlayerCharacter basicPC = CGame.Instance.getBasicPC(num);
+            CSocialPlayerCharacter basicPC = CGame.Instance.getBasicPC(characterID);
             if (basicPC != null)
             {
                 // Clearing the stored request lets a new request to this character go out without
                 // waiting for it to be answered.
-                if (m_lastTradeRequestCharacterID == num)
+                if (m_lastTradeRequestCharacterID == characterID)
                 {
                     m_lastTradeRequestCharacterID = -1;
                 }
             }
 
-            if (m_lastTradeRequestCharacterID == num)
+            if (m_lastTradeRequestCharacterID == characterID)
             {
                 m_lastTradeRequestCharacterID = -1;
             }
@@ -201,12 +201,12 @@ internal class CH_TradeNetworkHandler
 
     internal void processOtherToggleTradeReadyButton(NetIncomingMessage buffer)
     {
-        var num = (char)buffer.ReadByte();
+        var readyByte = (char)buffer.ReadByte();
         if (CGame.Instance != null && CGame.Instance.m_UI_Trade != null)
         {
             // A byte of zero means the other side took back its ready mark, and any other value
             // means it is ready.
-            if (num == '\0')
+            if (readyByte == '\0')
             {
                 CGame.Instance.m_UI_Trade.m_remoteReady = false;
                 CGame.Instance.m_UI_Trade.refreshCheckbox();
@@ -260,15 +260,15 @@ internal class CH_TradeNetworkHandler
 
     internal void processOpenTradeWindow(NetIncomingMessage buffer)
     {
-        int num = buffer.ReadVariableInt32();
+        int characterID = buffer.ReadVariableInt32();
         if (CGame.Instance != null)
         {
-            CSocialPlayerCharacter socialPC = CGame.Instance.GetSocialPC(num);
+            CSocialPlayerCharacter socialPC = CGame.Instance.GetSocialPC(characterID);
             if (socialPC == null)
             {
                 // If the partner can't be found, the trade is cancelled at once instead of opening
                 // an empty window.
-                cancelTrade(num);
+                cancelTrade(characterID);
                 return;
             }
 
@@ -279,7 +279,7 @@ internal class CH_TradeNetworkHandler
             m_lastTradeRequestCharacterID = -1;
             if (CGame.Instance.GetPlayer() != null)
             {
-                CGame.Instance.GetPlayer().EndPendingRequest(1, num);
+                CGame.Instance.GetPlayer().EndPendingRequest(1, characterID);
             }
 
             if (CGame.Instance.m_UI_Trade != null)
