@@ -136,7 +136,7 @@ internal class CH_TradeNetworkHandler
         NetOutgoingMessage netOutgoingMessage = m_networkManager.createMessage(NetworkCommandType.TradeMessage);
         // The opcode comes first, then the other character and then the reply byte, in the same
         // order ProcessOtherInitiateTrade reads them.
-        netOutgoingMessage.WriteVariableInt32(0);
+        netOutgoingMessage.WriteVariableInt32((int)TRADE_MESSAGE.SelfInitiateTrade);
         netOutgoingMessage.WriteVariableInt32(otherPlayerID);
         if (isReply)
         {
@@ -155,7 +155,7 @@ internal class CH_TradeNetworkHandler
     internal void cancelTrade(int otherPlayerID)
     {
         NetOutgoingMessage netOutgoingMessage = m_networkManager.createMessage(NetworkCommandType.TradeMessage);
-        netOutgoingMessage.WriteVariableInt32(2);
+        netOutgoingMessage.WriteVariableInt32((int)TRADE_MESSAGE.SelfCancelTrade);
         netOutgoingMessage.WriteVariableInt32(otherPlayerID);
         m_controller.m_networkManager.m_client.SendMessage(netOutgoingMessage, NetDeliveryMethod.ReliableOrdered);
     }
@@ -296,7 +296,7 @@ internal class CH_TradeNetworkHandler
     internal void sendTradeItem(bool transferToTrade, int template_id, int server_id, int quantity)
     {
         NetOutgoingMessage netOutgoingMessage = m_networkManager.createMessage(NetworkCommandType.TradeMessage);
-        netOutgoingMessage.WriteVariableInt32(4);
+        netOutgoingMessage.WriteVariableInt32((int)TRADE_MESSAGE.SelfUpdateTradeSlot);
         // A sub-type byte of 0 marks an item, while sendTradeMoney uses 1 for coins. The direction
         // byte is 1 when the item moves into the offer and 0 when it moves back.
         netOutgoingMessage.Write((byte)0);
@@ -318,7 +318,7 @@ internal class CH_TradeNetworkHandler
     internal void sendTradeMoney(int coins)
     {
         NetOutgoingMessage netOutgoingMessage = m_networkManager.createMessage(NetworkCommandType.TradeMessage);
-        netOutgoingMessage.WriteVariableInt32(4);
+        netOutgoingMessage.WriteVariableInt32((int)TRADE_MESSAGE.SelfUpdateTradeSlot);
         netOutgoingMessage.Write((byte)1);
         netOutgoingMessage.WriteVariableInt32(coins);
         m_networkManager.m_client.SendMessage(netOutgoingMessage, NetDeliveryMethod.ReliableOrdered);
@@ -348,7 +348,7 @@ internal class CH_TradeNetworkHandler
     internal void toggleTradeReady(bool tradeReady)
     {
         NetOutgoingMessage netOutgoingMessage = m_networkManager.createMessage(NetworkCommandType.TradeMessage);
-        netOutgoingMessage.WriteVariableInt32(6);
+        netOutgoingMessage.WriteVariableInt32((int)TRADE_MESSAGE.SelfToggleTradeReadyButton);
         if (tradeReady)
         {
             netOutgoingMessage.Write((byte)1);
@@ -369,7 +369,7 @@ internal class CH_TradeNetworkHandler
     internal void SendTradeAcceptMessage(int characterID)
     {
         NetOutgoingMessage netOutgoingMessage = m_networkManager.createMessage(NetworkCommandType.TradeMessage);
-        netOutgoingMessage.WriteVariableInt32(9);
+        netOutgoingMessage.WriteVariableInt32((int)TRADE_MESSAGE.ClientAcceptTrade);
         netOutgoingMessage.WriteVariableInt32(characterID);
         m_networkManager.m_client.SendMessage(netOutgoingMessage, NetDeliveryMethod.ReliableOrdered);
     }
