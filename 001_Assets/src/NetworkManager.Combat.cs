@@ -13,18 +13,18 @@ int lethalBlowTemplateID = buffer.ReadVariableInt32();
 int damage = buffer.ReadVariableInt32();
 float experience = buffer.ReadFloat();
 int reportValue = buffer.ReadVariableInt32();
-CDeathReport cDeathReport = new CDeathReport(lethalBlowTemplateID, mobTemplateID, mobServerID, damage, reportValue);
+CDeathReport deathReport = new CDeathReport(lethalBlowTemplateID, mobTemplateID, mobServerID, damage, reportValue);
 int rewardCount = buffer.ReadVariableInt32();
-List<int> list = new List<int>();
+List<int> rewardTemplateIDs = new List<int>();
 for (int i = 0; i < rewardCount; i++)
 {
 int itemTemplateID = buffer.ReadVariableInt32();
-list.Add(itemTemplateID);
+rewardTemplateIDs.Add(itemTemplateID);
 int itemCount = buffer.ReadVariableInt32();
-cDeathReport.AddRewardItem(itemTemplateID, itemCount);
+deathReport.AddRewardItem(itemTemplateID, itemCount);
 }
 // Reward templates are requested in one batch after the loop, once every ID has been read.
-m_controller.m_masterItemsManager.LoadItemTemplateList(list, false);
+m_controller.m_masterItemsManager.LoadItemTemplateList(rewardTemplateIDs, false);
 if (CGame.Instance != null)
 {
 CPlayableCharacter player = CGame.Instance.GetPlayer();
@@ -35,16 +35,16 @@ player.CharacterData.CharacterDetails.SetExperience(experience);
 // Inventory is read after the reward list and experience; changing this order breaks parsing
 // because the fields are sequential in the stream.
 readInventoryWithMoney(buffer, CGame.Instance.m_playersInvent);
-CNonPlayerCharacter mobForID = (CNonPlayerCharacter)CGame.Instance.GetMobForID(mobServerID);
+CNonPlayerCharacter killedMob = (CNonPlayerCharacter)CGame.Instance.GetMobForID(mobServerID);
 // The death report is attached to the live mob only when its server ID still maps to the same
 // template; a missing or reused ID falls back to a standalone death report.
-if (mobForID == null || mobForID.m_basicNPC == null || mobForID.m_basicNPC.m_templateNumber != mobTemplateID)
+if (killedMob == null || killedMob.m_basicNPC == null || killedMob.m_basicNPC.m_templateNumber != mobTemplateID)
 {
-CGame.Instance.PlayMobDeathReport(cDeathReport);
+CGame.Instance.PlayMobDeathReport(deathReport);
 }
 else
 {
-mobForID.SetDeathReport(cDeathReport);
+killedMob.SetDeathReport(deathReport);
 }
 }
 else
@@ -59,10 +59,10 @@ internal void readInventoryWithMoney(NetIncomingMessage buffer, CInventory inv)
 {
 // Coins are read before any items; with a null inventory the value is discarded but still
 // consumed.
-int m_coins = buffer.ReadVariableInt32();
+int coins = buffer.ReadVariableInt32();
 if (inv != null)
 {
-inv.m_coins = m_coins;
+inv.m_coins = coins;
 // The inventory is cleared before reading, so the message replaces the whole item list rather than
 // adding to it.
 inv.clearInventoryItems();
@@ -165,12 +165,12 @@ bool isAttacking = buffer.ReadByte() == 1;
 if (isAttacking)
 {
 bool isNPC = buffer.ReadByte() == 1;
-int iD = buffer.ReadVariableInt32();
+int attackingEntityID = buffer.ReadVariableInt32();
 bool isTargetNPC = buffer.ReadByte() == 1;
 int targetID = buffer.ReadVariableInt32();
 if (CGame.Instance != null)
 {
-CGame.Instance.SetEntityAttackingEntity(isNPC, iD, isTargetNPC, targetID);
+CGame.Instance.SetEntityAttackingEntity(isNPC, attackingEntityID, isTargetNPC, targetID);
 }
 return;
 }
@@ -180,29 +180,29 @@ bool attackTargetIsNPC = buffer.ReadByte() == 1;
 int attackTargetID = buffer.ReadVariableInt32();
 if (CGame.Instance != null)
 {
-CCharacter characterForID = CGame.Instance.GetCharacterForID(attackerID, attackerIsNPC);
-if (characterForID != null)
+CCharacter attacker = CGame.Instance.GetCharacterForID(attackerID, attackerIsNPC);
+if (attacker != null)
 {
 // For the local player, attacking stops only if the server names the current target; a negative
 // target ID or a different target leaves the attack running.
-if (characterForID == CGame.Instance.GetPlayer() && attackTargetID >= 0)
+if (attacker == CGame.Instance.GetPlayer() && attackTargetID >= 0)
 {
 CCharacter targetCharacter = CGame.Instance.GetCharacterForID(attackTargetID, attackTargetIsNPC);
-if (targetCharacter != null && targetCharacter == characterForID.GetAttackTarget())
+if (targetCharacter != null && targetCharacter == attacker.GetAttackTarget())
 {
-characterForID.StopAttacking();
+attacker.StopAttacking();
 if (attackerIsNPC)
 {
-((CNonPlayerCharacter)characterForID).m_timeSinceLastPoint = 0f;
+((CNonPlayerCharacter)attacker).m_timeSinceLastPoint = 0f;
 }
 }
 }
 else
 {
-characterForID.StopAttacking();
+attacker.StopAttacking();
 if (attackerIsNPC)
 {
-((CNonPlayerCharacter)characterForID).m_timeSinceLastPoint = 0f;
+((CNonPlayerCharacter)attacker).m_timeSinceLastPoint = 0f;
 }
 }
 return;
@@ -257,10 +257,10 @@ CGame.Instance.ResetLaggingStatus();
 }
 for (int i = 0; i < count; i++)
 {
-int pCID = buffer.ReadVariableInt32();
+int characterID = buffer.ReadVariableInt32();
 if (CGame.Instance != null)
 {
-CBasicPC basicPC = CGame.Instance.getBasicPC(pCID);
+CBasicPC basicPC = CGame.Instance.getBasicPC(characterID);
 if (basicPC != null)
 {
 basicPC.SetLagging(true);
@@ -321,23 +321,23 @@ private void ProcessEntityChangedDirection(NetIncomingMessage buffer)
 // The NPC flag arrives as a variable int here, where other handlers read it as a byte; only the
 // value 1 means NPC.
 int isNPCValue = buffer.ReadVariableInt32();
-int iD = buffer.ReadVariableInt32();
+int characterID = buffer.ReadVariableInt32();
 float yangle = buffer.ReadFloat();
 if (CGame.Instance != null)
 {
-CCharacter cCharacter = CGame.Instance.GetCharacterForID(iD, isNPCValue == 1);
-if (cCharacter != null)
+CCharacter character = CGame.Instance.GetCharacterForID(characterID, isNPCValue == 1);
+if (character != null)
 {
-cCharacter.SetDirection(yangle);
-if (cCharacter.GetCharacterType() == CHARACTER_TYPE.CHARACTER_TYPE_MOB)
+character.SetDirection(yangle);
+if (character.GetCharacterType() == CHARACTER_TYPE.CHARACTER_TYPE_MOB)
 {
-CNonPlayerCharacter cNonPlayerCharacter = (CNonPlayerCharacter)cCharacter;
-cNonPlayerCharacter.SetDesiredOrientation(cNonPlayerCharacter.GetDirection());
+CNonPlayerCharacter mob = (CNonPlayerCharacter)character;
+mob.SetDesiredOrientation(mob.GetDirection());
 }
-else if (cCharacter.GetCharacterType() == CHARACTER_TYPE.CHARACTER_TYPE_OTHER_PLAYER)
+else if (character.GetCharacterType() == CHARACTER_TYPE.CHARACTER_TYPE_OTHER_PLAYER)
 {
-COtherPlayerCharacter cOtherPlayerCharacter = (COtherPlayerCharacter)cCharacter;
-cOtherPlayerCharacter.m_DesiredOrientation = cOtherPlayerCharacter.GetDirection();
+COtherPlayerCharacter otherPlayer = (COtherPlayerCharacter)character;
+otherPlayer.m_DesiredOrientation = otherPlayer.GetDirection();
 }
 }
 }
@@ -444,20 +444,20 @@ pos.y = msg.ReadFloat();
 pos.z = msg.ReadFloat();
 float direction = msg.ReadFloat();
 CUtilities.logDebug("pos=" + pos);
-CPlayableCharacter pcp = null;
+CPlayableCharacter player = null;
 if (CGame.Instance != null)
 {
 // SetPlayerInfo must run before GetPlayer so that the player object exists for the position and
 // platinum calls below.
 CGame.Instance.SetPlayerInfo(playerdata);
-pcp = CGame.Instance.GetPlayer();
-pcp.SetPos(pos);
+player = CGame.Instance.GetPlayer();
+player.SetPos(pos);
 CGame.Instance.m_xpos = pos.x;
 CGame.Instance.m_ypos = pos.y;
 CGame.Instance.m_zpos = pos.z;
-pcp.SetPlatinum(platinum);
+player.SetPlatinum(platinum);
 // Sort settings are loaded per character name and world before the inventory is sorted with them.
-m_controller.GetSettings().LoadSortedInventoryVariables(pcp.CharacterData.GetName(), m_controller.GetSettings().GetLastSelectedWorldID());
+m_controller.GetSettings().LoadSortedInventoryVariables(player.CharacterData.GetName(), m_controller.GetSettings().GetLastSelectedWorldID());
 CGame.Instance.m_playersInvent.SortInventory(m_controller.GetSettings().GetSortInventoryMethod());
 setDirection(direction);
 CFacebookSettings facebookSettings = m_controller.getFacebookSettings();
@@ -482,9 +482,9 @@ int teleportCount = msg.ReadVariableInt32();
 for (int i = 0; i < teleportCount; i++)
 {
 int teleportationPointID = msg.ReadVariableInt32();
-if (pcp != null)
+if (player != null)
 {
-pcp.AddTeleportationPointID(teleportationPointID);
+player.AddTeleportationPointID(teleportationPointID);
 }
 }
 m_clanNetworkHandler.ReadClanFromMessage(msg);
@@ -492,9 +492,9 @@ int zoneCount = msg.ReadVariableInt32();
 for (int j = 0; j < zoneCount; j++)
 {
 int zoneID = msg.ReadVariableInt32();
-if (pcp != null)
+if (player != null)
 {
-pcp.AddZoneID(zoneID);
+player.AddZoneID(zoneID);
 }
 }
 if (CUtilities.NativeXSupported)
@@ -557,8 +557,8 @@ internal CSocialPlayerCharacter addToGlobalSocialList(CSocialPlayerCharacter new
 List<CSocialPlayerCharacter> globalSocialList = CGame.Instance.GetGlobalSocialList();
 // Entries are matched by server ID, so one entry is kept per player across friend and regional
 // lists.
-CSocialPlayerCharacter cSocialPlayerCharacter = globalSocialList.Find((CSocialPlayerCharacter existingPlayer) => existingPlayer.m_serverID == newSocialPlayer.m_serverID);
-if (cSocialPlayerCharacter == null)
+CSocialPlayerCharacter existingPlayer = globalSocialList.Find((CSocialPlayerCharacter entry) => entry.m_serverID == newSocialPlayer.m_serverID);
+if (existingPlayer == null)
 {
 globalSocialList.Add(newSocialPlayer);
 return newSocialPlayer;
@@ -567,27 +567,27 @@ return newSocialPlayer;
 // into the existing entry, which is returned.
 if (flag == CSocialPlayerCharacter.Flags.Regional)
 {
-newSocialPlayer.Merge(cSocialPlayerCharacter, (CSocialPlayerCharacter.Flags)cSocialPlayerCharacter.m_flags, true);
-globalSocialList.Remove(cSocialPlayerCharacter);
+newSocialPlayer.Merge(existingPlayer, (CSocialPlayerCharacter.Flags)existingPlayer.m_flags, true);
+globalSocialList.Remove(existingPlayer);
 globalSocialList.Add(newSocialPlayer);
 return newSocialPlayer;
 }
-cSocialPlayerCharacter.Merge(newSocialPlayer, flag, false);
-return cSocialPlayerCharacter;
+existingPlayer.Merge(newSocialPlayer, flag, false);
+return existingPlayer;
 }
 
 internal void removeFromGlobalSocialList(CSocialPlayerCharacter removePlayer, CSocialPlayerCharacter.Flags flag)
 {
 List<CSocialPlayerCharacter> globalSocialList = CGame.Instance.GetGlobalSocialList();
-CSocialPlayerCharacter cSocialPlayerCharacter = globalSocialList.Find((CSocialPlayerCharacter existingPlayer) => existingPlayer.m_serverID == removePlayer.m_serverID);
-if (cSocialPlayerCharacter != null)
+CSocialPlayerCharacter existingPlayer = globalSocialList.Find((CSocialPlayerCharacter entry) => entry.m_serverID == removePlayer.m_serverID);
+if (existingPlayer != null)
 {
 // DeMerge removes only the given flag; the entry leaves the global list only when it reports
 // nothing remaining.
-bool shouldRemove = cSocialPlayerCharacter.DeMerge(removePlayer, flag);
+bool shouldRemove = existingPlayer.DeMerge(removePlayer, flag);
 if (shouldRemove)
 {
-globalSocialList.Remove(cSocialPlayerCharacter);
+globalSocialList.Remove(existingPlayer);
 }
 }
 }
@@ -595,47 +595,47 @@ globalSocialList.Remove(cSocialPlayerCharacter);
 private void readFriendListFromMessage(NetIncomingMessage buffer)
 {
 int count = buffer.ReadVariableInt32();
-List<CSocialPlayerCharacter> list = null;
+List<CSocialPlayerCharacter> friendsList = null;
 if (CGame.Instance != null)
 {
-list = CGame.Instance.GetFriendsList();
+friendsList = CGame.Instance.GetFriendsList();
 // Current friends are unflagged in the global list before clearing, so entries held only as
 // friends are dropped and replaced by the new list.
-for (int i = 0; i < list.Count; i++)
+for (int i = 0; i < friendsList.Count; i++)
 {
-removeFromGlobalSocialList(list[i], CSocialPlayerCharacter.Flags.Friend);
+removeFromGlobalSocialList(friendsList[i], CSocialPlayerCharacter.Flags.Friend);
 }
-list.Clear();
+friendsList.Clear();
 }
 for (int j = 0; j < count; j++)
 {
-string m_name = buffer.ReadString();
-int m_serverID = buffer.ReadVariableInt32();
+string name = buffer.ReadString();
+int serverID = buffer.ReadVariableInt32();
 char onlineFlag = (char)buffer.ReadByte();
-int m_zoneID = buffer.ReadVariableInt32();
-int m_level = buffer.ReadVariableInt32();
-int m_classType = buffer.ReadVariableInt32();
-if (list != null)
+int zoneID = buffer.ReadVariableInt32();
+int level = buffer.ReadVariableInt32();
+int classType = buffer.ReadVariableInt32();
+if (friendsList != null)
 {
-CSocialPlayerCharacter cSocialPlayerCharacter = new CSocialPlayerCharacter();
-cSocialPlayerCharacter.m_serverID = m_serverID;
-cSocialPlayerCharacter.m_name = m_name;
+CSocialPlayerCharacter socialPlayer = new CSocialPlayerCharacter();
+socialPlayer.m_serverID = serverID;
+socialPlayer.m_name = name;
 // Any nonzero online byte counts as online.
 if (onlineFlag == '\0')
 {
-cSocialPlayerCharacter.Online = false;
+socialPlayer.Online = false;
 }
 else
 {
-cSocialPlayerCharacter.Online = true;
+socialPlayer.Online = true;
 }
-cSocialPlayerCharacter.m_zoneID = m_zoneID;
-cSocialPlayerCharacter.m_level = m_level;
-cSocialPlayerCharacter.m_classType = (CLASS_TYPE)m_classType;
-cSocialPlayerCharacter.Friend = true;
+socialPlayer.m_zoneID = zoneID;
+socialPlayer.m_level = level;
+socialPlayer.m_classType = (CLASS_TYPE)classType;
+socialPlayer.Friend = true;
 // The list stores whatever instance the global list keeps, so both lists share the same object.
-CSocialPlayerCharacter item = addToGlobalSocialList(cSocialPlayerCharacter, CSocialPlayerCharacter.Flags.Friend);
-list.Add(item);
+CSocialPlayerCharacter item = addToGlobalSocialList(socialPlayer, CSocialPlayerCharacter.Flags.Friend);
+friendsList.Add(item);
 }
 }
 if (CGame.Instance != null)
@@ -668,22 +668,22 @@ int newZoneID = buffer.ReadVariableInt32();
 int level = buffer.ReadVariableInt32();
 int classType = buffer.ReadVariableInt32();
 int raceID = buffer.ReadVariableInt32();
-CSocialPlayerCharacter cSocialPlayerCharacter = new CSocialPlayerCharacter();
-cSocialPlayerCharacter.m_serverID = serverID;
-cSocialPlayerCharacter.m_name = name;
+CSocialPlayerCharacter socialPlayer = new CSocialPlayerCharacter();
+socialPlayer.m_serverID = serverID;
+socialPlayer.m_name = name;
 if (online == 0)
 {
-cSocialPlayerCharacter.m_online = false;
+socialPlayer.m_online = false;
 }
 else
 {
-cSocialPlayerCharacter.m_online = true;
+socialPlayer.m_online = true;
 }
-cSocialPlayerCharacter.m_zoneID = newZoneID;
-cSocialPlayerCharacter.m_level = level;
-cSocialPlayerCharacter.m_classType = (CLASS_TYPE)classType;
-cSocialPlayerCharacter.m_raceID = raceID;
-return cSocialPlayerCharacter;
+socialPlayer.m_zoneID = newZoneID;
+socialPlayer.m_level = level;
+socialPlayer.m_classType = (CLASS_TYPE)classType;
+socialPlayer.m_raceID = raceID;
+return socialPlayer;
 }
 
 private void readFullQuestList(NetIncomingMessage buffer)
