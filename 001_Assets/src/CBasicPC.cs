@@ -129,9 +129,9 @@ using Assets.Engine.Enums;
 		internal static bool updateAppearance(NetIncomingMessage buffer)
 		{
 			// Entry count; zero leaves the buffer untouched apart from the count itself.
-			int num = buffer.ReadVariableInt32();
+			int slotCount = buffer.ReadVariableInt32();
 			
-			for(int j = 0; j < num; ++j)
+			for(int j = 0; j < slotCount; ++j)
 			{						
 				int slot = buffer.ReadVariableInt32();
 				
@@ -204,11 +204,11 @@ using Assets.Engine.Enums;
 		{
 			bool needsFullRebuild = false;
 			
-			int num = buffer.ReadVariableInt32();
+			int slotCount = buffer.ReadVariableInt32();
 			
 			// Every entry must be consumed even if the shown character is null, so the record
 			// stays current and the buffer stays aligned.
-			for(int j = 0; j < num; ++j)
+			for(int j = 0; j < slotCount; ++j)
 			{
 				int slot = buffer.ReadVariableInt32();
 				
