@@ -251,8 +251,8 @@ class CUI_Character : MonoBehaviour, INumBoxOwner, IButtonHandler
 
 
 		GameObject numBoxPrefab = (GameObject)Resources.Load("Prefabs/pnlNumBox");
-		GameObject ubj = (GameObject)GameObject.Instantiate(numBoxPrefab);
-		m_numbox = ubj.GetComponent<UI_NumBox>();
+		GameObject numBoxObject = (GameObject)GameObject.Instantiate(numBoxPrefab);
+		m_numbox = numBoxObject.GetComponent<UI_NumBox>();
 		if (m_pnlMain != null)
 		{
 			// Parented beside pnlMain rather than inside it, so it is not clipped or laid out with
