@@ -615,7 +615,7 @@ namespace Assets.Main.HUD
 
       CCharacter thechar = player;
       CInventory inv = thechar.CharacterData.GetInventory();
-      ITEM_SUB_TYPE meli = ITEM_SUB_TYPE.ITEM_SUB_TYPE_NONE;
+      ITEM_SUB_TYPE mainHandSubtype = ITEM_SUB_TYPE.ITEM_SUB_TYPE_NONE;
       // Index 0 of the equipped items is checked first and index 5 is tried as a second chance.
       // Either one meeting the skill's equipment requirement is enough.
       if (inv.m_EquipedItems[0] != null)
@@ -624,24 +624,24 @@ namespace Assets.Main.HUD
         CItemTemplate wtemplate = witem.m_itemTemplate;
         if (wtemplate != null)
         {
-          meli = (ITEM_SUB_TYPE)wtemplate.m_subtype;
+          mainHandSubtype = (ITEM_SUB_TYPE)wtemplate.m_subtype;
         }
       }
 
-      isValidTarget = skill.GetTemplate().EquipmentPassesRequirement(meli);
+      isValidTarget = skill.GetTemplate().EquipmentPassesRequirement(mainHandSubtype);
       if (!isValidTarget)
       {
-        ITEM_SUB_TYPE oli = ITEM_SUB_TYPE.ITEM_SUB_TYPE_NONE;
+        ITEM_SUB_TYPE offHandSubtype = ITEM_SUB_TYPE.ITEM_SUB_TYPE_NONE;
         if (inv.m_EquipedItems[5] != null)
         {
           CItem witem = inv.m_EquipedItems[5];
           CItemTemplate wtemplate = witem.m_itemTemplate;
           if (wtemplate != null)
           {
-            oli = (ITEM_SUB_TYPE)wtemplate.m_subtype;
+            offHandSubtype = (ITEM_SUB_TYPE)wtemplate.m_subtype;
           }
         }
-        isValidTarget = skill.GetTemplate().EquipmentPassesRequirement(oli);
+        isValidTarget = skill.GetTemplate().EquipmentPassesRequirement(offHandSubtype);
       }
 
       if (!isValidTarget)
