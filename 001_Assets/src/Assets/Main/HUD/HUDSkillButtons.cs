@@ -618,9 +618,9 @@ namespace Assets.Main.HUD
       ITEM_SUB_TYPE mainHandSubtype = ITEM_SUB_TYPE.ITEM_SUB_TYPE_NONE;
       // Index 0 of the equipped items is checked first and index 5 is tried as a second chance.
       // Either one meeting the skill's equipment requirement is enough.
-      if (inv.m_EquipedItems[0] != null)
+      if (inv.m_EquipedItems[(int)CInventory.EQUIP_SLOT.SLOT_WEAPON] != null)
       {
-        CItem witem = inv.m_EquipedItems[0];
+        CItem witem = inv.m_EquipedItems[(int)CInventory.EQUIP_SLOT.SLOT_WEAPON];
         CItemTemplate wtemplate = witem.m_itemTemplate;
         if (wtemplate != null)
         {
@@ -632,9 +632,9 @@ namespace Assets.Main.HUD
       if (!isValidTarget)
       {
         ITEM_SUB_TYPE offHandSubtype = ITEM_SUB_TYPE.ITEM_SUB_TYPE_NONE;
-        if (inv.m_EquipedItems[5] != null)
+        if (inv.m_EquipedItems[(int)CInventory.EQUIP_SLOT.SLOT_OFFHAND] != null)
         {
-          CItem witem = inv.m_EquipedItems[5];
+          CItem witem = inv.m_EquipedItems[(int)CInventory.EQUIP_SLOT.SLOT_OFFHAND];
           CItemTemplate wtemplate = witem.m_itemTemplate;
           if (wtemplate != null)
           {
