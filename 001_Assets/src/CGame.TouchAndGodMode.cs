@@ -94,12 +94,12 @@ partial class CGame : MonoBehaviour, IGameEventListener
                     // The pinch baseline is the distance between the two fingers when the second
                     // one lands. If the primary finger is no longer in Input.touches, the index is
                     // -1 and the old baseline is kept.
-                    int tochIndex = CUtilities.getTouchWithFingerID(m_primaryTouchFingerID);
-                    if (tochIndex > -1)
+                    int touchIndex = CUtilities.getTouchWithFingerID(m_primaryTouchFingerID);
+                    if (touchIndex > -1)
                     {
-                        Vector2 dif = (aTouch.position - Input.touches[tochIndex].position);
-                        float man = dif.magnitude;
-                        m_oldPinchDistance = man;
+                        Vector2 dif = (aTouch.position - Input.touches[touchIndex].position);
+                        float pinchDistance = dif.magnitude;
+                        m_oldPinchDistance = pinchDistance;
                     }
                }                
             }//for
