@@ -140,8 +140,7 @@ partial class CGame : MonoBehaviour, IGameEventListener
         Vector3 center = CGame.GameHUD.m_compass.GetCenterPoint();
         Vector3 touchPos = new Vector3(touch.position.x, touch.position.y, 0);
         Vector3 dif = touchPos - center;
-        var res = dif.magnitude <  ((CGame.GameHUD.m_compass.m_imgCompass.width * CController.m_uiScaling) / 2);        
-        return res;
+        return dif.magnitude <  ((CGame.GameHUD.m_compass.m_imgCompass.width * CController.m_uiScaling) / 2);        
     }
 
     #region combat sim 
