@@ -368,8 +368,8 @@ namespace Assets.Main
 		{
 			Vector3 screenPos = UICamera.currentCamera.WorldToScreenPoint(thisInput.transform.position);
 			
-			// Input y relative to the screen centre. It is compared with abs, the keyboard top in
-			// the same frame: for an 800 px screen with osk y at 500, abs is -100.
+			// Input y relative to the screen centre. It is compared with keyboardTopY, the keyboard top in
+			// the same frame: for an 800 px screen with osk y at 500, keyboardTopY is -100.
 			float thisInputY = screenPos.y - Screen.height/2;
 			
 			//have to adjust for the input having a different y position than the LABEL we're about to make
@@ -403,11 +403,11 @@ namespace Assets.Main
 			
 			float labelHeight = thisLabel.height;
 			
-			int abs = (int)(Screen.height/2 - oskRect.y);
+			int keyboardTopY = (int)(Screen.height/2 - oskRect.y);
 			
-			CUtilities.logDebug("Comparison = " + thisInputY + "<" + abs);
+			CUtilities.logDebug("Comparison = " + thisInputY + "<" + keyboardTopY);
 			//gettign positions relative to the top right
-			if(thisInputY < abs)
+			if(thisInputY < keyboardTopY)
 			{
 				
 				//Create a label in the same spot as the Input label and make it as large as the keyboardRect its going to disappear to
@@ -434,7 +434,7 @@ namespace Assets.Main
 					//y = keyboard spot is -osk.height - so somewhere around where it was but a little higher
 					//the label is pivoted in the bottom left corner, so thats the pivot we translate at
 					
-					labelObject.transform.localPosition = new Vector3(0.0f,abs,0.0f);
+					labelObject.transform.localPosition = new Vector3(0.0f,keyboardTopY,0.0f);
 					
 					
 					UIWidget w = labelObject.AddComponent<UIWidget>();
@@ -494,7 +494,7 @@ namespace Assets.Main
 					
 					//hitting the resize button on Unity here 
 					labelObject.transform.localScale = new Vector3(.66f*CController.m_uiScaling, .66f*CController.m_uiScaling,.66f*CController.m_uiScaling);
-					labelObject.transform.localPosition = new Vector3(0.0f,abs,0.0f);
+					labelObject.transform.localPosition = new Vector3(0.0f,keyboardTopY,0.0f);
 				}
 			}			
 		}	
