@@ -359,8 +359,8 @@ public class CInventory
 	internal bool swapSlotsWithServerIDs(CController controller, int serverID1, int serverID2)
 	{
 		CUtilities.logDebug("swapping ids " + serverID1 + " with " + serverID2);
-		int gs1 = -1;
-		int gs2 = -1;
+		int slot1 = -1;
+		int slot2 = -1;
 		CItem item1 = null;
 		CItem item2 = null;
 		// If both IDs are the same, the else-if means only item 1 is found and the swap fails.
@@ -370,12 +370,12 @@ public class CInventory
 			if (item != null && item.m_ServerInventoryID == serverID1)
 			{
 				CUtilities.logDebug("found item 1, slot:" + i);
-				gs1 = i; item1 = item;
+				slot1 = i; item1 = item;
 			}
 			else if (item != null && item.m_ServerInventoryID == serverID2)
 			{
 				CUtilities.logDebug("found item 2, slot: " + i);
-				gs2 = i; item2 = item; 
+				slot2 = i; item2 = item; 
 			}
 		}
 
@@ -387,15 +387,15 @@ public class CInventory
 
 		// Positions are exchanged locally before the swap is reported, so the message carries the
 		// new order.
-		m_InventoryItems[gs1] = item2;
-		m_InventoryItems[gs2] = item1;
+		m_InventoryItems[slot1] = item2;
+		m_InventoryItems[slot2] = item1;
 
 
 		controller.m_networkManager.sendItemSwap(m_inventoryType, 
-		                                         m_InventoryItems[gs1].m_ServerInventoryID,
-		                                         m_InventoryItems[gs1].GetTemplateID(),
-		                                         m_InventoryItems[gs2].m_ServerInventoryID,
-		                                         m_InventoryItems[gs2].GetTemplateID());
+		                                         m_InventoryItems[slot1].m_ServerInventoryID,
+		                                         m_InventoryItems[slot1].GetTemplateID(),
+		                                         m_InventoryItems[slot2].m_ServerInventoryID,
+		                                         m_InventoryItems[slot2].GetTemplateID());
 		return true;
 	}
 	
