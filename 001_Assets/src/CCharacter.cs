@@ -2237,38 +2237,38 @@ internal class CCharacter
         if (theInventory != null && theDetails != null)
         {
             int animationSubType = 0;
-            CItem checkItem = theInventory.m_EquipedItems[(int)EQUIPMENT_SLOT.EQUIPMENT_SLOT_MAINHAND];
-            CItemTemplate checkTemplate = null;
-            if (checkItem != null)
+            CItem mainHandItem = theInventory.m_EquipedItems[(int)EQUIPMENT_SLOT.EQUIPMENT_SLOT_MAINHAND];
+            CItemTemplate mainHandTemplate = null;
+            if (mainHandItem != null)
             {
-                checkTemplate = checkItem.m_itemTemplate;
+                mainHandTemplate = mainHandItem.m_itemTemplate;
             }
-            CItem checkItem2 = theInventory.m_EquipedItems[(int)EQUIPMENT_SLOT.EQUIPMENT_SLOT_OFFHAND];
-            CItemTemplate checkTemplate2 = null;
-            if (checkItem2 != null)
+            CItem offHandItem = theInventory.m_EquipedItems[(int)EQUIPMENT_SLOT.EQUIPMENT_SLOT_OFFHAND];
+            CItemTemplate offHandTemplate = null;
+            if (offHandItem != null)
             {
-                checkTemplate2 = checkItem2.m_itemTemplate;
+                offHandTemplate = offHandItem.m_itemTemplate;
             }
-            if (checkItem2 != null && checkTemplate2 != null)
+            if (offHandItem != null && offHandTemplate != null)
             {
-                float theRange = checkTemplate2.getRange();
-                if (checkTemplate2.m_subtype == (int)ITEM_SUB_TYPE.ITEM_SUB_TYPE_BOW)
+                float theRange = offHandTemplate.getRange();
+                if (offHandTemplate.m_subtype == (int)ITEM_SUB_TYPE.ITEM_SUB_TYPE_BOW)
                 {
-                    if (checkItem != null && checkTemplate != null)
+                    if (mainHandItem != null && mainHandTemplate != null)
                     {
-                        theRange += checkTemplate.getRange();
+                        theRange += mainHandTemplate.getRange();
                     }
                 }
                 // The animation subtype follows the item in the offhand slot, and is 0 when that
                 // slot is empty.
-                animationSubType = checkTemplate2.m_subtype;
+                animationSubType = offHandTemplate.m_subtype;
             }
 
             SetSubType(animationSubType, true);
 
-            if (checkTemplate != null)
+            if (mainHandTemplate != null)
             {
-                SetOffHandType(checkTemplate.m_subtype);
+                SetOffHandType(mainHandTemplate.m_subtype);
             }
             else
             {
