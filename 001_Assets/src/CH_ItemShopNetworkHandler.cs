@@ -46,7 +46,7 @@ class CH_ItemShopNetworkHandler
 	{
 		NetOutgoingMessage buffer = m_networkManager.createMessage(NetworkCommandType.ItemShop);
         buffer.WriteVariableInt32((int)ITEM_SHOP_MESSAGE.ITM_BUY_ITEM_REQUEST);
-		buffer.WriteVariableInt32((int)stockID);
+		buffer.WriteVariableInt32(stockID);
 		buffer.WriteVariableInt32(number);
 		m_networkManager.m_client.SendMessage(buffer, NetDeliveryMethod.ReliableOrdered);
         buffer = null;
