@@ -100,9 +100,9 @@ public class CSpawnIconInfoCollection
         string[] ids = commandsArray[0].Split(',');
         m_spawn_point_id = int.Parse(ids[0]);
         m_mobTemplate_id = int.Parse(ids[1]);
-        for(int i = 1; i < (int)commandsArray.Length; i++)
+        for(int i = 1; i < commandsArray.Length; i++)
         {
-            string[] splitInfo = commandsArray[(int)i].Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
+            string[] splitInfo = commandsArray[i].Split(new char[] { ',' }, System.StringSplitOptions.RemoveEmptyEntries);
 
             SII_TYPE type = (SII_TYPE)int.Parse(splitInfo[0]);
             int param1 = int.Parse(splitInfo[1]);
