@@ -284,7 +284,7 @@ internal partial class CGame : MonoBehaviour, IGameEventListener
     /// </summary>
     internal COtherPlayerCharacter CreateOtherPlayerCharacter(CBasicPC basicPC, CBGLoadingTask.Priority priority)
     {
-        int newCharID = (int)basicPC.m_serverID;
+        int newCharID = basicPC.m_serverID;
 
         if (newCharID == ThePlayer.CharacterData.m_ServerCharacter_id)
         {
