@@ -1134,12 +1134,12 @@ internal class CCharacter
         }
 
         // get new coordinates
-        float xMovement = m_directionX * (float)timeSinceLastMove * speed;
-        float zMovement = m_directionZ * (float)timeSinceLastMove * speed;
+        float xMovement = m_directionX * timeSinceLastMove * speed;
+        float zMovement = m_directionZ * timeSinceLastMove * speed;
 
-        float xPos = (float)this.GetPos().x + xMovement;
-        float zPos = (float)this.GetPos().z + zMovement;
-        float yPos = (float)this.GetPos().y;
+        float xPos = this.GetPos().x + xMovement;
+        float zPos = this.GetPos().z + zMovement;
+        float yPos = this.GetPos().y;
 
         if (speed > 0)
         {
