@@ -298,7 +298,7 @@ internal class CSkillPopup : IPopupHandler, IButtonHandler
             m_FadeAnimDuration = 0;
         }
 
-        m_lblNumberOfLevelsToUpgradeBy.alpha = (float)alphaPercentage;
+        m_lblNumberOfLevelsToUpgradeBy.alpha = alphaPercentage;
     }
 
 
