@@ -334,10 +334,10 @@ class CUI_Social : MonoBehaviour, INumBoxOwner, IButtonHandler
         // Rescales clip regions authored for an 800x480 screen to the actual screen. For example,
         // at 1600x960 the normal page size 500x345 becomes 1000x690 and the position -135,-5
         // becomes -270,-10.
-        float sizeScaleX = originalClipRange.z / (float)originalScreenWidth;
-        float sizeScaleY = originalClipRange.w / (float)originalScreenHeight;
-        float posScaleX = originalClipRange.x / (float)originalScreenWidth;
-        float posScaleY = originalClipRange.y / (float)originalScreenHeight;
+        float sizeScaleX = originalClipRange.z / originalScreenWidth;
+        float sizeScaleY = originalClipRange.w / originalScreenHeight;
+        float posScaleX = originalClipRange.x / originalScreenWidth;
+        float posScaleY = originalClipRange.y / originalScreenHeight;
 
         float newSizeX = sizeScaleX * (float)Screen.width;
         float newSizeY = sizeScaleY * (float)Screen.height;
@@ -352,10 +352,10 @@ class CUI_Social : MonoBehaviour, INumBoxOwner, IButtonHandler
         m_V4PnlScrollingOriginalPositionNormalPage = m_pnlScrolling.clipRange;
 
         originalClipRange = m_V4PnlScrollingOriginalPositionGroupPage;
-        sizeScaleX = originalClipRange.z / (float)originalScreenWidth;
-        sizeScaleY = originalClipRange.w / (float)originalScreenHeight;
-        posScaleX = originalClipRange.x / (float)originalScreenWidth;
-        posScaleY = originalClipRange.y / (float)originalScreenHeight;
+        sizeScaleX = originalClipRange.z / originalScreenWidth;
+        sizeScaleY = originalClipRange.w / originalScreenHeight;
+        posScaleX = originalClipRange.x / originalScreenWidth;
+        posScaleY = originalClipRange.y / originalScreenHeight;
 
         newSizeX = sizeScaleX * (float)Screen.width;
         newSizeY = sizeScaleY * (float)Screen.height;
@@ -367,17 +367,17 @@ class CUI_Social : MonoBehaviour, INumBoxOwner, IButtonHandler
         
         m_clanMessageBackground.GetComponent<BoxCollider>().size = new Vector3((float)Screen.width, (float)Screen.height, 0);
         Vector3 originalScale = (Vector4)m_clanMessageBackground.transform.localScale;
-        sizeScaleX = originalScale.x / (float)originalScreenWidth;
-        sizeScaleY = originalScale.y / (float)originalScreenHeight;
+        sizeScaleX = originalScale.x / originalScreenWidth;
+        sizeScaleY = originalScale.y / originalScreenHeight;
         newSizeX = sizeScaleX * (float)Screen.width;
         newSizeY = sizeScaleY * (float)Screen.height;
         m_clanMessageBackground.transform.localScale = new Vector3(newSizeX,newSizeY,0);
 
         originalClipRange = m_scrollMessage.GetComponent<UIPanel>().clipRange;
-        sizeScaleX = originalClipRange.z / (float)originalScreenWidth;
-        sizeScaleY = originalClipRange.w / (float)originalScreenHeight;
-        posScaleX = originalClipRange.x / (float)originalScreenWidth;
-        posScaleY = originalClipRange.y / (float)originalScreenHeight;
+        sizeScaleX = originalClipRange.z / originalScreenWidth;
+        sizeScaleY = originalClipRange.w / originalScreenHeight;
+        posScaleX = originalClipRange.x / originalScreenWidth;
+        posScaleY = originalClipRange.y / originalScreenHeight;
 
         newSizeX = sizeScaleX * (float)Screen.width;
         newSizeY = sizeScaleY * (float)Screen.height;
