@@ -510,12 +510,12 @@ internal class ExamineHUD : MonoBehaviour, iItemPopupHandler, IButtonHandler, II
         if (m_characterCam != null)
         {
             // First cancel out the current scaling
-            float uncancelledScaleX = CController.m_uiScaling / (float)realScaleX;
-            float uncancelledScaleY = CController.m_uiScaling / (float)realScaleY;
+            float uncancelledScaleX = CController.m_uiScaling / realScaleX;
+            float uncancelledScaleY = CController.m_uiScaling / realScaleY;
 
             // new width and new height
-            float scaledAreaWidth = m_characterCamDefaultWidth * (float)uncancelledScaleX;
-            float scaledAreaHeight = m_characterCamDefaultHeight * (float)uncancelledScaleY;
+            float scaledAreaWidth = m_characterCamDefaultWidth * uncancelledScaleX;
+            float scaledAreaHeight = m_characterCamDefaultHeight * uncancelledScaleY;
 
             float scaleDisplacmentX = m_characterCamDefaultWidth - scaledAreaWidth;
             float scaleDisplacmentY = m_characterCamDefaultHeight - scaledAreaHeight;
