@@ -184,7 +184,7 @@ public class UI_MailConfirm : MonoBehaviour, IButtonHandler {
         float widthToScreen = ((float)currWidth)/originalScreenWidth;
         // Example: a 240 by 160 sprite on a 960 by 640 screen with scaling 2 becomes 240 by 160
         // again; at scaling 1 it becomes 480 by 320.
-        float heightToScreen = ((float)currHeight)/(float)originalScreenHeight;
+        float heightToScreen = ((float)currHeight)/originalScreenHeight;
         float scaledWidth = widthToScreen * (float)Screen.width;
         float scaledHeight = heightToScreen * (float)Screen.height;
         m_imgBackground.width = (int)(scaledWidth/CController.m_uiScaling);
