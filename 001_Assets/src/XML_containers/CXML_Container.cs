@@ -786,7 +786,7 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 		// Auto-scale only ever shrinks the box to fit the content plus padding; it never grows it.
 		// For example, content 100 at scale 2 with padding 10 gives 220.
 		if( totalHeight > (m_contentHeight*CController.m_uiScaling + 2*paddingAmount)  && m_autoScaleY ){
-			totalHeight = (int)(Mathf.Ceil((float)m_contentHeight*CController.m_uiScaling))+2*paddingAmount;
+			totalHeight = (int)(Mathf.Ceil(m_contentHeight*CController.m_uiScaling))+2*paddingAmount;
 		}
 		
 		// Order matters: JustifyContents updates m_currentOffset and m_displayOffset, which
@@ -799,7 +799,7 @@ internal class CXML_Container : CI_XML_DrawableContentOwner {
 
 		// The same measure as the auto-scale check. Content that is shorter than the box loses the
 		// scroll view and hands its drag callbacks to the owner.
-		if( (float)m_contentHeight*CController.m_uiScaling + 2*paddingAmount < totalHeight ){
+		if( m_contentHeight*CController.m_uiScaling + 2*paddingAmount < totalHeight ){
 			//no scroller needed
 			UnityEngine.Object.Destroy(m_dragContents);
 			m_dragContents = null;
