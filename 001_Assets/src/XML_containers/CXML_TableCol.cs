@@ -115,7 +115,7 @@ namespace XML_containers
                 
             // Space for the scrollbar is taken off the column width. For example, a column of 300
             // with a scrollbar of 20 lays out its content in 280.
-            int usedWidth = (int)((float)m_width - scrollWidth);
+            int usedWidth = (int)(m_width - scrollWidth);
             currentLine = DeviceChunkCollection.SoftNewLine(currentLine, usedWidth, xAlign, yAlign);
             lineList.Add(currentLine);
             int startY = currentLine.Y;
