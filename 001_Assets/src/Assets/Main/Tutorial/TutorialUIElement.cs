@@ -101,7 +101,7 @@ namespace Assets.Main.Tutorial
 		internal void UpdateOpening(double currentTime, CController controller)
 		{
 			double timeSinceCreated = currentTime - (transitionCompleteTime - HelpInfo.TRANSITION_DURATION);
-			m_transitionStatus = (((double)timeSinceCreated) / ((double)HelpInfo.TRANSITION_DURATION));
+			m_transitionStatus = (timeSinceCreated / ((double)HelpInfo.TRANSITION_DURATION));
 			
 			
 			if(m_transitionStatus >= 1.0)
@@ -209,7 +209,7 @@ namespace Assets.Main.Tutorial
 			double timeSinceCreated = currentTime - (transitionCompleteTime - HelpInfo.TRANSITION_DURATION);
 			// Status falls from 1 to 0 over TRANSITION_DURATION, counted from the time Close was
 			// called.
-			m_transitionStatus = (((double)(HelpInfo.TRANSITION_DURATION - timeSinceCreated)) / ((double)HelpInfo.TRANSITION_DURATION));
+			m_transitionStatus = ((HelpInfo.TRANSITION_DURATION - timeSinceCreated) / ((double)HelpInfo.TRANSITION_DURATION));
 			
 			if(m_transitionStatus <= 0.0)
 			{
