@@ -90,7 +90,6 @@ public class CStatusEffectInfo
         with_replaced_description = with_replaced_description.Replace("<-AM>", (-unModifiedAmount).ToString());
         with_replaced_description = with_replaced_description.Replace("<AMA>", modifiedAmount.ToString());
         with_replaced_description = with_replaced_description.Replace("<-AMA>", (-modifiedAmount).ToString());
-        string replackedDescrip = with_replaced_description;
-        return replackedDescrip;
+        return with_replaced_description;
     }
 }
