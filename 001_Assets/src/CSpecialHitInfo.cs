@@ -53,20 +53,17 @@ internal class CSpecialHitInfo
 
     public string GetParticleEffectForReaction(int reaction)
     {
-        string particleEffect = stringManager.GetStringForID(m_particleEffect, reaction);
-        return particleEffect;
+        return stringManager.GetStringForID(m_particleEffect, reaction);
     }
 
     public string GetDamageTextForReaction(int reaction)
     {
-        string damageText = stringManager.GetStringForID(m_damageText, reaction);
-        return damageText;
+        return stringManager.GetStringForID(m_damageText, reaction);
     }
 
     public string GetPreDamageTextForReaction(int reaction)
     {
-        string preDamageText = stringManager.GetStringForID(m_preDamageText, reaction);
-        return preDamageText;
+        return stringManager.GetStringForID(m_preDamageText, reaction);
     }
 
 
