@@ -188,8 +188,7 @@ public class CCharacterClassNameManager
                 CLASS_TYPE type = c.GetClassType();
                 if (type == classType)
                 {
-                    string className = c.GetClassName();
-                    return className;
+                    return c.GetClassName();
                 }
             }
         }
@@ -207,8 +206,7 @@ public class CCharacterClassNameManager
                 RACE_TYPE type = r.GetRaceType();
                 if (type == raceType)
                 {
-                    string raceName = r.GetRaceName();
-                    return raceName;
+                    return r.GetRaceName();
                 }
             }
         }
