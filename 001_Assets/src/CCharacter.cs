@@ -3182,8 +3182,7 @@ internal class CCharacter
     {
         //damage from skills of this type is used because the type is skill
         // but, in this entity, the current skill has yet to complete
-        bool answer = (m_currentSkill == attackID || m_nextSkill == attackID);
-        return answer;
+        return (m_currentSkill == attackID || m_nextSkill == attackID);
     }
 
     public void CancelCurrentAttack()
