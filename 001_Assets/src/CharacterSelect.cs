@@ -1235,7 +1235,7 @@ internal class CharacterSelect : MonoBehaviour, UIMainMenuSubPage
 
         // Five matches the visible slot count; the bounds check stops pages that run past the
         // model array.
-        for (int b = 0; b < 5; b++)
+        for (int b = 0; b < CHARACTER_SELECT_BUTTON_CHARACTER_SLOTS_VISABLE; b++)
         {
             int counter = m_firstCharacter + b;
 
