@@ -83,7 +83,7 @@ internal class CPan
                     double easeInFraction = m_progress / m_easeInTime;
                     // The ease-in part uses a quarter cosine, and at its end it gives half the
                     // ease-in share, so with 0.2 the progress there is 0.1.
-                    float easeInCurve = 1f + Mathf.Cos((float)(3.1415927410125732 + easeInFraction * 3.1415927410125732 / 2.0));
+                    float easeInCurve = 1f + Mathf.Cos((float)(Mathf.PI + easeInFraction * Mathf.PI / 2.0));
                     easedProgress = m_easeInTime / 2.0 * easeInCurve;
                 }
                 else if (m_progress < 1.0 - m_easeOutTime)
@@ -100,7 +100,7 @@ internal class CPan
                 {
                     easedProgress = 1.0 - m_easeOutTime / 2.0;
                     double easeOutFraction = (m_progress - (1.0 - m_easeOutTime)) / m_easeOutTime;
-                    float easeOutCurve = Mathf.Cos((float)(0.0 - (1.0 - easeOutFraction) * 3.1415927410125732 / 2.0));
+                    float easeOutCurve = Mathf.Cos((float)(0.0 - (1.0 - easeOutFraction) * Mathf.PI / 2.0));
                     easedProgress += m_easeOutTime / 2.0 * easeOutCurve;
                 }
 
