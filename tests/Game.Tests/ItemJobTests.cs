@@ -284,7 +284,7 @@ namespace Game.Tests
                 Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "iron_helm") && ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "leather_cap"), 5), "the bank did not open:\n" + ItemSteps.Screen());
 
                 ItemSteps.DragIconOnto(run, "BankPage/pnlInventoryItems/leather_cap", "BankPage/pnlBankItems");
-                Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "leather_cap"), 5), "the cap is not in the bank:\n" + ItemSteps.Screen());
+                Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlBankItems", "leather_cap") && CGame.Instance.m_playersInvent.getInventoryCount(101) == 0, 5), "the cap is not in the bank:\n" + ItemSteps.Screen());
                 ItemSteps.DragIconOnto(run, "BankPage/pnlBankItems/iron_helm", "BankPage/pnlInventoryItems");
                 Assert.True(run.Until(() => ItemSteps.ShowsIcon("BankPage/pnlInventoryItems", "iron_helm"), 5), "the helm is not in the bag:\n" + ItemSteps.Screen());
 
