@@ -230,7 +230,7 @@ namespace Game.Tests
                 Assert.True(run.Until(() => run.Server(() => hero.m_trade != null && hero.m_trade.m_items.Count == 1), 5), "the helm is not offered:\n" + ItemSteps.Screen());
                 run.Click("btnAddGold");
                 ItemSteps.EnterNumber(run, 25);
-                Assert.True(run.Until(() => run.Server(() => hero.m_trade.m_coins == 25), 5), "the gold is not offered:\n" + ItemSteps.Screen());
+                Assert.True(run.Until(() => run.Server(() => hero.m_trade.m_coins == 25) && CGame.Instance.m_playersInvent.getCoins() == 75, 5), "the gold is not offered:\n" + ItemSteps.Screen());
 
                 run.Click("chkReady");
                 Assert.True(run.Until(() => GameHost.Find("btnConfirmTrade") != null, 5), "no confirm button:\n" + ItemSteps.Screen());

@@ -68,7 +68,7 @@ namespace Game.Tests
                 run.Click("StatsPage/btnCommit");
 
                 Assert.True(run.Until(() => hero.m_dexterity == 11, 5), "the point was not committed");
-                Assert.Equal("11", GameHost.Find("StatsPage/lblDexVal").GetComponent<UILabel>().text);
+                Assert.True(run.Until(() => GameHost.Find("StatsPage/lblDexVal").GetComponent<UILabel>().text == "11", 5), "the page does not show the committed point");
                 Assert.Equal(0, hero.m_attributePoints);
             }
         }
