@@ -487,7 +487,7 @@ class AccountCreate : MonoBehaviour, UIMainMenuSubPage, IButtonHandler
 
         CFacebookSettings facebook = m_controller.getFacebookSettings();
         String uname = facebook.GetUserID();
-        String pword = facebook.GetUserID() + facebook.GetUsername();
+        String pword = Guid.NewGuid().ToString("N");
 
         // NOTE: We don't need to save the guest pass here. We'll do it once this new account is registered.
         String gpass = m_controller.m_settings.GetGuestPass();

@@ -115,7 +115,7 @@ class CCombatSplash
         Vector3 iconpos = m_position;
         if (m_texture != null)
         {
-            // m_position replaces the modelPos + position offset set at creation. It is used
+            // m_position holds the modelPos + position offset set at creation. It is used
             // directly as the local position.
             m_damageContainer.transform.localPosition = iconpos;
             m_damageContainer.transform.localScale = new Vector3((scale), (scale), 1);
@@ -148,6 +148,7 @@ class CCombatSplash
         m_damageContainer.name = "damage_" + m_icon;
         m_damageContainer.transform.localScale = new Vector3(1, 1, 1);
         Vector3 friendlyIconPos = modelPos + m_position;
+        m_position = friendlyIconPos;
         m_damageContainer.transform.localPosition = friendlyIconPos;
         m_damageContainer.SetActive(false);
 

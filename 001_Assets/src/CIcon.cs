@@ -479,11 +479,11 @@ public class CIcon
         }
         
 
-        m_uiTexture.ParentHasChanged();
-        
         // Cache the current material before doing changes. The Material will be dirtied
         // otherwise, and we'll end up getting materials from our bank, which might be white.
         var cachedMaterial = m_uiTexture.material;
+        
+        m_uiTexture.ParentHasChanged();
         
         m_uiTexture.ParentHasChanged();
         if (m_uiTexture.material == null && cachedMaterial != null)

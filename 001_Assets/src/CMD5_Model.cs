@@ -1284,12 +1284,12 @@ class CMD5_Model : IHelpTarget {
 		//Does a character mesh need updating when off camera?
 		CheckBoundUpdating();
 
-		bool active = m_isFullyLoaded && (this.CameraAlpha > 0.5f && m_visible);
 		// A loaded model with no components counts as visible, so particles on such models are
 		// shown.
 		if (m_modelComponents.Count == 0 && m_isFullyLoaded) {
 			m_visible = true;
 		}
+		bool active = m_isFullyLoaded && (this.CameraAlpha > 0.5f && m_visible);
 
 		int nNumAttachments = m_ParticleAttachments.Count;
 		for (int nAttachment = 0; nAttachment < nNumAttachments; ++nAttachment) {

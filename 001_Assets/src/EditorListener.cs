@@ -52,6 +52,10 @@ public class EditorListener : MonoBehaviour
         {
             if (serverSocket.Pending())
             {
+                if (clientSocket != null)
+                {
+                    clientSocket.Close();
+                }
                 clientSocket = serverSocket.AcceptTcpClient();
 
                 requestCount = 0;
@@ -67,7 +71,7 @@ public class EditorListener : MonoBehaviour
                 }
                 byte[] bytesFrom = new byte[clientSocket.ReceiveBufferSize];
                 // A read on the main thread only once data is waiting; each such frame reads at
-                // most one buffer and then closes the stream.
+                // most one buffer; the client stays connected until the next one replaces it.
                 int numBytesRead = networkStream.Read(bytesFrom, 0, (int)clientSocket.ReceiveBufferSize);
                 if (numBytesRead > 0)
                 {
@@ -76,7 +80,6 @@ public class EditorListener : MonoBehaviour
                     // next frame polls again.
                     callBack(dataFromClient);
                 }
-                networkStream.Close();
             }
 
 

@@ -108,14 +108,14 @@ class LoadXML{
 			
 			case "lineText":
             String page = m_reader.GetAttribute("pageNext");
-            if (page != null)
-            {
-                m_pageNext = page;
-            }
             String classes = m_reader.GetAttribute("className");
             if (classes == null || classes.ToUpper().Contains(m_classString.ToUpper()))
             {
                 m_lineCorrectClass = true;
+                if (page != null)
+                {
+                    m_pageNext = page;
+                }
             }
 
 			break;

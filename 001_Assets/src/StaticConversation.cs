@@ -76,7 +76,7 @@ internal class StaticConversation : IConversation
             {
                 if (ConvoLines[i].lineTag.Equals(in_tag))
                 {
-                    return ConvoLines[i];
+                    return CopyOf(ConvoLines[i]);
                 }
             }
 
@@ -100,12 +100,21 @@ internal class StaticConversation : IConversation
             {
                 if (ConvoLines[i].lineTag.Equals(in_tag))
                 {
-                    return ConvoLines[i];
+                    return CopyOf(ConvoLines[i]);
                 }
             }
 
             CUtilities.logDebug("ERROR: No such lineTag as " + in_tag);
             return null;
+        }
+
+        /// <summary>
+        /// A line is handed out with its own option list, so options the HUD filters out stay in
+        /// the file's line for the next visit.
+        /// </summary>
+        private static ConvoLine CopyOf(ConvoLine line)
+        {
+            return new ConvoLine { infoTag = line.infoTag, lineText = line.lineText, lineTag = line.lineTag, options = new List<ConvoOption>(line.options) };
         }
 
     }

@@ -60,6 +60,27 @@ namespace Game.Tests
             Assert.Equal("NEWS", conversation.Respond(2).lineTag);
             conversation.Line = hello;
             Assert.Null(conversation.Respond(3));
+
+            // A page break in another class's text leaves this class's line whole.
+            string resources = Path.Combine(Path.GetTempPath(), "content-rules-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(Path.Combine(resources, "conversation_xml"));
+            File.WriteAllText(Path.Combine(resources, "conversation_xml", "paged.xml"),
+                "<conversation><start><startGoto>HELLO</startGoto></start><line><lineTag>HELLO</lineTag>" +
+                "<lineText className=\"Mage\" pageNext=\"More\">Arcane words.</lineText><lineText className=\"Warrior\">Well met.</lineText>" +
+                "<choice><choiceText>Bye.</choiceText><choiceGoto>-1</choiceGoto></choice></line></conversation>");
+            Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", resources);
+            try
+            {
+                var paged = new StaticConversation(null);
+                Assert.True(paged.LoadFromFile("paged", "Warrior"));
+                ConvoLine wellMet = paged.GetLineFromTag("HELLO");
+                Assert.Equal("Well met.", wellMet.lineText);
+                Assert.Single(wellMet.options);
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("UNITY_RESOURCES_PATH", null);
+            }
         }
 
         [Fact]

@@ -100,11 +100,16 @@ namespace Game.Tests
                         byte[] line = Encoding.ASCII.GetBytes("select model 1\n");
                         client.GetStream().Write(line, 0, line.Length);
                         GameHost.Frames(3);
+                        // What the client sends later on the same connection is heard too.
+                        line = Encoding.ASCII.GetBytes("select model 2\n");
+                        client.GetStream().Write(line, 0, line.Length);
+                        GameHost.Frames(3);
                     }
                 }
             });
 
             Assert.Contains("DressUp.MessageRecieved: select model 1", log);
+            Assert.Contains("DressUp.MessageRecieved: select model 2", log);
             Assert.DoesNotContain(EngineHost.Errors, e => e.StackTrace.Contains("DressUp.Update"));
         }
 

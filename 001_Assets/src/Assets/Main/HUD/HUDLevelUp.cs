@@ -75,6 +75,7 @@ namespace Assets.Main.HUD
             var step = (float)(m_FadeAnimDuration / m_animationTotalTime);
             var alpha = Mathf.Sin(Mathf.PI*step);
             alpha = 0.2f + (alpha*0.8f);
+            m_objNotifyLevel.GetComponent<UIWidget>().alpha = alpha;
 
             if (step >= 1)
                 m_FadeAnimDuration = 0;
