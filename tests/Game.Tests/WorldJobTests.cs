@@ -20,6 +20,15 @@ namespace Game.Tests
                 Assert.Equal("Hero", CGame.ThePlayer.CharacterData.GetName());
                 Assert.NotNull(GameHost.Find("ZoneRoot/ZonePoints"));
                 Assert.True(run.Until(() => CGame.Instance.GetBasicNPC(100) != null && CGame.Instance.GetBasicNPC(102) != null, 5), "the zone's mobs did not arrive");
+
+                // Opening a page fades the screen through black and back.
+                run.Click("btnOptions");
+                GameHost.Frames(2);
+                run.Click("inventoryButton");
+                Assert.True(run.Until(() => CGame.Instance.m_UI_Inventory != null, 5), "the inventory did not open");
+                GameObject overlay = GameHost.Find("pnlBlackOverlay");
+                Assert.True(overlay != null && overlay.GetComponent<UIPanel>().alpha > 0.5f, "the screen was not black as the page opened");
+                Assert.True(run.Until(() => !overlay.activeInHierarchy, 5), "the screen did not come back from black");
             }
         }
 

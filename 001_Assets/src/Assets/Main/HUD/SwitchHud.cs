@@ -11,7 +11,7 @@ namespace Assets.Main.HUD {
         /// <summary>
         /// How bright the background panel should get.
         /// </summary>
-        private const float maxfade = 0f;
+        private const float maxfade = 1f;
 
         /// <summary>
         /// The camera used to render all of the switch hud's widgets.
@@ -411,7 +411,7 @@ namespace Assets.Main.HUD {
         internal void boUpdate() {
             // alpha is the fraction of the fade that has elapsed. With a 2 s fade, 0.5 s in gives
             // 0.25. Once it passes 1 it is capped, the fade stops, and a fade-out also hides the
-            // overlay. With maxfade at 0 the overlay alpha is always 0.
+            // overlay.
             if (m_boFadeTime > 0) {
                 float alpha;
                 alpha = (float)(
