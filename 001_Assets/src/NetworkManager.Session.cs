@@ -962,7 +962,9 @@ public partial class NetworkManager
 	private void ProcessOpenGuiPage(NetIncomingMessage msg)
 	{
 		int screen = msg.ReadVariableInt32();
-		if (CGame.Instance != null)
+		// The screen already shown is left as it is: setNextScreen fades to black, and only a
+		// real switch fades back.
+		if (CGame.Instance != null && CGame.Instance.m_activeScreen != (CGame.GameScreen)screen)
 		{
 			CGame.Instance.setNextScreen((CGame.GameScreen)screen);
 		}
@@ -1153,7 +1155,7 @@ public partial class NetworkManager
 	private void ProcessAttemptPremiumPurchase(NetIncomingMessage msg)
 	{
 		string productID = msg.ReadString();
-		if (CGame.Instance != null)
+		if (CGame.Instance != null && CGame.Instance.m_activeScreen != CGame.GameScreen.ItemShop)
 		{
 			CUtilities.logDebug("premium purchase requested: " + productID);
 			CGame.Instance.setNextScreen(CGame.GameScreen.ItemShop);

@@ -386,6 +386,12 @@ namespace Game.Tests
                 run.Until(() => false, 0.3);
                 Assert.NotNull(GameHost.Find("SocialNetworkPage/btnLogin"));
                 Assert.Null(GameHost.Find("SocialNetworkPage/LoggedInTwitter"));
+
+                // Asked again for the page already shown, the client leaves it shown, not faded to black.
+                run.Server.Lines.Run("guipage Hero 16");
+                run.Until(() => false, 0.5);
+                Assert.NotNull(GameHost.Find("SocialNetworkPage"));
+                Assert.Null(GameHost.Find("pnlBlackOverlay"));
             }
         }
 
